@@ -1,0 +1,7 @@
+/// <summary>
+/// Same grid behaviour as AdditionalMonsterSell.
+/// </summary>
+public class AdditionalMonsterRetry : AdditionalMonsterSell
+{
+	
+}

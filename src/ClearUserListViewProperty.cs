@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class ClearUserListViewProperty : MonoBehaviour
+{
+    public int _cellMargin;
+
+    private void Awake()
+    { 
+    }
+}

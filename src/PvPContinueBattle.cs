@@ -1,0 +1,8 @@
+public class PvPContinueBattle : ContinueBattle
+{
+	protected override void AwakeScene()
+	{
+		base.AwakeScene();
+		this.apiName = "PvPContinueBattle";
+	}
+}
