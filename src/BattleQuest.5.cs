@@ -1,15 +1,6 @@
 using System.Collections.Generic;
-using Battle;
 using System;
 using UnityEngine;
-using LodDataTable;
-using DataTable;
-using Monster;
-using Party;
-using ElementAttribute;
-using GuildLeagueData;
-using Message.Resource;
-using GetResourcesStatus = Message.Resource.GetResources.Status;
 
 
 public partial class BattleQuest : SceneBase

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using ObneRix;
-using Quest;
 
-public class BattleQuest : SceneBase
+public partial class BattleQuest : SceneBase
 {
 
 	#region Private Method
@@ -1037,7 +1036,7 @@ public class BattleQuest : SceneBase
 	private void CreateTreasureBox(Vector3 pos, Vector3 dir)
 	{
 		QuestMonsterData.StageInfoBase stage = questData.getMonsterInfo(currentStageNo);
-		MonsterData.Info monster = Quest.MonsterData.GetMonster(stage.bootyId);
+		MonsterData.Info monster = MonsterData.GetMonster(stage.bootyId);
 
 		int rare = monster == null ? 0 : monster.rare;
 

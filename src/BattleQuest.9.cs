@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Network;
 using DRASANEX.ObnerixCore;
 
 public partial class BattleQuest : SceneBase

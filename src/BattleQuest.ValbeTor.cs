@@ -1,9 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using TinyUtill;
 using System.Linq;
-using Network;
 
 public partial class BattleQuest : SceneBase {
 	protected override void UpdateScene(){

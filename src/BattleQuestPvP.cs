@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 
 using UnityEngine;
-using TETRiSpace;
 
 /// <summary>
 /// PvP battle: the opponent's team acts as a single pooled enemy whose HP lives in AllEnemyHp, so

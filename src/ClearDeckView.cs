@@ -55,7 +55,7 @@ public class ClearDeckView : MonsterEdit
 			{
 			case Phase.SelectDeck_e:
 				AllUIEnabled(true);
-				menuExit(new SceneBase.EndResult((int)SceneBase.Result.BACK));
+				menuExit(new SceneBase.EndResult((int)SceneBase.SceneEndCode.Back_e));
 				ret = true;
 				break;
 			case Phase.DispMonster_e:

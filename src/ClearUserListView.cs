@@ -145,7 +145,7 @@ public class ClearUserListView : ListViewBase
 	protected override void responcePacket(PacketBase.Result resultCode, string result_data)
 	{
 		switch ((Result)resultCode) {
-		case Result.SUCCESS:
+		case Result.success_e:
 			clearUserData = Server.JsonDecode<ClearUserData.Data>(result_data);
 			ClearUserData.SetClearUserData(clearUserData);
 			status = Status.complete_e;

@@ -2,7 +2,6 @@ using System;
 using System.Security.Cryptography;
 using System.Diagnostics;
 using UnityEngine;
-using Network;
 using System.Collections.Generic;
 
 public class DebugManager : SingletonGO<DebugManager>

@@ -65,6 +65,6 @@ public class EditStatus : PrefabWindowBase
 	public void SetTotalPower( int totalPower )
 	{
 		var uiLabel = this.getWidget<UILabel>("totalpower");
-		ObneRix.TeamTotalPower.SetLabelTotalPower( uiLabel, totalPower );
+		TeamTotalPower.SetLabelTotalPower( uiLabel, totalPower );
 	}
 }

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using LitJson;
 using ObneRix;
-using ObneRix.DataStream.ClientData;
 using ObneRix.DataStream.ServerData;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Fenbezo;
 
 // フレンドメール一覧
 public class FriendMail : ModeQuestMenu

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Network;
 
 /// <summary>
 ///  モンスター詳細画面ウインドウクラス.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Network;
 
 /// <summary>
 /// This scene lists friends and sends a present. Phase drives UpdateScene: list load, then mail

@@ -4,7 +4,6 @@ using System.Collections.Generic; // for Dictionary
 using LitJson;
 using ObneRix;
 using ObneRix.DataStream.ServerData;
-using GARDEVEL;
 
 public sealed class GachaList : DataCache {
 	private static System.DateTime _lastUpdateDate = System.DateTime.MinValue;

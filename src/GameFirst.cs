@@ -3,10 +3,6 @@ using UnityEngine;
 using ObneRix;
 using ObnerixUtility;
 
-using GameDataTable;
-using GameDataTable.MasterDataTable.Quest;
-using GameDataTable.TutorialTable;
-
 using System.Text;
 using System.Collections.Generic;
 

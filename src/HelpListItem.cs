@@ -1,5 +1,4 @@
 using UnityEngine;
-using HelperFunc;
 
 /// <summary>
 /// List row for one help topic; the button label shows the topic's subtitle.

@@ -1,6 +1,4 @@
 using UnityEngine;
-using TreeContainer;
-using HelperFunc;
 
 /// <summary>
 /// List of help topics, laid out at a fixed row pitch.

@@ -1,9 +1,6 @@
 using UnityEngine;
 
-using ObneRix.DataStream.ServerData.DailyChallenge;
-using ObneRix.DataStream.ServerData.Event;
 using ObneRix.DataStream.ServerData.Home;
-using ObneRix.DataStream.ServerData.Versus;
 
 /// <summary>
 /// Achievement button with reward, count and balloon badges; the balloon shows for

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using ObneRix.DataStream.ServerData.DailyChallenge;
 using ObneRix.DataStream.ServerData.Home;
-using ObneRix.DataStream.ServerData.Versus;
-using ObneRix.DataStream.ServerData.Event;
 
 /// <summary>
 /// バナー表示Widget

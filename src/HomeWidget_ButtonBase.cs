@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using ObneRix;
-using ObneRix.Event;
 using ObneRix.DataStream.ServerData.Home;
 
 

@@ -21,7 +21,7 @@ public struct PaymentReceiptData
 /// Wraps the native store plugin. Each frame it forwards plugin state to the bound
 /// IPaymentNotification; nothing is reported until setInterface has been called.
 /// </summary>
-public class InAppPurchaseManager : Singleton<InAppPurchaseManager>
+public class InAppPurchaseManager : Singleton<InAppPurchaseManager>, SingletonInterface
 {
 	IPaymentNotification _paymentInterface;
 

@@ -605,7 +605,7 @@ public class MatchingPUNObject :
 		Configure configure = AccessInstance<Configure>.access();
 		// The server URL is added only outside release mode, for checking which environment a room
 		// belongs to.
-		if (null != configure && Configure.PhotonServerEnvType.RELEASE_MODE != configure.photonServerEnvType)
+		if (null != configure && PhotonNetwork.ServerEnvType.RELEASE_MODE != configure.photonServerEnvType)
 		{
 			// 通信環境確認用（IOSなら変更する）
 			customRoomProperties.Add(getPropertiesKey(CustomRoomPropertiesIndex.serverURL_e), configure.serverURL);

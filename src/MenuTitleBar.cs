@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using ObneRix.DataStream.ServerData.TxtData;
-using ObneRix.PalLL;
 
 /// <summary>
 /// メニューのタイトルバー.

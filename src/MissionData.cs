@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using ObneRix;
-using ObneRix.Data;
 using ObneRix.DataStream.ServerData;
 
 using System.Runtime.Serialization;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using ObneRix.Event.Raid;
+using static ObneRix.Event.Raid;
 using ObneRix.Event;
 
 /*シーンクラス*/

@@ -5,7 +5,6 @@ using DRASANEX.ObnerixCore;
 using DRASANEX.ObnerixCore.WiFiMessage;
 using EA.Scene;
 using ObneRix;
-using Boot;
 
 public class ModeObnerixQuest : SceneBase
 {

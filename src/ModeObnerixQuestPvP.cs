@@ -1,5 +1,4 @@
 using System;
-using BR;
 using UnityEngine;
 
 /*!

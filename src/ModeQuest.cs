@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Network;
 using ObneRix;
 using UnityEngine;
 
@@ -1944,7 +1943,7 @@ public class ModeQuest : SceneBase
 		else
 		{
 			// ホームに戻ってキャンセル
-			Network.PluginInterface.GotoHome();
+			PluginInterface.GotoHome();
 		}
 		return true;
 	}

@@ -6,7 +6,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SM;
 
 public class MonsterEvolution : ModeQuestMenu
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Manager;
 
 public class MonsterModel : MonsterObjectBase
 {
@@ -748,7 +747,7 @@ public class MonsterModel : MonsterObjectBase
 		anims = this.GetComponent<Animation>();
 
         // バトルモーション取得
-		battle_clips = Manager.Singleton<ResourceManager>.GetInstance().LoadMotion(Resource.Motion.Category.Battle_e, (int)this.SkelID, this.UniqID);
+		battle_clips = Singleton<ResourceManager>.GetInstance().LoadMotion(Resource.Motion.Category.Battle_e, (int)this.SkelID, this.UniqID);
         if (battle_clips != null)
         {
             for (int i = 0; i < battle_clips.Length; i++)
@@ -762,7 +761,7 @@ public class MonsterModel : MonsterObjectBase
             }
         }
 
-        skill_clips = Manager.Singleton<ResourceManager>.GetInstance().LoadMotion(Resource.Motion.Category.Skill_e, (int)this.SkelID, this.UniqID);
+        skill_clips = Singleton<ResourceManager>.GetInstance().LoadMotion(Resource.Motion.Category.Skill_e, (int)this.SkelID, this.UniqID);
         if (skill_clips != null)
         {
             for (int i = 0; i < skill_clips.Length; i++)
@@ -1145,8 +1144,8 @@ public class MonsterModel : MonsterObjectBase
 
 	void OnDestroy()
 	{
-		Manager.Singleton<MonsterObjectManager>.GetInstance().ReleaseResource( this.ModelID );
-		Manager.Singleton<MonsterMotionManager>.GetInstance().ReleaseResource( this.SkelID );
+		Singleton<MonsterObjectManager>.GetInstance().ReleaseResource( this.ModelID );
+		Singleton<MonsterMotionManager>.GetInstance().ReleaseResource( this.SkelID );
 		
         this.anims = null;
         if (meshMat != null)

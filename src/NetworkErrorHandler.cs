@@ -45,7 +45,7 @@ public class NetworkErrorHandler : SceneBase
 	{
 		// The packet that failed is handed over as scene input. Without it CheckApiError only
 		// logs, and no dialog or exit follows.
-		this._pb = SceneBase.getIO<PacketBase>();
+		this._pb = base.getIO<PacketBase>();
 		if (null != this._pb)
 		{
 			// enter and exit calls are paired through EntryScene and DestroyScene, both guarded by

@@ -6,10 +6,8 @@ using DRASANEX.ObnerixCore;
 using DRASANEX.ObnerixQuest;
 using DRASANEX.ObnerixMarathon;
 using DRASANEX.ObnerixEndless;
-using DRASANEX.Pvp;
 using DRASANEX.DesignerConstants;
 using DRASANEX.Messaging;
-using QuestData = Quest.Data;
 
 public partial class ObnerixMain : ObnerixBase, IHandler
 {

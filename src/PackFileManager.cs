@@ -3,7 +3,7 @@ using System.IO;
 using System;
 using System.Text;
 
-public class PackFileManager : Singleton<PackFileManager>, IDownloadNotification
+public class PackFileManager : Singleton<PackFileManager>, SingletonInterface, IDownloadNotification
 {
 	/// <summary>
 	/// Size-bounded byte cache ordered by use. The front of _orderList is the least recently used

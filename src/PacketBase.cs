@@ -383,7 +383,7 @@ public class PacketBase : MonoBehaviour {
     }
 
     // ネットワーク通信開始
-    public void post(string api, bool isNonSSL, bool isIgnoreTimeout = false, ServerApi.ProcessCallback processCallback = null, bool retry = false)
+    public void post(string api, bool isNonSSL = false, bool isIgnoreTimeout = false, ServerApi.ProcessCallback processCallback = null, bool retry = false)
     {
         // 保存
         _lastApi = api;
@@ -397,7 +397,7 @@ public class PacketBase : MonoBehaviour {
         // Any earlier login callback is replaced, so the next reply is read as a normal API
         // result.
         _server.Callback = responceDelegate;
-        _server.post<ServerAccess.Result>(api, GetParams(), isIgnoreTimeout, isNonSSL ? ServerApi.Protocol.NONSSL_e : ServerApi.Protocol.SSL_e, processCallback);
+        _server.post<ServerAccess.Result>(api, GetParams(), isIgnoreTimeout, isNonSSL ? ServerApi.Protocol.Plain_e : ServerApi.Protocol.SSL_e, processCallback);
         // Set after the post call starts, so the response handler's status replaces this only if
         // it runs later.
         _status = Status.waiting_e;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using ObneRix.Event.Raid;
+using static ObneRix.Event.Raid;
 
 /// <summary>
 /// List row for one raid participant: name, comma-separated total damage, leader monster, avatar

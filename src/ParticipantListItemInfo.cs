@@ -1,4 +1,4 @@
-using ObneRix.Event.Raid;
+using static ObneRix.Event.Raid;
 
 
 /// <summary>

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using ObneRix.Event.PvP;
+using static ObneRix.Event.PvP;
 
 public class QuestEndPvPBattle : EndBattleBase<PvPResult>
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using ObneRix.Event.Raid;
+using static ObneRix.Event.Raid;
 
 public class QuestEndRaidBattle : EndBattleBase<RaidResult>
 {

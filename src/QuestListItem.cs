@@ -1,4 +1,3 @@
-using GachaLib;
 using UnityEngine;
 using System.Collections.Generic;
 using ObneRix;

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using ObneRix;
-using ObneRix.Event.PvP;
+using static ObneRix.Event.PvP;
 
 /// <summary>
 /// Starts a PvP battle. The request id is kept so that a retry reuses the same id.

@@ -2,7 +2,7 @@ using UnityEngine;
 
 using ObneRix;
 using ObneRix.Event;
-using ObneRix.Event.Raid;
+using static ObneRix.Event.Raid;
 
 /// <summary>
 /// List row for a discovered raid boss: who found it, time left or the expiry text, a status

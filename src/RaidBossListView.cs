@@ -1,5 +1,5 @@
 using System;
-using ObneRix.Event.Raid;
+using static ObneRix.Event.Raid;
 
 public class RaidBossListView : EventListViewBase {
 

@@ -1,5 +1,4 @@
-using Network;
-using ObneRix.Event.Raid;
+using static ObneRix.Event.Raid;
 using UnityEngine;
 
 /// <summary>

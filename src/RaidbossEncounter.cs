@@ -3,13 +3,10 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using AnimationOrTween;
-using Master;
-using defaultParam = PlayerLocalPrefDataContainer.PlayerLocalPrefDataDefaultParam;
-using localKey = PlayerPrefsKeyAccessor.Key;
 using IE = System.Collections.IEnumerator;
 using ObneRix;
 using ObneRix.Event;
-using ObneRix.Event.Raid;
+using static ObneRix.Event.Raid;
 
 public class RaidbossEncounter : SceneBase
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
-using ObneRix.Event.Raid;
+using ObneRix.Event;
+using static ObneRix.Event.Raid;
 
 //=============================================================================
 // class RankingListItemInfo :

@@ -1,4 +1,4 @@
-using PackFileManager;
+using static PackFileManager;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 
-using Debug = DebugUty;
 using System.Runtime.InteropServices;				// StructLayout
 
 /**

@@ -1,6 +1,6 @@
 using ObneRix;
 using ObneRix.Event;
-using ObneRix.Event.PvP;
+using static ObneRix.Event.PvP;
 
 /// <summary>
 /// PVPリザルト処理

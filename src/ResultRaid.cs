@@ -1,8 +1,7 @@
 using UnityEngine;
-using ObneRixEventApi;
 using ObneRix;
 using ObneRix.Event;
-using ObneRix.Event.Raid;
+using static ObneRix.Event.Raid;
 
 public class ResultRaid : ResultEventBase {
 	// レスポンスコード

@@ -120,7 +120,7 @@ public abstract class Singleton<T> where T : SingletonInterface, new ()
 	/// <summary>
 	/// 前回生成したシングルトンのインスタンス
 	/// </summary>
-	private static T instance = null;
+	private static T instance = default(T);
 }
 
 /// <summary>

@@ -71,7 +71,7 @@ public class WiFiHelp : WiFiSceneBase
 		case Phase.HelpSub_e:
 			break;
 		case Phase.Exit_e:
-			exitWithEaseOut(new EndResult(Result.parentMenu_e), EaseDirection.backward_e);
+			exitWithEaseOut(new EndResult(SceneEndCode.Back_e), EaseDirection.backward_e);
 			break;
 		}
 	}

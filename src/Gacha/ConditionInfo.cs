@@ -1,7 +1,6 @@
 using System;
 using LitJson;
 using ObneRix;
-using ObneRix.DataStream.ClientData;
 using ObneRix.DataStream.ServerData;
 using DateTime = System.DateTime;
 

@@ -2,11 +2,7 @@ using UnityEngine;
 using System;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
-using atc.Tc.Batch1.Bt.Quest.Online.Guest.Npc;
-using atc.Common;
-using atc.SimpleValue;
 using ObneRix;
-using DataStream.ServerData;
 
 namespace QuestElem {
 [Serializable()]

@@ -79,7 +79,7 @@ public class SystemData : DataCache
 		public string nickname = string.Empty;
 		public int selectAvatarId;
 		public int tutorialPhase;
-		public DateTime saveTime;
+		public System.DateTime saveTime;
 		public bool topOut;
 		public string resumeAppId = string.Empty;
 		public int forceCombine;

@@ -1,4 +1,4 @@
-using DRASANEX.ObnerixCommon.ObnerixUtils;
+using static DRASANEX.ObnerixCommon.ObnerixUtils;
 using DRASANEX.ObnerixCore;
 using DRASANEX.GameFoundation;
 using System;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 #pragma warning disable CS0414 // Some avoid to have unused private variables displayed
 namespace DRASANEX.ObnerixCore {

@@ -17,6 +17,9 @@ namespace DRASANEX.ObnerixCore
             gameRunning,
             gamePaused,
             gameOver,
+            run = gameRunning,
+            pause = gamePaused,
+            review = gameOver,
             count,
         };
     }

@@ -7,7 +7,7 @@ namespace DRASANEX.ObnerixCore
 	/// Playfield grid indexed [column, row]; empty cells hold null. Every bulk change through Set
 	/// notifies observers once after all cells are written.
 	/// </summary>
-	public class Matrix : Observable
+	public partial class Matrix : Observable
 	{
 		protected int mNumColumns;
 		protected int mNumRows;
@@ -175,7 +175,7 @@ namespace DRASANEX.ObnerixCore
 
 		public virtual void ClearLines(LineClearInfo lineClearInfo)
 		{
-			for (int i = 0; i < lineClearInfo.GetNumberOfLineCleared(); ++i)
+			for (int i = 0; i < (int)lineClearInfo.GetNumberOfLineCleared(); ++i)
 			{
 				int row = lineClearInfo.GetMatrixLinePositionAt(i);
 

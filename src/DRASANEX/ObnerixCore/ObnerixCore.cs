@@ -31,6 +31,7 @@ namespace DRASANEX.ObnerixCore
 
             stateSkillCutIn,
             statePuzzleSkill,
+            stateClear,
 
             stateInvalid = -1,
         };
@@ -64,7 +65,7 @@ namespace DRASANEX.ObnerixCore
         protected IAlternateGameState mAlternateIterateState;
 
         protected CoinsManager mCoinsManager;
-        protected LineClearInfo mLastLineClearInfo;
+        protected LineClearInfo mLastLineClearInfo = new LineClearInfo();
         public State mNextStateAfterUnSerialize = State.stateInvalid;
 
         protected int mCycleOverride = -1;
@@ -792,7 +793,7 @@ namespace DRASANEX.ObnerixCore
             {
                 SendMessage(ObnerixCoreMessage.Id.eIdLineCleared, mLastLineClearInfo);
                 mHasEnteredEliminated = true;
-                SendMessage(ObnerixCoreMessage.Id.eIdRotationSpecialMove, RotationSpecialMove.Type.invalid);
+                SendMessage(ObnerixCoreMessage.Id.eIdRotationSpecialMove, (int)RotationSpecialMove.Type.invalid);
                 mGravity.ResetMinosMarkedForFreeFallingFlag();
             }
             else if (!mHasEnteredEliminated)

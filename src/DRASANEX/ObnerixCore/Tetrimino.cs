@@ -14,6 +14,9 @@ namespace DRASANEX.ObnerixCore
             minoIDTwo,
             minoIDThree,
             minoIDCount,
+            minoIDMax = minoIDCount,
+            minoCount = minoIDCount,
+            count = minoIDCount,
             minoIDInvalid = -1
         };
 

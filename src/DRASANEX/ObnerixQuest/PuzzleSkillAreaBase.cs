@@ -1,5 +1,5 @@
 using UnityEngine;
-using DRASANEX.ObnerixCommon.ObnerixUtils;
+using static DRASANEX.ObnerixCommon.ObnerixUtils;
 using DRASANEX.ObnerixCore;
 
 namespace DRASANEX.ObnerixQuest

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using DRASANEX.ObnerixCommon.ObnerixUtils;
+using static DRASANEX.ObnerixCommon.ObnerixUtils;
 using DRASANEX.ObnerixCore;
 
 namespace DRASANEX.ObnerixQuest
@@ -34,7 +34,7 @@ namespace DRASANEX.ObnerixQuest
 			mApplyLines = (int)info.effectRandom1;
         }
 
-        public override ObnerixCore.State UpdateState(int deltaTimeMs)
+        public override ObnerixCore.ObnerixCore.State UpdateState(int deltaTimeMs)
         {
             ObnerixCore.State res = ObnerixCore.State.statePuzzleSkill;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using DRASANEX.ObnerixCommon.ObnerixUtils;
+using static DRASANEX.ObnerixCommon.ObnerixUtils;
 using DRASANEX.ObnerixCore;
 
 namespace DRASANEX.ObnerixQuest

@@ -1,5 +1,5 @@
 using UnityEngine;
-using DRASANEX.ObnerixCommon.ObnerixUtils;
+using static DRASANEX.ObnerixCommon.ObnerixUtils;
 using DRASANEX.ObnerixCore;
 
 namespace DRASANEX.ObnerixQuest
@@ -119,7 +119,7 @@ namespace DRASANEX.ObnerixQuest
         /// <summary>
         /// Returning statePuzzleSkill keeps the engine in the skill state.
         /// </summary>
-        public virtual ObnerixCore.State UpdateState(int deltaTimeMs)
+        public virtual ObnerixCore.ObnerixCore.State UpdateState(int deltaTimeMs)
         {
             return ObnerixCore.State.statePuzzleSkill;
         }
@@ -199,7 +199,7 @@ namespace DRASANEX.ObnerixQuest
         /// </summary>
         /// <param name="param">パラメータ</param>
         /// <returns>Matrixを処理するステート</returns>
-        public virtual ObnerixCore.State StartApplying(object param)
+        public virtual ObnerixCore.ObnerixCore.State StartApplying(object param = null)
         {
             return ObnerixCore.State.statePuzzleSkill;
         }

@@ -1,5 +1,5 @@
 using UnityEngine;
-using DRASANEX.ObnerixCommon.ObnerixUtils;
+using static DRASANEX.ObnerixCommon.ObnerixUtils;
 using DRASANEX.ObnerixCore;
 
 namespace DRASANEX.ObnerixQuest
@@ -17,7 +17,7 @@ namespace DRASANEX.ObnerixQuest
             mApplyTurnNum = (int)info.effectRandom1;
         }
         
-        public override ObnerixCore.State StartApplying(object param)
+        public override ObnerixCore.ObnerixCore.State StartApplying(object param)
 		{
 			Apply(0);
 			// Play continues at once; the lock persists through the message.
@@ -32,7 +32,7 @@ namespace DRASANEX.ObnerixQuest
             mIsDone = true;
         }
 
-		public override ObnerixCore.State UpdateState(int deltaTimeMs)
+		public override ObnerixCore.ObnerixCore.State UpdateState(int deltaTimeMs)
 		{
 			ObnerixCore.State res = ObnerixCore.State.statePuzzleSkill;
 

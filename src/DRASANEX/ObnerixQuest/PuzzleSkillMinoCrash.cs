@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DRASANEX.ObnerixCommon;
 using DRASANEX.ObnerixCore;
 using DRASANEX.Messaging;
-using DRASANEX.UI;
 
 namespace DRASANEX.ObnerixQuest
 {

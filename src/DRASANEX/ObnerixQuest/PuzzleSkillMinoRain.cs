@@ -60,7 +60,7 @@ namespace DRASANEX.ObnerixQuest {
         /// Called every frame while the skill runs; returns stateFalling only on the frame the
         /// skill finishes.
         /// </summary>
-        public override ObnerixCore.State UpdateState(int deltaTimeMs){
+        public override ObnerixCore.ObnerixCore.State UpdateState(int deltaTimeMs){
             var ret = ObnerixCore.State.statePuzzleSkill;
 
             switch(mState) {

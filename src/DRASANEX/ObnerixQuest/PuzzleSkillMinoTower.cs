@@ -54,7 +54,7 @@ namespace DRASANEX.ObnerixQuest {
             mStackTimer = 0;
         }
 
-        public override ObnerixCore.State UpdateState(int deltaTimeMs){
+        public override ObnerixCore.ObnerixCore.State UpdateState(int deltaTimeMs){
             var ret = ObnerixCore.State.statePuzzleSkill;
 
             switch(mState) {

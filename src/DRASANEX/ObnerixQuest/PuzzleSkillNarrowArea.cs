@@ -42,7 +42,7 @@ namespace DRASANEX.ObnerixQuest {
         public override void Initialize() {
         }
 
-        public override ObnerixCore.State UpdateState(int deltaTimeMs) {
+        public override ObnerixCore.ObnerixCore.State UpdateState(int deltaTimeMs) {
             
             var ret = ObnerixCore.State.statePuzzleSkill;
 
@@ -100,7 +100,7 @@ namespace DRASANEX.ObnerixQuest {
         /// Copies a centred 6-column window out of the old field, resizes to 6 by 22, and animates
         /// both the kept and the dropped blocks.
         /// </summary>
-        public ObnerixCore.State ResizeToSkillField(int currentCol, int currentRow)
+        public ObnerixCore.ObnerixCore.State ResizeToSkillField(int currentCol, int currentRow)
         {
             if (null == mMinos)
             {
@@ -255,7 +255,7 @@ namespace DRASANEX.ObnerixQuest {
         /// Puts the 6 by 11 narrow area back into an 8 by 28 field, centred on column 1, with a
         /// move animation.
         /// </summary>
-        public ObnerixCore.State ReturnToOrigin(int deltaTimeMs)
+        public ObnerixCore.ObnerixCore.State ReturnToOrigin(int deltaTimeMs)
         {
             if (null == mMinos)
             {

@@ -53,7 +53,7 @@ namespace DRASANEX.ObnerixQuest
 
 		//********************************************************************
 		// 状態を更新する
-		public override ObnerixCore.State UpdateState(int deltaTimeMs)
+		public override ObnerixCore.ObnerixCore.State UpdateState(int deltaTimeMs)
 		{
 			ObnerixCore.State state = ObnerixCore.State.statePuzzleSkill;
 
@@ -98,7 +98,7 @@ namespace DRASANEX.ObnerixQuest
 		/// Copies the current field into mMinos centred in 12 columns, switches the matrix to 12x42
 		/// and starts sprites that carry each block from the old layout to the new one.
 		/// </summary>
-		public ObnerixCore.State	ResizeToSkillField(int currentCol, int currentRow)
+		public ObnerixCore.ObnerixCore.State	ResizeToSkillField(int currentCol, int currentRow)
 		{
 			if(null == this.mMinos)
 				return FinishResize(InternalState.Apply);
@@ -228,7 +228,7 @@ namespace DRASANEX.ObnerixQuest
 
 		//********************************************************************
 		// 盤面を元に戻す
-		public ObnerixCore.State ReturnToOrigin(int deltaTimeMs)
+		public ObnerixCore.ObnerixCore.State ReturnToOrigin(int deltaTimeMs)
 		{
 			// Moves the wide field back into mMinos, resizes to 8x28, slides the centre 8 columns
 			// into place and fades out the blocks that no longer fit.

@@ -34,7 +34,7 @@ namespace DRASANEX.ObnerixQuest
 
 		//********************************************************************
 		// 状態を更新する
-		public override ObnerixCore.State UpdateState(int deltaTimeMs)
+		public override ObnerixCore.ObnerixCore.State UpdateState(int deltaTimeMs)
 		{
 			ObnerixCore.State state = ObnerixCore.State.statePuzzleSkill;
 

@@ -1,10 +1,10 @@
 using UnityEngine;
 using DRASANEX.ObnerixCore;
-using DRASANEX.ObnerixCore.Coloring;
+using static DRASANEX.ObnerixCore.Coloring;
 
 namespace DRASANEX.ObnerixQuest
 {
-    public class QuestMatrix : Matrix {
+    public partial class QuestMatrix : Matrix {
         int    mLineStackCount;
         ObnerixMain.FieldType mFieldType;
 

@@ -531,7 +531,7 @@ namespace DRASANEX.ObnerixQuest{
 				}
 				lineCount++;
 			}
-			mMatrix.NotifyObservers( (int)DRASANEX.ObnerixCore.QuestMatrix.UpdateParam.eUpdate );
+			mMatrix.NotifyObservers( (int)DRASANEX.ObnerixQuest.QuestMatrix.UpdateParam.eUpdate );
 			return setMinoNum;
 		}
 		

@@ -1,5 +1,5 @@
 using System;
-using Raid;
+using static ObneRix.Event.Raid;
 using UnityEngine;
 
 namespace ObneRix.Event{

@@ -1,4 +1,4 @@
-using PvP;
+using static ObneRix.Event.PvP;
 
 namespace ObneRix.Event {
 	/// <summary>

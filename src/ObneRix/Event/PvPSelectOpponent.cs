@@ -1,5 +1,5 @@
 using System;
-using PvP;
+using static ObneRix.Event.PvP;
 using UnityEngine;
 
 namespace ObneRix.Event {

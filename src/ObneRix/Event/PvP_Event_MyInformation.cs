@@ -1,4 +1,4 @@
-using PvP;
+using static ObneRix.Event.PvP;
 using UnityEngine;
 
 namespace ObneRix.Event {

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using ObneRix;
 using ObneRix.Event;
-using ObneRix.Event.Raid;
+using static ObneRix.Event.Raid;
 	
 	
 namespace ObneRix.Event {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using ObneRix.Event;
-using ObneRix.Event.Raid;
+using static ObneRix.Event.Raid;
 
 
 namespace ObneRix.Event {

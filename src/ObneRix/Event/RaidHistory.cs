@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using ObneRix;
-using ObneRix.Sight;
 using ObneRix.Event;
 
 namespace ObneRix.Event {
@@ -159,7 +158,7 @@ namespace ObneRix.Event {
 		}
 
 		private bool raidBossSelectDelegate( UIMessage instance, ListViewItem item ) {
-			ObneRix.Event.RaidBossListItem bossItem = item as ObneRix.Event.RaidBossListItem;
+			RaidBossListItem bossItem = item as RaidBossListItem;
 			Raid.RaidBossInfo info = bossItem.Info;
 			transitionParticipantList(info);
 
@@ -271,9 +270,9 @@ namespace ObneRix.Event {
 			}
 		}
 
-		private ObneRix.Event.RaidBossListItem createRaidBossListItem( EventListViewBase listView ) {
+		private RaidBossListItem createRaidBossListItem( EventListViewBase listView ) {
 			// Items are named by their zero-padded creation index, for example "007".
-			ObneRix.Event.RaidBossListItem item = listView.createItem<ObneRix.Event.RaidBossListItem>( listView.ItemCount.ToString("000"), listItemPrefab );
+			RaidBossListItem item = listView.createItem<RaidBossListItem>( listView.ItemCount.ToString("000"), listItemPrefab );
 			// 決定時のハンドル登録
 			item.ClickDelegate = raidBossSelectDelegate;
 			return item;

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ObneRix.Event.Raid;
+using ObneRix.Event;
+using static ObneRix.Event.Raid;
 
 namespace ObneRix.Quest
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using ObneRix.Event.Raid;
+using static ObneRix.Event.Raid;
 
 namespace ObneRix.Quest
 {

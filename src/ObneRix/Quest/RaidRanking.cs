@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
-using ObneRix.Event.Raid;
+using ObneRix.Event;
+using static ObneRix.Event.Raid;
 
 namespace ObneRix.Quest
 {

@@ -1,5 +1,6 @@
 using System;
-using ObneRix.Event.Raid;
+using ObneRix.Event;
+using static ObneRix.Event.Raid;
 
 namespace ObneRix.Quest {
 /// <summary>

@@ -3,9 +3,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using LitJson;
 
-using ObneRix.DataStream.ServerData.Ad;
 using ObneRix.DataStream.ServerData.Gacha;
-using ObneRix.DataStream.ServerData.GameSettings;
 using ObneRix.DataStream.ServerData.Shop;
 using MiniJSON;
 

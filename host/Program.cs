@@ -1,0 +1,127 @@
+// The host: builds the start-up scene, then runs frames at Configure.FPS until Application.Quit,
+// handing typed commands from standard input to the engine stand-in.
+//   tap PATH     OnPress/OnClick on the object at PATH, through UICamera
+//   key NAME     a key (a KeyCode name) pressed for one frame
+//   wait N       run N frames before the next command
+//   screen       print what the screen shows: each active object's path with its label or sprite
+//   quit         Application.Quit
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+
+namespace Host
+{
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			string server = "http://127.0.0.1:8980/";
+			string save = Path.Combine(Path.GetTempPath(), "obnerix-host");
+			for (int i = 0; i + 1 < args.Length; i += 2)
+			{
+				if (args[i] == "--server") server = args[i + 1];
+				else if (args[i] == "--save") save = args[i + 1];
+			}
+			Directory.CreateDirectory(save);
+			StartupScene.Build(server, save);
+
+			BlockingCollection<string> commands = new BlockingCollection<string>();
+			Thread reader = new Thread(() =>
+			{
+				string line;
+				while ((line = Console.ReadLine()) != null) commands.Add(line);
+			});
+			reader.IsBackground = true;
+			reader.Start();
+
+			int waitFrames = 0;
+			Stopwatch clock = Stopwatch.StartNew();
+			while (!EngineHost.QuitRequested)
+			{
+				string command;
+				while (waitFrames == 0 && commands.TryTake(out command))
+				{
+					waitFrames = Run(command.Trim());
+				}
+				if (waitFrames > 0) waitFrames--;
+
+				EngineHost.RunFrame();
+
+				Configure configure = AccessInstance<Configure>.access();
+				int fps = (configure != null && configure.FPS > 0) ? configure.FPS : 30;
+				int sleep = (int)(1000 / fps - clock.ElapsedMilliseconds);
+				if (sleep > 0) Thread.Sleep(sleep);
+				clock.Restart();
+			}
+			return 0;
+		}
+
+		/// <summary>Runs one command; returns the frames to run before the next one.</summary>
+		public static int Run(string command)
+		{
+			string[] words = command.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0) return 0;
+			string arg = words.Length > 1 ? words[1].Trim() : string.Empty;
+			switch (words[0])
+			{
+			case "tap":
+				if (!Tap(arg)) Console.WriteLine("no active object at " + arg);
+				return 1;
+			case "key":
+				EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
+				return 1;
+			case "wait":
+				return int.Parse(arg);
+			case "screen":
+				Console.Write(Screen());
+				return 0;
+			case "quit":
+				Application.Quit();
+				return 0;
+			default:
+				Console.WriteLine("commands: tap PATH, key NAME, wait N, screen, quit");
+				return 0;
+			}
+		}
+
+		/// <summary>A tap on the object at path, as UICamera delivers a touch: press, release, click.</summary>
+		public static bool Tap(string path)
+		{
+			GameObject target = GameObject.Find(path);
+			if (target == null || !target.activeInHierarchy) return false;
+			UICamera.Notify(target, "OnPress", true);
+			UICamera.Notify(target, "OnPress", false);
+			UICamera.Notify(target, "OnClick", null);
+			return true;
+		}
+
+		/// <summary>Each active object's path, with the text of its label or the name of its sprite.</summary>
+		public static string Screen()
+		{
+			StringBuilder text = new StringBuilder();
+			foreach (GameObject root in EngineHost.RootObjects)
+			{
+				Describe(root.transform, "/" + root.name, text);
+			}
+			return text.ToString();
+		}
+
+		private static void Describe(Transform node, string path, StringBuilder text)
+		{
+			if (!node.gameObject.activeSelf) return;
+			UILabel label = node.GetComponent<UILabel>();
+			UISprite sprite = node.GetComponent<UISprite>();
+			if (label != null && label.enabled) text.AppendLine(path + " \"" + label.text + "\"");
+			else if (sprite != null && sprite.enabled) text.AppendLine(path + " [" + sprite.spriteName + "]");
+			for (int i = 0; i < node.childCount; i++)
+			{
+				Transform child = node.GetChild(i);
+				Describe(child, path + "/" + child.name, text);
+			}
+		}
+	}
+}

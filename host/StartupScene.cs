@@ -1,0 +1,54 @@
+// Does the Unity host's part: what the start-up scene holds, the Configure object with its
+// settings and the Bootstrap object with its first scene. Fields are set before the objects wake,
+// as a scene load sets them.
+using System.IO;
+using UnityEngine;
+
+namespace Host
+{
+	public static class StartupScene
+	{
+		/// <summary>
+		/// Points the engine stand-in at its folders and builds the start-up scene. server is the game
+		/// server stand-in's base address, for example "http://127.0.0.1:8980/".
+		/// </summary>
+		public static void Build(string server, string saveFolder, string firstScene = "Boot")
+		{
+			string repo = FindRepo();
+			EngineHost.ResourcesFolder = Path.Combine(repo, "assets", "Resources");
+			EngineHost.PersistentDataPath = saveFolder;
+			EngineHost.TemporaryCachePath = Path.Combine(saveFolder, "cache");
+			EngineHost.DataPath = Path.Combine(repo, "assets");
+			EngineHost.StreamingAssetsPath = Path.Combine(repo, "assets", "StreamingAssets");
+			Directory.CreateDirectory(EngineHost.TemporaryCachePath);
+
+			GameObject configureObject = new GameObject(typeof(Configure).FullName);
+			configureObject.SetActive(false);
+			Configure configure = configureObject.AddComponent<Configure>();
+			// The connect-URL file on the server names the game server and the download URLs.
+			configure.connectFileURL = server.TrimEnd('/') + "/connect/";
+			configure.serverURL = new System.Uri(server).Authority;
+			configure.downloadURL = server.TrimEnd('/') + "/download";
+			configure.isUseSSL = false;
+			configure.showFPS = false;
+			configureObject.SetActive(true);
+
+			GameObject bootstrapObject = new GameObject("Bootstrap");
+			bootstrapObject.SetActive(false);
+			Bootstrap bootstrap = bootstrapObject.AddComponent<Bootstrap>();
+			bootstrap.firstScene = firstScene;
+			bootstrapObject.SetActive(true);
+		}
+
+		/// <summary>The checkout's top folder: the one that holds assets/.</summary>
+		public static string FindRepo()
+		{
+			DirectoryInfo dir = new DirectoryInfo(System.AppContext.BaseDirectory);
+			while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "assets")))
+			{
+				dir = dir.Parent;
+			}
+			return dir != null ? dir.FullName : Directory.GetCurrentDirectory();
+		}
+	}
+}

@@ -1,0 +1,2 @@
+// QuestMonsterData lives in namespace QuestElem and its callers name it without one.
+global using QuestElem;

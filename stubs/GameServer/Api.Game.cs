@@ -1,0 +1,973 @@
+// Stand-in game server: quest battles, monsters, gacha, friends, mail and the remaining menu APIs.
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public sealed partial class Api
+	{
+		// ---- quests ----
+
+		private JsonObject MasterMission(string questId, string missionId)
+		{
+			foreach (JsonNode m in _state.Arr(_state.Master, "missions"))
+			{
+				if (GameState.Str(m, "questId") == questId && GameState.Str(m, "missionId") == missionId)
+				{
+					return m.AsObject();
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The stages of a mission for the battle: its enemies with their master data and parameters.
+		/// </summary>
+		private JsonArray Stages(string missionId)
+		{
+			var list = new JsonArray();
+			JsonObject stages = _state.Master["stages"] as JsonObject;
+			JsonArray src = stages == null ? null : stages[missionId] as JsonArray;
+			if (src == null)
+			{
+				return list;
+			}
+			foreach (JsonNode s in src)
+			{
+				JsonObject stage = s.DeepClone().AsObject();
+				var monsters = new JsonArray();
+				foreach (JsonNode e in _state.Arr(stage, "monsterList"))
+				{
+					JsonObject mon = e.DeepClone().AsObject();
+					JsonObject mst = _state.MasterMonster(GameState.Long(mon, "monsterId"));
+					int level = (int)GameState.Long(mon, "level", 1);
+					if (mst != null)
+					{
+						mon["mstData"] = mst.DeepClone();
+						mon["attack"] = GameState.CalcParam(mst, level, "atkBase", "atkMax", "growthTypeAtk", 0, "atkArousal");
+						mon["defense"] = GameState.CalcParam(mst, level, "defBase", "defMax", "growthTypeDef", 0, "defArousal");
+						mon["hp"] = GameState.CalcParam(mst, level, "hpBase", "hpMax", "growthTypeHp", 0, "hpArousal");
+					}
+					monsters.Add(mon);
+				}
+				stage["monsterNum"] = monsters.Count;
+				stage["monsterList"] = monsters;
+				list.Add(stage);
+			}
+			return list;
+		}
+
+		private JsonObject BattleData()
+		{
+			JsonObject b = _state.Root["battle"] as JsonObject;
+			string missionId = GameState.Str(b, "missionId");
+			JsonArray stages = Stages(missionId);
+			return new JsonObject
+			{
+				["battleId"] = GameState.Long(b, "battleId"),
+				["questId"] = GameState.Str(b, "questId"),
+				["missionId"] = missionId,
+				["nowStamina"] = GameState.Long(_state.User, "nowStamina"),
+				["maxStamina"] = GameState.Long(_state.User, "maxStamina", 20),
+				["continuePoint"] = GameState.Long(_state.Master, "continuePoint", 5),
+				["lastUpdateStaminaDate"] = new JsonObject { ["date"] = GameState.Str(_state.User, "lastUpdateStaminaDate"), ["timezone"] = "UTC", ["timezone_type"] = 3 },
+				["stageNum"] = stages.Count,
+				["stageList"] = stages,
+				["continueLimitNum"] = GameState.Long(_state.Master, "continueLimitNum", 3),
+			};
+		}
+
+		private JsonObject QuestPlay(string questId, string missionId)
+		{
+			foreach (JsonNode p in _state.QuestPlay)
+			{
+				if (GameState.Str(p, "questId") == questId && GameState.Str(p, "missionId") == missionId)
+				{
+					return p.AsObject();
+				}
+			}
+			var n = new JsonObject { ["questId"] = questId, ["missionId"] = missionId, ["clearCount"] = 0, ["playCount"] = 0 };
+			_state.QuestPlay.Add(n);
+			return n;
+		}
+
+		private JsonObject HelperInfo(JsonNode f, uint type)
+		{
+			return new JsonObject
+			{
+				["gameuserId"] = GameState.Str(f, "gameuserId"),
+				["nickname"] = GameState.Str(f, "nickname"),
+				["avatarId"] = GameState.Long(f, "avatarId"),
+				["userUid"] = GameState.Long(f, "userUid", SmallUid(GameState.Str(f, "viewUserUid"))),
+				["viewUserUid"] = GameState.Str(f, "viewUserUid"),
+				["level"] = GameState.Long(f, "level", 1),
+				["type"] = type,
+				["freePoint"] = GameState.Long(_state.Master, "helperFreePoint", 10),
+				["totalPower"] = GameState.Long(f, "totalPower"),
+				["deadlineDate"] = GameState.Date(DateTime.UtcNow.AddDays(1)),
+				["leader"] = HelperLeader(f),
+				["lastLoginDate"] = GameState.Now(),
+			};
+		}
+
+		// HelperData.Info.userUid is a uint: the last nine digits of the view uid.
+		private static long SmallUid(string viewUid)
+		{
+			string digits = viewUid.Length > 9 ? viewUid.Substring(viewUid.Length - 9) : viewUid;
+			long v;
+			return long.TryParse(digits, out v) ? v : 0;
+		}
+
+		private JsonObject HelperLeader(JsonNode f)
+		{
+			long monsterId = GameState.Long(f, "leaderMonsterId");
+			int level = (int)GameState.Long(f, "leaderLevel", 1);
+			var m = new JsonObject { ["id"] = 0, ["monsterId"] = monsterId, ["level"] = level, ["skillIdUse"] = -1, ["skillLvUse"] = 1 };
+			return _state.MonsterInfo(m);
+		}
+
+		private void RegisterQuest()
+		{
+			// Helpers: the user's friends (type 0).
+			On("GetHelperList", r =>
+			{
+				var list = new JsonArray();
+				foreach (JsonNode f in _state.Friends)
+				{
+					if (GameState.Long(f, "status", 1) == 1)
+					{
+						list.Add(HelperInfo(f, 0));
+					}
+				}
+				return Reply.Ok(new JsonObject { ["helperNum"] = list.Count, ["helperList"] = list });
+			});
+			On("SearchRaidHelper", r => Reply.Fail("no_event"));
+
+			// A battle: stamina is taken and the battle id kept until EndBattle.
+			On("StartBattle", r =>
+			{
+				JsonObject mission = MasterMission(r["quest_id"], r["mission_id"]);
+				if (mission == null)
+				{
+					return Reply.Fail("invalid_param");
+				}
+				if (GameState.Long(_state.User, "battleId") != 0)
+				{
+					return Reply.Fail("invalid_state");
+				}
+				string helper = r["helper_gameuser_id"];
+				if (helper.Length != 0 && _state.Friend(helper) == null)
+				{
+					return Reply.Fail("helper_not_found");
+				}
+				_state.UpdateStamina();
+				long stamina = GameState.Long(_state.User, "nowStamina");
+				long need = GameState.Long(mission, "requireStamina");
+				if (stamina < need)
+				{
+					return Reply.Fail("need_stamina");
+				}
+				bool wasFull = stamina >= GameState.Long(_state.User, "maxStamina", 20);
+				_state.User["nowStamina"] = stamina - need;
+				if (wasFull)
+				{
+					_state.User["lastUpdateStaminaDate"] = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
+				}
+				long battleId = _state.NextId("nextBattleId");
+				_state.User["battleId"] = battleId;
+				_state.Root["battle"] = new JsonObject
+				{
+					["battleId"] = battleId,
+					["questId"] = r["quest_id"],
+					["missionId"] = r["mission_id"],
+					["helper"] = helper,
+					["continueNum"] = 0,
+				};
+				JsonObject play = QuestPlay(r["quest_id"], r["mission_id"]);
+				play["playCount"] = GameState.Long(play, "playCount") + 1;
+				return Reply.Ok(BattleData());
+			});
+			On("GetBattleData", r =>
+			{
+				if (!(_state.Root["battle"] is JsonObject))
+				{
+					return Reply.Fail("no_battle");
+				}
+				return Reply.Ok(BattleData());
+			});
+			// The battle ends: battle_id equal to the running battle's id is a win, anything else a loss.
+			On("EndBattle", r =>
+			{
+				JsonObject b = _state.Root["battle"] as JsonObject;
+				if (b == null)
+				{
+					return Reply.Fail("no_battle");
+				}
+				bool win = r["battle_id"] == GameState.Long(b, "battleId").ToString();
+				long getExp = 0;
+				long getMoney = 0;
+				var got = new JsonArray();
+				if (win)
+				{
+					foreach (JsonNode s in Stages(GameState.Str(b, "missionId")))
+					{
+						getExp += GameState.Long(s, "exp");
+						getMoney += GameState.Long(s, "money");
+						long booty = GameState.Long(s, "bootyMonsterId");
+						if (booty != 0 && _state.MasterMonster(booty) != null && _state.Monsters.Count < GameState.Long(_state.User, "maxMonster", 100))
+						{
+							got.Add(_state.MonsterInfo(_state.AddMonster(booty, 1)));
+						}
+					}
+					JsonObject play = QuestPlay(GameState.Str(b, "questId"), GameState.Str(b, "missionId"));
+					play["clearCount"] = GameState.Long(play, "clearCount") + 1;
+					_state.User["money"] = GameState.Long(_state.User, "money") + getMoney;
+					_state.AddUserExp(getExp);
+				}
+				_state.User["battleId"] = 0;
+				_state.Root.Remove("battle");
+				return Reply.Ok(new JsonObject
+				{
+					["status"] = UserInfo(),
+					["getExp"] = getExp,
+					["getMoney"] = getMoney,
+					["getPaidPoint"] = 0,
+					["monsterNum"] = got.Count,
+					["monsterList"] = got,
+					["isMaxFriend"] = _state.Friends.Count >= GameState.Long(_state.User, "maxFriend", 20) ? 1 : 0,
+				});
+			});
+			// Continuing costs paid points, which the stand-in user does not have unless the data file gives some.
+			On("ContinueBattle", r =>
+			{
+				JsonObject b = _state.Root["battle"] as JsonObject;
+				if (b == null)
+				{
+					return Reply.Fail("no_battle");
+				}
+				long cost = GameState.Long(_state.Master, "continuePoint", 5);
+				long paid = GameState.Long(_state.User, "paidPoint");
+				if (paid < cost)
+				{
+					return Reply.Fail("need_paid_point");
+				}
+				_state.User["paidPoint"] = paid - cost;
+				b["continueNum"] = GameState.Long(b, "continueNum") + 1;
+				return Reply.Ok(new JsonObject { ["paidPoint"] = paid - cost, ["continuePoint"] = cost, ["continueNum"] = GameState.Long(b, "continueNum") });
+			});
+			On("GetRecoveryStaminaPaidCost", r => Reply.Ok(new JsonObject
+			{
+				["maxStamina"] = GameState.Long(_state.User, "maxStamina", 20),
+				["paidCost"] = GameState.Long(_state.Master, "staminaRecoveryCost", 5),
+			}));
+			On("BuyRecoveryStamina", r =>
+			{
+				long cost = GameState.Long(_state.Master, "staminaRecoveryCost", 5);
+				long paid = GameState.Long(_state.User, "paidPoint");
+				if (paid < cost)
+				{
+					return Reply.Fail("need_paid_point");
+				}
+				long max = GameState.Long(_state.User, "maxStamina", 20);
+				long before = GameState.Long(_state.User, "nowStamina");
+				_state.User["paidPoint"] = paid - cost;
+				_state.User["nowStamina"] = Math.Max(before, max);
+				_state.User["lastUpdateStaminaDate"] = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
+				return Reply.Ok(new JsonObject
+				{
+					["nowStamina"] = Math.Max(before, max),
+					["paidPoint"] = paid - cost,
+					["recoveryStamina"] = Math.Max(0, max - before),
+					["paidCost"] = cost,
+					["lastUpdateStaminaDate"] = GameState.Now(),
+				});
+			});
+			On("GetQuestClearUserList", r => Reply.Ok(new JsonObject { ["userNum"] = 0, ["userList"] = new JsonArray() }));
+			On("GetQuestClearDeck", r => Reply.Ok(new JsonObject { ["slotNum"] = 0, ["slotList"] = new JsonArray() }));
+			On("GetEarlyClearBonusData", r => Reply.Ok(new JsonObject { ["earlyClearBonusNum"] = 0, ["earlyClearBonusList"] = new JsonArray() }));
+			On("GetFriendUserList", r =>
+			{
+				var list = new JsonArray();
+				foreach (JsonNode f in _state.Friends)
+				{
+					list.Add(new JsonObject { ["gameuserId"] = GameState.Str(f, "gameuserId"), ["totalPower"] = GameState.Long(f, "totalPower") });
+				}
+				return Reply.Ok(new JsonObject { ["friendUserList"] = list });
+			});
+
+			// Events: none runs in the stand-in.
+			foreach (string api in new string[] { "CheckRaidEvent", "GetRaidEventList", "GetPvPEventList", "GetEventInfo" })
+			{
+				On(api, r => Reply.Fail("no_event"));
+			}
+		}
+
+		// ---- monsters ----
+
+		private List<JsonObject> OwnedMonsters(Request r, string key, out string error)
+		{
+			var list = new List<JsonObject>();
+			error = null;
+			foreach (long id in r.Ids(key))
+			{
+				JsonObject m = _state.UserMonster(id);
+				if (m == null)
+				{
+					error = "need_monster";
+					return null;
+				}
+				list.Add(m);
+			}
+			if (list.Count == 0)
+			{
+				error = "invalid_param";
+				return null;
+			}
+			return list;
+		}
+
+		private bool InDeck(long id)
+		{
+			for (int d = 0; d < _state.Decks.Count; d++)
+			{
+				foreach (long x in _state.Deck(d))
+				{
+					if (x == id) return true;
+				}
+			}
+			return false;
+		}
+
+		private void RemoveMonsters(List<JsonObject> list)
+		{
+			foreach (JsonObject m in list)
+			{
+				_state.Monsters.Remove(m);
+			}
+		}
+
+		private void RegisterMonster()
+		{
+			On("SellMonster", r =>
+			{
+				string error;
+				List<JsonObject> list = OwnedMonsters(r, "ids", out error);
+				if (list == null)
+				{
+					return Reply.Fail(error);
+				}
+				long price = 0;
+				foreach (JsonObject m in list)
+				{
+					if (InDeck(GameState.Long(m, "id")) || GameState.Long(m, "favorite") != 0)
+					{
+						return Reply.Fail("invalid_param");
+					}
+					JsonObject mst = _state.MasterMonster(GameState.Long(m, "monsterId"));
+					price += mst == null ? 0 : GameState.Long(mst, "salePrice") * GameState.Long(m, "level", 1);
+				}
+				RemoveMonsters(list);
+				_state.User["money"] = GameState.Long(_state.User, "money") + price;
+				return Reply.Ok(new JsonObject { ["price"] = price, ["monster"] = MonsterList(_state.Monsters) });
+			});
+			// Power-up: the materials' combine exp goes to the base; it costs money per material.
+			On("CombineMonster", r =>
+			{
+				JsonObject baseMon = _state.UserMonster(r.Long("base_id"));
+				string error;
+				List<JsonObject> list = OwnedMonsters(r, "ids", out error);
+				if (baseMon == null || list == null)
+				{
+					return Reply.Fail(baseMon == null ? "need_monster" : error);
+				}
+				long cost = 0;
+				long exp = 0;
+				foreach (JsonObject m in list)
+				{
+					if (GameState.Long(m, "id") == GameState.Long(baseMon, "id") || InDeck(GameState.Long(m, "id")))
+					{
+						return Reply.Fail("invalid_param");
+					}
+					JsonObject mst = _state.MasterMonster(GameState.Long(m, "monsterId"));
+					exp += mst == null ? 0 : GameState.Long(mst, "combineExp") * GameState.Long(m, "level", 1);
+					cost += 100 * GameState.Long(baseMon, "level", 1);
+				}
+				long money = GameState.Long(_state.User, "money");
+				if (money < cost)
+				{
+					return Reply.Fail("need_money");
+				}
+				JsonObject baseMst = _state.MasterMonster(GameState.Long(baseMon, "monsterId"));
+				int oldLevel = (int)GameState.Long(baseMon, "level", 1);
+				long oldExp = GameState.Long(baseMon, "exp");
+				long newExp = oldExp + exp;
+				int limit = baseMst == null ? 1 : (int)GameState.Long(baseMst, "limitLv", 1);
+				int newLevel = _state.LevelForExp(baseMst == null ? 1 : GameState.Long(baseMst, "monsterLevelUpInfoId", 1), newExp, limit);
+				long maxExp = _state.ExpForLevel(baseMst == null ? 1 : GameState.Long(baseMst, "monsterLevelUpInfoId", 1), limit);
+				long roundDown = 0;
+				if (newLevel >= limit && maxExp > 0 && newExp > maxExp)
+				{
+					roundDown = newExp - maxExp;
+					newExp = maxExp;
+				}
+				baseMon["exp"] = newExp;
+				baseMon["level"] = newLevel;
+				RemoveMonsters(list);
+				_state.User["money"] = money - cost;
+				return Reply.Ok(new JsonObject
+				{
+					["monsterDataLevel"] = newLevel,
+					["monsterDataExp"] = newExp,
+					["monsterDataSkillLvUse"] = GameState.Long(baseMon, "skillLvUse", 1),
+					["money"] = money - cost,
+					["exp"] = exp,
+					["cost"] = cost,
+					["diffLevel"] = newLevel - oldLevel,
+					["diffExp"] = newExp - oldExp,
+					["diffSkillLvUse"] = 0,
+					["roundDownExp"] = roundDown,
+					["successExpRate"] = 1.0,
+					["successName"] = string.Empty,
+					["isMaterialMonsterSameAttribute"] = 0,
+					["hpPlus"] = GameState.Long(baseMon, "hpPlus"),
+					["atkPlus"] = GameState.Long(baseMon, "atkPlus"),
+					["defPlus"] = GameState.Long(baseMon, "defPlus"),
+					["diffHpPlus"] = 0,
+					["diffAtkPlus"] = 0,
+					["diffDefPlus"] = 0,
+					["arousal"] = GameState.Long(baseMon, "arousal"),
+					["diffArousal"] = 0,
+				});
+			});
+			// Evolution by an entry of the evolution master (combine_info_id): base and materials become the evolved monster.
+			On("EvolutionCombineMonster", r =>
+			{
+				JsonObject baseMon = _state.UserMonster(r.Long("base_id"));
+				if (baseMon == null)
+				{
+					return Reply.Fail("need_monster");
+				}
+				JsonObject evo = null;
+				foreach (JsonNode e in _state.Arr(_state.Master, "evolutionCombine"))
+				{
+					if (GameState.Long(e, "id") == r.Long("combine_info_id")) evo = e.AsObject();
+				}
+				if (evo == null || GameState.Long(evo, "monsterId") != GameState.Long(baseMon, "monsterId"))
+				{
+					return Reply.Fail("invalid_master_data");
+				}
+				var materials = new List<JsonObject>();
+				foreach (long id in r.Ids("ids"))
+				{
+					JsonObject m = _state.UserMonster(id);
+					if (m == null || id == GameState.Long(baseMon, "id"))
+					{
+						return Reply.Fail("need_monster");
+					}
+					materials.Add(m);
+				}
+				long cost = GameState.Long(evo, "cost");
+				long money = GameState.Long(_state.User, "money");
+				if (money < cost)
+				{
+					return Reply.Fail("need_money");
+				}
+				long evoId = GameState.Long(evo, "evoMonsterId");
+				JsonObject evoMst = _state.MasterMonster(evoId);
+				if (evoMst == null)
+				{
+					return Reply.Fail("invalid_master_data");
+				}
+				RemoveMonsters(materials);
+				baseMon["monsterId"] = evoId;
+				baseMon["level"] = 1;
+				baseMon["exp"] = 0;
+				baseMon["skillIdLeader"] = GameState.Long(evoMst, "skillIdLeader");
+				_state.AddLibrary(evoId);
+				_state.User["money"] = money - cost;
+				var deleted = new List<string>();
+				foreach (JsonObject m in materials) deleted.Add(GameState.Long(m, "id").ToString());
+				return Reply.Ok(new JsonObject
+				{
+					["evo_monster_id"] = evoId,
+					["evo_monster_data_level"] = 1,
+					["evo_monster_data_exp"] = 0,
+					["evo_monster_data_skill_id_leader"] = GameState.Long(evoMst, "skillIdLeader"),
+					["evo_monster_data_skill_id_use"] = GameState.Long(baseMon, "skillIdUse", -1),
+					["evo_monster_data_skill_lv_use"] = GameState.Long(baseMon, "skillLvUse", 1),
+					["evo_monster_data_skill_exp_use"] = GameState.Long(baseMon, "skillExpUse"),
+					["money"] = money - cost,
+					["cost"] = cost,
+					["delete_monster_ids"] = string.Join(",", deleted),
+				});
+			});
+			// Favourite flag: ids with status 1 (on) or 0 (off).
+			On("RegisterFavoriteMonster", r =>
+			{
+				bool on = r.Long("status") != 0;
+				var changed = new JsonArray();
+				foreach (long id in r.Ids("ids"))
+				{
+					JsonObject m = _state.UserMonster(id);
+					if (m != null && (GameState.Long(m, "favorite") != 0) != on)
+					{
+						m["favorite"] = on ? 1 : 0;
+						changed.Add(id);
+					}
+				}
+				return Reply.Ok(new JsonObject { ["changeNum"] = changed.Count, ["changeList"] = changed });
+			});
+			On("GetExtensionMaxMonsterPaidCost", r => Reply.Ok(new JsonObject
+			{
+				["paidCost"] = GameState.Long(_state.Master, "extensionCost", 5) * Math.Max(1, r.Long("extension_count", 1)),
+				["limitMaxMonster"] = GameState.Long(_state.Master, "limitMaxMonster", 500),
+			}));
+			On("BuyExtensionMaxMonster", r =>
+			{
+				long count = Math.Max(1, r.Long("extension_count", 1));
+				long cost = GameState.Long(_state.Master, "extensionCost", 5) * count;
+				long paid = GameState.Long(_state.User, "paidPoint");
+				if (paid < cost)
+				{
+					return Reply.Fail("need_paid_point");
+				}
+				long limit = GameState.Long(_state.Master, "limitMaxMonster", 500);
+				long max = Math.Min(limit, GameState.Long(_state.User, "maxMonster", 100) + 5 * count);
+				_state.User["paidPoint"] = paid - cost;
+				_state.User["maxMonster"] = max;
+				return Reply.Ok(new JsonObject { ["maxMonster"] = max, ["paidPoint"] = paid - cost, ["extensionCount"] = count, ["paidCost"] = cost, ["limitMaxMonster"] = limit });
+			});
+		}
+
+		// ---- gacha ----
+
+		private JsonObject MasterGacha(long gachaId)
+		{
+			foreach (JsonNode g in _state.Arr(_state.Master, "gacha"))
+			{
+				if (GameState.Long(g, "gachaId") == gachaId) return g.AsObject();
+			}
+			return null;
+		}
+
+		private void RegisterGacha()
+		{
+			On("GetGachaDrawList", r =>
+			{
+				JsonObject g = MasterGacha(r.Long("gacha_id"));
+				if (g == null)
+				{
+					return Reply.Fail("gacha_data_not_found");
+				}
+				var list = new JsonArray();
+				long total = 0;
+				foreach (JsonNode rw in _state.Arr(g, "gachaRewardList")) total += GameState.Long(rw, "ratio");
+				foreach (JsonNode rw in _state.Arr(g, "gachaRewardList"))
+				{
+					if (GameState.Long(rw, "type") == 4)
+					{
+						list.Add(new JsonObject
+						{
+							["monsterId"] = GameState.Long(rw["monsterInfo"], "monsterId"),
+							["rate"] = total == 0 ? 0.0 : 100.0 * GameState.Long(rw, "ratio") / total,
+						});
+					}
+				}
+				return Reply.Ok(new JsonObject { ["isViewDrawRate"] = 1, ["drawList"] = list, ["drawNum"] = list.Count });
+			});
+			// A draw: the cost by costType (0 money, 1 free points, 2 paid points), then monsters by ratio.
+			On("AlphaGacha", r =>
+			{
+				JsonObject g = MasterGacha(r.Long("gacha_id"));
+				if (g == null)
+				{
+					return Reply.Fail("gacha_data_not_found");
+				}
+				long costType = GameState.Long(g, "costType");
+				long cost = GameState.Long(g, "cost");
+				string field = costType == 0 ? "money" : costType == 2 ? "paidPoint" : "freePoint";
+				long have = GameState.Long(_state.User, field);
+				if (have < cost)
+				{
+					return Reply.Fail(costType == 2 ? "need_paid_point" : costType == 0 ? "need_money" : "need_point");
+				}
+				int count = (int)Math.Max(1, GameState.Long(g, "dischargeNumber", 1));
+				if (_state.Monsters.Count + count > GameState.Long(_state.User, "maxMonster", 100))
+				{
+					return Reply.Fail("space_short");
+				}
+				JsonArray rewards = _state.Arr(g, "gachaRewardList");
+				long total = 0;
+				foreach (JsonNode rw in rewards) total += GameState.Long(rw, "ratio");
+				if (total <= 0)
+				{
+					return Reply.Fail("rarity_data_not_found");
+				}
+				_state.User[field] = have - cost;
+				var results = new JsonArray();
+				var rewardIds = new JsonArray();
+				for (int i = 0; i < count; i++)
+				{
+					long pick = (long)(_random.NextDouble() * total);
+					JsonNode chosen = rewards[rewards.Count - 1];
+					foreach (JsonNode rw in rewards)
+					{
+						pick -= GameState.Long(rw, "ratio");
+						if (pick < 0) { chosen = rw; break; }
+					}
+					rewardIds.Add(GameState.Long(chosen, "rewardId"));
+					JsonNode info = chosen["monsterInfo"];
+					JsonObject m = _state.AddMonster(GameState.Long(info, "monsterId"), (int)GameState.Long(info, "level", 1), (int)GameState.Long(info, "skillIdUse", -1), (int)GameState.Long(info, "skillLvUse", 1));
+					results.Add(new JsonObject
+					{
+						["id"] = GameState.Long(m, "id"),
+						["monsterId"] = GameState.Long(m, "monsterId"),
+						["skillIdLeader"] = GameState.Long(m, "skillIdLeader"),
+						["skillIdUse"] = GameState.Long(m, "skillIdUse", -1),
+						["skillLvUse"] = GameState.Long(m, "skillLvUse", 1),
+						["level"] = GameState.Long(m, "level", 1),
+						["exp"] = GameState.Long(m, "exp"),
+						["favorite"] = false,
+						["createDate"] = GameState.Now(),
+						["uid"] = GameState.Str(_state.User, "gameuserId"),
+					});
+				}
+				return Reply.Ok(new JsonObject
+				{
+					["point"] = have - cost,
+					["gachaNum"] = results.Count,
+					["gachaList"] = results,
+					["gachaId"] = GameState.Long(g, "gachaId"),
+					["rewardTableId"] = GameState.Str(g, "rewardTableId"),
+					["rewardIds"] = rewardIds,
+					["discountUserCount"] = 0,
+					["maxRetryCount"] = 0,
+					["retryCount"] = 0,
+					["costType"] = costType,
+					["nextGachaInfo"] = null,
+					["userStockCount"] = 0,
+				});
+			});
+			// No retry draws in the stand-in.
+			foreach (string api in new string[] { "GetRetryGacha", "GetNextRetryGacha", "SelectRetryGacha" })
+			{
+				On(api, r => Reply.Fail("no_retry"));
+			}
+			On("GetGachaNews", r => Reply.Ok(new JsonObject { ["newsNum"] = 0, ["newsList"] = new JsonArray() }));
+		}
+
+		// ---- friends and mail ----
+
+		private JsonObject FriendInfo(JsonNode f)
+		{
+			return new JsonObject
+			{
+				["gameuserId"] = GameState.Str(f, "gameuserId"),
+				["status"] = GameState.Long(f, "status", 1),
+				["flag"] = GameState.Long(f, "flag"),
+				["intimacy"] = GameState.Long(f, "intimacy"),
+				["viewUserUid"] = GameState.Str(f, "viewUserUid"),
+				["nickname"] = GameState.Str(f, "nickname"),
+				["level"] = GameState.Long(f, "level", 1),
+				["avatarId"] = GameState.Long(f, "avatarId"),
+				["updateDate"] = GameState.Now(),
+				["leader"] = _state.FriendMonsterInfo(GameState.Long(f, "leaderMonsterId"), (int)GameState.Long(f, "leaderLevel", 1)),
+				["lastLoginDate"] = GameState.Now(),
+				["totalPower"] = GameState.Long(f, "totalPower"),
+			};
+		}
+
+		/// <summary>
+		/// A user known to the stand-in (the others in the data file), by gameuser id or view uid.
+		/// </summary>
+		private JsonObject KnownUser(string gameuserId, string viewUid)
+		{
+			foreach (JsonNode u in _state.Arr(_state.Root, "users"))
+			{
+				if ((gameuserId != null && GameState.Str(u, "gameuserId") == gameuserId) || (viewUid != null && GameState.Str(u, "viewUserUid") == viewUid))
+				{
+					return u.AsObject();
+				}
+			}
+			return null;
+		}
+
+		private JsonObject MailById(long id)
+		{
+			foreach (JsonNode m in _state.Mails)
+			{
+				if (GameState.Long(m, "mailDataId") == id) return m.AsObject();
+			}
+			return null;
+		}
+
+		private void RegisterFriend()
+		{
+			On("InitializeFriend", r => Reply.Ok(FriendTop()));
+			On("GetFriendList", r =>
+			{
+				var list = new JsonArray();
+				foreach (JsonNode f in _state.Friends)
+				{
+					list.Add(FriendInfo(f));
+				}
+				return Reply.Ok(new JsonObject { ["friendNum"] = list.Count, ["friendList"] = list });
+			});
+			On("UpdateFriendFlag", r =>
+			{
+				foreach (JsonNode f in _state.Friends)
+				{
+					f["flag"] = 0;
+				}
+				return Reply.Ok(Empty());
+			});
+			On("SearchUserFromUid", r =>
+			{
+				string uid = r["user_uid"];
+				JsonObject u = KnownUser(null, uid);
+				if (u == null && uid == GameState.Str(_state.User, "viewUserUid"))
+				{
+					u = new JsonObject
+					{
+						["gameuserId"] = GameState.Str(_state.User, "gameuserId"),
+						["viewUserUid"] = uid,
+						["avatarId"] = GameState.Long(_state.User, "avatarId"),
+						["nickname"] = GameState.Str(_state.User, "nickname"),
+						["level"] = GameState.Long(_state.User, "level", 1),
+						["totalPower"] = GameState.Long(_state.User, "totalPower"),
+					};
+				}
+				if (u == null)
+				{
+					return Reply.Fail("user_not_found");
+				}
+				return Reply.Ok(new JsonObject
+				{
+					["gameuserId"] = GameState.Str(u, "gameuserId"),
+					["viewUserUid"] = GameState.Str(u, "viewUserUid"),
+					["avatarId"] = GameState.Long(u, "avatarId"),
+					["nickname"] = GameState.Str(u, "nickname"),
+					["level"] = GameState.Long(u, "level", 1),
+					["updateDate"] = GameState.Now(),
+					["leader"] = _state.FriendMonsterInfo(GameState.Long(u, "leaderMonsterId", 1), (int)GameState.Long(u, "leaderLevel", 1)),
+					["lastLoginDate"] = GameState.Now(),
+					["totalPower"] = GameState.Long(u, "totalPower"),
+				});
+			});
+			// A request to a known user: it waits (status 2) until that user answers, which the stand-in never does.
+			On("RequestFriend", r =>
+			{
+				string id = r["gameuser_id"];
+				JsonObject f = _state.Friend(id);
+				if (f != null)
+				{
+					long status = GameState.Long(f, "status", 1);
+					return Reply.Fail(status == 1 ? "friend_status_friend" : status == 2 ? "friend_status_waiting" : "friend_status_request");
+				}
+				JsonObject u = KnownUser(id, null);
+				if (u == null)
+				{
+					return Reply.Fail("user_not_found");
+				}
+				if (_state.Friends.Count >= GameState.Long(_state.User, "maxFriend", 20))
+				{
+					return Reply.Fail("max_value");
+				}
+				JsonObject n = u.DeepClone().AsObject();
+				n["status"] = 2;
+				_state.Friends.Add(n);
+				return Reply.Ok(Empty());
+			});
+			// An answer to a request (status 3): consent 1 makes a friend, else the request goes.
+			On("ReplyRequestFriend", r =>
+			{
+				bool consent = r.Long("consent") != 0;
+				string id = r["gameuser_id"];
+				var targets = new List<JsonNode>();
+				foreach (JsonNode f in _state.Friends)
+				{
+					if (GameState.Long(f, "status", 1) == 3 && (id.Length == 0 || GameState.Str(f, "gameuserId") == id)) targets.Add(f);
+				}
+				if (targets.Count == 0)
+				{
+					return Reply.Fail("no_request");
+				}
+				foreach (JsonNode f in targets)
+				{
+					if (consent) f["status"] = 1; else _state.Friends.Remove(f);
+				}
+				return Reply.Ok(Empty());
+			});
+			On("FriendRelease", r =>
+			{
+				JsonObject f = _state.Friend(r["gameuser_id"]);
+				if (f == null)
+				{
+					return Reply.Fail("user_not_found");
+				}
+				_state.Friends.Remove(f);
+				return Reply.Ok(Empty());
+			});
+			On("FriendPresent", r =>
+			{
+				JsonObject f = _state.Friend(r["present_user_id"]);
+				return f == null ? Reply.Fail("user_not_found") : Reply.Ok(Empty());
+			});
+			On("GetHelperProfit", r => Reply.Ok(new JsonObject { ["friendHelperCount"] = 0, ["freeHelperCount"] = 0, ["freePoint"] = 0 }));
+
+			On("GetMailList", r =>
+			{
+				var list = new JsonArray();
+				foreach (JsonNode m in _state.Mails)
+				{
+					list.Add(new JsonObject
+					{
+						["mailDataId"] = GameState.Long(m, "mailDataId"),
+						["gameuserId"] = GameState.Str(m, "gameuserId"),
+						["type"] = GameState.Long(m, "type"),
+						["status"] = GameState.Long(m, "status"),
+						["subject"] = GameState.Str(m, "subject"),
+						["createDate"] = GameState.Now(),
+						["nickname"] = GameState.Str(m, "nickname"),
+						["level"] = GameState.Long(m, "level", 1),
+						["avatarId"] = GameState.Long(m, "avatarId"),
+						["monsterId"] = GameState.Long(m, "monsterId"),
+					});
+				}
+				return Reply.Ok(new JsonObject { ["mailNum"] = list.Count, ["mailList"] = list });
+			});
+			On("GetMailMessageData", r =>
+			{
+				var list = new JsonArray();
+				foreach (long id in r.Ids("ids"))
+				{
+					JsonObject m = MailById(id);
+					if (m != null)
+					{
+						list.Add(new JsonObject { ["mailDataId"] = id, ["gameuserId"] = GameState.Str(m, "gameuserId"), ["message"] = GameState.Str(m, "message"), ["createDate"] = GameState.Now() });
+					}
+				}
+				if (list.Count == 0)
+				{
+					return Reply.Fail("no_message");
+				}
+				return Reply.Ok(new JsonObject { ["mailMessageDataNum"] = list.Count, ["mailMessageDataList"] = list });
+			});
+			On("UpdateMailStatus", r =>
+			{
+				long status = r.Long("status", 1);
+				foreach (long id in r.Ids("ids"))
+				{
+					JsonObject m = MailById(id);
+					if (m != null) m["status"] = status;
+				}
+				return Reply.Ok(Empty());
+			});
+			On("DeleteMail", r =>
+			{
+				foreach (long id in r.Ids("ids"))
+				{
+					JsonObject m = MailById(id);
+					if (m != null) _state.Mails.Remove(m);
+				}
+				return Reply.Ok(Empty());
+			});
+			// Presents: each mail's attachment (type 1 free points, 2 paid points, 3 money, 4 monster) goes to the user once.
+			On("AcceptMailAttachmentData", r =>
+			{
+				var list = new JsonArray();
+				foreach (long id in r.Ids("ids"))
+				{
+					JsonObject m = MailById(id);
+					JsonObject a = m == null ? null : m["attachment"] as JsonObject;
+					if (a == null || GameState.Long(m, "accepted") != 0)
+					{
+						continue;
+					}
+					long type = GameState.Long(a, "type");
+					long point = GameState.Long(a, "point");
+					JsonNode monsterData = null;
+					if (type == 1) _state.User["freePoint"] = GameState.Long(_state.User, "freePoint") + point;
+					else if (type == 2) _state.User["paidPoint"] = GameState.Long(_state.User, "paidPoint") + point;
+					else if (type == 3) _state.User["money"] = GameState.Long(_state.User, "money") + point;
+					else if (type == 4)
+					{
+						if (_state.Monsters.Count >= GameState.Long(_state.User, "maxMonster", 100))
+						{
+							return Reply.Fail("space_short");
+						}
+						monsterData = _state.MonsterInfo(_state.AddMonster(GameState.Long(a, "monsterId"), (int)GameState.Long(a, "level", 1)));
+					}
+					m["accepted"] = 1;
+					m["status"] = 1;
+					list.Add(new JsonObject
+					{
+						["mailAttachmentDataId"] = id,
+						["mailDataId"] = id,
+						["gameuserId"] = GameState.Str(m, "gameuserId"),
+						["data"] = a.ToJsonString(),
+						["createDate"] = GameState.Now(),
+						["monsterData"] = monsterData,
+					});
+				}
+				if (list.Count == 0)
+				{
+					return Reply.Fail("attachment_data_found");
+				}
+				return Reply.Ok(new JsonObject { ["mailAttachmentDataNum"] = list.Count, ["mailAttachmentDataList"] = list });
+			});
+			// Sent mail goes nowhere: the other users are not played by anyone.
+			On("SendMail", r => r["to"].Length == 0 ? Reply.Fail("invalid_param") : Reply.Ok(Empty()));
+		}
+
+		// ---- the rest ----
+
+		private JsonObject LoginBonusInfo()
+		{
+			return new JsonObject
+			{
+				["totalLoginCount"] = GameState.Long(_state.Root, "totalLoginCount"),
+				["continueLoginCount"] = GameState.Long(_state.Root, "continueLoginCount"),
+				["loginStampCount"] = 0,
+				["loginStampGetCount"] = 0,
+				["bonus"] = new JsonArray(),
+				["loginStampPrizeList"] = new JsonArray(),
+				["nextBonus"] = new JsonArray(),
+			};
+		}
+
+		private void RegisterOther()
+		{
+			// Counts login days; the stand-in gives no bonus items.
+			On("LoginBonus", r =>
+			{
+				string today = DateTime.UtcNow.ToString("yyyy-MM-dd");
+				string last = GameState.Str(_state.Root, "lastLoginDay");
+				if (last != today)
+				{
+					bool yesterday = last == DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd");
+					_state.Root["totalLoginCount"] = GameState.Long(_state.Root, "totalLoginCount") + 1;
+					_state.Root["continueLoginCount"] = yesterday ? GameState.Long(_state.Root, "continueLoginCount") + 1 : 1;
+					_state.Root["lastLoginDay"] = today;
+				}
+				return Reply.Ok(LoginBonusInfo());
+			});
+			On("GetLoginBonusInfo", r => Reply.Ok(LoginBonusInfo()));
+			On("GetNews", r => Reply.Ok(new JsonObject { ["newsNum"] = 0, ["newsList"] = new JsonArray(), ["newList"] = new JsonArray() }));
+			On("AcceptAchievementMission", r => Reply.Fail("not_found"));
+
+			// Billing: no products, and nothing is ever paid.
+			On("GetPaymentProductList", r => Reply.Ok(new JsonObject
+			{
+				["data"] = new JsonArray(),
+				["exDataNum"] = 0,
+				["exDataList"] = new JsonArray(),
+				["limitedBonusNum"] = 0,
+				["limitedBonusList"] = new JsonArray(),
+			}));
+			On("Prepayment", r => Reply.Fail("unknown_productid"));
+			On("PaymentGoogle", r => Reply.Fail("unknown_productid"));
+		}
+	}
+}

@@ -1,0 +1,42 @@
+// Stand-in for NGUI's UIFilledSprite: a sprite shown partly filled; keeps fill direction, amount and inversion, nothing is drawn.
+using UnityEngine;
+
+public class UIFilledSprite : UISprite
+{
+	public enum FillDirection
+	{
+		Horizontal,
+		Vertical,
+		Radial90,
+		Radial180,
+		Radial360,
+	}
+
+	[SerializeField] FillDirection mFillDirection = FillDirection.Radial360;
+	[SerializeField] float mFillAmount = 1f;
+	[SerializeField] bool mInvert = false;
+
+	public FillDirection fillDirection
+	{
+		get { return mFillDirection; }
+		set { if (mFillDirection != value) { mFillDirection = value; mChanged = true; } }
+	}
+
+	/// <summary>How much of the sprite shows, 0 to 1.</summary>
+	public float fillAmount
+	{
+		get { return mFillAmount; }
+		set
+		{
+			float v = Mathf.Clamp01(value);
+			if (mFillAmount != v) { mFillAmount = v; mChanged = true; }
+		}
+	}
+
+	/// <summary>Fill from the other side.</summary>
+	public bool invert
+	{
+		get { return mInvert; }
+		set { if (mInvert != value) { mInvert = value; mChanged = true; } }
+	}
+}

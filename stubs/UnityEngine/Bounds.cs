@@ -1,0 +1,101 @@
+// Stand-in for the engine's UnityEngine.Bounds: an axis-aligned box given by centre and extents.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Bounds : IEquatable<Bounds>
+	{
+		Vector3 m_Center;
+		Vector3 m_Extents;
+
+		public Bounds(Vector3 center, Vector3 size)
+		{
+			m_Center = center;
+			m_Extents = size * 0.5f;
+		}
+
+		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+		public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
+		public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
+		public Vector3 min { get { return m_Center - m_Extents; } set { SetMinMax(value, max); } }
+		public Vector3 max { get { return m_Center + m_Extents; } set { SetMinMax(min, value); } }
+
+		public void SetMinMax(Vector3 min, Vector3 max)
+		{
+			m_Extents = (max - min) * 0.5f;
+			m_Center = min + m_Extents;
+		}
+
+		public void Encapsulate(Vector3 point) { SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point)); }
+		public void Encapsulate(Bounds bounds)
+		{
+			Encapsulate(bounds.center - bounds.extents);
+			Encapsulate(bounds.center + bounds.extents);
+		}
+		public void Expand(float amount)
+		{
+			amount *= 0.5f;
+			m_Extents += new Vector3(amount, amount, amount);
+		}
+		public void Expand(Vector3 amount) { m_Extents += amount * 0.5f; }
+
+		public bool Contains(Vector3 point)
+		{
+			Vector3 mn = min, mx = max;
+			return point.x >= mn.x && point.x <= mx.x && point.y >= mn.y && point.y <= mx.y && point.z >= mn.z && point.z <= mx.z;
+		}
+		public bool Intersects(Bounds bounds)
+		{
+			Vector3 amin = min, amax = max, bmin = bounds.min, bmax = bounds.max;
+			return amin.x <= bmax.x && amax.x >= bmin.x && amin.y <= bmax.y && amax.y >= bmin.y && amin.z <= bmax.z && amax.z >= bmin.z;
+		}
+		public float SqrDistance(Vector3 point)
+		{
+			Vector3 c = ClosestPoint(point);
+			return (c - point).sqrMagnitude;
+		}
+		public Vector3 ClosestPoint(Vector3 point)
+		{
+			Vector3 mn = min, mx = max;
+			return new Vector3(Mathf.Clamp(point.x, mn.x, mx.x), Mathf.Clamp(point.y, mn.y, mx.y), Mathf.Clamp(point.z, mn.z, mx.z));
+		}
+
+		// Slab test; distance along the ray to the entry point (0 if the origin is inside).
+		public bool IntersectRay(Ray ray) { float d; return IntersectRay(ray, out d); }
+		public bool IntersectRay(Ray ray, out float distance)
+		{
+			Vector3 mn = min, mx = max;
+			Vector3 o = ray.origin, dir = ray.direction;
+			float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
+			for (int i = 0; i < 3; i++)
+			{
+				if (Math.Abs(dir[i]) < 1E-12f)
+				{
+					if (o[i] < mn[i] || o[i] > mx[i]) { distance = 0f; return false; }
+				}
+				else
+				{
+					float t1 = (mn[i] - o[i]) / dir[i];
+					float t2 = (mx[i] - o[i]) / dir[i];
+					if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
+					if (t1 > tmin) tmin = t1;
+					if (t2 < tmax) tmax = t2;
+					if (tmin > tmax) { distance = 0f; return false; }
+				}
+			}
+			if (tmax < 0f) { distance = 0f; return false; }
+			distance = tmin > 0f ? tmin : 0f;
+			return true;
+		}
+
+		public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs.center == rhs.center && lhs.extents == rhs.extents; }
+		public static bool operator !=(Bounds lhs, Bounds rhs) { return !(lhs == rhs); }
+		public override bool Equals(object other) { return other is Bounds && Equals((Bounds)other); }
+		public bool Equals(Bounds other) { return m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents); }
+		public override int GetHashCode() { return m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2); }
+
+		public override string ToString() { return string.Format("Center: {0}, Extents: {1}", m_Center, m_Extents); }
+		public string ToString(string format) { return string.Format("Center: {0}, Extents: {1}", m_Center.ToString(format), m_Extents.ToString(format)); }
+	}
+}
