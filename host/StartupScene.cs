@@ -21,6 +21,7 @@ namespace Host
 			EngineHost.DataPath = Path.Combine(repo, "assets");
 			EngineHost.StreamingAssetsPath = Path.Combine(repo, "assets", "StreamingAssets");
 			Directory.CreateDirectory(EngineHost.TemporaryCachePath);
+			EngineHost.SetFirstLevel("Bootstrap");
 
 			GameObject configureObject = new GameObject(typeof(Configure).FullName);
 			configureObject.SetActive(false);

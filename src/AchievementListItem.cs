@@ -162,7 +162,7 @@ public class AchievementListItem : ListViewItem
 			// Cleared and closed missions show the clear badge and never the NEW badge. Only
 			// cleared ones flash, and closed ones do not.
 			if(statusData.status == AchievementData.STATUS_CLEARED
-			   || statusData.status == AchievementData.STATUS_CLOSED)
+			   || statusData.status == AchievementData.STATUS_CONDITION_CLEAR)
 			{
 				clearSpr.enabled = true;
 				newSpr.enabled = false;
@@ -177,7 +177,7 @@ public class AchievementListItem : ListViewItem
 				clearSpr.enabled = false;
 				newSpr.enabled = AchievementState.IsNewMission(mission.id);
 				// A completed mission is masked, not shown as done.
-				maskSpr.enabled = (statusData.status == AchievementData.STATUS_COMPLETED);
+				maskSpr.enabled = (statusData.status == AchievementData.STATUS_RECEIVED);
 				flashSpr.enabled = false;
 				EnableArrow = false;
 			}
@@ -187,7 +187,7 @@ public class AchievementListItem : ListViewItem
 
 			int val = AchievementData.GetValue(mission.type, mission.subType);
 			// Any mission that is not active shows full progress whatever the stored count is.
-			if(statusData.status != AchievementData.STATUS_ACTIVE)
+			if(statusData.status != AchievementData.STATUS_CONDITION_ACTIVE)
 			{
 				val = mission.clearCondition;
 			}
@@ -290,11 +290,11 @@ public class AchievementListItem : ListViewItem
 
 			switch(data.type)
 			{
-			case (uint)ManagementPrize.Prize.TYPE_ITEM		: setRewardIcon(ref reward[num], "icon_mino"); break;
-			case (uint)ManagementPrize.Prize.TYPE_ADPOINT	: setRewardIcon(ref reward[num], "icon_adpoint"); break;
-			case (uint)ManagementPrize.Prize.TYPE_GOLD		: setRewardIcon(ref reward[num], "icon_gold"); break;
-			case (uint)ManagementPrize.Prize.TYPE_MONSTER	: setMonsterFrame(ref reward[num], data.monsterId); break;
-			case (uint)ManagementPrize.Prize.TYPE_TICKET	:
+			case (uint)ManagementPrize.PRIZE_TYPE_PAID_PT		: setRewardIcon(ref reward[num], "icon_mino"); break;
+			case (uint)ManagementPrize.PRIZE_TYPE_FREE_PT	: setRewardIcon(ref reward[num], "icon_adpoint"); break;
+			case (uint)ManagementPrize.PRIZE_TYPE_GOLD		: setRewardIcon(ref reward[num], "icon_gold"); break;
+			case (uint)ManagementPrize.PRIZE_TYPE_MONSTER	: setMonsterFrame(ref reward[num], data.monsterId); break;
+			case (uint)ManagementPrize.PRIZE_TYPE_TICKET	:
 				Gacha.Ticket ticket = GachaList.GetGachaTicket(data.ticketId);
 				// If the ticket is not found, the rare medal icon is shown.
 				setRewardIcon(ref reward[num], Gacha.Ticket.GetMedalIconName(((null != ticket) ? ticket.rarity : (int)Gacha.Ticket.Rarity.RARE)));

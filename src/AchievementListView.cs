@@ -152,13 +152,13 @@ public class AchievementListView : ListViewBase
 			{
 			// Completed missions count only as received. They are left out of the active count and
 			// the progress counts.
-			case AchievementData.STATUS_COMPLETED:
+			case AchievementData.STATUS_RECEIVED:
 				++ receivedCount;
 				isSkip = true;
 				break;
 
 			case AchievementData.STATUS_CLEARED:
-			case AchievementData.STATUS_CLOSED:
+			case AchievementData.STATUS_CONDITION_CLEAR:
 				++ activeCount;
 				++ clearCount;
 				// Cleared and closed missions never count as new, which matches the badge in
@@ -166,7 +166,7 @@ public class AchievementListView : ListViewBase
 				isNewMission = false;
 				break;
 
-			case AchievementData.STATUS_ACTIVE:
+			case AchievementData.STATUS_CONDITION_ACTIVE:
 				++ activeCount;
 				break;
 			}	// switch(status.status)
@@ -364,11 +364,11 @@ public class AchievementListView : ListViewBase
 		if(tmp.status1.status != tmp.status2.status)
 		{
 			// Completed missions sink to the bottom. All others keep ascending order.
-			if(AchievementData.STATUS_COMPLETED == tmp.status1.status)
+			if(AchievementData.STATUS_RECEIVED == tmp.status1.status)
 			{
 				return 1;
 			}
-			else if(AchievementData.STATUS_COMPLETED == tmp.status2.status)
+			else if(AchievementData.STATUS_RECEIVED == tmp.status2.status)
 			{
 				return -1;
 			}
@@ -419,8 +419,8 @@ public class AchievementListView : ListViewBase
 		}
 
 		// Compare with completed
-		bool isComplete1 = (AchievementData.STATUS_COMPLETED == tmp.status1.status);
-		bool isComplete2 = (AchievementData.STATUS_COMPLETED == tmp.status2.status);
+		bool isComplete1 = (AchievementData.STATUS_RECEIVED == tmp.status1.status);
+		bool isComplete2 = (AchievementData.STATUS_RECEIVED == tmp.status2.status);
 		return comparisonBool(isComplete1, isComplete2, ref tmp, sortByDefault);
 	}
 

@@ -752,7 +752,7 @@ public class AchievementTop : ModeQuestMenu
 	// タイトルボタン設定
 	protected void setTitleButtonRight()
 	{
-		titleBar.SetButtonString(MenuTitleBar.Button.right_e, (AchievementListView.ListMode.daily_e == listMode) ? MenuTitleBar.Kind.achievementTotal_e : MenuTitleBar.Kind.achievementDaily_e);
+		titleBar.SetButtonString(MenuTitleBar.Button.right_e, (AchievementListView.ListMode.daily_e == listMode) ? MenuTitleBar.Kind.total_e : MenuTitleBar.Kind.daily_e);
 	}
 	
 	// ティッカー設定

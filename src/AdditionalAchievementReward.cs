@@ -176,14 +176,6 @@ public class AdditionalAchievementReward : PrefabWindowBase
 		}
 	}
 
-	protected override void startWindow()
-	{
-	}
-
-	protected override void updateWindow()
-	{
-	}
-
 	protected override void destroyWindow()
 	{
 		_buttons.Clear();

@@ -132,10 +132,10 @@ public class AdditionalBonusStamp : ComponentBase
 		switch(ci.type)
 		{
 		case LoginBonusInfo.BonusType.GOLD:
-		case LoginBonusInfo.BonusType.ITEM:
-		case LoginBonusInfo.BonusType.COIN:
-		case LoginBonusInfo.BonusType.KING_COIN:
-		case LoginBonusInfo.BonusType.STONE:
+		case LoginBonusInfo.BonusType.EXPAND:
+		case LoginBonusInfo.BonusType.PAID_PT:
+		case LoginBonusInfo.BonusType.FREE_PT:
+		case LoginBonusInfo.BonusType.GACHA_MEDAL:
 			string format = TxtLib.getStringWithEnumWithKey(TxtLib.Lib.LoginBonusLib, keyType + "WithCount");
 			if(!string.IsNullOrEmpty(format))
 			{
@@ -143,7 +143,7 @@ public class AdditionalBonusStamp : ComponentBase
 			}
 			break;
 
-		case LoginBonusInfo.BonusType.UNIT:
+		case LoginBonusInfo.BonusType.MONSTER:
 			if(0 >= ci.id ){ break; }
 			MonsterData.Info data = MonsterData.GetMonster((uint)ci.id);
 			if(null != data)

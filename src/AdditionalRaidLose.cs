@@ -51,7 +51,7 @@ public class AdditionalRaidLose : ComponentBase
 			// Remaining HP as a percentage. Example: 300 of 1000 gives 30, which still plays the
 			// animation on a plain time-up loss.
 			double hpR = ((double)info.restHp/(double)info.maxHp)*100.0;
-			if(hpR <= 30 && param.loseType == ObneRix.Event.Raid.LoseType.TimeUp_e)
+			if(hpR <= 30 && param.loseType == ObneRix.Event.Raid.LoseType.EscapeTimeUp_e)
 			{
 				anim.Play("Raid_lose_01");
 			}

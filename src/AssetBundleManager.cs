@@ -663,7 +663,7 @@ public class AssetBundleManager : SingletonGO<AssetBundleManager>
 
 			if(ai.resource.isComplete){
 				isRelease = true;
-			}else if(ai.resource.State < AssetBundleResource.State.LOAD_ASSET){
+			}else if(ai.resource.State < AssetBundleResource.LoaderState.Exec_e){
 				isRelease = true;
 			}else{
 				isRelease = false;

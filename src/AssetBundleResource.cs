@@ -297,17 +297,17 @@ public abstract class AssetBundleResource : MonoBehaviour
 		case Resource.Motion.Category.Battle_e:
 			actPrefix = "b";
 			actTbl = Resource.Motion.Battle.actTbl;
-			actMax = Resource.Motion.Battle.Max_e;
+			actMax = (int)Resource.Motion.Battle.ID.IdMax_e;
 			break;
 		case Resource.Motion.Category.Skill_e:
 			actPrefix = "s";
 			actTbl = Resource.Motion.Skill.actTbl;
-			actMax =  Resource.Motion.Skill.Max_e;
+			actMax =  (int)Resource.Motion.Skill.ID.IdMax_e;
 			break;
 		case Resource.Motion.Category.Raid_e:
 			actPrefix = "r";
 			actTbl = Resource.Motion.Raid.actTbl;
-			actMax =  Resource.Motion.Raid.Max_e;
+			actMax =  (int)Resource.Motion.Raid.ID.IdMax_e;
 			break;
 		default:
 			// Any category other than Battle, Skill or Raid yields null for that category.

@@ -192,7 +192,7 @@ public class AvatarMenu : ModeQuestMenu
 		this.selectAvatarId = uAvatarID;
 
 		this.mlView.SetSelectedAvatarId( uAvatarID );
-		this.titleBar.SetButtonEnable(MenuTitleBar.Button.right_e, true);
+		titleBar.SetButtonEnable(MenuTitleBar.Button.right_e, true);
 		this.mlView.EventEnabled = true;
 
 		if (mainMenu != null)
@@ -229,7 +229,7 @@ public class AvatarMenu : ModeQuestMenu
 	{
 		switch (resultCode)
 		{
-		case PacketBase.Result.Ok:
+		case PacketBase.Result.success_e:
 			// 新規アバターの選択結果を取得する
 			ResultSelectAvatar rsa = null;
 			rsa = this.packet.Server.JsonDecode< ResultSelectAvatar >(result_data);

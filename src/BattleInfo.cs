@@ -440,7 +440,7 @@ public class BattleInfo : MonoBehaviour
 			// Save stamps the current asset bundle version so that Load can reject a file written
 			// under a different one, resets the load attempt counter, and deletes the sub file so
 			// that only the main file is left.
-			data.appVersion = ConstDatas.AssetBundleVersion;
+			data.appVersion = ObneRix.Constant.appVersion;
 			loadCount = 0;
 			// The sub file is removed before the main file is written, so if the write fails
 			// neither file holds the older state.
@@ -454,7 +454,7 @@ public class BattleInfo : MonoBehaviour
 		/// </summary>
 		public static bool SaveNotCountClear()
 		{
-			data.appVersion = ConstDatas.AssetBundleVersion;
+			data.appVersion = ObneRix.Constant.appVersion;
 			DeleteSubData();
 			return dataSave(fileName, dataVersion, data, TargetDir.LibraryCaches_e, false);
 		}
@@ -493,7 +493,7 @@ public class BattleInfo : MonoBehaviour
 			// version leaves est null, so the load is reported as DontUse_e rather than
 			// DataVesion_e.
 			if(dt.version.Equals(dataVersion)) {
-				est = deserialize(((DataCache)dt).data) as Data;
+				est = deserialize(dt.data) as Data;
 			}
 			
 			if(est == null) {
@@ -506,9 +506,9 @@ public class BattleInfo : MonoBehaviour
 			// battle and the session and user fields it pushed out.
 			data.SetData(est);
 			
-			if(est.appVersion != ConstDatas.AssetBundleVersion) {
+			if(est.appVersion != ObneRix.Constant.appVersion) {
 				error = ErrorCode.AppVersion_e;
-				Debug.Log(string.Concat("appVersion:", est.appVersion, " now:", ConstDatas.AssetBundleVersion));
+				Debug.Log(string.Concat("appVersion:", est.appVersion, " now:", ObneRix.Constant.appVersion));
 				return false;
 			}
 			
@@ -965,7 +965,7 @@ public class BattleInfo : MonoBehaviour
 			tetribonusCmb = tetribonus;
 			stackPassageTurn = spt;
 			attackTarget = atTarget;
-			appVersion = ConstDatas.AssetBundleVersion;
+			appVersion = ObneRix.Constant.appVersion;
 			
 			// The KPI and achievement counters are saved together with the battle so that SetData
 			// can put them back after a restart.
@@ -991,7 +991,7 @@ public class BattleInfo : MonoBehaviour
 			battleType = type;
 			userInfo = uInfo;
 			param = qp;
-			appVersion = ConstDatas.AssetBundleVersion;
+			appVersion = ObneRix.Constant.appVersion;
 			
 			KPIManager kpiManager = Singleton<KPIManager>.GetInstance() ;
 			kpiCheckData = kpiManager.SaveBattleCheckData() ;
@@ -1016,7 +1016,7 @@ public class BattleInfo : MonoBehaviour
 			battleType = type;
 			userInfo = uInfo;
 			param = qp;
-			appVersion = ConstDatas.AssetBundleVersion;
+			appVersion = ObneRix.Constant.appVersion;
 			guts = g;
 			raidId = rid;
 			maxGuts = mg;
@@ -1286,7 +1286,7 @@ public class BattleInfo : MonoBehaviour
 			if(mdata == null) return null;
 			skillId = leader ? mdata.skillIdLeader : mdata.skillIdUse;
 		}
-		return SkillData.GetSkill((uint)skillId);
+		return SkillData.GetSkill(skillId);
 	}
 
 	private string GetMonsterInfoText(MonsterModel model)
@@ -1344,7 +1344,7 @@ public class BattleInfo : MonoBehaviour
 	// 常駐効果の情報テキスト(単一)
 	private string GetTermConditionInfoText(int no, TeamCondition.Condition val)
 	{
-		SkillData.Info skillInfo = SkillData.GetSkill((SkillData.SkillID)val.skillId);
+		SkillData.Info skillInfo = SkillData.GetSkill(val.skillId);
 		
 		string ret = "  [ffff00]" + "・" + no + " " + (skillInfo == null ? GetEmptyText() : skillInfo.Name)
 						+ "(ID:" + val.skillId + ")[ffffff]\n";

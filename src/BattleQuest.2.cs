@@ -394,14 +394,14 @@ public partial class BattleQuest : SceneBase
         switch (attack.MyGroup)
         {
             case MonsterModelData.PartyGroup.Hero_e:
-                if (attack.Type == (int)MonsterModelData.AttackType.Critical_e)
+                if (attack.Type == MonsterModelData.BATTLE_ATTACK)
                 {
                     //ヒーローアタック演出送る用
                     sendBattleScene(BattleQuest.BattleSendType.HeroAttack_e);
                 }
                 return DoBattleAtackHero(attack);
             case MonsterModelData.PartyGroup.Enemy_e:
-                if (attack.Type == (int)MonsterModelData.AttackType.Critical_e)
+                if (attack.Type == MonsterModelData.BATTLE_ATTACK)
                 {
                     sendBattleScene(BattleQuest.BattleSendType.EnemyAttack_e);
                 }

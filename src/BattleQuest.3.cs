@@ -279,7 +279,7 @@ public partial class BattleQuest : SceneBase
 		conv = (ulong)((float)attack * tm + addValue);
 		return conv;
 	}
-	protected ulong GetCalcAttackAdjust(uint attack, uint attr, TeamCondition team, TeamCondition leader, float magni)
+	protected ulong GetCalcAttackAdjust(uint attack, uint attr, TeamCondition team, TeamCondition leader, float magni = 0f)
 	{
 		float tm;
 		float addV;
@@ -419,7 +419,7 @@ public partial class BattleQuest : SceneBase
 			// クエスト討伐時のみ効果が発生する
 			magni		+= leader.GetTotalPower(62) / 100f;
 
-			if ((int)leader.MyGroup == (int)TeamCondition.ConditionGroup.Hero_e)
+			if ((int)leader.MyGroup == (int)MonsterModelData.PartyGroup.Hero_e)
 			{
 				// The full-HP bonus applies only when the leader is on the hero side and hero HP
 				// is at least the current party maximum, including the user HP bonus.

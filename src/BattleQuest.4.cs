@@ -468,7 +468,7 @@ public partial class BattleQuest : SceneBase
     {
         // Only the hero leader and the friend slot give a leader skill. Every other post gets
         // passive skills only.
-        return (partyPost == MonsterModel.PartyPost.Hero_e      ||
+        return (partyPost == MonsterModel.PartyPost.Leader_e      ||
                 partyPost == MonsterModel.PartyPost.Friend_e );
     }
 
@@ -496,7 +496,7 @@ public partial class BattleQuest : SceneBase
             // Development builds may swap in a configured leader skill for the hero slot only. A
             // negative configured id keeps the real one.
             if (Debug.isDebugBuild) {
-                if (statusData[i].postTag == MonsterModel.PartyPost.Hero_e)
+                if (statusData[i].postTag == MonsterModel.PartyPost.Leader_e)
                 {
                     Configure config = AccessInstance<Configure>.access();
                     int getSkillId = config.getSafeDevLeaderSkillId();

@@ -109,7 +109,7 @@ public partial class BattleQuest : SceneBase
         // 通常バックグラウンド
         for (int i = 0; i < bgRes.Count; i++)
         {
-            if (bgRes[i].Error != NGUIResource.AssetError.Success)
+            if (bgRes[i].Error != AssetBundleResource.LoaderError.None_e)
             {
                 Debug.LogWarning(string.Format("{0}は読み込めません:{1}", bgRes[i].UniqueId, bgRes[i].Error));
                 continue;
@@ -129,7 +129,7 @@ public partial class BattleQuest : SceneBase
         // メイン背景
         if (bgMortal == null)
         {
-            if (bgResMortal.Error != NGUIResource.AssetError.Success)
+            if (bgResMortal.Error != AssetBundleResource.LoaderError.None_e)
             {
                 Debug.LogWarning(string.Format("{0}は読み込めません:{1}", bgResMortal.UniqueId, bgResMortal.Error));
             }
@@ -871,7 +871,7 @@ public partial class BattleQuest : SceneBase
             if (heroModel[i].PostTag != MonsterModel.PartyPost.Friend_e)
             {
                 index = (int)heroModel[i].PostTag;
-                if ((int)heroModel[i].PostTag == (int)MonsterModel.PartyPost.Center_e)
+                if ((int)heroModel[i].PostTag == (int)MonsterModel.PartyPost.Leader_e)
                 {
                     monsterFrame[index].Check = true;
                     monsterFrame[index].CheckSpriteName = "IconLeader";

@@ -248,9 +248,9 @@ public partial class BattleQuest : SceneBase
 
 		// A healing type other than the two handled here leaves recovery at 0, and the heal still
 		// runs, showing a 0 popup.
-		if (info.effectParam1_2 == (int)TeamCondition.ConditionType.FixedHpRecoveryTarget){
+		if (info.effectParam1_2 == (int)SkillData.EffectValueType.Digit){
 			recovery = (ulong)(rage1Pow);
-		}else if (info.effectParam1_2 == (int)TeamCondition.ConditionType.RecoveryHealthRateTarget){
+		}else if (info.effectParam1_2 == (int)SkillData.EffectValueType.Percent){
 			// The rate is a percent of total max HP and is rounded up. Example: 5000 max at 12%
 			// heals 600.
 			recovery = (ulong)(Mathf.Ceil((float)this.GetHeroTotalMaxHp() * rage1Pow / 100));
@@ -299,11 +299,11 @@ public partial class BattleQuest : SceneBase
 				)
 			{
 				recovery = 0;
-				if (info.effectParam1_2 == (int)TeamCondition.ConditionType.FixedHpRecoveryTarget)
+				if (info.effectParam1_2 == (int)SkillData.EffectValueType.Digit)
 				{
 					recovery = (ulong)rage1Pow;
 				}
-				else if (info.effectParam1_2 == (int)TeamCondition.ConditionType.RecoveryHealthRateTarget)
+				else if (info.effectParam1_2 == (int)SkillData.EffectValueType.Percent)
 				{
 					recovery = (ulong)Mathf.Ceil((float)this.skillTarget[i].MaxHP * rage1Pow / 100);
 				}
@@ -454,7 +454,7 @@ public partial class BattleQuest : SceneBase
 
     protected virtual List<int> getTankIndexList(TeamCondition teamCondition)
     {
-        TeamCondition.Condition[] infos = teamCondition.GetConditionInfo((int)TeamCondition.ConditionType.FocusAttack);
+        TeamCondition.Condition[] infos = teamCondition.GetConditionInfo(TeamCondition.TANK);
 
         List<int> tanks = new List<int>();
         foreach (TeamCondition.Condition info in infos)
@@ -505,7 +505,7 @@ public partial class BattleQuest : SceneBase
         return result;
 	}
 
-	protected void CancelEffectMotion(bool deadMotion)
+	protected void CancelEffectMotion(bool deadMotion = true)
 	{
 		this.NoneActiveAllEffect();
 		this.PlayDataClear();
@@ -760,7 +760,7 @@ public partial class BattleQuest : SceneBase
 			}
 			if (this.enemyModel[i].IsAliveOriginal())
 			{
-				if (info.effectType1 == (int)SkillData.SkillType.OverKill_e) {
+				if (info.effectType1 == (int)SkillData.SkillType.DamageMyAttack_e) {
 					DebugDamageData meDamage = new DebugDamageData();
 					meDamage.damageType = 2;
 					meDamage = this.GetEnemyDefence(meDamage);
@@ -780,13 +780,13 @@ public partial class BattleQuest : SceneBase
 						);
 					damagesByTarget = meDamage.damage > this.enemyModel[i].HP ? this.enemyModel[i].HP : meDamage.damage;
 				}
-				else if (info.effectType1 == (int)SkillData.SkillType.AttrReminderHeroAttack_e ||
-					info.effectType1 == (int)SkillData.SkillType.AttrReminderTeamHeroAttack_e)
+				else if (info.effectType1 == (int)SkillData.SkillType.DamageConstant_e ||
+					info.effectType1 == (int)SkillData.SkillType.Drain_e)
 				{
 					damagesByTarget = (ulong)Mathf.Ceil(power * GetAttrMagni(ObneRixAttr.ConvertAttrToOld((uint)info.effectParam1_4), this.enemyModel[i].Attr));
 					damagesByTarget = damagesByTarget > this.enemyModel[i].HP ? this.enemyModel[i].HP : damagesByTarget;
 				}
-				else if (info.effectType1 == (int)SkillData.SkillType.RageFromHpRate_e) {
+				else if (info.effectType1 == (int)SkillData.SkillType.Rage_e) {
 					float pow = power;
 					// This must match the rage formula in DoSkillRage, so that the damage estimate
 					// used for scoring agrees with the damage the skill really deals.
@@ -946,7 +946,7 @@ public partial class BattleQuest : SceneBase
 			updateObnerixMinoFallingSpeed();
 			// On the turn-type update, the unlock condition is re-enabled after the conditions
 			// expire.
-			this.heroCondition.setEnable((int)TeamCondition.ConditionType.UnLock_e, true);
+			this.heroCondition.setEnable(44, true);
 		} else {
 			// Turn counters advance only for a side that still has a living member.
 			if (this.CheckPartyAliveOriginal())
@@ -1006,23 +1006,23 @@ public partial class BattleQuest : SceneBase
 		
         bool isStepFuwa = false;
 
-		if (this.heroLeader.CheckCondition((int)TeamCondition.ConditionType.Berserker_e))
+		if (this.heroLeader.CheckCondition(62))
 		{
 			// Each berserker stack adds a fixed rate to the fall speed percent, starting from a
 			// base of 100.
-			rate += (float)(BERSERKERSKILL_DEF_RATE * this.heroLeader.GetTotalCount((int)TeamCondition.ConditionType.Berserker_e));
+			rate += (float)(BERSERKERSKILL_DEF_RATE * this.heroLeader.GetTotalCount(62));
 		}
 		
 		// ステップ　攻撃力アップ・初撃必殺
-		if (this.heroLeader.CheckCondition((int)TeamCondition.ConditionType.StepFuwa_e))
+		if (this.heroLeader.CheckCondition(73))
 		{
-			rate += this.heroLeader.GetTotalPower((int)TeamCondition.ConditionType.StepFuwa_e);
+			rate += this.heroLeader.GetTotalPower(73);
 		}
         // 攻撃アップ・攻撃力分次ターン軽減　攻撃力アップ
-        if (this.heroCondition.GetTotalPower((int)TeamCondition.ConditionType.UpPowAndCurtail_e) > 0)
+        if (this.heroCondition.GetTotalPower(55) > 0)
         {
             // Each UpPowAndCurtail stack slows falling by 20 percent points.
-            rate -= (float)(20 * this.heroCondition.GetTotalCount((int)TeamCondition.ConditionType.UpPowAndCurtail_e));
+            rate -= (float)(20 * this.heroCondition.GetTotalCount(55));
         }
 		
 		// スロードロップ
@@ -1079,7 +1079,7 @@ public partial class BattleQuest : SceneBase
 
         switch(info.effectType1)
         {
-        case (int)SkillData.SkillType.UpPow_e:                      return (int)TeamCondition.ConvertTarget(info.effectParam1_2);
+        case (int)SkillData.SkillType.Status_e:                      return (int)TeamCondition.ConvertTarget(info.effectParam1_2);
         case 3:  return 3;
         case 4:  return 4;
         case 6:  return 6;
@@ -1148,13 +1148,13 @@ public partial class BattleQuest : SceneBase
         
         // Types outside the enum range give an empty string, so Enum.GetName is never asked for a
         // name that does not exist.
-        if (info.effectType1 < (int)SkillData.SkillType.UpPow_e
-            || info.effectType1 >= (int)SkillData.SkillType.Max_e)
+        if (info.effectType1 < (int)SkillData.SkillType.Status_e
+            || info.effectType1 >= (int)SkillData.SkillType.End_e)
         {
             return string.Empty;
         }
         
-        if (info.effectType1 == (int)SkillData.SkillType.UpPow_e)
+        if (info.effectType1 == (int)SkillData.SkillType.Status_e)
         {
             return TeamCondition.DebugGetTargetText(info.effectParam1_2);
         }

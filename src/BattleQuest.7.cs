@@ -102,7 +102,7 @@ public partial class BattleQuest : SceneBase
 		// a threshold of 500.
 		if(System.Math.Ceiling(GetHeroTotalMaxHp() * 0.5) >= HeroHP)
 		{
-			var conditionInfo = heroLeader.GetConditionInfo((int)TeamActiveSkillData.ActiveCategory.Done_Normal_Toughness);
+			var conditionInfo = heroLeader.GetConditionInfo(TeamCondition.TOUGHNESS);
 			// Each toughness entry reduces the running result, so rates stack multiplicatively:
 			// 1000 damage with 20% and then 30% gives 800 and then 560.
 			for(int i = 0; i < conditionInfo.Length; i++)
@@ -132,7 +132,7 @@ public partial class BattleQuest : SceneBase
 		// taken.
 		if(HeroHP >= GetHeroTotalMaxHp())
 		{
-			var conditionInfo = heroLeader.GetConditionInfo((int)TeamActiveSkillData.ActiveCategory.Done_ShieldAura);
+			var conditionInfo = heroLeader.GetConditionInfo(TeamCondition.SHIELD_AURA);
 			for(int i = 0; i < conditionInfo.Length; i++)
 			{
 				auraRate = conditionInfo[i].power;// 何％軽減
@@ -162,7 +162,7 @@ public partial class BattleQuest : SceneBase
 		// Applies only to a hit that would take HP to zero or below.
 		if(HeroHP <= damage)
 		{
-			var conditionInfo = heroLeader.GetConditionInfo((int)TeamActiveSkillData.ActiveCategory.Done_Suvive);
+			var conditionInfo = heroLeader.GetConditionInfo(TeamCondition.SURVIVE);
 			for(int i = 0; i < conditionInfo.Length; i++)
 			{
 				// The skill fires only if current HP is at least power% of max HP. It then leaves
@@ -199,7 +199,7 @@ public partial class BattleQuest : SceneBase
 		ulong result = damage;
 		if(HeroHP <= damage)
 		{
-			var conditionInfo = heroLeader.GetConditionInfo((int)TeamActiveSkillData.ActiveCategory.Done_Resurrection);
+			var conditionInfo = heroLeader.GetConditionInfo(TeamCondition.RESURRECTION);
 			for(int i = 0; i < conditionInfo.Length; i++)
 			{
 				// Each entry makes its own roll; a roll at or below power triggers the skill, so
@@ -234,7 +234,7 @@ public partial class BattleQuest : SceneBase
 		// Applies when HP is at or below a quarter of max, rounded up.
 		if(System.Math.Ceiling(GetHeroTotalMaxHp() * 0.25) >= HeroHP)
 		{
-			var conditionInfo = heroLeader.GetConditionInfo((int)TeamActiveSkillData.ActiveCategory.Done_Revenge);
+			var conditionInfo = heroLeader.GetConditionInfo(TeamCondition.REVENGE);
 			// Unlike toughness, revenge rates are summed first and applied once: 1000 damage with
 			// 10% and 15% adds 250, giving 1250.
 			for(int i = 0; i < conditionInfo.Length; i++)
@@ -289,8 +289,8 @@ public partial class BattleQuest : SceneBase
 			if (attackData.MyGroup == MonsterModelData.PartyGroup.Enemy_e) {
 				// Team-wide and leader counter conditions are merged, so every entry from both
 				// lists fires its own separate hit.
-				var conditionAll = heroCondition.GetConditionInfo ((int)TeamActiveSkillData.ActiveCategory.Done_Counter);
-				var conditionLeader = heroLeader.GetConditionInfo ((int)ActiveSkillData.Category.Done_Counter);
+				var conditionAll = heroCondition.GetConditionInfo (TeamCondition.COUNTER);
+				var conditionLeader = heroLeader.GetConditionInfo (TeamCondition.COUNTER);
 				var condition = new TeamCondition.Condition [conditionAll.Length + conditionLeader.Length];
 				Array.Copy (conditionAll, 0, condition, 0, conditionAll.Length);
 				Array.Copy (conditionLeader, 0, condition, conditionAll.Length, conditionLeader.Length);
@@ -333,8 +333,8 @@ public partial class BattleQuest : SceneBase
 			// Reacts only when the acting skill belongs to the enemy group; hero skills never
 			// trigger counters.
 			if (skillModel.Group == MonsterModelData.PartyGroup.Enemy_e) {
-				var conditionAll = heroCondition.GetConditionInfo ((int)TeamActiveSkillData.ActiveCategory.Done_Counter);
-				var conditionLeader = heroLeader.GetConditionInfo ((int)ActiveSkillData.Category.Done_Counter);
+				var conditionAll = heroCondition.GetConditionInfo (TeamCondition.COUNTER);
+				var conditionLeader = heroLeader.GetConditionInfo (TeamCondition.COUNTER);
 				var condition = new TeamCondition.Condition [conditionAll.Length + conditionLeader.Length];
 				Array.Copy (conditionAll, 0, condition, 0, conditionAll.Length);
 				Array.Copy (conditionLeader, 0, condition, conditionAll.Length, conditionLeader.Length);
@@ -368,8 +368,8 @@ public partial class BattleQuest : SceneBase
 	protected virtual void CheckReflect (MonsterModelData.AttackData attackData) {
 		if (attackData.Damage > 0) {
 			if (attackData.MyGroup == MonsterModelData.PartyGroup.Enemy_e) {
-				var conditionAll = heroCondition.GetConditionInfo ((int)TeamActiveSkillData.ActiveCategory.Done_Reflect);
-				var conditionLeader = heroLeader.GetConditionInfo ((int)ActiveSkillData.Category.Done_Reflect);
+				var conditionAll = heroCondition.GetConditionInfo (TeamCondition.REFLECT);
+				var conditionLeader = heroLeader.GetConditionInfo (TeamCondition.REFLECT);
 				var condition = new TeamCondition.Condition [conditionAll.Length + conditionLeader.Length];
 				Array.Copy (conditionAll, 0, condition, 0, conditionAll.Length);
 				Array.Copy (conditionLeader, 0, condition, conditionAll.Length, conditionLeader.Length);
@@ -403,8 +403,8 @@ public partial class BattleQuest : SceneBase
 	protected virtual void CheckReflect (ulong skillDamage) {
 		if (skillDamage > 0) {
 			if (skillModel.Group == MonsterModelData.PartyGroup.Enemy_e) {
-				var conditionAll = heroCondition.GetConditionInfo ((int)TeamActiveSkillData.ActiveCategory.Done_Reflect);
-				var conditionLeader = heroLeader.GetConditionInfo ((int)ActiveSkillData.Category.Done_Reflect);
+				var conditionAll = heroCondition.GetConditionInfo (TeamCondition.REFLECT);
+				var conditionLeader = heroLeader.GetConditionInfo (TeamCondition.REFLECT);
 				var condition = new TeamCondition.Condition [conditionAll.Length + conditionLeader.Length];
 				Array.Copy (conditionAll, 0, condition, 0, conditionAll.Length);
 				Array.Copy (conditionLeader, 0, condition, conditionAll.Length, conditionLeader.Length);
@@ -433,7 +433,7 @@ public partial class BattleQuest : SceneBase
 	protected void CheckBloodDinner( ulong stackDamage)
 	{
 		if (stackDamage > 0) {
-			var condition = heroLeader.GetConditionInfo ((int)TeamActiveSkillData.ActiveCategory.Done_Leaderskill_BloodDinner);
+			var condition = heroLeader.GetConditionInfo (TeamCondition.BLOOD_DINNER);
 			ulong result = 0; 
 			foreach (var info in condition) {
 				// Each entry heals at least 1 and at most 1e12, and the entries are summed into a
@@ -466,7 +466,7 @@ public partial class BattleQuest : SceneBase
 			if( damage >= maxHpHarfPoint)
 			{
 				// 威力
-				ulong info = (ulong)Mathf.Max(0, heroCondition.GetTotalPower ((int)ActiveSkillData.Category.Done_GravityBomb));
+				ulong info = (ulong)Mathf.Max(0, heroCondition.GetTotalPower (TeamCondition.GRAVITY_BOMB));
 				// With no gravity bomb power on the team there is nothing to fire, and the
 				// condition is not consumed.
 				if(info <= 0)
@@ -493,7 +493,7 @@ public partial class BattleQuest : SceneBase
 					}
 				}
 				// 一度発動したら効果を消す
-				heroCondition.DeleteConditionWithNum ((int)ActiveSkillData.Category.Done_GravityBomb);
+				heroCondition.DeleteConditionWithNum (TeamCondition.GRAVITY_BOMB);
 			}
 		}
 	}
@@ -512,7 +512,7 @@ public partial class BattleQuest : SceneBase
 			if( damage >= maxHpHarfPoint)
 			{
 				// 威力
-				ulong info = (ulong)Mathf.Max(0, heroCondition.GetTotalPower ((int)ActiveSkillData.Category.Done_GravityBomb));
+				ulong info = (ulong)Mathf.Max(0, heroCondition.GetTotalPower (TeamCondition.GRAVITY_BOMB));
 				if(info <= 0)
 				{
 					return;
@@ -532,7 +532,7 @@ public partial class BattleQuest : SceneBase
 					DoDamageEnemyBoth (enemyModel[index], info, info, true, 0, -1, -1);
 				}
 				// 一度発動したら効果を消す
-				heroCondition.DeleteConditionWithNum ((int)ActiveSkillData.Category.Done_GravityBomb);
+				heroCondition.DeleteConditionWithNum (TeamCondition.GRAVITY_BOMB);
 			}
 		}
 	}
@@ -600,7 +600,7 @@ public partial class BattleQuest : SceneBase
 	/// <summary>
 	/// 状態変化パネルの残り表示
 	/// </summary>
-	protected void ReleaseCondition( int turn, bool turnType)
+	protected void ReleaseCondition( int turn, bool turnType = true)
 	{
 		// A turn count of zero does nothing, including the icon refresh.
 		if( turn == 0 ) return;
@@ -633,7 +633,7 @@ public partial class BattleQuest : SceneBase
 	{
 		// **** 毒 **** //
 		TeamCondition.Condition[] poisonCondition = null;
-		poisonCondition = heroCondition.GetConditionInfo( (int)TeamActiveSkillData.ActiveCategory.General_Poison );
+		poisonCondition = heroCondition.GetConditionInfo( TeamCondition.POISON );
 		if( poisonCondition != null )
 		{
 			foreach ( TeamCondition.Condition item in poisonCondition )
@@ -659,7 +659,7 @@ public partial class BattleQuest : SceneBase
 	protected virtual void ConditionPoisonEnemy(bool flag)
 	{
 		TeamCondition.Condition[] poison_condition = null;
-		poison_condition = enemyCondition.GetConditionInfo( (int)TeamActiveSkillData.ActiveCategory.General_Poison );
+		poison_condition = enemyCondition.GetConditionInfo( TeamCondition.POISON );
 		if(poison_condition != null)
 		{
 			foreach( TeamCondition.Condition item in poison_condition )
@@ -687,12 +687,12 @@ public partial class BattleQuest : SceneBase
 	private void ConditionRegenerationEnemy()
 	{
 		TeamCondition.Condition[] heal_condition = null;
-		heal_condition = enemyCondition.GetConditionInfo( (int)TeamActiveSkillData.ActiveCategory.General_Regeneration );
+		heal_condition = enemyCondition.GetConditionInfo( TeamCondition.REGENERATION );
 		if( heal_condition != null )
 		{
 			ProcessRegenerationEnemy(heal_condition);
 		}
-		heal_condition = enemyLeader.GetConditionInfo( (int)TeamActiveSkillData.ActiveCategory.General_Regeneration );
+		heal_condition = enemyLeader.GetConditionInfo( TeamCondition.REGENERATION );
 		if( heal_condition != null )
 		{
 			ProcessRegenerationEnemy(heal_condition);
@@ -748,12 +748,12 @@ public partial class BattleQuest : SceneBase
 		{
 			// **** リジェネ **** //
 			TeamCondition.Condition[] heal_condition = null;
-			heal_condition = heroCondition.GetConditionInfo( (int)TeamActiveSkillData.ActiveCategory.General_Regeneration );
+			heal_condition = heroCondition.GetConditionInfo( TeamCondition.REGENERATION );
 			if(heal_condition != null)
 			{
 				value += ProcessRegenerationHero(heal_condition);
 			}
-			heal_condition = heroLeader.GetConditionInfo( (int)TeamActiveSkillData.ActiveCategory.General_Regeneration );
+			heal_condition = heroLeader.GetConditionInfo( TeamCondition.REGENERATION );
 			if(heal_condition != null)
 			{
 				value += ProcessRegenerationHero(heal_condition);
@@ -819,7 +819,7 @@ public partial class BattleQuest : SceneBase
         result += (int)mTetriBonusCombo.TotalRate;
         result += (int)mMiracleCombo.TotalRate;
         result += (int)mAggressiveCombo.TotalRate;
-        result += (int)heroLeader.GetTotalPower((int)TeamActiveSkillData.ActiveCategory.Done_Leaderskill_BouBak);
+        result += (int)heroLeader.GetTotalPower(TeamCondition.DANGER_CLOSE);
         
         return result;
     }
@@ -846,20 +846,20 @@ public partial class BattleQuest : SceneBase
 		{
 			// Only the first hero in the default post acts; the break below stops the loop after
 			// one hero.
-			if (heroModel[index].PostTag == MonsterModelData.PostTags.Default)
+			if (heroModel[index].PostTag == MonsterModel.PartyPost.Leader_e)
 			{
-				if (stackRelTable[stackLine - 1] == (int)MonsterModel.ActionId.Human_Battle_Attack)
+				if (stackRelTable[stackLine - 1] == MonsterModelData.BATTLE_ATTACK)
 				{
 					heroModel[index].DoBattleAttack();
 				}
-				else if (stackRelTable[stackLine - 1] == (int)MonsterModel.ActionId.Human_Stack_Attack)
+				else if (stackRelTable[stackLine - 1] == MonsterModelData.BATTLE_STACK)
 				{
 					heroModel[index].DoStackAttack();
 				}
 				
 				MonsterModelData.EffectData[] effectData = new MonsterModelData.EffectData[1];
 				effectData[0] = CreateEffectData(5, "eff_b92_001_01", EffectPlayer.TargetType.My_e, EffectPlayer.State.None_e, heroModel[index], null, BEGINNER_AUTO_SKILL_EFFECT_SHOW_TIME);
-				MonsterModelData.AttackData attackData = CreateAttackData(effectData, (int)MonsterModel.ActionId.Human_Stack_Attack, heroModel[index], 0, 0);
+				MonsterModelData.AttackData attackData = CreateAttackData(effectData, MonsterModelData.BATTLE_STACK, heroModel[index], 0, 0);
 
 				SetAttackData(attackData);
 				

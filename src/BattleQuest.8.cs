@@ -19,7 +19,7 @@ public partial class BattleQuest : SceneBase
 		var cond = attackerModel.PassiveCondition;
 
 		//追撃パッシブスキルから追撃先最大数を取得
-		var MAX_COUNT = (int)cond.GetTotalPower(EffectCode._074_AOEAddMonster);
+		var MAX_COUNT = (int)cond.GetTotalPower(TeamCondition.AOE);
 		// A zero or negative total from the passive means no follow-up at all, so the empty list
 		// is returned before any lookup.
 		if (0 >= MAX_COUNT) return addMonsterList;
@@ -27,7 +27,7 @@ public partial class BattleQuest : SceneBase
 		//追撃ダメージ比率
 		var AddRate = -0.5f;
 		//最終ダメージに追加パラメーターがあるなら計算;
-		AddRate = (cond.GetTotalExParam1(EffectCode._074_AOEAddMonster) / -100f);
+		AddRate = (cond.GetTotalExParam1(TeamCondition.AOE) / -100f);
 
 		//メインターゲットのSlotを見る
 		var baseSlot = enemyModel[mainTarget].Slot;
@@ -676,7 +676,7 @@ public partial class BattleQuest : SceneBase
 			return;
 		}
 		SoundManager.SEID seid = EffectPlayer.GetSeID(effectName);
-		if (seid != SoundManager.SEID.se_none)
+		if (seid != SoundManager.SEID.none_e)
 		{
 			seManager.Regist(seid, delay + seManager.GetTiming(seid), category, index);
 		}
@@ -691,7 +691,7 @@ public partial class BattleQuest : SceneBase
 			return;
 		}
 		SoundManager.SEID seid = EffectPlayer.GetSeID(id);
-		if (seid != SoundManager.SEID.se_none)
+		if (seid != SoundManager.SEID.none_e)
 		{
 			seManager.Regist(seid, delay + seManager.GetTiming(seid), category, index);
 		}
@@ -840,7 +840,7 @@ public partial class BattleQuest : SceneBase
 		enemyBallon[enemyModel[index].ModelIndex].SetState(GetBalloonDispState(index));
 
 		// SkelCorrectTable is indexed by SkelID - 1, so SkelID is expected to start at 1.
-		Vector3 wpos = enemyModel[index].GetRootTranslatePoint(EnemyBalloon.SkelCorrectTable[enemyModel[index].SkelID - 1]);
+		Vector3 wpos = enemyModel[index].GetRootTranslatePoint(EnemyBalloon.SkelCorrectTable[(int)enemyModel[index].SkelID - 1]);
 		Vector3 pos = mainCamera.WorldToViewportPoint(wpos);
 
 		// Viewport x runs from 0 to 1. It is turned into UI space centred on 0. Example: with a
@@ -1068,7 +1068,7 @@ public partial class BattleQuest : SceneBase
 
 		sceneAddObject(gameObject, _obj);
 
-		sceneSetLayer(_obj, (int)Layer.Battle);
+		sceneSetLayer(_obj, 9);
 
 		_treasure.Pos = pos;
 		// NOTE up色々と向きが逆のため
@@ -1229,7 +1229,7 @@ public partial class BattleQuest : SceneBase
 			{
 				CancelModelsAttackData();
 				CancelEffectMotion(true);
-				DRASANEX.ObnerixCore.ObnerixCoreMessaging.GetServer().MessageSend((long)DRASANEX.ObnerixCore.MessagingManager.Messaging.PlayerSkillFlush, null);
+				DRASANEX.ObnerixCore.ObnerixCoreMessaging.GetServer().MessageSend(1091, null);
 			}
 			// 使用したスキルのスロットをリセット
 			skillUseSlot = -1;
@@ -1315,7 +1315,7 @@ public partial class BattleQuest : SceneBase
 					// Unlike the dialog path, the auto skill pauses the skill confirmation and
 					// shows the auto-skill effect.
 					sceneObnerixMain.PauseSkillConfirm();
-					DRASANEX.ObnerixCore.ObnerixCoreMessaging.GetServer().MessageSend((long)DRASANEX.ObnerixCore.MessagingManager.Messaging.PlayerSkillFlush, null);
+					DRASANEX.ObnerixCore.ObnerixCoreMessaging.GetServer().MessageSend(1091, null);
 					ShowBeginnerAutoSkillEffect(false, BEGINNER_AUTO_SKILL_EFFECT_POS_USE_SKILL);
 				}
 				// 使用したスキルのスロットをリセット

@@ -207,7 +207,7 @@ public partial class BattleQuest : SceneBase
 	{
 		sendBattleScene(type, attr, 0,0);
 	}
-	protected void sendBattleScene(BattleSendType type, int attr, int count, float power)
+	protected void sendBattleScene(BattleSendType type, int attr, int count, float power = 0)
 	{
 		// In debug mode nothing is sent to the puzzle board.
 		if(isDebug) return;
@@ -405,7 +405,7 @@ public partial class BattleQuest : SceneBase
 	{
 		string actId = model.AiActId;
 		if(Debug.isDebugBuild) {
-			Configure config = Configure.access();
+			Configure config = AccessInstance<Configure>.access();
 			// In debug builds a configured AI group overrides the model's own act ID, and the 100%
 			// flag routes the draw to the debug lottery.
 			actId = (config.useEnemyAIGroupNum != string.Empty) ? config.useEnemyAIGroupNum : model.AiActId;

@@ -451,7 +451,7 @@ public partial class BattleQuest : SceneBase {
 				//ここで次の攻撃を決める
 				mStackReleaseMagni = 0.0f;
 				//コンボ数リセット
-				comboCount = GameRule.COMBO_COUNT_ZERO_V;
+				comboCount = 0;
 				mTetriBonusCombo.OnFailed();
 				stackPassageTurn = 0;
 

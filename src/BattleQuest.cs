@@ -91,7 +91,7 @@ public partial class BattleQuest : SceneBase {
 	protected Camera mainCamera;
 	protected ControledCamera conCamera;
 	protected ModelsParent modelsParent;
-	protected Vector2 screenSize;
+	protected static Vector2 screenSize;
 	protected String bgID = "BG_001";
 	protected BGResource bgResMortal;
 	protected GameObject bgMortal;

@@ -358,7 +358,7 @@ public partial class BattleQuest : SceneBase
 		{
 			this.resetHeroTotalDamage();
 			// Status ailment 44 is enabled both before and after the chain runs.
-			this.heroCondition.setEnable((StatusAilType)44, true);
+			this.heroCondition.setEnable(44, true);
 			
 			List<SkillData.Info> infoList = this.getNestSkillList(needInfo);
 			
@@ -440,7 +440,7 @@ public partial class BattleQuest : SceneBase
 				}
 			}
 			
-			this.heroCondition.setEnable((StatusAilType)44, true);
+			this.heroCondition.setEnable(44, true);
 
 			// The state is saved at the end of a hero skill only when the skill does not act on
 			// the mino area.

@@ -248,7 +248,7 @@ public class BattleQuestPvP : BattleQuest
 			{
 				continue;
 			}
-            heroDame.damageType = DebugDamageData.DammageType.Skill;
+            heroDame.damageType = 2;
 			// heroDame is a shared field reused for every target, so each pass overwrites the
 			// previous target's values.
 			heroDame = GetHeroDefence(heroDame);
@@ -316,7 +316,7 @@ public class BattleQuestPvP : BattleQuest
 				continue;
 			}
 			dData = new DebugDamageData();
-           dData.damageType = DebugDamageData.DammageType.Skill;
+           dData.damageType = 2;
 			dData = GetEnemyDefence(dData);
 	    	dData = GetCalcSkillAttack( (uint)GetSkillAdjustAllAttack( GetHeroAttackerAttack(model.Attack) ), skillTarget[i].Defense, skillTarget[i].Defense, info.effectRandom1 / 100f, ObneRixAttr.ConvertAttrToOld((uint)info.effectParam1_4), skillTarget[i].Attr, heroCondition, heroLeader, enemyCondition, enemyLeader, dData);
             dData = AdjustEnemyDamageRate(dData);	// ダメージ調整
@@ -367,7 +367,7 @@ public class BattleQuestPvP : BattleQuest
 			{
 				continue;
 			}
-            heroDame.damageType = DebugDamageData.DammageType.SkillConstant;
+            heroDame.damageType = 3;
             heroDame.attack = attack;
             // Fixed damage skips defence: the skill attack value, halved when hitting several
             // targets, becomes the pre-damage, and only the attribute multiplier and damage rate
@@ -401,7 +401,7 @@ public class BattleQuestPvP : BattleQuest
 
             // Drain skills heal the opponent by the full computed damage, not the capped amount,
             // and only when some damage was applied.
-            if( info.effectType1 == (int)SkillData.SkillEffect.AttackRecorvery && 0 < damage )	// 攻撃吸収スキル
+            if( info.effectType1 == (int)SkillData.SkillType.Drain_e && 0 < damage )	// 攻撃吸収スキル
             {
                 DoSkillRecoveryEnemy(model, heroDame.damage);
             }
@@ -447,7 +447,7 @@ public class BattleQuestPvP : BattleQuest
 				continue;
 			}
 			dData = new DebugDamageData();
-           dData.damageType = DebugDamageData.DammageType.SkillConstant;
+           dData.damageType = 3;
             // The fixed attack value is halved when the skill hits more than one target.
             dData.attack = (uint)GetSkillAdjustAllAttack((ulong)attack);
             dData.preDamage = dData.attack;
@@ -473,7 +473,7 @@ public class BattleQuestPvP : BattleQuest
 
             // Drain heals the player by the computed damage only if DoDamageEnemy applied a
             // non-zero amount.
-            if( info.effectType1 == (int)SkillData.SkillEffect.AttackRecorvery && 0 < damage )	// 攻撃吸収スキル
+            if( info.effectType1 == (int)SkillData.SkillType.Drain_e && 0 < damage )	// 攻撃吸収スキル
             {
                 DoSkillRecoveryHero(dData.damage);
             }
@@ -505,7 +505,7 @@ public class BattleQuestPvP : BattleQuest
 				continue;
 			}
 
-            heroDame.damageType = DebugDamageData.DammageType.Skill;
+            heroDame.damageType = 2;
 			
 	    	// Passing 0 for both defence values and empty conditions on the defending side means
 	    	// this damage ignores the target's defence and conditions.
@@ -561,7 +561,7 @@ public class BattleQuestPvP : BattleQuest
 				continue;
 			}
 			dData = new DebugDamageData();
-           dData.damageType = DebugDamageData.DammageType.Skill;
+           dData.damageType = 2;
             // Like the hero version, zero defence and empty defender conditions make this damage
             // ignore the opponent's defence.
             dData = GetCalcSkillAttack((uint)GetSkillAdjustAllAttack((ulong)GetHeroAttackerAttack(model.Attack)), 0, 0, info.effectRandom1 / 100f, ObneRixAttr.ConvertAttrToOld((uint)info.effectParam1_4), skillTarget[i].Attr, heroCondition, heroLeader, emptyCondition, emptyCondition, dData);
@@ -725,7 +725,7 @@ public class BattleQuestPvP : BattleQuest
         TeamCondition.Condition[] info = null;
 
         // 毒
-        info = enemyCondition.GetConditionInfo(SkillData.JudgePoison);
+        info = enemyCondition.GetConditionInfo(TeamCondition.POISON);
         if (info != null)
         {
             foreach (TeamCondition.Condition param in info)
@@ -1378,7 +1378,7 @@ public class BattleQuestPvP : BattleQuest
                                     ((int)heroModel[skillUseSlot].CalcSkillTimeMax(0)).ToString());
             }
         }
-        dialog.AddOptionTextToTitle(new string[1] { LocalizedData.GetText((int)(SkillData.skillData2TextType.SkillName), skillInfo.skillId.ToString(), false) });
+        dialog.AddOptionTextToTitle(new string[1] { LocalizedData.GetText((int)(LocalizedData.Category.SkillName), skillInfo.skillId.ToString(), false) });
     }
 
 	/// <summary>敵のスキルに駆動時間を考慮させるかどうか（使用モンスタータイプで違う）</summary>
@@ -1441,7 +1441,7 @@ public class BattleQuestPvP : BattleQuest
         if (skillGroup == MonsterModelData.PartyGroup.Hero_e)
         {
             Singleton<KPIManager>.GetInstance().CountUpSkillUse(model.Slot);
-            Singleton<AchievementCountManager>.GetInstance().CountUp(AchievementCountType.TargetType.skill.ToString());
+            Singleton<AchievementCountManager>.GetInstance().CountUp(AchievementCountManager.SKILL);
         }
         else if (skillGroup == MonsterModelData.PartyGroup.Enemy_e)
         {

@@ -66,7 +66,7 @@ public class BattleQuestWiFi : BattleQuest {
 			}
 			// The gauge starts at 0, with PENALTY_MINO_GAUGE_MAX as its maximum, because
 			// GetStageEnemyStatus sets every enemy's HP to that value.
-			enemyHpMng.SetValue(enemyListIndex, (uint)0, (uint)enemyModel[enemyListIndex].MaxHP, (uint)enemyModel[enemyListIndex].Slot, GetPlayerColor(i));
+			enemyHpMng.SetValue(enemyListIndex, (uint)0, (uint)enemyModel[enemyListIndex].MaxHP, enemyModel[enemyListIndex].Slot, GetPlayerColor(i));
 			// Each opponent gets exactly one motion entry, keyed by the same index that
 			// getEnemySlotFromPlayerId returns.
 			enemyDamageMotionList.Add(new DamageMotionData(enemyListIndex));

@@ -1053,7 +1053,7 @@ public class Boot : SceneBase
 		else if (endSceneType == typeof(ResumeBattle))
 		{ //ResumeBattle 終了.
 			BattleInfo.Data info = BattleInfo.GetData();
-			if (info.battleType == BattleInfo.BattleType.quest_e)
+			if (info.battleType == BattleInfo.BattleType.normal_e)
 			{
 				ModeObnerixQuest.SceneParam param = new ModeObnerixQuest.SceneParam();
 				param.param = null;

@@ -191,9 +191,9 @@ public class BuyMinoFromContinue : BuyMino, IPaymentNotification
 		{
 			// On cancel, unknown error or timeout the UI is re-enabled and the scene ends with the
 			// normal code; other codes leave the scene as it is.
-			if (__code == NetworkErrorHandler.ERROR_STATE_DIALOG_CANCEL
-			 || __code == NetworkErrorHandler.ERROR_STATE_UNKNOWN
-			 || __code == NetworkErrorHandler.ERROR_STATE_TIME_OUT)
+			if (__code == (int)NetworkErrorHandler.EndCode.Cancel_e
+			 || __code == (int)NetworkErrorHandler.EndCode.Return_e
+			 || __code == (int)NetworkErrorHandler.EndCode.Refreshed_e)
 			{
 				this.allUIEnabled(true);
 				this.menuExit(new SceneBase.EndResult((int)END_CODE_NORMAL));
@@ -215,7 +215,7 @@ public class BuyMinoFromContinue : BuyMino, IPaymentNotification
 
 	protected override void resultDialogDelegate(DialogBoxBase instance, string key, int idx)
 	{
-		if (key == _resultDialogKey[(int)Result.bought])
+		if (key == _resultDialogKey[(int)Result.success_e])
 		{
 			paymentBtnFlg = false;
 			menuExit(new SceneBase.EndResult(END_CODE_SUCCESS));
@@ -223,21 +223,21 @@ public class BuyMinoFromContinue : BuyMino, IPaymentNotification
 
 		// This is a separate if, not else-if, so after the bought key the final else still runs
 		// and sets the phase back to waiting for input.
-		if (key == _resultDialogKey[(int)Result.noSeriaNumber]
-		 ||      key == _resultDialogKey[(int)Result.noRewardMemberIdOrPayment])
+		if (key == _resultDialogKey[(int)Result.invalid_product_e]
+		 ||      key == _resultDialogKey[(int)Result.payment_error_e])
 		{
 			paymentBtnFlg = false;
 			allUIEnabled(true);
 			phase = Phase.WaitInput_e;
 		}
-		else if (key == _resultDialogKey[(int)Result.errLinkDeadPrevBtn])
+		else if (key == _resultDialogKey[(int)Result.invalid_session_key_e])
 		{
 			paymentBtnFlg = false;
 			allUIEnabled(true);
 			phase = Phase.WaitInput_e;
 			reachabilityDialog = null;
 		}
-		else if (key == _resultDialogKey[(int)Result.networkError])
+		else if (key == _resultDialogKey[(int)Result.network_error_e])
 		{
 			allUIEnabled(true);
 			phase = Phase.WaitInput_e;

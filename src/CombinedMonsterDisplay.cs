@@ -38,7 +38,7 @@ public class CombinedMonsterDisplay : MonsterDisplay
 		base.StartScene();
 
 		// 合成条件にスキルレベルUPのフラグが立っているか判定
-		if ((param.nAddSuccessCondition & (int)DorvitiaOption.AddSuccessConditionBit.SKILL_LEVELUP) == (int)DorvitiaOption.AddSuccessConditionBit.SKILL_LEVELUP)
+		if ((param.nAddSuccessCondition & (int)EAddSuccessCondition.SuperSkillUp_e) == (int)EAddSuccessCondition.SuperSkillUp_e)
 		{
 			_isSkillLevelUp = true;
 		}

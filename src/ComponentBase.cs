@@ -2,13 +2,12 @@ using UnityEngine;
 
 /// <summary>
 /// UI部品のコンポーネント基底.
-/// Awakeで initComponent、OnDestroyで destroyComponent を呼び、子の検索や生成の補助を持ちます.
+/// 初期化(CallInitializeかAwakeの早い方で一度だけ)で initComponent、OnDestroyで destroyComponent を呼び、
+/// 子の検索や生成の補助を持ちます.
 /// </summary>
-public abstract class ComponentBase : MonoBehaviour
+public abstract class ComponentBase : InitializedObjectBase
 {
-	private bool _isInitComponent = false;
-
-	/// <summary> 初期化(Awakeから一度だけ) </summary>
+	/// <summary> 初期化(一度だけ) </summary>
 	protected virtual void initComponent()
 	{
 	}
@@ -18,25 +17,14 @@ public abstract class ComponentBase : MonoBehaviour
 	{
 	}
 
-	void Awake()
+	protected override void InitializeObject()
 	{
-		callInitComponent();
+		initComponent();
 	}
 
 	void OnDestroy()
 	{
 		destroyComponent();
-	}
-
-	/// <summary> まだなら初期化します </summary>
-	public void callInitComponent()
-	{
-		if (_isInitComponent)
-		{
-			return;
-		}
-		_isInitComponent = true;
-		initComponent();
 	}
 
 	/// <summary>
@@ -55,8 +43,12 @@ public abstract class ComponentBase : MonoBehaviour
 	/// <summary>
 	/// コンポーネントを取得し、なければ追加します.
 	/// </summary>
-	protected T addComponent<T>(GameObject obj) where T : Component
+	protected T addComponent<T>(GameObject obj = null) where T : Component
 	{
+		if (null == obj)
+		{
+			obj = gameObject;
+		}
 		T ret = obj.GetComponent<T>();
 		if (null == ret)
 		{

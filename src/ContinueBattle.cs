@@ -56,7 +56,7 @@ public class ContinueBattle : SceneBase
 		public int battleId;
 		public int continuePoint;
 		public int continueLimit;
-		public SceneParam( int bId, int cPoint, int cLimit )
+		public SceneParam( int bId, int cPoint, int cLimit = CONTINUE_TYPE_DEFAULT )
 		{
 			battleId = bId;
 			continuePoint = cPoint;

@@ -63,7 +63,7 @@ public class ContinueTimer
 	}
 	
 	private void sendContinueTimerLimit(){
-		DRASANEX.ObnerixCore.ObnerixCoreMessaging.GetServer().MessageSend( Message.Type.MSGCS_OBNERIX_CONTINUE_TIMER_LIMIT_REQUEST, null );
+		DRASANEX.ObnerixCore.ObnerixCoreMessaging.GetServer().MessageSend( (int)DRASANEX.ObnerixQuest.ObnerixMessage.ChangeContinueTimerLimit, null );
 	}
 	
 	/// <summary>

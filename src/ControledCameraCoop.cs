@@ -84,7 +84,7 @@ public class ControledCameraCoop : ControledCamera
 		case CameraAttackPhase.Wait_e:
 			// With nothing stacked the aura-send phase is skipped and the camera goes straight to
 			// waiting for the attack.
-			if(obnerixMain.GetMyStackCount() > 0)
+			if(((ObnerixMainCoop)obnerixMain).GetMyStackCount() > 0)
 				cameraAttackPhase = CameraAttackPhase.AuraSend_e;
 			else
 			{

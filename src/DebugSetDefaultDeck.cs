@@ -37,7 +37,7 @@ public class DebugSetDefaultDeck : SceneBase {
 
 		switch(resultCode)
 		{
-		case PacketBase.Result.SUCCESS:
+		case PacketBase.Result.success_e:
 			sceneExit(new SceneBase.EndResult(0));
 			break;
 		default:

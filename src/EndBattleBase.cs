@@ -5,7 +5,7 @@ using System.Text;
 /// Base scene that reports a finished battle to the server and maps the reply or network failure to
 /// an end code for the parent scene. T is the battle info type handed back in Result.
 /// </summary>
-public abstract class EndBattleBase<T> : SceneBase where T : class
+public abstract partial class EndBattleBase<T> : SceneBase where T : class
 {
 	/** 戦闘を終了 */
 	public const int END_CODE_NO_ERROR = 0;

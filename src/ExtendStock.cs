@@ -386,12 +386,12 @@ public class ExtendStock : SceneBase
 
 		if (__type == typeof(NetworkErrorHandler))
 		{
-			if (__code == NetworkErrorHandler.ERROR_STATE_DIALOG_CANCEL ||
-				__code == NetworkErrorHandler.ERROR_STATE_UNKNOWN)
+			if (__code == (int)NetworkErrorHandler.EndCode.Cancel_e ||
+				__code == (int)NetworkErrorHandler.EndCode.Return_e)
 			{
 				this.phase = Phase.Exit_e;
 			}
-			else if(__code == NetworkErrorHandler.ERROR_STATE_TIME_OUT)
+			else if(__code == (int)NetworkErrorHandler.EndCode.Refreshed_e)
 			{
 				// On timeout the status display is refreshed from cached user data before exiting.
 				this.userStatus.Status = UserData.info;

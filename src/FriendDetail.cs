@@ -420,7 +420,7 @@ public class FriendDetail : SceneBase
         sceneExitServerAccess();
         switch (resultCode)
         {
-            case PacketBase.Result.SUCCESS:
+            case PacketBase.Result.success_e:
                 {
                     allUIEnabled(true);
                     _phase = Phase.waitFriendReleaseCompleteDlg_e;

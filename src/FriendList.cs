@@ -434,7 +434,7 @@ public class FriendList : ModeQuestMenu
 		// The list slides 640 units from off-screen to its resting place. Forward comes in from
 		// the right, backward from the left. The ease time is scaled by FPS/60, so at 30 FPS it is
 		// half as many frames.
-		listView.easeIn(vector, vector + ((this.easeDir == FriendList.EaseDirection.forward_e) ? new Vector3(-640f, 0f, 0f) : new Vector3(640f, 0f, 0f)), this._easeTime * (SceneBase._config.FPS / 60f), new ListViewBase.TweenFinished(this.easeInFinishDelegate));
+		listView.easeIn(vector, vector + ((this.easeDir == FriendList.EaseDirection.forward_e) ? new Vector3(-640f, 0f, 0f) : new Vector3(640f, 0f, 0f)), _easeTime * (SceneBase._config.FPS / 60f), new ListViewBase.TweenFinished(this.easeInFinishDelegate));
 	}
 	private void easeOutListView(ListViewBase listView)
 	{
@@ -449,7 +449,7 @@ public class FriendList : ModeQuestMenu
 			endPos = new Vector3(640f, localPosition.y, 0f);
 		}
 		// The friend total is hidden while the list is away. EndSubSceneNotify shows it again.
-		listView.easeOut(endPos, this._easeTime * (SceneBase._config.FPS / 60f), new ListViewBase.TweenFinished(this.easeOutFinishDelegate));
+		listView.easeOut(endPos, _easeTime * (SceneBase._config.FPS / 60f), new ListViewBase.TweenFinished(this.easeOutFinishDelegate));
 		VersionUtility.SetActive(this._FriendTotalObject, false);
 	}
 	private void easeInFinishDelegate(ListViewBase listView)

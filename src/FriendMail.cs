@@ -160,8 +160,8 @@ public class FriendMail : ModeQuestMenu
 
 		if (type == typeof(NetworkErrorHandler))
 		{
-			if (endCode == (int)NetworkErrorHandler.EndCode.Exit_Menu_e
-				|| endCode == (int)NetworkErrorHandler.EndCode.NewDialog_e)
+			if (endCode == (int)NetworkErrorHandler.EndCode.Cancel_e
+				|| endCode == (int)NetworkErrorHandler.EndCode.Return_e)
 			{
 				allUIEnabled(true);
 				this.menuExit(new SceneBase.EndResult(0));

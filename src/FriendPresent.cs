@@ -135,13 +135,13 @@ public class FriendPresent : ModeQuestMenu
 		
 		if( endSceneType == typeof( NetworkErrorHandler ) )
 		{
-			if( code == (int)NetworkErrorHandler.ExitCode.RETRY )
+			if( code == (int)NetworkErrorHandler.EndCode.Return_e )
 			{
 				menuExit( new SceneBase.EndResult( 0 ) );
 				return;
 			}
 			
-			if( code == (int)NetworkErrorHandler.ExitCode.TITLE )
+			if( code == (int)NetworkErrorHandler.EndCode.Cancel_e )
 			{
 				menuExit( new SceneBase.EndResult( 0 ) );
 				return;
@@ -149,7 +149,7 @@ public class FriendPresent : ModeQuestMenu
 			
 			// After an abort, the friend list load is tried again only when the failed call was
 			// GetFriendList. Other failures leave the phase where it is.
-			if( code == (int)NetworkErrorHandler.ExitCode.ABORT && currentApiName == "GetFriendList" )
+			if( code == (int)NetworkErrorHandler.EndCode.Retry_e && currentApiName == "GetFriendList" )
 			{
 				phase = Phase.waitPresentListReceive_e;				
 				return;

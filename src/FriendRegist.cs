@@ -343,7 +343,7 @@ public class FriendRegist : SceneBase
 			}, "friend max value", new string[]{""});
 			break;
 		default:
-			if (resultCode != PacketBase.Result.No_Error) {
+			if (resultCode != PacketBase.Result.success_e) {
 				entrySubScene<NetworkErrorHandler>(packet);
 				return;
 			}

@@ -269,7 +269,7 @@ public class FriendRequest : SceneBase {
 			}, "friend_status_request", new string[]{ "" } );
 			break;
 		default:
-			if (resultCode != PacketBase.Result.No_Error) {
+			if (resultCode != PacketBase.Result.success_e) {
 				if (resultCode == PacketBase.Result.invalid_state_e
 				    || resultCode == PacketBase.Result.invalid_param_e) {
 					sceneDialogBox("errSendRequestFailureWithErrorNum", delegate(DialogBoxBase instance, string key, int buttonIdx) {

@@ -180,12 +180,12 @@ public class FriendRequestList : ModeQuestMenu
 		ticker.setMessage("friendApplierList");
 		if(endType==typeof(NetworkErrorHandler))
 		{
-			if(code==(int)NetworkErrorHandler.EndCode.NEXT_SCENE || code==(int)NetworkErrorHandler.EndCode.RETRY_MENU)
+			if(code==(int)NetworkErrorHandler.EndCode.Cancel_e || code==(int)NetworkErrorHandler.EndCode.Return_e)
 			{
 				allUIEnabled(true);
 				menuExit(new SceneBase.EndResult((int)DCategory.EndCode.BACK));
 			}
-			else if(code==(int)NetworkErrorHandler.EndCode.RETRY_SELF && currentApiName=="GetFriendList")
+			else if(code==(int)NetworkErrorHandler.EndCode.Refreshed_e && currentApiName=="GetFriendList")
 			{
 				this.phase = Phase.waitFriendListReceive_e;
 			}

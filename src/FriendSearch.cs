@@ -150,7 +150,7 @@ public class FriendSearch : ModeQuestMenu
 		int code = result.EndCode;
 		Type endType = endScene.GetType();
 		if(endType==typeof(NetworkErrorHandler)) {
-			if(code==(int)NetworkErrorHandler.EndCode.NEXT_SCENE || code==(int)NetworkErrorHandler.EndCode.RETRY_MENU) {
+			if(code==(int)NetworkErrorHandler.EndCode.Cancel_e || code==(int)NetworkErrorHandler.EndCode.Return_e) {
 				phase = Phase.Exit_e;
 			}
 		}

@@ -525,7 +525,7 @@ public class FriendTop : ModeQuestMenu
         sceneExitServerAccess();
 
         switch(resultCode) {
-        case PacketBase.Result.Success:
+        case PacketBase.Result.success_e:
             //  データ取得
             FriendData.TopData data = packet.Server.JsonDecode<FriendData.TopData>(result_data);
             FriendData.SetFriendTop(data);

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Resource;
 
 
-public class GUIManager : Singleton<GUIManager>, SingletonInterface
+public partial class GUIManager : Singleton<GUIManager>, SingletonInterface
 {
 	private const string	UIRootPath   = "Prefabs/UI/";		//!< UIプレハブルートパス
 	// Rootを使ってモーダルレスダイアログを実現したのでそちらの定数を用いるように修正
@@ -322,8 +322,8 @@ public class GUIManager : Singleton<GUIManager>, SingletonInterface
 	/// NGUIに変更したのでDialogBoxの仕様を書き換えた
 	//--------------------------------------------------------------
 	public DialogBase CreateDialog( string dialogKey,
-	                               DialogBoxBase.OnFinish method,
-	                               string key,
+	                               DialogBoxBase.OnFinish method = null,
+	                               string key = null,
 	                               params string[] optionText )
 	{
 		DialogBase.DialogSetting dialogSetting = null;
@@ -768,7 +768,7 @@ public class GUIManager : Singleton<GUIManager>, SingletonInterface
 	}
 	
 	//--------------------------------------------------------------
-	public GameObject InstantiateUI(string resId, Transform parent)
+	public GameObject InstantiateUI(string resId, Transform parent = null)
 	{
 		// Returns null, after logging, when the prefab cannot be made; the Create*Frame helpers
 		// use the result without checking it.
@@ -806,7 +806,7 @@ public class GUIManager : Singleton<GUIManager>, SingletonInterface
 	}
 
 	//--------------------------------------------------------------
-	public GameObject CreateObject(string name, GameObject parent)
+	public GameObject CreateObject(string name, GameObject parent = null)
 	{
 		GameObject go = new GameObject(name);
 		
@@ -882,7 +882,7 @@ public class GUIManager : Singleton<GUIManager>, SingletonInterface
 	}
 	
 	//--------------------------------------------------------------
-	public UIPanel CreatePanel(string name, GameObject parent)
+	public UIPanel CreatePanel(string name, GameObject parent = null)
 	{
 		GameObject go = new GameObject(name);
 		UIPanel panel = go.AddComponent<UIPanel>();

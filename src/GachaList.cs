@@ -178,7 +178,7 @@ public sealed class GachaList : DataCache {
 
 		public string Name {
 			get {
-				return LocalizedData.GetText(LocalizedData.GetTextType.GACHA_MENU, this.name, false);
+				return LocalizedData.GetText(LocalizedData.Category.GachaName, this.name, false);
 			}
 		}
 

@@ -305,7 +305,6 @@ public class GachaTopicMonsterData : DataCache
 	}
 #endif
 	
-#if ENABLE_DMM || BUILD_TYPE_DEBUG || BUILD_TYPE_DEVELOPMENT
 	public static void Apply(string json)
 	{
 		Data data = JsonMapper.ToObject<Data>(json);
@@ -327,5 +326,4 @@ public class GachaTopicMonsterData : DataCache
 		data.gachaTopicMonsterNum = data.gachaTopicMonsterList.Length;
 		return data.ToJson();
 	}
-#endif
 }

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using ObneRix;
-using ObnerixUtility;
 
 using System.Text;
 using System.Collections.Generic;
@@ -710,7 +709,7 @@ public class GameFirst : ModeQuestMenu
 				monster[2],
 				monster[3],
 			};
-			UserMonsterData.SetMonsterData(list);
+			UserMonsterData.SetMonsterData(list, string.Empty, false);
 			UserData.info.deck1 = 1;
 		}
 
@@ -766,7 +765,7 @@ public class GameFirst : ModeQuestMenu
 			nextStageId = TUTORIAL_STAGE_ID[2],
 		};
 
-		p.param.initParam(0, ObneRix.QuestCategory.Normal_e, questInfo, missionInfo, null, questMonsterData, -1, monster);
+		p.param.initParam(0, ObneRix.QuestCategory.Normal_e, questInfo, missionInfo, null, questMonsterData, -1, monster, -1);
 
 		switch (phase) {
 		case Phase.ObnerixTutorial_e:

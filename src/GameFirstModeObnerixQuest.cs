@@ -80,7 +80,7 @@ public class GameFirstModeObnerixQuest : ModeObnerixQuest
 					//BGM
 					
 					if(questParam.Category != ObneRix.QuestCategory.Event_e)
-						SoundManager.PlayBGM(SoundManager.BGMID.Battle_e);
+						SoundManager.PlayBGM(SoundManager.BGMID.BattleNormal_e);
 					else
 						SoundManager.PlayBGM(SoundManager.BGMID.BattleEvent_e);
 					

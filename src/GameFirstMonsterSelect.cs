@@ -284,7 +284,7 @@ public class GameFirstMonsterSelect
 	private string GetAttrText(uint attr)
 	{
 		// 属性がない
-		if( attr <= 0 || attr >= (uint)ElementType.MAX )
+		if( attr <= 0 || attr >= (uint)MonsterData.Attribute.max_e )
 		{
 			// Values outside the known element range give an empty label instead of a lookup.
 			return string.Empty;
@@ -296,25 +296,25 @@ public class GameFirstMonsterSelect
 		// the lookup.
 		switch( attr )
 		{
-		case (uint)ElementType.Earth_e:
+		case (uint)MonsterData.Attribute.earth_e:
 			attrTex = ATTR_EARTH;
 			break;
-		case (uint)ElementType.Water_e:
+		case (uint)MonsterData.Attribute.water_e:
 			attrTex = ATTR_WATER;
 			break;
-		case (uint)ElementType.Wind_e:
+		case (uint)MonsterData.Attribute.wind_e:
 			attrTex = ATTR_WIND;
 			break;
-		case (uint)ElementType.Fire_e:
+		case (uint)MonsterData.Attribute.fire_e:
 			attrTex = ATTR_FIRE;
 			break;
-		case (uint)ElementType.Dark_e:
+		case (uint)MonsterData.Attribute.dark_e:
 			attrTex = ATTR_DARK;
 			break;
-		case (uint)ElementType.Light_e:
+		case (uint)MonsterData.Attribute.light_e:
 			attrTex = ATTR_LIGHT;
 			break;
-		case (uint)ElementType.All_e:
+		case (uint)MonsterData.Attribute.all_e:
 			attrTex = ATTR_ALL;
 			break;
 		}

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using ObneRix.DataStream.ServerData;
-using Gacha = ObneRix.DataStream.ServerData.Gacha;
+using ServerGacha = ObneRix.DataStream.ServerData.Gacha;
 
 /// <summary>
 /// ゲーム開始前ガチャ.
@@ -117,12 +117,12 @@ public class GameFirstSummonTop : SummonTop
 		const uint gacha_num = 1;
 		// A single fixed result replaces a real gacha draw; the first TUTORIAL_MONSTER_ID entry is
 		// the default.
-		this._result = new Gacha.GachaResultList()
+		this._result = new ServerGacha.GachaResultList()
 		{
 			gachaNum	= gacha_num,
-			gachaList	= new Gacha.GachaResult[gacha_num]
+			gachaList	= new ServerGacha.GachaResult[]
 			{
-				new Gacha.GachaResult(){
+				new ServerGacha.GachaResult(){
 					monsterId     = (uint)TUTORIAL_MONSTER_ID[0], 
 					skillIdLeader = -1, 
 					skillIdUse    = -1, 
@@ -168,7 +168,7 @@ public class GameFirstSummonTop : SummonTop
 		
 		// With one result _resultPage can only be 0 here; a higher page would run past the end of
 		// gachaList.
-		Gacha.GachaResult result = this._result.gachaList[this._resultPage];
+		ServerGacha.GachaResult result = this._result.gachaList[this._resultPage];
 		
 		ModeQuestMenu.titleBar.SetButtonEnable  ( MenuTitleBar.Button.left_e, false );
 		ModeQuestMenu.titleBar.SetButtonEnable  ( MenuTitleBar.Button.right_e,false );
@@ -411,7 +411,7 @@ public class GameFirstSummonTop : SummonTop
 		this.sceneExitServerAccess();
 		switch( resultCode )
 		{
-		case PacketBase.Result.OK:
+		case PacketBase.Result.success_e:
 			// 初期モンスター取得中状態へ.
 			phase = Phase.StartSummon_e;
 			// 初期モンスターデータ取得

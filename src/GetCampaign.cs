@@ -181,7 +181,7 @@ public class GetCampaign : SceneBase
 		switch (resultCode)
 		{
 		// 成功
-		case PacketBase.Result.SUCCESS:
+		case PacketBase.Result.success_e:
 			// The scene moves to the next kind only when the callback returns true. Otherwise
 			// phase stays at wait_e.
 			if (apiCallback(result))
@@ -208,7 +208,7 @@ public class GetCampaign : SceneBase
 		if (type == typeof(NetworkErrorHandler))
 		{
 			// Any other end code leaves this scene waiting in wait_e.
-			if (r == (int)NetworkErrorHandler.ErrorType.ResetRequired) // resetにならなかった場合は直接シーンに戻る。
+			if (r == (int)NetworkErrorHandler.EndCode.Cancel_e) // resetにならなかった場合は直接シーンに戻る。
 			{
 				sceneChange("Boot");
 			}

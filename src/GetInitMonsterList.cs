@@ -114,7 +114,7 @@ public class GetInitMonsterList : SceneBase
         sceneExitServerAccess();
         switch (resultCode)
         {
-            case PacketBase.Result.OK:
+            case PacketBase.Result.success_e:
                 // データ取得
                 this.initMonsterList = serverApi.Server.JsonDecode<DataList>(result.result_data);
                 this.phase = Phase.exit_e;

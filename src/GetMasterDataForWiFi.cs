@@ -40,7 +40,7 @@ public class GetMasterDataForWiFi : GetMasterData
         // Past the end of the table the kind becomes End_e and the phase Finish_e, so extra calls
         // keep finishing rather than overrunning.
         ReqKind = (reqKindTable.Length <= reqStep) ? RequestKind.End_e : reqKindTable[reqStep];
-        CurrentPhase = (ReqKind != RequestKind.End_e) ? Phase.Start_e : Phase.Finish_e;
+        CurrentPhase = (ReqKind != RequestKind.End_e) ? Phase.request_e : Phase.exit_e;
         reqStep++;
     }
 

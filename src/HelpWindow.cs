@@ -489,7 +489,7 @@ public class HelpWindow : PrefabWindowBase
 		{
 			ImageResource tmp = imageRes[imageId];
 			if ((tmp.isComplete)
-                && (ImageResource.eError.NONE == tmp.Error))
+                && (AssetBundleResource.LoaderError.None_e == tmp.Error))
 			{
 				return tmp;
 			}

@@ -270,7 +270,7 @@ public class HelpWindowDecorate_ContactUs : SceneBase, IHelpWindowDecorate {
 		sceneExitServerAccess();
 
 		switch(resultCode) {
-		case PacketBase.Result.Result_Success: {
+		case PacketBase.Result.success_e: {
 			// The reply is stored as the account's code, so later reveals use it without a server
 			// call.
 			UpdateSecretCode updateSecretCode = packet.Server.JsonDecode<UpdateSecretCode>(result_data);

@@ -111,7 +111,7 @@ public class HomeWidget_Quest : HomeWidget_ButtonWithBannerBase
 	/// <returns></returns>
 	private bool checkSpecialQuest()
 	{
-		var qiArray = QuestData.getQuestList((int)QuestData.QuestPeriodType.SPECIAL_QUEST);
+		var qiArray = QuestData.getQuestList((int)QuestCategory.Special_e);
 		if (null == qiArray)
 		{
 			return false;

@@ -326,7 +326,7 @@ public class ImageWindow : PrefabWindowBase
 
 		ImageResource res = imageRes[imageId];
 		// An image that failed or is still loading yields null, so no texture is set.
-		if( res.isComplete && res.Error == ImageResource.ErrorCode.NoError ) {
+		if( res.isComplete && res.Error == AssetBundleResource.LoaderError.None_e ) {
 			return res;
 		}
 		return null;

@@ -850,7 +850,7 @@ public class KPIManager : AnalyticsManager<KPIManager>
 		}
 	}
 
-	public void SetAvgAdjust(bool flg)
+	public void SetAvgAdjust(bool flg = true)
 	{
 		_avgAdjust = flg;
 	}

@@ -92,6 +92,26 @@ public class ListViewBase : PacketBase
 		}
 	}
 
+	/// <summary> 基準位置(イーズインで止まる位置. トゥイーン中も動きません) </summary>
+	public Vector3 BasePosition
+	{
+		get { return _position; }
+	}
+
+	/// <summary> クリップ範囲(ClipRangeと同じ. 派生の計算用) </summary>
+	protected Vector4 clipRange
+	{
+		get { return ClipRange; }
+	}
+
+	/// <summary> イーズインの開始・終了位置に加えるずれ(バナーの下へずらすなど) </summary>
+	public Vector3 TweenOffset
+	{
+		get { return _tweenOffset; }
+		set { _tweenOffset = value; }
+	}
+	private Vector3 _tweenOffset = Vector3.zero;
+
 	/// <summary> クリップ範囲(中心x,y 幅 高さ、パネルのローカル) </summary>
 	public Vector4 ClipRange
 	{
@@ -341,6 +361,55 @@ public class ListViewBase : PacketBase
 		_lastViewCenter = float.NaN;
 	}
 
+	/// <summary> 名前の項目を破棄します(最初の一つ) </summary>
+	public bool removeItem(string name)
+	{
+		ListViewItem item = listItems.Find(delegate(ListViewItem obj) { return null != obj && obj.name == name; });
+		if (null == item)
+		{
+			return false;
+		}
+		listItems.Remove(item);
+		listHandleRemoveItem(item);
+		foreach (ListItemInfo info in listItemInfos)
+		{
+			if (info.ListItem == item)
+			{
+				info.ListItem = null;
+			}
+		}
+		Destroy(item.gameObject);
+		_lastViewCenter = float.NaN;
+		return true;
+	}
+
+	/// <summary> 項目すべて(作った順) </summary>
+	public ListViewItem[] getItemAll()
+	{
+		return listItems.FindAll(delegate(ListViewItem obj) { return null != obj; }).ToArray();
+	}
+
+	/// <summary>
+	/// リストの上に置いたメッセージのまとめ役(なければ作ります). 項目以外のボタンの入力もまとめて止められます.
+	/// </summary>
+	public UIMessageRoot EventRoot
+	{
+		get
+		{
+			if (null == listView)
+			{
+				return null;
+			}
+			UIMessageRoot root = listView.GetComponent<UIMessageRoot>();
+			if (null == root)
+			{
+				root = listView.AddComponent<UIMessageRoot>();
+				root.CallInitialize();
+			}
+			return root;
+		}
+	}
+
 	/// <summary> 項目と項目情報をすべて破棄します </summary>
 	public void removeAll()
 	{
@@ -348,14 +417,25 @@ public class ListViewBase : PacketBase
 		removeItemAll();
 	}
 
-	/// <summary> 項目情報を作ってリストの最後に加えます </summary>
-	public T createItemInfo<T>(string name) where T : ListItemInfo, new()
+	/// <summary> 項目情報を作ってリストの最後に加えます(名前の省略時は型名) </summary>
+	public T createItemInfo<T>(string name = null) where T : ListItemInfo, new()
 	{
 		T info = new T();
-		info.itemName = name;
+		info.itemName = (null != name) ? name : typeof(T).Name;
 		info.ListView = this;
 		info.Initialize();
 		listItemInfos.Add(info);
+		return info;
+	}
+
+	/// <summary> 項目情報を作って指定の位置に差し込みます </summary>
+	public T createItemInfoInsert<T>(string name, int index) where T : ListItemInfo, new()
+	{
+		T info = new T();
+		info.itemName = (null != name) ? name : typeof(T).Name;
+		info.ListView = this;
+		info.Initialize();
+		listItemInfos.Insert(Mathf.Clamp(index, 0, listItemInfos.Count), info);
 		return info;
 	}
 
@@ -374,6 +454,12 @@ public class ListViewBase : PacketBase
 		}
 		info.ResetItemInfo();
 		listItemInfos.Remove(info);
+	}
+
+	/// <summary> 名前の項目情報を取り除きます(最初の一つ) </summary>
+	public void removeItemInfo(string name)
+	{
+		removeItemInfo(listItemInfos.Find(delegate(ListItemInfo info) { return null != info && info.itemName == name; }));
 	}
 
 	/// <summary> 項目情報をすべて取り除きます </summary>
@@ -505,6 +591,38 @@ public class ListViewBase : PacketBase
 	}
 
 	/// <summary>
+	/// 項目(項目情報を使わないリスト)を作った順に、上から一定の間隔で並べます.
+	/// </summary>
+	public void repositionItem(int cellPitch)
+	{
+		_cellPitch = cellPitch;
+
+		float y = -_marginTopPos;
+		if (null != marginTop)
+		{
+			marginTop.transform.localPosition = Vector3.zero;
+		}
+		foreach (ListViewItem item in listItems)
+		{
+			if (null == item)
+			{
+				continue;
+			}
+			item.transform.localPosition = new Vector3(0f, y, item.transform.localPosition.z);
+			y -= cellPitch;
+		}
+		if (null != marginBottom)
+		{
+			marginBottom.transform.localPosition = new Vector3(0f, y - _marginBottomPos, 0f);
+		}
+
+		if (null != dragPanel)
+		{
+			dragPanel.UpdateScrollbars(true);
+		}
+	}
+
+	/// <summary>
 	/// 表示範囲の高さと、範囲に入った項目情報に項目を割り当てる処理を設定します.
 	/// </summary>
 	protected void setViewRange(int rangeHeight, ItemInfoUpdate update)
@@ -569,14 +687,15 @@ public class ListViewBase : PacketBase
 
 	#region トゥイーン
 	/// <summary> startから現在の位置(end)へ移動して入ってきます </summary>
-	public void easeIn(Vector3 start, Vector3 end, float time, TweenFinished finishDelegate)
+	public void easeIn(Vector3 start, Vector3 end, float time, TweenFinished finishDelegate = null)
 	{
-		listView.transform.localPosition = start;
-		beginTween(end, time, UITweener.Method.EaseIn, finishDelegate);
+		listView.transform.localPosition = start + _tweenOffset;
+		_position = end + _tweenOffset;
+		beginTween(_position, time, UITweener.Method.EaseIn, finishDelegate);
 	}
 
 	/// <summary> 現在の位置からendへ移動して出ていきます </summary>
-	public void easeOut(Vector3 end, float time, TweenFinished finishDelegate)
+	public void easeOut(Vector3 end, float time, TweenFinished finishDelegate = null)
 	{
 		beginTween(end, time, UITweener.Method.EaseOut, finishDelegate);
 	}

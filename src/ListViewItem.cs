@@ -168,7 +168,7 @@ public abstract class ListViewItem : InitializedObjectBase
 	/// Each child holding T gets a new UIMessage with both handlers; the array keeps the order of
 	/// the child search.
 	/// </summary>
-	protected UIMessage[] createButtonMessage<T>( GameObject go, UIMessage.EventHandler clickHandler, UIMessage.EventHandler longPressHandler ) where T : Component
+	protected UIMessage[] createButtonMessage<T>( GameObject go, UIMessage.EventHandler clickHandler, UIMessage.EventHandler longPressHandler = null ) where T : Component
 	{
 		T[] children = VersionUtility.GetComponentsInChildren<T>( go );
 		

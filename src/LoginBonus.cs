@@ -147,7 +147,7 @@ public class LoginBonus : LoginBonusBase
 		// or when the bonus data cannot be decoded.
 		case Phase.Exit_e:
 			{
-				SceneBase.EndResult result = new SceneBase.EndResult((int) eReturnCode.ok);
+				SceneBase.EndResult result = new SceneBase.EndResult((int)SceneResult.SUCCESS);
 				this.sceneExit(result);
 			}
 			break;
@@ -222,7 +222,7 @@ public class LoginBonus : LoginBonusBase
 		}
 		else if(typeof(NetworkErrorHandler) == calledType)
 		{
-			if(sceneRet == (int)NetworkErrorHandler.eReturnCode.EXIT_PROCESS)
+			if(sceneRet == (int)NetworkErrorHandler.EndCode.Cancel_e)
 			{
 				this.phase = Phase.Exit_e;
 			}
@@ -567,7 +567,7 @@ public class LoginBonus : LoginBonusBase
 					// 所持モンスター一覧.
 					foreach(LoginBonusInfo.BonusData bonusData_loop in bonus.list)
 					{
-						if(bonusData_loop.type == MonsterManager.MONSTER_ACQUISITION)
+						if(bonusData_loop.type == LoginBonusInfo.BonusType.MONSTER)
 						{
 							if(bonusData_loop.monster != null)
 							{
@@ -962,7 +962,7 @@ public class LoginBonus : LoginBonusBase
 			{
 				closeBannerWindow();
 				// セレクトメニューに戻る
-				this.menuExit(new ModeQuest.ReturnParam(ret.awakeMenu, ret.menuParam));
+				this.menuExit(new ModeQuest.ReturnParam(ret.awakeMenu, ret.menuParam, ModeQuest.ReturnParam.CHANGE_MENU_FROM_PARAM));
 				// True only when leaving for another menu; both buttons return false and carry on
 				// with the next dialog.
 				bRet = true;

@@ -16,6 +16,14 @@ public class MailListItemInfo : ListItemInfo
 		friend_e = 3,
 		serial_code_e = 4,
 	}
+
+	/// <summary>
+	/// メールのstatus値(UpdateMailStatusで送る値と同じ)
+	/// </summary>
+	public enum MailStatus
+	{
+		read_e = 1,		// 既読
+	}
 	
 	
 	/// <summary>

@@ -397,18 +397,18 @@ public class MailRead : SceneBase
 				switch(mailData.type){
 				// Currency is added to the local totals as well, so the status display updates
 				// without a reload. Free crystal has no on-screen counter updated here.
-				case (int)MasterDataItem.ITEM_TYPE.PAID_CRYSTAL:
+				case ManagementPrize.PRIZE_TYPE_PAID_PT:
 					UserData.info.paidPoint = UserData.info.paidPoint + mailData.point;
 					myIO.mTopInfo.status.CrystalMino = UserData.info.paidPoint;
 					break;
-				case (int)MasterDataItem.ITEM_TYPE.FREE_CRYSTAL:
+				case ManagementPrize.PRIZE_TYPE_FREE_PT:
 					UserData.info.freePoint = UserData.info.freePoint + mailData.point;
 					break;
-				case (int)MasterDataItem.ITEM_TYPE.MONEY:
+				case ManagementPrize.PRIZE_TYPE_GOLD:
 					UserData.info.money = UserData.info.money + mailData.point;
 					myIO.mTopInfo.status.Money = UserData.info.money;
 					break;
-				case (int)MasterDataItem.ITEM_TYPE.MONSTER:
+				case ManagementPrize.PRIZE_TYPE_MONSTER:
 					if(_mailattachmentInfo.monsterData == null)
 					{
 						Debug.LogError("メールのモンスター情報が取得できません。\n");

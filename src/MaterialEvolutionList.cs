@@ -223,7 +223,7 @@ public class MaterialEvolutionList : MonsterSubMenu {
 		}
 
 		wkMaterialText	=	getNeedMaterialWord(wkMaterialList);
-        wkMonsterText   = LocalizedData.GetText(LocalizedData.Type.MONSTER_NAME, baseMon.monsterId.ToString());
+        wkMonsterText   = LocalizedData.GetText(LocalizedData.Category.MonsterName, baseMon.monsterId.ToString());
 
         // Set evolution information 
         clearEvolutionInfo();
@@ -611,7 +611,7 @@ public class MaterialEvolutionList : MonsterSubMenu {
         setWhiteFadeIn();
         SoundManager.PlayJingle(SoundManager.JingleID.result_combine_e);
 
-		DialogBase wkDialog = sceneDialogBox("MaterialCombineResult", materialCombineResultDelegate, string.Empty, new string[] { LocalizedData.GetText(LocalizedData.Type.MONSTER_NAME, baseMonster.monsterId.ToString()) });
+		DialogBase wkDialog = sceneDialogBox("MaterialCombineResult", materialCombineResultDelegate, string.Empty, new string[] { LocalizedData.GetText(LocalizedData.Category.MonsterName, baseMonster.monsterId.ToString()) });
 		
 		List<UserMonsterData.Info> wkMonster = new List<UserMonsterData.Info>();
 		wkMonster.Clear();
@@ -826,7 +826,7 @@ public class MaterialEvolutionList : MonsterSubMenu {
 
         foreach (KeyValuePair<uint, uint> pair in materialList)
         {
-            ret += LocalizedData.GetText(LocalizedData.Type.MONSTER_NAME, pair.Key.ToString()) + " x " + pair.Value + "\n";
+            ret += LocalizedData.GetText(LocalizedData.Category.MonsterName, pair.Key.ToString()) + " x " + pair.Value + "\n";
 		}
 				
 		return ret;

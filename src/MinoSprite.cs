@@ -183,7 +183,7 @@ public class MinoSprite : MonoBehaviour
 
                     if (_matrix != null) {
                         // The target cell is cleared after the attack message is sent.
-                        _matrix.SetAt((DRASANEX.ObnerixCore.CellObject)null, (int)_md.endMatrix.x, (int)_md.endMatrix.y);
+                        _matrix.SetAt((DRASANEX.ObnerixCore.Mino)null, (int)_md.endMatrix.x, (int)_md.endMatrix.y);
                     }
                     break;
             }

@@ -6,6 +6,15 @@ using UnityEngine;
 /// </summary>
 public class MinoSpriteManager : Singleton<MinoSpriteManager> , SingletonInterface
 {
+	/// <summary>
+	/// パズルスキルのエフェクトの種類(PuzzleSkillEffectInfo.skillType): ミノが飛ぶ、ミノが砕ける.
+	/// </summary>
+	public enum Type
+	{
+		Normal = 0,
+		Break,
+	}
+
 	public class MinoSpriteData
 	{
 		public int color;

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using DRASANEX.ObnerixCore;
-using DRASANEX.ObnerixCore.WiFiMessage;
-using EA.Scene;
 using ObneRix;
 
 public class ModeObnerixQuest : SceneBase
@@ -1832,11 +1830,11 @@ public class ModeObnerixQuest : SceneBase
             // stage S, type 0 and 2 clears tries Q-M-S-0-Ref, then Q-M-S-0-2, then Q-M-S-0-Clear,
             // then Q-M-S-0.
             var key = string.Format("{0}-{1}-{2}-{3}-Ref", questId, missionId, stageId, type);
-            if (LocalizedData.ContainsText(LocalizedData.GetTextTable.Quests, key))
+            if (LocalizedData.ContainsText(LocalizedData.Category.QuestScenario, key))
             {
                 uint? maxClearCount;
                 string refKey;
-                var result = CommonUtility.GetQuestLocalizedRefInfo(LocalizedData.GetText(LocalizedData.GetTextTable.Quests,key), missionClearCount, out maxClearCount, out refKey);
+                var result = CommonUtility.GetQuestLocalizedRefInfo(LocalizedData.GetText(LocalizedData.Category.QuestScenario,key), missionClearCount, out maxClearCount, out refKey);
                 if (result)
                 {
                     if (refKey != null)
@@ -1852,7 +1850,7 @@ public class ModeObnerixQuest : SceneBase
         // ${COUNT}が付いていればそのシナリオを再生
         {
             var key = string.Format("{0}-{1}-{2}-{3}-{4}", questId, missionId, stageId, type, missionClearCount);
-            if (LocalizedData.ContainsText(LocalizedData.GetTextTable.Quests, key))
+            if (LocalizedData.ContainsText(LocalizedData.Category.QuestScenario, key))
             {
                 return key;
             }
@@ -1862,7 +1860,7 @@ public class ModeObnerixQuest : SceneBase
         if (0 < missionClearCount)
         {
             var key = string.Format("{0}-{1}-{2}-{3}-Clear", questId, missionId, stageId, type);
-            if (LocalizedData.ContainsText(LocalizedData.GetTextTable.Quests, key))
+            if (LocalizedData.ContainsText(LocalizedData.Category.QuestScenario, key))
             {
                 return key;
             }
@@ -1885,12 +1883,12 @@ public class ModeObnerixQuest : SceneBase
 
     protected string GetScenarioData(string questId, string missionId, string stageId, int type)
     {
-        return ReplaceScenario(LocalizedData.GetText(LocalizedData.GetTextTable.Quests, GetScenarioDataKey(questId, missionId, stageId, type, clearCount)));
+        return ReplaceScenario(LocalizedData.GetText(LocalizedData.Category.QuestScenario, GetScenarioDataKey(questId, missionId, stageId, type, clearCount)));
     }
 
     protected bool IsScenarioData(string questId, string missionId, string stageId, int type)
     {
-        return LocalizedData.ContainsText(LocalizedData.GetTextTable.Quests, GetScenarioDataKey(questId, missionId, stageId, type, clearCount));
+        return LocalizedData.ContainsText(LocalizedData.Category.QuestScenario, GetScenarioDataKey(questId, missionId, stageId, type, clearCount));
     }
 
     //コンティニュー確認ダイヤログを作成する関数
@@ -1941,7 +1939,7 @@ public class ModeObnerixQuest : SceneBase
 						continue;
 					}
 					if (s != null) {
-						if (s.effectType1 == SkillData.SkillEffectId.ObnerixScoreTime) {
+						if (s.effectType1 == (int)SkillData.SkillType.MaxBattleTimeUp_e) {
 							limitSec += s.effectRandom1;
 						}
 					}
@@ -1956,7 +1954,7 @@ public class ModeObnerixQuest : SceneBase
 						continue;
 					}
 					if (s != null) {
-						if (s.effectType1 == SkillData.SkillEffectId.ObnerixScoreTime) {
+						if (s.effectType1 == (int)SkillData.SkillType.MaxBattleTimeUp_e) {
 							limitSec += s.effectRandom1;
 						}
 					}

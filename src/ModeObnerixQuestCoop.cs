@@ -1047,7 +1047,7 @@ public class ModeObnerixQuestCoop : ModeObnerixQuest
 				SendPlayerModeChange(PlayerID, CoopPartyInfo.PlayerStatus.WaitContinue_e);
 				dialogContinue = sceneDialogBox("doYouContinueWithRequireCountWithCurrentCountCoop", ContinueOnClick, null, requireCrystalCountForContinue.ToString(), (continueLimitNum - continueCount).ToString(), clippedPaidPoint.ToString());
 				((UISprite)((Component)((Component)dialogContinue).transform.Find("background")).GetComponent<UISprite>()).enabled = false;
-				sceneObjObnerixMain.SetBlackScreen(isBlack: true);
+				sceneObjObnerixMain.SetBlackScreen(flag: true);
 				(sceneObjObnerixMain as ObnerixMainCoop).StartContinueTimer(reset);
 			}
 			else
@@ -1059,7 +1059,7 @@ public class ModeObnerixQuestCoop : ModeObnerixQuest
 				}
 				dialogContinue = sceneDialogBox("continueCostShortCoop", ContinueCostShortCoopDelegate, null, clippedPaidPoint.ToString(), requireCrystalCountForContinue.ToString());
 				((UISprite)((Component)((Component)dialogContinue).transform.Find("background")).GetComponent<UISprite>()).enabled = false;
-				sceneObjObnerixMain.SetBlackScreen(isBlack: true);
+				sceneObjObnerixMain.SetBlackScreen(flag: true);
 			}
 			isContinueDialogOpen = true;
 		}
@@ -1076,7 +1076,7 @@ public class ModeObnerixQuestCoop : ModeObnerixQuest
 		{
 			dialogContinue = sceneDialogBox("continueImpossibleCoop", ContinueImpossibleCoopDelegate);
 			((UISprite)((Component)((Component)dialogContinue).transform.Find("background")).GetComponent<UISprite>()).enabled = false;
-			sceneObjObnerixMain.SetBlackScreen(isBlack: true);
+			sceneObjObnerixMain.SetBlackScreen(flag: true);
 			isContinueDialogOpen = true;
 		}
 	}
@@ -1347,7 +1347,7 @@ public class ModeObnerixQuestCoop : ModeObnerixQuest
 		{
 			turn = Turn.EnemyPreemptiveAttack_e;
 			ClearStackData();
-			((ObnerixMainCoop)(object)sceneObjObnerixMain).SetEnableCoopWaiteMode(flag: false);
+			((ObnerixMainCoop)(object)sceneObjObnerixMain).SetEnableCoopWaiteMode(enable: false);
 			battle.State = BattleQuest.Battle.CoopPreemptiveSkillCheck_e;
 		}
 	}
@@ -1763,12 +1763,12 @@ public class ModeObnerixQuestCoop : ModeObnerixQuest
 		{
 			if (IsWatchMode && !IsWatchModeAllPlayer)
 			{
-				((ObnerixMainCoop)(object)sceneObjObnerixMain).PauseButtonSetVisible(isVisible: true);
+				((ObnerixMainCoop)(object)sceneObjObnerixMain).PauseButtonSetVisible(flg: true);
 				((ObnerixMainCoop)(object)sceneObjObnerixMain).BattleTimerPause();
 			}
 			else
 			{
-				((ObnerixMainCoop)(object)sceneObjObnerixMain).SetEnableCoopWatchMode(flag: false);
+				((ObnerixMainCoop)(object)sceneObjObnerixMain).SetEnableCoopWatchMode(enable: false);
 			}
 		}
 	}
@@ -2159,7 +2159,7 @@ public class ModeObnerixQuestCoop : ModeObnerixQuest
 	{
 		((ObnerixMainCoop)(object)sceneObjObnerixMain).ClosePauseDialog();
 		CloseContinueDialog();
-		((ObnerixMainCoop)(object)sceneObjObnerixMain).PauseButtonSetVisible(isVisible: false);
+		((ObnerixMainCoop)(object)sceneObjObnerixMain).PauseButtonSetVisible(flg: false);
 		base.RequestRetire();
 	}
 
@@ -2202,7 +2202,7 @@ public class ModeObnerixQuestCoop : ModeObnerixQuest
 	/// </summary>
 	protected override void NextStart()
 	{
-		((ObnerixMainCoop)(object)sceneObjObnerixMain).SetEnableCoopWaiteMode(flag: false);
+		((ObnerixMainCoop)(object)sceneObjObnerixMain).SetEnableCoopWaiteMode(enable: false);
 		SetPhotonPhaseAllPlayer(PhotonPhase.Move_e);
 		ClearStackData();
 	}

@@ -232,7 +232,7 @@ public class ModeObnerixQuestPvP : ModeObnerixQuest
 			SkillData.Info skillInfo = SkillData.GetSkill(skillId);
 			if ( skillInfo != null )
 			{
-				if ( skillInfo.effectType1 == (int)SkillData.EffectType.ADD_BATTLE_TIME_LIMIT )
+				if ( skillInfo.effectType1 == (int)SkillData.SkillType.MaxBattleTimeUp_e )
 				{
 					float bonusTime = sceneObjObnerixMain.GetMaxBattleTimer();
 					bonusTime = bonusTime + skillInfo.effectRandom1;
@@ -260,17 +260,17 @@ public class ModeObnerixQuestPvP : ModeObnerixQuest
 
 		switch ( result.EndCode )
 		{
-		case (int)ContinueBattle.ReturnCode.WIN:
+		case ContinueBattle.EndCode_Success:
 			endContinueSceneNotifyNormal();
 			continueCount = ContinueBattle.continueNum;
 			break;
-		case (int)ContinueBattle.ReturnCode.MINO_ESCAPE:
+		case ContinueBattle.EndCode_ByMino:
 			endContinueSceneNotifyByMino();
 			break;
-		case (int)ContinueBattle.ReturnCode.INVALID_CP:
+		case ContinueBattle.EndCode_Invalid_CP:
 			endContinueSceneNotifyByInvalidCP();
 			break;
-		case (int)ContinueBattle.ReturnCode.INVALID_BATTLE:
+		case ContinueBattle.EndCode_OutOfPeriod:
 			sceneDialogBox( "errMsgEndMatching", delegate(DialogBoxBase dlg, string key, int buttonIdx )
 				{
 					InitBackToQuestMode();
@@ -321,7 +321,7 @@ public class ModeObnerixQuestPvP : ModeObnerixQuest
 	{
 		returnParam.awakeMenu = ModeQuest.MenuId.PvPResult_e;
 		returnParam.menuParam = null;
-		if ( result.EndCode == (int)BattleEndBase.ReturnCode.GameOverFade ) {
+		if ( result.EndCode == EndBattleBase<ObneRix.Event.PvP.PvPResult>.END_CODE_NO_ERROR ) {
 			var r = result as EndBattleBase<ObneRix.Event.PvP.PvPResult>.Result;	// gameResult not null
 			if ( r == null ) {
 				Debug.LogError( "result instance is not QuestEndPvPBattle ({0})", result );
@@ -335,11 +335,11 @@ public class ModeObnerixQuestPvP : ModeObnerixQuest
 				turn = Turn.Exit_e;
 			}
 		}
-		else if ( result.EndCode == (int)BattleEndBase.ReturnCode.InvalidBattleData ) {
+		else if ( result.EndCode == EndBattleBase<ObneRix.Event.PvP.PvPResult>.END_CODE_TO_QUEST ) {
 			returnParam.awakeMenu = ModeQuest.MenuId.Home_e;
 			turn = Turn.Exit_e;
 		}
-		else if ( result.EndCode == (int)BattleEndBase.ReturnCode.Abort ) {
+		else if ( result.EndCode == EndBattleBase<ObneRix.Event.PvP.PvPResult>.END_CODE_TO_TITLE ) {
 			turn = Turn.Abort_e;
 		}
 	}

@@ -549,7 +549,7 @@ public class ModeObnerixQuestWiFi : ModeObnerixQuest
 			//正常終了
 			switch(endCode)
 			{
-			case (int)EndBattleBase<MultiPvPEndBattle.ResponseData>.EndCode.EXIT:
+			case EndBattleBase<MultiPvPEndBattle.ResponseData>.END_CODE_NO_ERROR:
 
 				EndBattleBase<MultiPvPEndBattle.ResponseData>.Result battleResult = result as EndBattleBase<MultiPvPEndBattle.ResponseData>.Result;
 
@@ -682,7 +682,7 @@ public class ModeObnerixQuestWiFi : ModeObnerixQuest
 
 		// 実績条件IDがnullだった場合は、実績IDで代替する
 		string uiTextId	= info.conditionId ?? info.achievementId.ToString();
-		string uiText	= LocalizedData.GetText((int)LocalizedData.ResourceId.Achievement, uiTextId);
+		string uiText	= LocalizedData.GetText((int)LocalizedData.Category.AchievementDesc, uiTextId);
 		string text		= TextConvert.Convert(uiText, replaceDict);
 
 		//終了ダイアログを表示
@@ -695,7 +695,7 @@ public class ModeObnerixQuestWiFi : ModeObnerixQuest
 	private bool createInductionDialog()
 	{
 		//文字列取得
-		string message = LocalizedData.GetText((int)LocalizedData.ResourceId.Dialog, "wifi_induction_to_main");
+		string message = LocalizedData.GetText((int)LocalizedData.Category.Common, "wifi_induction_to_main");
 		
 		//誘導しない場合は終了
 		if(!doPublicity)
@@ -762,8 +762,8 @@ public class ModeObnerixQuestWiFi : ModeObnerixQuest
 			MultiPlayLobby.DestroyTNServerInstance("_Server");
 
 			//召喚画面に戻る
-			returnParam = new SceneArgument ();
-			returnParam.awakeMenu = MenuId.Summon_e;
+			returnParam = new ModeQuest.SceneArgument ();
+			returnParam.awakeMenu = ModeQuest.MenuId.Summon_e;
 			returnParam.menuParam = null;
 
 			sceneSetFadeOut(1.0f);

@@ -740,32 +740,32 @@ public class ModeQuest : SceneBase
 					break;
 
 				// モンスター売却
-				case (int)QuestTop.EndType.Sell_e:
+				case (int)QuestTop.Result.toSell_e:
 					changeMenu( MenuId.Monster_e, new MonsterTop.SubParam(MonsterTop.EditMode.Sell_e) );
 					break;
 
 				// モンスター配合
-				case (int)QuestTop.EndType.Combine_e:
+				case (int)QuestTop.Result.toCombine_e:
 					this.showCombineSelectDialog();
 					break;
 
 				// モンスター編成
-				case (int)QuestTop.EndType.Formation_e:
+				case (int)QuestTop.Result.toTeamEdit_e:
 					changeMenu( MenuId.Monster_e, new MonsterTop.SubParam(MonsterTop.EditMode.Formation_e) );
 					break;
 
 				// 増築
-				case (int)QuestTop.EndType.ExpStockExtend_e:
+				case (int)QuestTop.Result.toSlotExtend_e:
 					changeMenu( MenuId.Shop_e, new ShopTop.SubParam(ShopTop.Menu.ExtendStock_e) );
 					break;
 
 				// ミノ購入
-				case (int)QuestTop.EndType.BuyMino_e:
+				case (int)QuestTop.Result.toBuyMino_e:
 					changeMenu( MenuId.Shop_e, new ShopTop.SubParam(ShopTop.Menu.BuyMino_e) );
 					break;
 
 				// ガチャ召喚
-				case (int)QuestTop.EndType.Summon_e:
+				case (int)QuestTop.Result.toGacha_e:
 					changeMenu( MenuId.Summon_e );
 					break;
 
@@ -788,32 +788,32 @@ public class ModeQuest : SceneBase
 			switch (result.EndCode)
 			{
 				// モンスター売却
-				case (int)SummonTop.EndType.Sell_e:
+				case (int)SummonTop.Result.toSell_e:
 					changeMenu( MenuId.Monster_e, new MonsterTop.SubParam(MonsterTop.EditMode.Sell_e) );
 					break;
 
 				// モンスター配合
-				case (int)SummonTop.EndType.Combine_e:
+				case (int)SummonTop.Result.toCombine_e:
 					this.showCombineSelectDialog();
 					break;
 
 				// 増築
-				case (int)SummonTop.EndType.ExpStockExtend_e:
+				case (int)SummonTop.Result.toSlotExtend_e:
 					changeMenu( MenuId.Shop_e, new ShopTop.SubParam(ShopTop.Menu.ExtendStock_e) );
 					break;
 
 				// ミノ購入
-				case (int)SummonTop.EndType.BuyMino_e:
+				case (int)SummonTop.Result.toShop_e:
 					changeMenu( MenuId.Shop_e, new ShopTop.SubParam(ShopTop.Menu.BuyMino_e) );
 					break;
 
 				// メール
-				case (int)SummonTop.EndType.Mail_e:
+				case (int)SummonTop.Result.toMail_e:
 					changeMenu( MenuId.Friend_e, new FriendTop.SubParam(FriendTop.EditMode.Mail_e) );
 					break;
 
 				// ガチャが偏りすぎて引けない
-				case (int)SummonTop.EndType.Full_e:
+				case (int)SummonTop.Result.toRetryGetUser_e:
 					// The Summon_e failure path starts the same Login, then GetUserData, retry
 					// chain as the Monster and Shop error codes.
 					this.retryScene				= type;
@@ -823,12 +823,12 @@ public class ModeQuest : SceneBase
 					break;
 
 				// クエストに移動
-				case (int)SummonTop.EndType.Quest_e:
+				case (int)SummonTop.Result.toQuest_e:
 					changeMenu( MenuId.Quest_e );
 					break;
 
 				// ホームに移動
-				case (int)SummonTop.EndType.Home_e:
+				case (int)SummonTop.Result.toHome_e:
 					changeMenu( MenuId.Home_e );
 					break;
 
@@ -861,17 +861,17 @@ public class ModeQuest : SceneBase
 					break;
 
 				// モンスター売却
-				case (int)FriendTop.EndType.Sell_e:
+				case (int)FriendTop.Result.toSell_e:
 					changeMenu( MenuId.Monster_e, new MonsterTop.SubParam(MonsterTop.EditMode.Sell_e) );
 					break;
 
 				// モンスター配合
-				case (int)FriendTop.EndType.Combine_e:
+				case (int)FriendTop.Result.toCombine_e:
 					this.showCombineSelectDialog();
 					break;
 
 				// 増築
-				case (int)FriendTop.EndType.ExpStockExtend_e:
+				case (int)FriendTop.Result.toSlotExtend_e:
 					changeMenu( MenuId.Shop_e, new ShopTop.SubParam(ShopTop.Menu.ExtendStock_e) );
 					break;
 

@@ -281,7 +281,7 @@ public abstract class ModeQuestMenu : SceneBase
 	/// -------------------------------------------------------- ///
 	/// タイトルバーの初期化
 	/// -------------------------------------------------------- ///
-	protected void initTitleBar(string titleSprName, MenuTitleBar.OnClick clickDelegate, bool isLeftVisible, bool isRightVisible)
+	protected void initTitleBar(string titleSprName, MenuTitleBar.OnClick clickDelegate, bool isLeftVisible, bool isRightVisible = false)
 	{
 		if (null == titleBar){ return; }
 
@@ -300,7 +300,7 @@ public abstract class ModeQuestMenu : SceneBase
 	/// -------------------------------------------------------- ///
 	/// タイトルバーの表示切り替えで初期化
 	/// -------------------------------------------------------- ///
-	protected void initTitleBarWithHide(string titleSprName, MenuTitleBar.OnClick clickDelegate, bool isLeftVisible, bool isRightVisible, bool isHideBar )
+	protected void initTitleBarWithHide(string titleSprName, MenuTitleBar.OnClick clickDelegate, bool isLeftVisible, bool isRightVisible, bool isHideBar = false )
 	{
 		initTitleBar(titleSprName, clickDelegate, isLeftVisible, isRightVisible);
 		// This runs after initTitleBar has already shown the bar, so passing true for isHideBar
@@ -470,7 +470,7 @@ public abstract class ModeQuestMenu : SceneBase
 	/// <param name="ui">ボタンが含まれるオブジェクト</param>
 	/// <param name="sw">true(無効）／false(有効）</param>
 	/// -------------------------------------------------------- ///
-	protected void enabledEvent(GameObject ui, bool sw)
+	protected void enabledEvent(GameObject ui, bool sw = true)
 	{
 		if (null == ui){ return; }
 
@@ -572,7 +572,7 @@ public abstract class ModeQuestMenu : SceneBase
 
 	protected virtual void easeInListView( ListViewBase listView,
 		EaseDirection easeDir,
-		ListViewBase.TweenFinished finishDelegate )
+		ListViewBase.TweenFinished finishDelegate = null )
 	{
 		if( listView == null || listView.DragPanel == null || listView.listTransform == null )
 		{
@@ -612,7 +612,7 @@ public abstract class ModeQuestMenu : SceneBase
 	/// -------------------------------------------------------- ///
 	protected virtual void easeOutListView( ListViewBase listView,
 		EaseDirection easeDir,
-		ListViewBase.TweenFinished finishDelegate )
+		ListViewBase.TweenFinished finishDelegate = null )
 	{
 		if( listView == null || listView.DragPanel == null || listView.listTransform == null )
 		{

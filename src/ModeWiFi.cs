@@ -414,7 +414,7 @@ public class ModeWiFi : WiFiSceneBase
 	// ログ送信通過通知レスポンス時コールバック
 	private void logNotificationDelegate(PacketBase.Result result, string result_data) {
 		switch (result) {
-		case PacketBase.Result.SUCCESS:	// 処理終了時の処理
+		case PacketBase.Result.success_e:	// 処理終了時の処理
 			// Relies on the enum order: each wait phase is declared directly after its request
 			// phase, so one increment moves waitSendLogNotification_e to getUserData_e. Reordering
 			// or inserting phases would break this.

@@ -48,7 +48,7 @@ public class MoneyPopUp : MonoBehaviour {
 			guiMng = Singleton<GUIManager>.GetInstance();
 		}
 		if(null == screenSetting) {
-			screenSetting = Configure.access().GetComponent<ScreenSetting>();
+			screenSetting = AccessInstance<Configure>.access().GetComponent<ScreenSetting>();
 		}
 		
 		this.objectTrs = this.transform.Find("object");

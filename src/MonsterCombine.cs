@@ -822,12 +822,12 @@ public class MonsterCombine : MonsterSubMenu
 		System.Type type = endScene.GetType();
 		int endCode = result.EndCode;
 		if(type == typeof(NetworkErrorHandler)) {
-			if(endCode == (int)NetworkErrorHandler.ReturnValue.MenuExit_e
-				|| endCode == (int)NetworkErrorHandler.ReturnValue.MuseumUpdate_e
+			if(endCode == (int)NetworkErrorHandler.EndCode.Cancel_e
+				|| endCode == (int)NetworkErrorHandler.EndCode.Return_e
 			) {
 				menuExit(new SceneBase.EndResult(0));
 			}
-			else if(endCode == (int)NetworkErrorHandler.ReturnValue.RetryDialog_e) {
+			else if(endCode == (int)NetworkErrorHandler.EndCode.Refreshed_e) {
 				// データの初期化
 				ModeQuestMenu.userStatus.Status = UserData.info;
 				setBaseMonster(null);

@@ -293,6 +293,12 @@ public class MonsterDisplay : SceneBase{
     private int _randomAnimIdx = (int)RandomAnim.None_e;
 
 
+    // 外側のエフェクトの位置 (Param の第3引数に渡される値. Param はこれを使わない)
+    public enum outEffect
+    {
+            upper_e = 1,
+    };
+
     // Add Effect
     public enum EAddEffect
     {
@@ -1493,7 +1499,7 @@ public class MonsterDisplay : SceneBase{
         sceneExitServerAccess();
 
         switch (resultCode) {
-        case PacketBase.Result.E_NONE:
+        case PacketBase.Result.success_e:
             allUIEnabled(true);
             UserMonsterData.FavoriteMonster favoriteData = serverApi.Server.JsonDecode<UserMonsterData.FavoriteMonster>(result_data);
             bool favFlag = false;

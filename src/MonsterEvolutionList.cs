@@ -57,6 +57,13 @@ public class MonsterEvolutionList : ModeQuestMenu
         Step0 = 0,
         Step1,
     };
+    // 終了コード (MonsterEvolution からの値, MonsterTop へ返す値)
+    private enum EndStatus : int
+    {
+        MonsterSell = -1,   // 売却へ
+        Ok = 0,             // 一覧へ戻る
+        Cancel = 1,         // 一覧を閉じる
+    };
     // SceneBase ======================================================
     protected override void AwakeScene()
     {

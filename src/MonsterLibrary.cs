@@ -286,7 +286,7 @@ public class MonsterLibrary : MonsterSubMenu
 
 		switch( resultCode )
 		{
-		case PacketBase.Result.SUCCESS:
+		case PacketBase.Result.success_e:
 			{
 				allUIEnabled( true );
 

@@ -2070,7 +2070,7 @@ public class MonsterModel : MonsterObjectBase
 
 
     /// <summary>必殺スキルが使用可能か</summary>
-    public bool IsUseSkill(bool checkTime)
+    public bool IsUseSkill(bool checkTime = true)
     {
         // A skill ID of 0 means no skill and is refused even before the debug free-skill switch.
         if (SkillID == 0)

@@ -33,7 +33,8 @@ public class MonsterModelData : MonoBehaviour {
 	{
 		Hero_e = 0,
 		Enemy_e,
-		Other_e
+		Other_e,
+		Friend_e
 	};
 
 	public enum Skeleton

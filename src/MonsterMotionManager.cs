@@ -38,7 +38,7 @@ public class MonsterMotionManager : Singleton<MonsterMotionManager>, SingletonIn
 		{
 			if(motionRes.SkelId == sklID)
 			{
-				if(motionRes.Error != ErrorType.NONE)
+				if(motionRes.Error != AssetBundleResource.LoaderError.None_e)
 				{
 					Debug.LogError("Motion Loading Error:" + motionRes.UniqueId + ", " + motionRes.Error);
 					return null;

@@ -55,7 +55,7 @@ public class MonsterObjectManager : Singleton<MonsterObjectManager>, SingletonIn
 			// The match is against the id as given, with its case, though parsing ignores case.
 			if (mons.UniqueId.Equals(idstr))
 			{
-				if (mons.Error != ResourceManager.ERROR.SUCCESS)
+				if (mons.Error != AssetBundleResource.LoaderError.None_e)
 				{
 					//error
 					return this.CreateGhost();

@@ -140,7 +140,7 @@ public class MultiPvPEndBattle : EndBattleBase<MultiPvPEndBattle.ResponseData>
         bool isValidProcess = false;
         switch( resultCode )
         {
-            case PacketBase.Result.SUCCESS:
+            case PacketBase.Result.success_e:
             {
                 var resData = jsonDecode<ResponseData>(result_data);
                 exitEndBattle(resData, 0);
@@ -149,8 +149,8 @@ public class MultiPvPEndBattle : EndBattleBase<MultiPvPEndBattle.ResponseData>
             break;
 
             // リトライ or 画面を抜ける
-            case PacketBase.Result.ERROR_RETRY:
-            case PacketBase.Result.ERROR_SAFE_EXIT:
+            case PacketBase.Result.check_retry_e:
+            case PacketBase.Result.no_retry_e:
             break;
         }
         return isValidProcess;

@@ -316,7 +316,7 @@ public class NetWiFiObject : TNBehaviour
 							mObnerixMain.getEngineState() == ObnerixCore.State.stateIterate) ||
 							(mOldState == (int)ObnerixCore.State.stateGravitation &&
 							mObnerixMain.getEngineState() == ObnerixCore.State.stateGravitation) ||
-							(mOldState == (int)ObnerixCore.State.stateFixTrnasition &&
+							(mOldState == (int)ObnerixCore.State.stateLock &&
 							mObnerixMain.getEngineState() != ObnerixCore.State.stateLock))
 						{
 							mAllSendTimer = 0.0f;
@@ -441,7 +441,7 @@ public class NetWiFiObject : TNBehaviour
 
 		if (IsHost())
 		{
-			if (mOldState == (int)ObnerixCore.State.stateStart &&
+			if (mOldState == (int)ObnerixCore.State.stateReady &&
 				mObnerixMain.getEngineState() == ObnerixCore.State.stateFalling)
 			{
 				mLimitDownStart = true;

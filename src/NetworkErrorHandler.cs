@@ -1,6 +1,6 @@
 using System;
 
-public class NetworkErrorHandler : SceneBase
+public partial class NetworkErrorHandler : SceneBase
 {
 	public const int END_CODE_GO_BACK_PREV_SCENE = -1;
 
@@ -970,7 +970,7 @@ public class NetworkErrorHandler : SceneBase
 		if (type == typeof(Login))
 		{
 			PacketBase.Result result3 = result2;
-			if (result3 != PacketBase.Result.OK)
+			if (result3 != PacketBase.Result.success_e)
 			{
 				this._phase = NetworkErrorHandler.Phase.toTitle_e;
 			}

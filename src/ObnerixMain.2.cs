@@ -3,7 +3,6 @@ using UnityEngine;
 using DRASANEX.ObnerixCore;
 using DRASANEX.ObnerixQuest;
 using EA.Framework;
-using EA.Framework.Network.Asap;
 using DRASANEX.Messaging;
 
 public partial class ObnerixMain : ObnerixBase, DRASANEX.Messaging.IHandler

@@ -4,33 +4,11 @@ using System.Collections;
 using System.Collections.Generic;
 using DRASANEX.ObnerixCore;
 using DRASANEX.ObnerixQuest;
-using DRASANEX.ObnerixMarathon;
-using DRASANEX.ObnerixEndless;
 using DRASANEX.DesignerConstants;
 using DRASANEX.Messaging;
 
 public partial class ObnerixMain : ObnerixBase, IHandler
 {
-    private enum TutorialPhase
-    {
-        Phase00_e,  // 広告チュートリアル開始
-
-        Phase01_e,   // ミノを回転させる操作
-        Phase02_e,
-        Phase03_e,   // ドロップする
-        Phase04_e,
-        Phase05_e,   // 溝に置く
-        Phase06_e,  // 溝に置く
-        Phase07_e,   // 重ねおき
-        Phase08_e,   // 重ねおき
-        Phase09_e,   // 重ねおき
-        Phase10_e,
-        Phase11_e,   // フィーバー動画
-        
-        End_e,      // 広告チュートリアル終了
-        Exit_e,     // 画面遷移中
-    };
-
     // tutorial用
     public void StartTutorial()
     {

@@ -5,9 +5,6 @@ using System.Collections.Generic;
 using DRASANEX.ObnerixCore;
 using DRASANEX.ObnerixQuest;
 using DRASANEX.Messaging;
-using EA.Helper;
-using EA.Foundation;
-using EA.Network;
 
 #pragma warning disable 109
 
@@ -871,7 +868,7 @@ public partial class ObnerixMain : ObnerixBase, IHandler
 	{
 		// One-input mode freezes input and can rebuild its selection state. Other modes just clear
 		// soft drop. Touch is reset in both cases.
-		if ( mEngine.TouchMode == DRASANEX.ObnerixCore.QuestObnerixInput.TouchMode.OneInput ) {
+		if ( mEngine.TouchMode == SystemMenuOptionSetting.TouchMode.OneTouch ) {
 			// 単色モードだった場合のリセット.
 			DRASANEX.ObnerixCore.ObnerixCoreMessaging.GetServer()
 				.MessageSend( (int)DRASANEX.ObnerixQuest.ObnerixMessage.OneInputFreeze );

@@ -150,7 +150,7 @@ public partial class ObnerixMain : ObnerixBase, DRASANEX.Messaging.IHandler
 		mEngine.ReturnToFallingState();
 		// In one-contact touch mode the falling state's cached variables are regenerated, because
 		// the stack underneath has changed.
-		if(QuestObnerixInput.TouchMode.ONECONTACT == mEngine.TouchMode)
+		if(SystemMenuOptionSetting.TouchMode.OneTouch == mEngine.TouchMode)
 		{
 			ObnerixCoreMessaging.GetServer().MessageSend(1108, null);
 			OneInputControlFallingState state = mEngine.FallingState as OneInputControlFallingState;

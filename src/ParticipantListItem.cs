@@ -50,12 +50,12 @@ public class ParticipantListItem : EventListItemBase {
 		if( null != monsterFrame )
 			monsterFrame.Info	= partInfo.leader;
 
-		// Icon 0 shows the Captainable flag and icon 1 the IsCaptain flag; each is tested on its
+		// Icon 0 shows the Discoverer_e flag and icon 1 the MVP_e flag; each is tested on its
 		// own, so both can be lit at once.
 		if( null != iconStatus ) {
 			ParticipantFlags	pFlag	= (ParticipantFlags)partInfo.flag;
-			iconStatus[0].enabled	= (ParticipantFlags.Captainable == (pFlag & ParticipantFlags.Captainable));
-			iconStatus[1].enabled	= (ParticipantFlags.IsCaptain   == (pFlag & ParticipantFlags.IsCaptain));
+			iconStatus[0].enabled	= (ParticipantFlags.Discoverer_e == (pFlag & ParticipantFlags.Discoverer_e));
+			iconStatus[1].enabled	= (ParticipantFlags.MVP_e == (pFlag & ParticipantFlags.MVP_e));
 		}
 
 		ParticipantListItemInfo _itemInfo	= itemInfo as ParticipantListItemInfo;

@@ -33,6 +33,15 @@ public abstract class PrefabWindowBase : InitializedObjectBase
 
 	private bool _isStartWindow = false;
 
+	/// <summary>
+	/// ウィンドウを隠すか. trueでオブジェクトを非アクティブにします.
+	/// </summary>
+	public virtual bool Hide
+	{
+		get { return !VersionUtility.IsActiveSelf(gameObject); }
+		set { VersionUtility.SetActiveSelf(gameObject, !value); }
+	}
+
 	#region 派生クラスのイベント
 	/// <summary> 初期化時 </summary>
 	protected virtual void awakeWindow()
@@ -115,6 +124,24 @@ public abstract class PrefabWindowBase : InitializedObjectBase
 			_objectCache.Remove(name);
 		}
 		return go;
+	}
+
+	/// <summary>
+	/// 名前の子のラベルに文字を設定します. maxWidthが正なら、その幅に収まるよう横に縮めます.
+	/// </summary>
+	protected UILabel setLabel(string name, string text, float maxWidth = 0f)
+	{
+		UILabel label = findObject<UILabel>(name);
+		if (null == label)
+		{
+			return null;
+		}
+		label.text = text;
+		if (0f < maxWidth)
+		{
+			ObneRix.Utility.AdjustTextWidth(label, maxWidth);
+		}
+		return label;
 	}
 
 	/// <summary>

@@ -19,7 +19,7 @@ public sealed class QuestData : DataCache
                     return string.Empty;
                 }
 				// クエストはタイトルを判別するためキー文字列は特殊
-                return LocalizedData.GetText(LocalizedData.SheetQuestId_e, questId, false);
+                return LocalizedData.GetText(LocalizedData.Category.QuestName, questId, false);
             }
         }
 		/// <summary>

@@ -98,7 +98,7 @@ public class QuestMapMonster : Monster2D {
     }
 
     if (null == screenSetting) {
-      var configure = Configure.access();
+      var configure = AccessInstance<Configure>.access();
       if (null == configure) {
         return size;
       }

@@ -22,7 +22,7 @@ public class QuestMapNodeEventPvP : QuestMapNodeEvent
 			}
 
 			// 終了前で直近情報を持っていればイベント名称、なければデフォルト名称（対戦）
-			string eventName = (pvpEventList == null) ? null : LocalizedData.GetText(LocalizedID.pvpEventList, pvpEventList.eventId);
+			string eventName = (pvpEventList == null) ? null : LocalizedData.GetText(LocalizedData.Category.EventName, pvpEventList.eventId);
 			// When no localized name is found, the base label is used.
 			return eventName ?? base.NodeLabelText;
 		}

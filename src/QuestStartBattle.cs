@@ -87,7 +87,7 @@ public class QuestStartBattle : StartBattleBase
 
             // Only category2 quests skip the monster-over check, unless a force flag overrides
             // this.
-            return !(QuestData.questCategory.category2 == i.category);
+            return !((int)QuestCategory.Special_e == i.category);
         }
     }
 

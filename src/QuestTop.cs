@@ -1081,13 +1081,13 @@ public class QuestTop : ModeQuestMenu
             switch(endCode)
             {
                 // キャンセル
-                case (int)RecoveryStamina.Result.Close:
+                case (int)RecoveryStamina.Result.none_e:
                     selMission = null;
                     allUIEnabled( true );
                     break;
 
                 // ミノール不足
-                case (int)RecoveryStamina.Result.NeedMino:
+                case (int)RecoveryStamina.Result.need_paidpoint_e:
                     scenePause();
                     sceneDialogBox("errShortageMino", (dlg, key, buttonIdx) => {
                         // contMinoを再取得した方がいいだろう
@@ -1097,9 +1097,9 @@ public class QuestTop : ModeQuestMenu
                     break;
 
                 // 回復成功
-                case (int)RecoveryStamina.Result.SuccessfullyRecovery:
+                case (int)RecoveryStamina.Result.recovery_e:
                 // 「ゲージ回復薬」を使用した場合
-                case (int)RecoveryStamina.Result.SuccessfullyRecoveryByStaminaPotion:
+                case (int)RecoveryStamina.Result.recovery_by_item_e:
 
                     easeDir = EaseDirection.forward_e;
                     allUIEnabled( true );
@@ -1113,7 +1113,7 @@ public class QuestTop : ModeQuestMenu
                     break;
 
                 // やり直し
-                case (int)RecoveryStamina.Result.Reset:
+                case (int)RecoveryStamina.Result.invalid_session_key_e:
                     easeDir = EaseDirection.backward_e;
                     easeOutListView(mlView);
                     allUIEnabled( true );
@@ -1122,7 +1122,7 @@ public class QuestTop : ModeQuestMenu
                     break;
 
                 // 閉じる
-                case (int)RecoveryStamina.Result.ToClose:
+                case (int)RecoveryStamina.Result.no_need_e:
                     easeDir = EaseDirection.backward_e;
                     easeOutListView(mlView);
                     allUIEnabled( true );
@@ -1130,7 +1130,7 @@ public class QuestTop : ModeQuestMenu
                     break;
             }
         } else if (type == typeof(NetworkErrorHandler)) {
-            if (endCode == (int)NetworkErrorHandler.Result.Retry) {
+            if (endCode == (int)NetworkErrorHandler.EndCode.Refreshed_e) {
                 // A retry re-enters the phase whose step 0 re-issues the failed list request. This
                 // only works if currentApiName was set by the last request.
                 if (currentApiName == "GetMissionList") {
@@ -1146,8 +1146,8 @@ public class QuestTop : ModeQuestMenu
 
                     phase = Phase.selectClearUser_e;
                 }
-            } else if (endCode == (int)NetworkErrorHandler.Result.ToTitle
-                    || endCode == (int)NetworkErrorHandler.Result.Default) {
+            } else if (endCode == (int)NetworkErrorHandler.EndCode.Cancel_e
+                    || endCode == (int)NetworkErrorHandler.EndCode.Return_e) {
                 returnPrevScene();
             }
         } else if ((endScene.GetType()) == typeof(GetUserData)) {
@@ -1208,7 +1208,7 @@ public class QuestTop : ModeQuestMenu
                 }
             }
             else if (type == typeof(QuestDeckCheckView) || type == typeof(QuestDeckCheckViewCoop)) {
-                if (endCode == (int)QuestDeckCheckView.Result.start_e) {
+                if (endCode == (int)QuestDeckCheckView.Result.StartBattle_e) {
 
                     // クエスト確認を遷移していた場合
                     if (!isTransitionEvent()) {
@@ -1221,26 +1221,26 @@ public class QuestTop : ModeQuestMenu
 
                     StartQuestBattle();
                 }
-                else if (endCode == (int)QuestDeckCheckView.Result.matching_e) {
+                else if (endCode == (int)QuestDeckCheckView.Result.ToMatchingCoopRoom_e) {
                     toMatchingCoopRoom();
                 }
-                else if (endCode == (int)QuestDeckCheckView.Result.toSell_e) {
+                else if (endCode == (int)QuestDeckCheckView.Result.ToSellMoster_e) {
                     menuExit(new SceneBase.EndResult((int)Result.toSell_e));
                 }
-                else if (endCode == (int)QuestDeckCheckView.Result.toCombine_e) {
+                else if (endCode == (int)QuestDeckCheckView.Result.ToCombine_e) {
                     menuExit(new SceneBase.EndResult((int)Result.toCombine_e));
                 }
-                else if (endCode == (int)QuestDeckCheckView.Result.toSlotExtend_e) {
+                else if (endCode == (int)QuestDeckCheckView.Result.ToSlotExtend_e) {
                     menuExit(new SceneBase.EndResult((int)Result.toSlotExtend_e));
                 }
-                else if (endCode == (int)QuestDeckCheckView.Result.toTeamEdit_e) {
+                else if (endCode == (int)QuestDeckCheckView.Result.ToTeamEdit_e) {
                     menuExit(new SceneBase.EndResult((int)Result.toTeamEdit_e));
                 }
-                else if (endCode == (int)QuestDeckCheckView.Result.close_e) {
+                else if (endCode == (int)QuestDeckCheckView.Result.ToQuest_e) {
                     allUIEnabled( true );
                     toSelectQuest();
                 }
-                else if (endCode == (int)QuestDeckCheckView.Result.restart_e) {
+                else if (endCode == (int)QuestDeckCheckView.Result.ToCoopRoomMode_e) {
                     // 新しくルームを作成する。
 
                     initTitleBar("title_coop_play", titleButtonDelegate, true);
@@ -1355,7 +1355,7 @@ public class QuestTop : ModeQuestMenu
                         break;
                     case (int)EventTopBase.Result.EXIT :
                         changeSceneFlag = false; 
-                        menuExit(new SceneBase.EndResult( (int)ModeQuestMenu.Result.EnterEvent )); 
+                        menuExit(new SceneBase.EndResult( (int)Result.close_e )); 
                         break ;
                     case (int)EventTopBase.Result.CANCEL :
                         allUIEnabled(true);
@@ -2727,7 +2727,7 @@ public class QuestTop : ModeQuestMenu
         sceneExitServerAccess();
 
         switch (resultCode) {
-            case PacketBase.Result.SUCCESS:
+            case PacketBase.Result.success_e:
             {
                 EarlyClearBonus.EarlyClearBonusData earlyClearBonusData = packet.Server.JsonDecode<EarlyClearBonus.EarlyClearBonusData>(result_data);
 
@@ -2803,7 +2803,7 @@ public class QuestTop : ModeQuestMenu
 
         switch (resultCode) {
             
-            case PacketBase.Result.SUCCESS:
+            case PacketBase.Result.success_e:
                 allUIEnabled(true);
                 
                 ClearDeck.ClearDeckData clearDeckData = packet.Server.JsonDecode<ClearDeck.ClearDeckData>(result_data);
@@ -3036,7 +3036,7 @@ public class QuestTop : ModeQuestMenu
 
         switch (resultCode) {
             
-            case PacketBase.Result.SUCCESS:
+            case PacketBase.Result.success_e:
                 
                 QuestDeckCheckViewCoop.FriendUserNameList friendUserNameListBase = packet.Server.JsonDecode<QuestDeckCheckViewCoop.FriendUserNameList>(result_data);
 
@@ -3302,7 +3302,7 @@ public class QuestTop : ModeQuestMenu
                 if (menuParam.menuParam is MonsterDetailFromNews.SubParam && phase == Phase.selectMission_e) {
                     (menuParam.menuParam as MonsterDetailFromNews.SubParam).stringParam1 = selQuest.questId;
                 }
-                menuExit(new ModeQuest.ReturnParam(menuParam.awakeMenu, menuParam.menuParam, ModeQuestMenu.Result.Ok));
+                menuExit(new ModeQuest.ReturnParam(menuParam.awakeMenu, menuParam.menuParam, ModeQuest.ReturnParam.CHANGE_MENU_FROM_PARAM));
                 return true;
             }
         }
@@ -3629,7 +3629,7 @@ public class QuestTop : ModeQuestMenu
                 if (typeof(QuestStartBattle) == endType) {
                     setError(Error.Code.time_over_e);
                 } else if (typeof(QuestStartRaidBattle) == endType) {
-                    entrySubScene<QuestEndRaidBattle>(new QuestEndRaidBattle.Param((int)ModeQuestMenu.Result.EnterEvent, raidEventList == null ? string.Empty : raidEventList.raidId, true, 0, null));
+                    entrySubScene<QuestEndRaidBattle>(new QuestEndRaidBattle.Param(battleId, raidEventList == null ? string.Empty : raidEventList.raidId, true, 0, null));
                 } else {
                     setError(Error.Code.invalid_state_e);
                 }
@@ -4049,19 +4049,19 @@ public class QuestTop : ModeQuestMenu
             case "button_team":
                 // チーム編集へ
                 sceneDialogClose(dialog, 0);
-                menuExit(new SceneBase.EndResult((int)ModeQuestMenu.Result.TeamEdit));
+                menuExit(new SceneBase.EndResult((int)Result.toTeamEdit_e));
                 finish = true;
                 break;
             case "button_strength":
                 // 戦力強化へ
                 sceneDialogClose(dialog, 0);
-                menuExit(new SceneBase.EndResult((int)ModeQuestMenu.Result.StrengthenMonster));
+                menuExit(new SceneBase.EndResult((int)Result.toCombine_e));
                 finish = true;
                 break;
             case "button_gacha":
                 // ガチャへ
                 sceneDialogClose(dialog, 0);
-                menuExit(new SceneBase.EndResult((int)ModeQuestMenu.Result.Summon));
+                menuExit(new SceneBase.EndResult((int)Result.toGacha_e));
                 finish = true;
                 break;
             case "button_ok":

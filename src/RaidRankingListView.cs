@@ -1,4 +1,4 @@
-using static ObneRix.Event.Raid;
+using ObneRix.Event;
 using UnityEngine;
 
 /// <summary>

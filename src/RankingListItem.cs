@@ -1,6 +1,5 @@
 using UnityEngine;
 using ObneRix.Event;
-using static ObneRix.Event.Raid;
 
 //=============================================================================
 // class RankingListItemInfo :

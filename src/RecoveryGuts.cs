@@ -276,15 +276,15 @@ public class RecoveryGuts : SceneBase
 
         if (endSceneType == typeof(NetworkErrorHandler))
         {
-            if (endCode == (int)NetworkErrorHandler.Result.none_e)
+            if (endCode == (int)NetworkErrorHandler.EndCode.Refreshed_e)
             {
                 toExit(Result.recovery_e);
             }
-            else if (endCode == (int)NetworkErrorHandler.Result.invalid_session_key_e)
+            else if (endCode == (int)NetworkErrorHandler.EndCode.Return_e)
             {
                 toExit(Result.invalid_session_key_e);
             }
-            else if (endCode == (int)NetworkErrorHandler.Result.api_maintenance_e)
+            else if (endCode == (int)NetworkErrorHandler.EndCode.ApiMaintenance_e)
             {
                 toExit(Result.api_maintenance_e);
             }

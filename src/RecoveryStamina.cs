@@ -22,7 +22,9 @@ public class RecoveryStamina : SceneBase
 		no_need_e = 3,		//要求する必要が無い
 		invalid_session_key_e = 4,
 		api_maintenance_e = 5,	//APIメンテフラグ
-		error_e = 6			//エラー
+		error_e = 6,		//エラー
+		recovery_by_item_e = 7,	//ゲージ回復薬で回復した
+		timeover_e = 8		//時間切れ
 	}
 
 	//内部データ

@@ -203,8 +203,8 @@ public class ResourceDownload : SceneBase, IPackFileProgress
 			{
 				break;
 			}
-			Singleton<PackFileManager.PackFileManager>.GetInstance().clearCache();
-			PackFileManager.PackFileManager instance = Singleton<PackFileManager.PackFileManager>.GetInstance();
+			Singleton<PackFileManager>.GetInstance().clearCache();
+			PackFileManager instance = Singleton<PackFileManager>.GetInstance();
 			instance.loadSetupFromInner();
 			// The first attempt uses the main URL; after one failure downloadCount is 1 and the
 			// backup URL is used.

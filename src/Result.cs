@@ -56,6 +56,14 @@ public class Result : ModeQuestMenu
 	{
 		public ObneRix.Event.EventTransitionParam	transParam;
 
+		/// <summary> 遷移先(終了コード) </summary>
+		public enum TransitionID
+		{
+			TRANSITION_STORY_QUEST		= END_CODE_TO_QUEST,		///< クエスト選択へ
+			TRANSITION_SPECIAL_QUEST	= END_CODE_TO_RAID,			///< イベント(レイド)のクエストへ
+			TRANSITION_FRIEND			= END_CODE_TO_MAIL_LIST,	///< フレンドのメール一覧へ
+		}
+
 		public TransitionResult( ObneRix.Event.EventTransitionParam param, int endCode ) : base( endCode )
 		{
 			transParam	= param;

@@ -138,7 +138,7 @@ public class ResultCoop : Result
 		else
 		{
 			// type is stored as uint, so the enum is cast before comparing.
-			return (uint)HelperData.RELATION_TYPE.FRIEND == target.type;
+			return (uint)HelperData.FriendType.Friend_e == target.type;
 		}
 	}
 

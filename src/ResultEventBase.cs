@@ -226,7 +226,7 @@ public class ResultEventBase : Result
 				createRaidTransitionParam(checkRaidEventInfo.raidBossList[0]);
 
 				// ここで勝利メニュー上のExit用のendCodeを設定
-				setEndCode((int)ObneRix.Event.EventTransitionParam.MenuId.BossDetail_e);
+				setEndCode((int)ObneRix.Event.EventTransitionParam.MenuId.BackToBossDetail_e);
 				setPhase(Phase.Exit_e);
 			}
 			break;
@@ -427,8 +427,8 @@ public class ResultEventBase : Result
 		rewardObj = findObj.gameObject;
 
 		// goldとexp
-		text[ (int)TEXT_ID.GOLD ] = findComponent<UILabel>(findObj, "GoldV");
-		text[ (int)TEXT_ID.EXP ] = findComponent<UILabel>(findObj, "ExpV");
+		text[ (int)Label.gold_e ] = findComponent<UILabel>(findObj, "GoldV");
+		text[ (int)Label.exp_e ] = findComponent<UILabel>(findObj, "ExpV");
 
 		// level up
 		findObj = resultTrans.Find("LevelUp");
@@ -670,7 +670,7 @@ public class ResultEventBase : Result
 	{
 		if(isMaxFriend == 1) { return false; }
 
-		if(tookHelper != null && tookHelper.type != (uint)HelperData.RELATION_TYPE.FRIEND)
+		if(tookHelper != null && tookHelper.type != (uint)HelperData.FriendType.Friend_e)
 		{
 			return true;
 		}

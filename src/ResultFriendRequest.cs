@@ -234,7 +234,7 @@ public class ResultFriendRequest : SceneBase {
 		// Server access mode is left before any error dialog or error handler is opened.
 		sceneExitServerAccess();
 		
-		if (resultCode != PacketBase.Result.Ok_e) {
+		if (resultCode != PacketBase.Result.success_e) {
 			// On failure the phase stays Result_e, so nothing is sent again until an error dialog
 			// button or the error handler sets a new phase.
 			phase = Phase.Result_e;
@@ -293,12 +293,12 @@ public class ResultFriendRequest : SceneBase {
 		int endCode = result.EndCode;
 
 		if (sceneType == typeof(NetworkErrorHandler)) {
-			if (endCode == (int)NetworkErrorHandler.EndCode.HelperNotFound_e) {
+			if (endCode == (int)NetworkErrorHandler.EndCode.Cancel_e) {
 				// フレンド情報なしでリトライした場合(ありえない)
 				phase = Phase.Exit_e;
 			}
 			// 続行
-			else if ( endCode == (int)NetworkErrorHandler.EndCode.Continue_e ) {
+			else if ( endCode == (int)NetworkErrorHandler.EndCode.Return_e ) {
 				// On Continue the request prompt is rebuilt, so the user can send again or leave.
 				CreateFriendCheckDialog();
 				phase = Phase.WaitInput_e;

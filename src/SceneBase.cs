@@ -22,6 +22,24 @@ public abstract class SceneBase : MonoBehaviour
 		/// <summary> 終了コードに添えるパラメータ </summary>
 		public object	Param;
 
+		/// <summary> メニュー系の汎用終了コード: 次へ進む </summary>
+		public const int Next	= 1;
+		/// <summary> メニュー系の汎用終了コード: 取り消し(通信エラーのキャンセルと同じ値) </summary>
+		public const int Cancel	= -1;
+
+		/// <summary> 結果を持たない終了 </summary>
+		public enum RESULT
+		{
+			NON = 0,	///< 結果なし
+		}
+
+		/// <summary> 終了コード0(結果なし) </summary>
+		public EndResult()
+		{
+			EndCode	= 0;
+			Param	= null;
+		}
+
 		public EndResult(int endCode)
 		{
 			EndCode	= endCode;
@@ -61,6 +79,14 @@ public abstract class SceneBase : MonoBehaviour
 		NEWS_STATUS_LOAD_NOTHING	= 2,	///< 取得なし
 		NEWS_STATUS_LOAD_BUSY		= 4,	///< 他Newsデータ取得中
 		NEWS_STATUS_LOAD_ING		= 5,	///< 自Newsデータ取得中
+	}
+
+	/// <summary>
+	/// 成否だけを返すシーンの終了コード.
+	/// </summary>
+	public enum SceneResult
+	{
+		SUCCESS	= 0,	///< 成功
 	}
 
 	/// <summary>
@@ -566,7 +592,7 @@ public abstract class SceneBase : MonoBehaviour
 	/// <summary>
 	/// このシーンを終了し、次のフレームで親シーンへ結果を通知します.
 	/// </summary>
-	protected void sceneExit(EndResult result)
+	protected void sceneExit(EndResult result = null)
 	{
 		if (_isExit || _isFinalized)
 		{
@@ -713,13 +739,13 @@ public abstract class SceneBase : MonoBehaviour
 
 	#region フェード
 	/// <summary> 画面切り替えのフェードアウト(ミノ) </summary>
-	protected void sceneSetFadeOut(float fadeTime)
+	protected void sceneSetFadeOut(float fadeTime = 0.5f)
 	{
 		_guiMng.ReqFadeOutMino();
 	}
 
 	/// <summary> 画面切り替えのフェードイン(ミノ) </summary>
-	protected void sceneSetFadeIn(float fadeTime)
+	protected void sceneSetFadeIn(float fadeTime = 0.5f)
 	{
 		_guiMng.ReqFadeInMino();
 	}
@@ -731,25 +757,25 @@ public abstract class SceneBase : MonoBehaviour
 	}
 
 	/// <summary> 黒へフェードアウト </summary>
-	protected void setBlackFadeOut(float fadeTime)
+	protected void setBlackFadeOut(float fadeTime = 0.5f)
 	{
 		_guiMng.setBlackFade(0.0f, 1.0f, fadeTime);
 	}
 
 	/// <summary> 黒からフェードイン </summary>
-	protected void setBlackFadeIn(float fadeTime)
+	protected void setBlackFadeIn(float fadeTime = 0.5f)
 	{
 		_guiMng.setBlackFade(1.0f, 0.0f, fadeTime);
 	}
 
 	/// <summary> 白へフェードアウト </summary>
-	protected void setWhiteFadeOut(float fadeTime)
+	protected void setWhiteFadeOut(float fadeTime = 0.5f)
 	{
 		_guiMng.setWhiteFade(0.0f, 1.0f, fadeTime);
 	}
 
 	/// <summary> 白からフェードイン </summary>
-	protected void setWhiteFadeIn(float fadeTime)
+	protected void setWhiteFadeIn(float fadeTime = 0.5f)
 	{
 		_guiMng.setWhiteFade(1.0f, 0.0f, fadeTime);
 	}

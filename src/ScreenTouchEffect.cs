@@ -406,7 +406,7 @@ public class ScreenTouchEffect : MonoBehaviour {
 	{
 		// Works only on the ScreenTouchEffect attached to the Configure object, and does nothing
 		// if either one is absent.
-		Configure configure = Configure.access();
+		Configure configure = AccessInstance<Configure>.access();
 		ScreenTouchEffect stEffect = null;
 		if( configure != null )
 		{

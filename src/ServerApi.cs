@@ -49,7 +49,7 @@ public class ServerApi : MonoBehaviour {
 
 	public string	lastApiName;
 
-	public void post<T>(string api, KeyValuePair<string, string>[] param, bool isIgnoreTimeout, Protocol protocol = Protocol.SSL_e, ProcessCallback processCallback = null)
+	public void post<T>(string api, KeyValuePair<string, string>[] param, bool isIgnoreTimeout = false, Protocol protocol = Protocol.SSL_e, ProcessCallback processCallback = null)
 		where T : ServerAccess.Result
 	{
 		// Always true, so the protocol argument has no effect and every request uses https.

@@ -138,7 +138,7 @@ public class ShowLoginBonusInfo : LoginBonusBase
         sceneExitServerAccess();
 
         switch (resultCode) {
-            case PacketBase.Result.CONNECT_SUCCESS:
+            case PacketBase.Result.success_e:
                 LoginBonusInfo.Bonus_info bonusInfo = packet.Server.JsonDecode<LoginBonusInfo.Bonus_info>(result_data);
                 if (bonusInfo == null) {
                     Debug.LogError("ShowLoginBonusInfo:Bonus_Info is null");

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using LitJson;
 
-public class SkillData : DataCache
+public partial class SkillData : DataCache
 {
 	public const string apiName = "GetSkillList";
 	private const string _filename = "SkillList.dat";
@@ -306,7 +306,7 @@ public class SkillData : DataCache
 			get
 			{
 				// The text is looked up by skillId, not by the skillName field.
-				return LocalizedData.GetText(LocalizedData.TEXT.SKILL_NAME, skillId.ToString());
+				return LocalizedData.GetText(LocalizedData.Category.SkillName, skillId.ToString());
 			}
 		}
 
@@ -315,7 +315,7 @@ public class SkillData : DataCache
 			get
 			{
 				// The text is keyed by detailId, so several skills can share one description.
-				return LocalizedData.GetText(LocalizedData.TEXT.SKILL_DETAIL, detailId.ToString());
+				return LocalizedData.GetText(LocalizedData.Category.SkillInfo, detailId.ToString());
 			}
 		}
 	};

@@ -433,8 +433,8 @@ public class SpecialQuestListItem : EventListItemBase
     {
         string text = null;
         string diffKeyFormat = TxtLib.getStringWithEnumWithKey(TxtLib.Lib.QuestMenuLib, "questDifficultyLocalizeKeyFormat");
-        string minDiffText = LocalizedData.GetText(LocalizedText.SheetIndex.second_e, string.Format(diffKeyFormat, minDiff));
-        string maxDiffText = LocalizedData.GetText(LocalizedText.SheetIndex.second_e, string.Format(diffKeyFormat, maxDiff));
+        string minDiffText = LocalizedData.GetText(LocalizedData.Category.SpecialQuest, string.Format(diffKeyFormat, minDiff));
+        string maxDiffText = LocalizedData.GetText(LocalizedData.Category.SpecialQuest, string.Format(diffKeyFormat, maxDiff));
         // A range needs min > 0 and min < max, and min >= max shows min alone. min <= 0 with min <
         // max logs an error and clears the label.
         if(0 < minDiff && minDiff < maxDiff)

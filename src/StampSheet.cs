@@ -220,37 +220,37 @@ public class StampSheet : ComponentBase{
     StampCellBase	ret;
 
     switch( ci.type ){
-    case (int)LoginBonusInfo.BonusType.eType.EXPAND:
+    case LoginBonusInfo.BonusType.EXPAND:
       type = StampCellBase.CellType.expand_e;
       ret  = addComponent<StampCellNormal>(obj);
       break;
 
-    case (int)LoginBonusInfo.BonusType.eType.MONSTER:
+    case LoginBonusInfo.BonusType.MONSTER:
       type = StampCellBase.CellType.monster_e;
       ret  = addComponent<StampCellMonster>(obj);
       break;
       
-    case (int)LoginBonusInfo.BonusType.eType.GOLD:
+    case LoginBonusInfo.BonusType.GOLD:
       type = StampCellBase.CellType.gold_e;
       ret  = addComponent<StampCellNormal>(obj);
       break;
 
-    case (int)LoginBonusInfo.BonusType.eType.PAIDPT:
+    case LoginBonusInfo.BonusType.PAID_PT:
       type = StampCellBase.CellType.paidPt_e;
       ret  = addComponent<StampCellNormal>(obj);
       break;
 
-    case (int)LoginBonusInfo.BonusType.eType.FREEPT:
+    case LoginBonusInfo.BonusType.FREE_PT:
       type = StampCellBase.CellType.freePt_e;
       ret  = addComponent<StampCellNormal>(obj);
       break;
 
-    case (int)LoginBonusInfo.BonusType.eType.MEDAL:
+    case LoginBonusInfo.BonusType.GACHA_MEDAL:
       type = StampCellBase.CellType.medal_e;
       ret  = addComponent<StampCellNormal>(obj);
       break;
 
-    case (int)LoginBonusInfo.BonusType.eType.TICKET:
+    case LoginBonusInfo.BonusType.TICKET:
       type = StampCellBase.CellType.ticket_e;
       ret  = addComponent<StampCellNormal>(obj);
       break;

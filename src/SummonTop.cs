@@ -2609,24 +2609,24 @@ public class SummonTop : ModeQuestMenu
 					int		iconType	= 0;
 					switch ( reward.type ) {
 					// クリスタミノ
-					case (int)EventItem.Type.PAID:		// 1
+					case (int)GachaList.RewardInfo.Type.paidPoint_e:		// 1
 						key		= "paidPointNameWithQuantity";
 						break;
 					// フレンドポイント
-					case (int)EventItem.Type.FREE:		// 2
+					case (int)GachaList.RewardInfo.Type.freePoint_e:		// 2
 						key		= "freePointNameWithQuantity";
 						break;
 					// ゼニー
-					case (int)EventItem.Type.GOLD:		// 3
+					case (int)GachaList.RewardInfo.Type.gold_e:		// 3
 						key		= "goldNameWithQuantity";
 						break;
 					// モンスター
-					case (int)EventItem.Type.MONSTER:	// 4
+					case (int)GachaList.RewardInfo.Type.monster_e:	// 4
 						// Monster rewards use the monster's name with no quantity.
 						line	= MonsterData.GetMonster( reward.monsterInfo.monsterId ).Name;
 						break;
 					// お年季
-					case (int)EventItem.Type.TICKET:	// 5
+					case (int)GachaList.RewardInfo.Type.ticket_e:	// 5
 						Gacha.Ticket	ticket	= GachaList.GetGachaTicket( reward.ticketId );
 						if ( ticket != null ) {
 							line	= ticket.GetNameWithUnitCount( reward.quantity );
@@ -3096,17 +3096,17 @@ public class SummonTop : ModeQuestMenu
 			int ret = result.EndCode;
 			//--------------------------------------------------
 			// リトライの場合は画面初期化からやり直す
-			if ( ret == (int)NetworkErrorHandler.EndCode.retry_e ) {
+			if ( ret == (int)NetworkErrorHandler.EndCode.Refreshed_e ) {
 				// Retry restarts from the screen setup, not from the request that failed.
 				phase = Phase.InitGachaTopicMonster_e;
 			}
 			//--------------------------------------------------
 			// ガチャエラー、キャンセル
-			else if ( ( ret == (int)NetworkErrorHandler.EndCode.gachaErr_e )
-				|| ( ret == (int)NetworkErrorHandler.EndCode.cancel_e ) ) {
+			else if ( ( ret == (int)NetworkErrorHandler.EndCode.Return_e )
+				|| ( ret == (int)NetworkErrorHandler.EndCode.Cancel_e ) ) {
 				allUIEnabled( false );
 
-				if ( ret == (int)NetworkErrorHandler.EndCode.cancel_e ) {
+				if ( ret == (int)NetworkErrorHandler.EndCode.Cancel_e ) {
 					// ステータスを戻す
 					userStatus.Status = UserData.info;
 				}

@@ -188,6 +188,7 @@ public class SystemMenuOptionSetting : ModeQuestMenu
 		/// </summary>
 		OneTouch,	// ワンタッチ
 		Swipe,		// フリック
+		None = -1,	// タッチ操作なし(キー)
 	}
 	
 	/// <summary>

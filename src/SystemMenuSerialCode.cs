@@ -170,7 +170,7 @@ public class SystemMenuSerialCode : ModeQuestMenu
 		if (string.IsNullOrEmpty(type)) {return;}
 
 		string messageId = messageHead + type;
-		if (!LocalizedData.ContainsText((int)LocalizedCommonText.CATEGORY._1300_MESSAGE, messageId)) {return;}
+		if (!LocalizedData.ContainsText(LocalizedData.Category.Common, messageId)) {return;}
 		
 		// Replaces the text only when this child path and its UILabel exist in the dialog prefab.
 		Transform trans = dialog.transform.FindChild("DialogPanel/TextPanel/Text");
@@ -184,7 +184,7 @@ public class SystemMenuSerialCode : ModeQuestMenu
 			return;
 		}
 		
-		label.text = LocalizedData.GetText((int)LocalizedCommonText.CATEGORY._1300_MESSAGE, messageId);
+		label.text = LocalizedData.GetText(LocalizedData.Category.Common, messageId);
 	}
 	
 	//結果待ち.

@@ -460,7 +460,7 @@ public class TeamCondition
 	/// </summary>
 	/// <returns><c>true</c>, if condition was checked, <c>false</c> otherwise.</returns>
 	/// <param name="con">Conditionナンバー.</param>
-	public virtual bool CheckCondition(int con , bool flg)
+	public virtual bool CheckCondition(int con , bool flg = true)
 	{
 		// Condition 0 marks an empty slot, so it is never reported as present.
 		if (con == 0) return false;
@@ -1080,7 +1080,7 @@ public class TeamCondition
 	/// 再ターン経過処理
 	/// </summary>
 	/// <param name="drop">True=ドロップ消費スキル, False=ドロップ非消費スキル.</param>
-	public virtual void AddTurn(bool drop)
+	public virtual void AddTurn(bool drop = true)
 	{
 		// Counts down the puzzle-side copy (pazzleCondi/pazzleTurn) independently of turn. It
 		// releases the slot for SetCondition by zeroing pazzleCondi and clearing the overwrite

@@ -147,10 +147,10 @@ public static class TotalPower_Skill {
 	/// スキル毎のチェック関数を定義するハッシュ
 	/// </summary>
 	private static readonly Dictionary< int, CheckLeaderSkillCondition > _checkLeaderSkillMapper = new Dictionary<int, CheckLeaderSkillCondition> {
-		{ (int)(SkillData.LeaderSkillType.HpAtkDef), _checkConditionAllTrue },
-		{ (int)(SkillData.LeaderSkillType.LevelUp), _checkConditionAllTrue },
-		{ (int)(SkillData.LeaderSkillType.LaterHero), _checkConditionAllTrue },
-		{ (int)(SkillData.LeaderSkillType.MultiAttributeAttack), _checkConditionMultiAttribute },
+		{ (int)(SkillData.SkillType.Status_e), _checkConditionAllTrue },
+		{ (int)(SkillData.SkillType.Berserker_e), _checkConditionAllTrue },
+		{ (int)(SkillData.SkillType.LateHero_e), _checkConditionAllTrue },
+		{ (int)(SkillData.SkillType.AllAttrAttack_e), _checkConditionMultiAttribute },
 	};
 
 	/// <summary>
@@ -219,10 +219,10 @@ public static class TotalPower_Skill {
 	/// リーダースキル効果マッパー
 	/// </summary>
 	private static readonly Dictionary< int, ApplySkillEffect > _applyLeaderSkillMapper = new Dictionary<int, ApplySkillEffect> {
-		{ (int)(SkillData.LeaderSkillType.HpAtkDef), _applySkill_Status },
-		{ (int)(SkillData.LeaderSkillType.LevelUp), _applySkill_Berserker },
-		{ (int)(SkillData.LeaderSkillType.LaterHero), _applySkill_LateHero },
-		{ (int)(SkillData.LeaderSkillType.MultiAttributeAttack), _applySkill_AllAttrAttack },
+		{ (int)(SkillData.SkillType.Status_e), _applySkill_Status },
+		{ (int)(SkillData.SkillType.Berserker_e), _applySkill_Berserker },
+		{ (int)(SkillData.SkillType.LateHero_e), _applySkill_LateHero },
+		{ (int)(SkillData.SkillType.AllAttrAttack_e), _applySkill_AllAttrAttack },
 	};
 
 	/// <summary>
@@ -330,7 +330,7 @@ public static class TotalPower_Skill {
 			SkillData.SkillType effectType = (SkillData.SkillType)skill.effectType1;
 			// Only AreaOfEffect passives change the total, and only the attack.
 			switch( effectType ) {
-			case SkillData.SkillType.AreaOfEffect: {
+			case SkillData.SkillType.AreaOfEffect_e: {
 					result.attack += _calcAreaOfEffect( monster, skill, unitInfo.attack );
 				}
 				break;

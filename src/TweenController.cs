@@ -9,6 +9,44 @@ public class TweenController : MonoBehaviour
     protected List<UITweener> _listTween;
 
     /// <summary>
+    /// 標準のTweenグループ番号
+    /// </summary>
+    public enum TweenIndex
+    {
+        OPEN = 0,       // 開く
+        CLOSE = 2,      // 閉じる
+    }
+
+    /// <summary>
+    /// グループ番号のTweenを最初から再生する. 終了通知はグループで一番最後に終わるTweenに付ける.
+    /// stopOthersなら他のグループ(0～2)のTweenを止める.
+    /// </summary>
+    /// <returns>再生したTweenがあればtrue</returns>
+    public bool StartTween(int groupNo, UITweener.OnFinished onFinished = null, bool stopOthers = true)
+    {
+        bool started = false;
+        _listTween.ForEach((obj) =>
+        {
+            if (obj.tweenGroup == groupNo)
+            {
+                // Awakeで長い順に並べてあるので最初に見つかったものが最後に終わる
+                if (!started)
+                {
+                    obj.onFinished = onFinished;
+                }
+                obj.Reset();
+                obj.enabled = true;
+                started = true;
+            }
+            else if (stopOthers && 0 <= obj.tweenGroup && obj.tweenGroup <= 2)
+            {
+                obj.enabled = false;
+            }
+        });
+        return started;
+    }
+
+    /// <summary>
     /// 進行中のTweenを強制停止する
     /// </summary>
     public void StopTween()

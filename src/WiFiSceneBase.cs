@@ -1015,7 +1015,7 @@ public abstract class WiFiSceneBase : SceneBase
 	{
 		switch(result)
 		{
-			case PacketBase.Result.COMPLETED:
+			case PacketBase.Result.success_e:
 			{
 				GetMultiPvPUserData data = null;
 				// An empty reply still counts as success and reaches the handler as null data with
@@ -1028,8 +1028,8 @@ public abstract class WiFiSceneBase : SceneBase
 			}
 			break;
 
-			case PacketBase.Result.COMM_ERROR:
-			case PacketBase.Result.BAD_STATUS:
+			case PacketBase.Result.network_error_e:
+			case PacketBase.Result.invalid_status_e:
 			default:
 			{
 				// Any result other than COMPLETED reaches the handler as null data with isError

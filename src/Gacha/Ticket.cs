@@ -8,6 +8,12 @@ namespace Gacha
 	{
 		public const uint COLOR = 0xFFCC88;
 
+		// レアリティ(メダル表の添字: 1 ブロンズ, 2 シルバー ...)
+		public enum Rarity
+		{
+			RARE = 2,
+		}
+
 		public int ticketId;
 		public string nameId;
 		public int rarity;

@@ -657,7 +657,7 @@ public class ResourceManager : Singleton<ResourceManager>, SingletonInterface
 		asyncObj = new GameObject("AsyncProc");
 		unloader = asyncObj.AddComponent<ResourceUnloader>();
 		// Keeps the unloader and all load holders parented here across scene loads.
-		DontDestroyOnLoad(asyncObj);
+		UnityEngine.Object.DontDestroyOnLoad(asyncObj);
 	}
 
 	public override void Update()
@@ -668,7 +668,7 @@ public class ResourceManager : Singleton<ResourceManager>, SingletonInterface
 	public override void Destruct()
 	{
 		if(asyncObj != null)
-			Destroy(asyncObj);
+			UnityEngine.Object.Destroy(asyncObj);
 		asyncObj = null;
 	}
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using ObneRix;
 
-public class SystemData : DataCache
+public partial class SystemData : DataCache
 {
 	public const string systemDataVer = "0.8.7";
 	public const string systemExDataVer = "0.14.14";
@@ -67,6 +67,12 @@ public class SystemData : DataCache
 
 	public sealed class TutorialInfo
 	{
+		// forceMission の段階(1～4、5は終了)
+		public const int FORCE_MISSION_A = 1;
+		public const int FORCE_MISSION_B = 2;
+		public const int FORCE_MISSION_C = 3;
+		public const int FORCE_MISSION_D = 4;
+
 		public int normalMap;
 		public int eventMap;
 		public int formation;
@@ -448,7 +454,7 @@ public class SystemData : DataCache
 	/// This always clears the battle-start and PvP fields. The continue key and count are cleared
 	/// only on request. The result is saved.
 	/// </summary>
-	public static void clearStartBattleInfo(bool isClearContinue)
+	public static void clearStartBattleInfo(bool isClearContinue = true)
 	{
 		if (state != null) {
 			state._noStartBattleResponse = false;

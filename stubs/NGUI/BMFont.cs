@@ -18,24 +18,23 @@ public class BMGlyph
 public class BMFont
 {
 	public int charSize = 0;
-	public int baseOffset = 0;
-	public int texWidth = 0;
-	public int texHeight = 0;
 	public string spriteName;
 
-	Dictionary<int, BMGlyph> mDict = new Dictionary<int, BMGlyph>();
+	[System.NonSerialized] Dictionary<int, BMGlyph> mDict;
 
-	public bool isValid { get { return mDict.Count != 0; } }
-	public int glyphCount { get { return mDict.Count; } }
+	Dictionary<int, BMGlyph> dict { get { if (mDict == null) mDict = new Dictionary<int, BMGlyph>(); return mDict; } }
+
+	/// <summary>True when the font has glyphs.</summary>
+	public bool isValid { get { return dict.Count != 0; } }
 
 	public BMGlyph GetGlyph(int index, bool createIfMissing)
 	{
 		BMGlyph glyph;
-		if (!mDict.TryGetValue(index, out glyph) && createIfMissing)
+		if (!dict.TryGetValue(index, out glyph) && createIfMissing)
 		{
 			glyph = new BMGlyph();
 			glyph.index = index;
-			mDict.Add(index, glyph);
+			dict.Add(index, glyph);
 		}
 		return glyph;
 	}

@@ -225,17 +225,32 @@ public class UICamera : MonoBehaviour
 		return panel == null || panel.IsVisible(hit.point);
 	}
 
-	static int CompareFunc(UICamera a, UICamera b)
+	// Front camera (highest depth) first; equal depths keep their order.
+	static void SortList()
 	{
-		float da = (a.cachedCamera != null) ? a.cachedCamera.depth : 0f;
-		float db = (b.cachedCamera != null) ? b.cachedCamera.depth : 0f;
-		return db.CompareTo(da);
+		for (int i = 1; i < mList.Count; ++i)
+		{
+			UICamera c = mList[i];
+			float d = Depth(c);
+			int j = i - 1;
+			while (j >= 0 && Depth(mList[j]) < d)
+			{
+				mList[j + 1] = mList[j];
+				--j;
+			}
+			mList[j + 1] = c;
+		}
+	}
+
+	static float Depth(UICamera c)
+	{
+		return (c != null && c.cachedCamera != null) ? c.cachedCamera.depth : 0f;
 	}
 
 	void Awake()
 	{
 		mList.Add(this);
-		mList.Sort(CompareFunc);
+		SortList();
 		if (currentCamera == null) currentCamera = cachedCamera;
 	}
 
@@ -247,7 +262,8 @@ public class UICamera : MonoBehaviour
 
 	void Update()
 	{
-		// Only the first enabled event camera reads the input.
+		// Only the first enabled event camera (the front one) reads the input.
+		SortList();
 		if (!IsFirstActive()) return;
 
 		current = this;

@@ -20,10 +20,19 @@ public class UIFont : MonoBehaviour
 	[SerializeField] int mSpacingY = 0;
 	[SerializeField] UIAtlas mAtlas;
 
-	public BMFont bmFont { get { return mFont; } }
+	/// <summary>The font data. A font whose data did not load (a placeholder) has the default size.</summary>
+	public BMFont bmFont
+	{
+		get
+		{
+			if (mFont == null) mFont = new BMFont();
+			if (mFont.charSize <= 0 && !mFont.isValid) mFont.charSize = DefaultSize;
+			return mFont;
+		}
+	}
 
 	/// <summary>Pixel height of a line.</summary>
-	public int size { get { return (mFont != null && mFont.charSize > 0) ? mFont.charSize : DefaultSize; } }
+	public int size { get { return bmFont.charSize; } }
 
 	public UIAtlas atlas
 	{
@@ -44,14 +53,14 @@ public class UIFont : MonoBehaviour
 	/// <summary>Name of the font's sprite within its atlas.</summary>
 	public string spriteName
 	{
-		get { return mFont.spriteName; }
-		set { mFont.spriteName = value; }
+		get { return bmFont.spriteName; }
+		set { bmFont.spriteName = value; }
 	}
 
 	/// <summary>Pixel advance of one character. Without glyph data, half a line for ASCII and a full line for other (full-width) characters.</summary>
 	int Advance(char c)
 	{
-		if (mFont != null && mFont.isValid)
+		if (bmFont.isValid)
 		{
 			BMGlyph g = mFont.GetGlyph(c);
 			return (g != null) ? g.advance + mSpacingX : 0;

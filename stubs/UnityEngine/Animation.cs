@@ -34,14 +34,6 @@ namespace UnityEngine
 		Additive = 1,
 	}
 
-	public enum AnimationCullingType
-	{
-		AlwaysAnimate = 0,
-		BasedOnRenderers = 1,
-		BasedOnClipBounds = 2,
-		BasedOnUserBounds = 3,
-	}
-
 	public sealed class AnimationClip : Object
 	{
 		internal float m_Length;
@@ -55,7 +47,6 @@ namespace UnityEngine
 		public float frameRate { get; set; } = 60f;
 		public WrapMode wrapMode { get; set; } = WrapMode.Default;
 		public bool legacy { get; set; } = true;
-		public Bounds localBounds { get; set; }
 	}
 
 	public sealed class AnimationState
@@ -198,16 +189,6 @@ namespace UnityEngine
 			}
 		}
 
-		public float normalizedSpeed
-		{
-			get
-			{
-				float l = length;
-				return l > 0f ? speed / l : 0f;
-			}
-			set { speed = value * length; }
-		}
-
 		// seconds left until a non-looping clip ends (a looping one: until the end of its current pass)
 		internal float Remaining
 		{
@@ -257,8 +238,6 @@ namespace UnityEngine
 		bool m_AutoPlayed;
 
 		public bool playAutomatically { get; set; } = true;
-		public bool animatePhysics { get; set; }
-		public AnimationCullingType cullingType { get; set; } = AnimationCullingType.AlwaysAnimate;
 		public Bounds localBounds { get; set; }
 
 		public AnimationClip clip
@@ -351,50 +330,6 @@ namespace UnityEngine
 			states.Add(new AnimationState(this, clip, newName));
 		}
 
-		// a part of the clip: its length is the frames' span
-		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame)
-		{
-			AddClip(clip, newName, firstFrame, lastFrame, false);
-		}
-
-		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame, bool addLoopFrame)
-		{
-			if (clip == null)
-				throw new NullReferenceException();
-			AnimationClip part = new AnimationClip();
-			part.name = newName;
-			part.frameRate = clip.frameRate;
-			part.wrapMode = clip.wrapMode;
-			part.m_Length = Mathf.Max(0, lastFrame - firstFrame + (addLoopFrame ? 1 : 0)) / (clip.frameRate > 0f ? clip.frameRate : 60f);
-			AddClip(part, newName);
-		}
-
-		public void RemoveClip(AnimationClip clip)
-		{
-			States();
-			for (int i = m_Clips.Count - 1; i >= 0; i--)
-			{
-				if (ReferenceEquals(m_Clips[i], clip))
-					RemoveAt(i);
-			}
-		}
-
-		public void RemoveClip(string clipName)
-		{
-			States();
-			int i = m_ClipNames.IndexOf(clipName);
-			if (i >= 0)
-				RemoveAt(i);
-		}
-
-		void RemoveAt(int i)
-		{
-			string n = m_ClipNames[i];
-			m_Clips.RemoveAt(i);
-			m_ClipNames.RemoveAt(i);
-			m_States.RemoveAll(s => s.name == n);
-		}
-
 		public AnimationClip GetClip(string name)
 		{
 			int i = m_ClipNames.IndexOf(name);
@@ -469,19 +404,6 @@ namespace UnityEngine
 		public void CrossFade(string animation, float fadeLength) { CrossFade(animation, fadeLength, PlayMode.StopSameLayer); }
 		public void CrossFade(string animation, float fadeLength, PlayMode mode) { Play(animation, mode); }
 
-		public void Blend(string animation) { Blend(animation, 1f, 0.3f); }
-		public void Blend(string animation, float targetWeight) { Blend(animation, targetWeight, 0.3f); }
-
-		public void Blend(string animation, float targetWeight, float fadeLength)
-		{
-			AnimationState s = this[animation];
-			if (s == null)
-				return;
-			if (!s.enabled)
-				s.Start(0f);
-			s.weight = targetWeight;
-		}
-
 		public AnimationState PlayQueued(string animation) { return PlayQueued(animation, QueueMode.CompleteOthers, PlayMode.StopSameLayer); }
 		public AnimationState PlayQueued(string animation, QueueMode queue) { return PlayQueued(animation, queue, PlayMode.StopSameLayer); }
 
@@ -541,10 +463,6 @@ namespace UnityEngine
 
 		// nothing is posed headless
 		public void Sample()
-		{
-		}
-
-		public void SyncLayer(int layer)
 		{
 		}
 	}

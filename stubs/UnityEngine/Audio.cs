@@ -4,13 +4,6 @@ using System;
 
 namespace UnityEngine
 {
-	public enum AudioRolloffMode
-	{
-		Logarithmic = 0,
-		Linear = 1,
-		Custom = 2,
-	}
-
 	public enum AudioVelocityUpdateMode
 	{
 		Auto = 0,
@@ -18,20 +11,11 @@ namespace UnityEngine
 		Dynamic = 2,
 	}
 
-	public enum AudioDataLoadState
-	{
-		Unloaded = 0,
-		Loading = 1,
-		Loaded = 2,
-		Failed = 3,
-	}
-
 	public sealed class AudioClip : Object
 	{
 		internal int m_Samples;
 		internal int m_Channels = 2;
 		internal int m_Frequency = 44100;
-		AudioDataLoadState m_LoadState = AudioDataLoadState.Loaded;
 
 		internal AudioClip()
 		{
@@ -52,29 +36,12 @@ namespace UnityEngine
 		public int samples { get { return m_Samples; } }
 		public int channels { get { return m_Channels; } }
 		public int frequency { get { return m_Frequency; } }
-		public bool isReadyToPlay { get { return m_LoadState == AudioDataLoadState.Loaded; } }
-		public AudioDataLoadState loadState { get { return m_LoadState; } }
-		public bool preloadAudioData { get { return true; } }
-		public bool loadInBackground { get { return false; } }
-
-		public bool LoadAudioData()
-		{
-			m_LoadState = AudioDataLoadState.Loaded;
-			return true;
-		}
-
-		public bool UnloadAudioData()
-		{
-			m_LoadState = AudioDataLoadState.Unloaded;
-			return true;
-		}
 	}
 
 	public sealed class AudioSettings
 	{
 		// the mixer's rate; nothing is mixed, so a new rate is simply kept
 		public static int outputSampleRate { get; set; } = 44100;
-		public static double dspTime { get { return Time.realtimeSinceStartup; } }
 	}
 
 	public sealed class AudioListener : Behaviour
@@ -99,6 +66,7 @@ namespace UnityEngine
 		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
 		public int priority { get; set; } = 128;
+		public bool bypassEffects { get; set; }
 		public float panStereo { get; set; }
 		[Obsolete("AudioSource.pan has been deprecated. Use AudioSource.panStereo instead.")]
 		public float pan
@@ -106,14 +74,6 @@ namespace UnityEngine
 			get { return panStereo; }
 			set { panStereo = value; }
 		}
-		public float spatialBlend { get; set; }
-		public float dopplerLevel { get; set; } = 1f;
-		public float minDistance { get; set; } = 1f;
-		public float maxDistance { get; set; } = 500f;
-		public AudioRolloffMode rolloffMode { get; set; } = AudioRolloffMode.Logarithmic;
-		public bool bypassEffects { get; set; }
-		public bool ignoreListenerVolume { get; set; }
-		public bool ignoreListenerPause { get; set; }
 
 		float m_Pitch = 1f;
 
@@ -186,12 +146,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int timeSamples
-		{
-			get { return clip != null ? (int)(time * clip.frequency) : 0; }
-			set { if (clip != null && clip.frequency > 0) time = (float)value / clip.frequency; }
-		}
-
 		public bool isPlaying
 		{
 			get
@@ -217,12 +171,6 @@ namespace UnityEngine
 			m_Paused = false;
 			m_StartClock = Clock + delay - (m_Pitch != 0f ? from / Math.Abs(m_Pitch) : 0f);
 			m_PausedPosition = 0f;
-		}
-
-		[Obsolete("Delay has been deprecated. Use PlayDelayed.")]
-		public void Play(ulong delay)
-		{
-			Play(clip != null && clip.frequency > 0 ? (float)delay / clip.frequency : 0f);
 		}
 
 		public void PlayDelayed(float delay)

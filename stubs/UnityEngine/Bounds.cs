@@ -50,44 +50,6 @@ namespace UnityEngine
 			Vector3 amin = min, amax = max, bmin = bounds.min, bmax = bounds.max;
 			return amin.x <= bmax.x && amax.x >= bmin.x && amin.y <= bmax.y && amax.y >= bmin.y && amin.z <= bmax.z && amax.z >= bmin.z;
 		}
-		public float SqrDistance(Vector3 point)
-		{
-			Vector3 c = ClosestPoint(point);
-			return (c - point).sqrMagnitude;
-		}
-		public Vector3 ClosestPoint(Vector3 point)
-		{
-			Vector3 mn = min, mx = max;
-			return new Vector3(Mathf.Clamp(point.x, mn.x, mx.x), Mathf.Clamp(point.y, mn.y, mx.y), Mathf.Clamp(point.z, mn.z, mx.z));
-		}
-
-		// Slab test; distance along the ray to the entry point (0 if the origin is inside).
-		public bool IntersectRay(Ray ray) { float d; return IntersectRay(ray, out d); }
-		public bool IntersectRay(Ray ray, out float distance)
-		{
-			Vector3 mn = min, mx = max;
-			Vector3 o = ray.origin, dir = ray.direction;
-			float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-			for (int i = 0; i < 3; i++)
-			{
-				if (Math.Abs(dir[i]) < 1E-12f)
-				{
-					if (o[i] < mn[i] || o[i] > mx[i]) { distance = 0f; return false; }
-				}
-				else
-				{
-					float t1 = (mn[i] - o[i]) / dir[i];
-					float t2 = (mx[i] - o[i]) / dir[i];
-					if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
-					if (t1 > tmin) tmin = t1;
-					if (t2 < tmax) tmax = t2;
-					if (tmin > tmax) { distance = 0f; return false; }
-				}
-			}
-			if (tmax < 0f) { distance = 0f; return false; }
-			distance = tmin > 0f ? tmin : 0f;
-			return true;
-		}
 
 		public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs.center == rhs.center && lhs.extents == rhs.extents; }
 		public static bool operator !=(Bounds lhs, Bounds rhs) { return !(lhs == rhs); }

@@ -14,23 +14,6 @@ namespace UnityEngine
 		Nothing = 4,
 	}
 
-	public enum RenderingPath
-	{
-		UsePlayerSettings = -1,
-		VertexLit = 0,
-		Forward = 1,
-		DeferredLighting = 2,
-		DeferredShading = 3,
-	}
-
-	public enum DepthTextureMode
-	{
-		None = 0,
-		Depth = 1,
-		DepthNormals = 2,
-		MotionVectors = 4,
-	}
-
 	public sealed class RenderTexture : Texture
 	{
 		public RenderTexture(int width, int height, int depth)
@@ -42,12 +25,6 @@ namespace UnityEngine
 		}
 
 		public int depth { get; set; }
-		public bool isPowerOfTwo { get; set; }
-		public static RenderTexture active { get; set; }
-
-		public bool Create() { return true; }
-		public bool IsCreated() { return true; }
-		public void Release() { }
 	}
 
 	public sealed class Camera : Behaviour
@@ -57,7 +34,6 @@ namespace UnityEngine
 
 		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
-		public int eventMask { get; set; } = -1;
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
 		public bool orthographic { get; set; }
@@ -65,10 +41,6 @@ namespace UnityEngine
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
-		public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
-		public DepthTextureMode depthTextureMode { get; set; }
-		public bool useOcclusionCulling { get; set; } = true;
-		public bool hdr { get; set; }
 		public RenderTexture targetTexture { get; set; }
 
 		// the part of the screen the camera draws to, 0..1
@@ -158,16 +130,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static int allCamerasCount { get { return new List<Camera>(EnabledCameras()).Count; } }
-
-		public static int GetAllCameras(Camera[] cameras)
-		{
-			Camera[] all = allCameras;
-			int n = Math.Min(all.Length, cameras.Length);
-			Array.Copy(all, cameras, n);
-			return n;
-		}
-
 		// ---- the maths ----
 		// camera space here: x right, y up, z along the view (the engine's view matrix with z flipped);
 		// the transform's scale does not count, as in the engine
@@ -244,31 +206,6 @@ namespace UnityEngine
 		public Ray ScreenPointToRay(Vector3 position)
 		{
 			return ViewportPointToRay(ScreenToViewportPoint(position));
-		}
-
-		public Matrix4x4 worldToCameraMatrix
-		{
-			get
-			{
-				Transform t = transform;
-				Matrix4x4 flip = Matrix4x4.Scale(new Vector3(1f, 1f, -1f));
-				return flip * Matrix4x4.TRS(t.position, t.rotation, Vector3.one).inverse;
-			}
-		}
-
-		public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
-
-		public Matrix4x4 projectionMatrix
-		{
-			get
-			{
-				if (orthographic)
-				{
-					float hh = orthographicSize, hw = hh * aspect;
-					return Matrix4x4.Ortho(-hw, hw, -hh, hh, nearClipPlane, farClipPlane);
-				}
-				return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
-			}
 		}
 
 		// nothing is drawn

@@ -116,7 +116,7 @@ namespace UnityEngine
 
 		public bool isDone
 		{
-			get { return m_IsDone || CheckDone(); }
+			get { return m_IsDone; }
 		}
 
 		public float progress
@@ -127,12 +127,6 @@ namespace UnityEngine
 		public int priority { get; set; }
 
 		public bool allowSceneActivation { get; set; } = true;
-
-		// subclasses that finish on another thread answer here
-		internal virtual bool CheckDone()
-		{
-			return false;
-		}
 
 		internal void SetDone()
 		{

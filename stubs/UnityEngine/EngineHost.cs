@@ -371,11 +371,11 @@ namespace UnityEngine
 				if (mb.m_Started || !mb.m_Running || mb.m_Destroyed)
 					continue;
 				mb.m_Started = true;
-				MethodInfoCall(mb, "Start");
+				CallStart(mb, "Start");
 			}
 		}
 
-		static void MethodInfoCall(MonoBehaviour mb, string name)
+		static void CallStart(MonoBehaviour mb, string name)
 		{
 			object r = Lifecycle.Call(mb, name);
 			// Start may be a coroutine

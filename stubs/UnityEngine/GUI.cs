@@ -25,12 +25,6 @@ namespace UnityEngine
 		LowerRight = 8,
 	}
 
-	public enum TextClipping
-	{
-		Overflow = 0,
-		Clip = 1,
-	}
-
 	public class GUIStyleState
 	{
 		public Texture2D background { get; set; }
@@ -39,8 +33,6 @@ namespace UnityEngine
 
 	public class GUIContent
 	{
-		public static GUIContent none { get { return new GUIContent(string.Empty); } }
-
 		public GUIContent()
 		{
 			text = string.Empty;
@@ -98,7 +90,6 @@ namespace UnityEngine
 			alignment = other.alignment;
 			wordWrap = other.wordWrap;
 			richText = other.richText;
-			clipping = other.clipping;
 			fixedWidth = other.fixedWidth;
 			fixedHeight = other.fixedHeight;
 			normal = new GUIStyleState { background = other.normal.background, textColor = other.normal.textColor };
@@ -106,31 +97,17 @@ namespace UnityEngine
 			active = new GUIStyleState { background = other.active.background, textColor = other.active.textColor };
 		}
 
-		public static GUIStyle none { get { return new GUIStyle(); } }
-
 		public string name { get; set; } = string.Empty;
 		public int fontSize { get; set; }
 		public FontStyle fontStyle { get; set; }
 		public TextAnchor alignment { get; set; }
 		public bool wordWrap { get; set; }
 		public bool richText { get; set; } = true;
-		public TextClipping clipping { get; set; }
 		public float fixedWidth { get; set; }
 		public float fixedHeight { get; set; }
 		public GUIStyleState normal { get; set; } = new GUIStyleState();
 		public GUIStyleState hover { get; set; } = new GUIStyleState();
 		public GUIStyleState active { get; set; } = new GUIStyleState();
-
-		// one line per text line, fontSize (13 when 0) high, half the size per character wide
-		public Vector2 CalcSize(GUIContent content)
-		{
-			int size = fontSize > 0 ? fontSize : 13;
-			string[] lines = (content == null || content.text == null ? string.Empty : content.text).Split('\n');
-			int longest = 0;
-			foreach (string l in lines)
-				longest = Math.Max(longest, l.Length);
-			return new Vector2(longest * size * 0.5f, lines.Length * size);
-		}
 	}
 
 	public static class GUI
@@ -139,9 +116,7 @@ namespace UnityEngine
 		public static Color backgroundColor { get; set; } = Color.white;
 		public static Color contentColor { get; set; } = Color.white;
 		public static bool enabled { get; set; } = true;
-		public static bool changed { get; set; }
 		public static int depth { get; set; }
-		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
 		public static void Label(Rect position, string text) { }
 		public static void Label(Rect position, string text, GUIStyle style) { }
@@ -151,8 +126,6 @@ namespace UnityEngine
 		public static void Box(Rect position, string text) { }
 		public static void Box(Rect position, string text, GUIStyle style) { }
 
-		public static void DrawTexture(Rect position, Texture image) { }
-
 		public static bool Button(Rect position, string text) { return false; }
 		public static bool Button(Rect position, string text, GUIStyle style) { return false; }
 		public static bool Button(Rect position, GUIContent content) { return false; }
@@ -160,8 +133,6 @@ namespace UnityEngine
 
 		public static bool RepeatButton(Rect position, string text) { return false; }
 		public static bool RepeatButton(Rect position, string text, GUIStyle style) { return false; }
-
-		public static bool Toggle(Rect position, bool value, string text) { return value; }
 
 		public static string TextField(Rect position, string text) { return text; }
 		public static string TextField(Rect position, string text, int maxLength) { return text; }

@@ -40,12 +40,6 @@ namespace UnityEngine
 			m_OwnerID = GetInstanceID();
 		}
 
-		[Obsolete("Creating materials from shader source string is no longer supported. Use Shader assets instead.")]
-		public Material(string contents)
-			: this(Shader.Find(contents))
-		{
-		}
-
 		void Own()
 		{
 			if (m_OwnerID == GetInstanceID())
@@ -95,21 +89,6 @@ namespace UnityEngine
 			get { return GetTextureScale("_MainTex"); }
 			set { SetTextureScale("_MainTex", value); }
 		}
-
-		public int passCount { get { return 1; } }
-		public string[] shaderKeywords
-		{
-			get { return new List<string>(m_Keywords).ToArray(); }
-			set
-			{
-				Own();
-				m_Keywords = new HashSet<string>(value ?? new string[0]);
-			}
-		}
-
-		public void EnableKeyword(string keyword) { Own(); m_Keywords.Add(keyword); }
-		public void DisableKeyword(string keyword) { Own(); m_Keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
 
 		// a property is there once it was set; the common colour and main texture always are
 		public bool HasProperty(string propertyName)
@@ -182,26 +161,6 @@ namespace UnityEngine
 		{
 			Vector2 v;
 			return m_Scales.TryGetValue(propertyName, out v) ? v : Vector2.one;
-		}
-
-		public void CopyPropertiesFromMaterial(Material mat)
-		{
-			Own();
-			foreach (KeyValuePair<string, Color> kv in mat.m_Colors) m_Colors[kv.Key] = kv.Value;
-			foreach (KeyValuePair<string, float> kv in mat.m_Floats) m_Floats[kv.Key] = kv.Value;
-			foreach (KeyValuePair<string, Vector4> kv in mat.m_Vectors) m_Vectors[kv.Key] = kv.Value;
-			foreach (KeyValuePair<string, Texture> kv in mat.m_Textures) m_Textures[kv.Key] = kv.Value;
-			foreach (KeyValuePair<string, Vector2> kv in mat.m_Offsets) m_Offsets[kv.Key] = kv.Value;
-			foreach (KeyValuePair<string, Vector2> kv in mat.m_Scales) m_Scales[kv.Key] = kv.Value;
-		}
-
-		public void Lerp(Material start, Material end, float t)
-		{
-			Own();
-			foreach (KeyValuePair<string, Color> kv in start.m_Colors)
-				m_Colors[kv.Key] = Color.Lerp(kv.Value, end.GetColor(kv.Key), t);
-			foreach (KeyValuePair<string, float> kv in start.m_Floats)
-				m_Floats[kv.Key] = Mathf.Lerp(kv.Value, end.GetFloat(kv.Key), t);
 		}
 	}
 }

@@ -51,28 +51,8 @@ namespace UnityEngine
 		}
 
 		public Vector3[] normals { get { return Copy(m_Normals); } set { m_Normals = Copy(value); } }
-		public Vector4[] tangents { get { return Copy(m_Tangents); } set { m_Tangents = Copy(value); } }
 		public Vector2[] uv { get { return Copy(m_UV); } set { m_UV = Copy(value); } }
-		public Vector2[] uv2 { get { return Copy(m_UV2); } set { m_UV2 = Copy(value); } }
 		public Color[] colors { get { return Copy(m_Colors); } set { m_Colors = Copy(value); } }
-
-		public Color32[] colors32
-		{
-			get
-			{
-				Color32[] r = new Color32[m_Colors.Length];
-				for (int i = 0; i < r.Length; i++)
-					r[i] = m_Colors[i];
-				return r;
-			}
-			set
-			{
-				Color[] c = new Color[value == null ? 0 : value.Length];
-				for (int i = 0; i < c.Length; i++)
-					c[i] = value[i];
-				m_Colors = c;
-			}
-		}
 
 		public int[] triangles
 		{
@@ -91,30 +71,6 @@ namespace UnityEngine
 				return all;
 			}
 			set { m_Triangles = new int[][] { Copy(value) }; }
-		}
-
-		public int subMeshCount
-		{
-			get { return m_Triangles.Length; }
-			set
-			{
-				int n = Math.Max(1, value);
-				int[][] t = new int[n][];
-				for (int i = 0; i < n; i++)
-					t[i] = i < m_Triangles.Length ? m_Triangles[i] : new int[0];
-				m_Triangles = t;
-			}
-		}
-
-		public int[] GetTriangles(int submesh) { return Copy(m_Triangles[submesh]); }
-		public int[] GetIndices(int submesh) { return GetTriangles(submesh); }
-		public void SetTriangles(int[] triangles, int submesh)
-		{
-			if (submesh >= m_Triangles.Length)
-				subMeshCount = submesh + 1;
-			else
-				m_Triangles = (int[][])m_Triangles.Clone();
-			m_Triangles[submesh] = Copy(triangles);
 		}
 
 		public Bounds bounds

@@ -4,20 +4,6 @@ using System;
 
 namespace UnityEngine
 {
-	public enum ParticleSystemSimulationSpace
-	{
-		Local = 0,
-		World = 1,
-		Custom = 2,
-	}
-
-	public enum ParticleSystemScalingMode
-	{
-		Hierarchy = 0,
-		Local = 1,
-		Shape = 2,
-	}
-
 	public sealed class ParticleSystem : Component
 	{
 		bool m_Started;
@@ -34,17 +20,10 @@ namespace UnityEngine
 		public bool playOnAwake { get; set; } = true;
 		public float startDelay { get; set; }
 		public float startLifetime { get; set; } = 5f;
-		public float startSpeed { get; set; } = 5f;
 		public float startSize { get; set; } = 1f;
 		public Color startColor { get; set; } = Color.white;
-		public float startRotation { get; set; }
-		public float gravityModifier { get; set; }
 		public float emissionRate { get; set; } = 10f;
 		public bool enableEmission { get; set; } = true;
-		public int maxParticles { get; set; } = 1000;
-		public ParticleSystemSimulationSpace simulationSpace { get; set; } = ParticleSystemSimulationSpace.Local;
-		public ParticleSystemScalingMode scalingMode { get; set; } = ParticleSystemScalingMode.Local;
-		public uint randomSeed { get; set; }
 
 		// a system set to play on awake is playing from the first time it is looked at on an active object
 		void AutoStart()
@@ -152,17 +131,6 @@ namespace UnityEngine
 			{
 				Refresh();
 				return !m_Playing;
-			}
-		}
-
-		// headless, the particle count is the emission rate over the particles' life while emitting
-		public int particleCount
-		{
-			get
-			{
-				if (!IsAliveSelf() || !enableEmission)
-					return 0;
-				return Math.Min(maxParticles, (int)Math.Ceiling(emissionRate * Mathf.Min(startLifetime, Mathf.Max(time, 0.0001f))));
 			}
 		}
 

@@ -5,21 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum ForceMode
-	{
-		Force = 0,
-		Impulse = 1,
-		VelocityChange = 2,
-		Acceleration = 5,
-	}
-
-	public enum QueryTriggerInteraction
-	{
-		UseGlobal = 0,
-		Ignore = 1,
-		Collide = 2,
-	}
-
 	public struct RaycastHit
 	{
 		internal Vector3 m_Point;
@@ -32,7 +17,6 @@ namespace UnityEngine
 		public float distance { get { return m_Distance; } set { m_Distance = value; } }
 		public Collider collider { get { return m_Collider; } }
 		public Transform transform { get { return m_Collider == null ? null : m_Collider.transform; } }
-		public Rigidbody rigidbody { get { return m_Collider == null ? null : m_Collider.attachedRigidbody; } }
 	}
 
 	public struct LayerMask
@@ -110,7 +94,6 @@ namespace UnityEngine
 		}
 
 		public bool isTrigger { get; set; }
-		public float contactOffset { get; set; } = 0.01f;
 
 		public Rigidbody attachedRigidbody
 		{
@@ -152,11 +135,6 @@ namespace UnityEngine
 			hitInfo.m_Distance = d;
 			hitInfo.m_Collider = this;
 			return true;
-		}
-
-		public Vector3 ClosestPointOnBounds(Vector3 position)
-		{
-			return bounds.ClosestPoint(position);
 		}
 	}
 
@@ -289,48 +267,15 @@ namespace UnityEngine
 	{
 		bool m_Sleeping;
 
-		public Vector3 velocity { get; set; }
-		public Vector3 angularVelocity { get; set; }
 		public float mass { get; set; } = 1f;
 		public float drag { get; set; }
 		public float angularDrag { get; set; } = 0.05f;
 		public bool useGravity { get; set; } = true;
 		public bool isKinematic { get; set; }
-		public bool freezeRotation { get; set; }
-		public bool detectCollisions { get; set; } = true;
-
-		public Vector3 position
-		{
-			get { return transform.position; }
-			set { transform.position = value; }
-		}
-
-		public Quaternion rotation
-		{
-			get { return transform.rotation; }
-			set { transform.rotation = value; }
-		}
 
 		public void Sleep() { m_Sleeping = true; }
 		public void WakeUp() { m_Sleeping = false; }
 		public bool IsSleeping() { return m_Sleeping; }
-
-		// nothing is simulated: a force only changes the velocity the body holds
-		public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
-		public void AddForce(Vector3 force, ForceMode mode)
-		{
-			m_Sleeping = false;
-			switch (mode)
-			{
-				case ForceMode.Force: velocity += force * Time.fixedDeltaTime / mass; break;
-				case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-				case ForceMode.Impulse: velocity += force / mass; break;
-				default: velocity += force; break;
-			}
-		}
-
-		public void MovePosition(Vector3 position) { transform.position = position; }
-		public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
 	}
 
 	public static class Physics
@@ -388,14 +333,5 @@ namespace UnityEngine
 		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction) { return RaycastAll(new Ray(origin, direction), Mathf.Infinity, DefaultRaycastLayers); }
 		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance) { return RaycastAll(new Ray(origin, direction), maxDistance, DefaultRaycastLayers); }
 		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { return RaycastAll(new Ray(origin, direction), maxDistance, layerMask); }
-
-		public static bool Linecast(Vector3 start, Vector3 end) { RaycastHit h; return Linecast(start, end, out h, DefaultRaycastLayers); }
-		public static bool Linecast(Vector3 start, Vector3 end, int layerMask) { RaycastHit h; return Linecast(start, end, out h, layerMask); }
-		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo) { return Linecast(start, end, out hitInfo, DefaultRaycastLayers); }
-		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask)
-		{
-			Vector3 d = end - start;
-			return Raycast(new Ray(start, d), out hitInfo, d.magnitude, layerMask);
-		}
 	}
 }

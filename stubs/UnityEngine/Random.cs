@@ -5,13 +5,7 @@ namespace UnityEngine
 {
 	public static class Random
 	{
-		[Serializable]
-		public struct State
-		{
-			internal uint s0, s1, s2, s3;
-		}
-
-		static State s_State;
+		static uint s0, s1, s2, s3;
 		static int s_Seed;
 
 		static Random()
@@ -22,10 +16,10 @@ namespace UnityEngine
 		public static void InitState(int seed)
 		{
 			s_Seed = seed;
-			s_State.s0 = (uint)seed;
-			s_State.s1 = s_State.s0 * 1812433253u + 1u;
-			s_State.s2 = s_State.s1 * 1812433253u + 1u;
-			s_State.s3 = s_State.s2 * 1812433253u + 1u;
+			s0 = (uint)seed;
+			s1 = s0 * 1812433253u + 1u;
+			s2 = s1 * 1812433253u + 1u;
+			s3 = s2 * 1812433253u + 1u;
 		}
 
 		public static int seed
@@ -34,22 +28,16 @@ namespace UnityEngine
 			set { InitState(value); }
 		}
 
-		public static State state
-		{
-			get { return s_State; }
-			set { s_State = value; }
-		}
-
 		static uint NextUInt()
 		{
-			uint t = s_State.s0;
+			uint t = s0;
 			t ^= t << 11;
 			t ^= t >> 8;
-			s_State.s0 = s_State.s1;
-			s_State.s1 = s_State.s2;
-			s_State.s2 = s_State.s3;
-			s_State.s3 = s_State.s3 ^ (s_State.s3 >> 19) ^ t;
-			return s_State.s3;
+			s0 = s1;
+			s1 = s2;
+			s2 = s3;
+			s3 = s3 ^ (s3 >> 19) ^ t;
+			return s3;
 		}
 
 		// In [0, 1], both ends included.
@@ -106,15 +94,6 @@ namespace UnityEngine
 				float a = (float)Math.Sqrt(1f - u1), b = (float)Math.Sqrt(u1);
 				return new Quaternion(a * (float)Math.Sin(u2), a * (float)Math.Cos(u2), b * (float)Math.Sin(u3), b * (float)Math.Cos(u3));
 			}
-		}
-		public static Quaternion rotationUniform { get { return rotation; } }
-
-		public static Color ColorHSV() { return ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f); }
-		public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)
-		{
-			Color c = Color.HSVToRGB(Mathf.Lerp(hueMin, hueMax, value), Mathf.Lerp(saturationMin, saturationMax, value), Mathf.Lerp(valueMin, valueMax, value));
-			c.a = Mathf.Lerp(alphaMin, alphaMax, value);
-			return c;
 		}
 	}
 }

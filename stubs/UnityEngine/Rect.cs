@@ -74,12 +74,6 @@ namespace UnityEngine
 			set { m_Height = value - m_YMin; }
 		}
 
-		// Unity's old names.
-		public float left { get { return m_XMin; } }
-		public float right { get { return m_XMin + m_Width; } }
-		public float top { get { return m_YMin; } }
-		public float bottom { get { return m_YMin + m_Height; } }
-
 		public bool Contains(Vector2 point)
 		{
 			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
@@ -115,15 +109,6 @@ namespace UnityEngine
 				other = OrderMinMax(other);
 			}
 			return r.Overlaps(other);
-		}
-
-		public static Vector2 NormalizedToPoint(Rect rectangle, Vector2 normalizedRectCoordinates)
-		{
-			return new Vector2(Mathf.Lerp(rectangle.x, rectangle.xMax, normalizedRectCoordinates.x), Mathf.Lerp(rectangle.y, rectangle.yMax, normalizedRectCoordinates.y));
-		}
-		public static Vector2 PointToNormalized(Rect rectangle, Vector2 point)
-		{
-			return new Vector2(Mathf.InverseLerp(rectangle.x, rectangle.xMax, point.x), Mathf.InverseLerp(rectangle.y, rectangle.yMax, point.y));
 		}
 
 		public static bool operator ==(Rect lhs, Rect rhs)

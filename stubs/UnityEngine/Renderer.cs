@@ -39,8 +39,6 @@ namespace UnityEngine
 		}
 
 		public int sortingOrder { get; set; }
-		public int sortingLayerID { get; set; }
-		public string sortingLayerName { get; set; } = "Default";
 		public bool castShadows
 		{
 			get { return shadowCastingMode != ShadowCastingMode.Off; }
@@ -48,9 +46,6 @@ namespace UnityEngine
 		}
 		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 		public bool receiveShadows { get; set; } = true;
-		public bool useLightProbes { get; set; }
-		public int lightmapIndex { get; set; } = -1;
-		public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
 
 		public Material sharedMaterial
 		{
@@ -154,16 +149,13 @@ namespace UnityEngine
 
 	public class MeshRenderer : Renderer
 	{
-		public Mesh additionalVertexStreams { get; set; }
 	}
 
 	public class SkinnedMeshRenderer : Renderer
 	{
 		public Mesh sharedMesh { get; set; }
 		public Transform[] bones { get; set; } = new Transform[0];
-		public Transform rootBone { get; set; }
 		public SkinQuality quality { get; set; } = SkinQuality.Auto;
-		public bool updateWhenOffscreen { get; set; }
 		public Bounds localBounds { get; set; }
 
 		internal override Bounds LocalBounds()

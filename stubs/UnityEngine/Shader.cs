@@ -15,9 +15,6 @@ namespace UnityEngine
 			m_Name = name;
 		}
 
-		public int maximumLOD { get; set; } = -1;
-		public static int globalMaximumLOD { get; set; } = -1;
-		public bool isSupported { get { return true; } }
 		public int renderQueue { get; internal set; } = 2000;
 
 		// the same object for the same name, as the engine gives

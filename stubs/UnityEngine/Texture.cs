@@ -75,11 +75,6 @@ namespace UnityEngine
 		public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
 		public int anisoLevel { get; set; } = 1;
 		public float mipMapBias { get; set; }
-
-		public Vector2 texelSize
-		{
-			get { return new Vector2(m_Width == 0 ? 0f : 1f / m_Width, m_Height == 0 ? 0f : 1f / m_Height); }
-		}
 	}
 
 	public sealed class Texture2D : Texture
@@ -123,23 +118,6 @@ namespace UnityEngine
 		}
 
 		public TextureFormat format { get { return m_Format; } }
-
-		public int mipmapCount
-		{
-			get
-			{
-				if (!m_MipChain)
-					return 1;
-				int n = 1;
-				int s = Math.Max(m_Width, m_Height);
-				while (s > 1)
-				{
-					s >>= 1;
-					n++;
-				}
-				return n;
-			}
-		}
 
 		public bool isReadable { get { return m_Readable; } }
 
@@ -204,17 +182,6 @@ namespace UnityEngine
 			return MipTexel(x, y, mipLevel);
 		}
 
-		public Color GetPixelBilinear(float u, float v)
-		{
-			CheckReadable();
-			float fx = u * m_Width - 0.5f, fy = v * m_Height - 0.5f;
-			int x0 = (int)Math.Floor(fx), y0 = (int)Math.Floor(fy);
-			float tx = fx - x0, ty = fy - y0;
-			Color a = Color.Lerp(Texel(x0, y0), Texel(x0 + 1, y0), tx);
-			Color b = Color.Lerp(Texel(x0, y0 + 1), Texel(x0 + 1, y0 + 1), tx);
-			return Color.Lerp(a, b, ty);
-		}
-
 		public void SetPixel(int x, int y, Color color)
 		{
 			CheckReadable();
@@ -249,17 +216,6 @@ namespace UnityEngine
 			return r;
 		}
 
-		public Color32[] GetPixels32() { return GetPixels32(0); }
-
-		public Color32[] GetPixels32(int miplevel)
-		{
-			Color[] c = GetPixels(miplevel);
-			Color32[] r = new Color32[c.Length];
-			for (int i = 0; i < c.Length; i++)
-				r[i] = c[i];
-			return r;
-		}
-
 		public void SetPixels(Color[] colors) { SetPixels(colors, 0); }
 
 		public void SetPixels(Color[] colors, int miplevel)
@@ -289,16 +245,6 @@ namespace UnityEngine
 			for (int j = 0; j < blockHeight; j++)
 				for (int i = 0; i < blockWidth; i++)
 					m_Pixels[(y + j) * m_Width + x + i] = colors[j * blockWidth + i];
-		}
-
-		public void SetPixels32(Color32[] colors) { SetPixels32(colors, 0); }
-
-		public void SetPixels32(Color32[] colors, int miplevel)
-		{
-			Color[] c = new Color[colors.Length];
-			for (int i = 0; i < c.Length; i++)
-				c[i] = colors[i];
-			SetPixels(c, miplevel);
 		}
 
 		public void Apply() { Apply(true, false); }

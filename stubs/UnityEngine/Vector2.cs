@@ -91,12 +91,6 @@ namespace UnityEngine
 			float dot = Mathf.Clamp(Dot(from, to) / den, -1f, 1f);
 			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
 		}
-		public static float SignedAngle(Vector2 from, Vector2 to)
-		{
-			float a = Angle(from, to);
-			float s = Mathf.Sign(from.x * to.y - from.y * to.x);
-			return a * s;
-		}
 		public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
 		{
 			float sq = vector.sqrMagnitude;
@@ -114,7 +108,6 @@ namespace UnityEngine
 		{
 			return -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
 		}
-		public static Vector2 Perpendicular(Vector2 inDirection) { return new Vector2(-inDirection.y, inDirection.x); }
 
 		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }

@@ -13,6 +13,7 @@ public class MatrixUtils
 	public enum MatrixCellGapType
 	{
 		Unenclosed,
+		gapNone = Unenclosed,	// 穴ではない
 		AllSides,
 		LRSides,
 		LeftSide,

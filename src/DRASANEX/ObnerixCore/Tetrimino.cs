@@ -17,6 +17,7 @@ namespace DRASANEX.ObnerixCore
             minoIDMax = minoIDCount,
             minoCount = minoIDCount,
             count = minoIDCount,
+            minoId_e = minoIDCount,
             minoIDInvalid = -1
         };
 

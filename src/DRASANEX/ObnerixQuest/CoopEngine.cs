@@ -1,6 +1,5 @@
 using UnityEngine;
 using DRASANEX.ObnerixCore;
-using DRASANEX.Characters;
 
 
 namespace DRASANEX.ObnerixQuest

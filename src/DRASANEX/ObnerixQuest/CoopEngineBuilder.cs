@@ -10,9 +10,14 @@ namespace DRASANEX.ObnerixQuest
 	{
 		public CoopEngineBuilder() { }
 
+		protected virtual QuestEngine CreateEngine()
+		{
+			return new CoopEngine();
+		}
+
 		public virtual ObnerixEngine Build(GameSession gameSession, int columns, int rows, int numberOfCoins, bool arePowerUpFree)
 		{
-			CoopEngine aEngine = new CoopEngine();
+			QuestEngine aEngine = CreateEngine();
 
 			// The matrix is twice the visible row count; the skills treat the upper half as
 			// overflow area.
@@ -50,7 +55,7 @@ namespace DRASANEX.ObnerixQuest
 			ObnerixScore aScore = ObnerixScore.Build(aLineGoal, gameStatistics, !gameSession.IsUsingOneInputControl(), true, true);
 			aEngine.ScoreSystem = aScore;
 
-			aEngine.ObnerixTimer = new ObnerixTimer(ObnerixCoreMessage.Id.eIdTimerTick);
+			aEngine.ObnerixTimer = new ObnerixTimer(ObnerixCoreMessage.Id.eIdTimerTick, 1000);
 			aEngine.AIMoveSelector = new AISimpleMoveSelector(aEngine);
 			aEngine.AISearchMoveSelector = new AISearchMoveSelector(aEngine);
 

@@ -54,3 +54,17 @@ namespace DRASANEX.ObnerixQuest
 		FieldSize = 1133,
 	};
 }
+
+namespace DRASANEX.ObnerixQuest
+{
+	/// <summary>
+	/// Messages the puzzle skills send to the views: an effect to show (the same number as the
+	/// core's puzzle skill effect) and the hold lock (the hold panel's hold state notice, true
+	/// while holding is blocked).
+	/// </summary>
+	public enum QuestMessage
+	{
+		PuzzleSkillEffectRequest = DRASANEX.ObnerixCore.ObnerixCoreMessage.Id.eIdPuzzleSkillEffect,
+		SetBlockHold = DRASANEX.ObnerixCore.MessageTypes.MSG_NOTIFY_HOLD_STATE,
+	}
+}

@@ -44,6 +44,10 @@ namespace DRASANEX.ObnerixQuest
             skillType = type;
             skillData = data; 
         }
+
+        public PuzzleSkillEffectInfo(SkillData.SkillType type, object data) : this((int)type, data)
+        {
+        }
     }
 
     public class DropTetriminoEffectInfo
@@ -93,6 +97,11 @@ namespace DRASANEX.ObnerixQuest
         /// engine must be non-null; its Matrix is cast to QuestMatrix, so another matrix type
         /// throws.
         /// </summary>
+        public PuzzleSkillBase(SkillData.SkillType type, int id, int attribute, QuestEngine engine)
+            : this((int)type, id, attribute, engine)
+        {
+        }
+
         public PuzzleSkillBase(int type, int id, int attribute, QuestEngine engine)
         {
             mId = id;

@@ -26,7 +26,7 @@ namespace DRASANEX.ObnerixQuest
 
         public override void StopApplying()
         {
-			ObnerixCore.Server server = ObnerixCoreMessaging.GetServer ();
+			ObnerixCoreMessaging.CoreServer server = ObnerixCoreMessaging.GetServer ();
 			server.MessageSend ((int)QuestMessage.SetBlockHold, new MessageParam<bool> (false));
             // Sends the unlock and marks the skill done.
             mIsDone = true;
@@ -41,7 +41,7 @@ namespace DRASANEX.ObnerixQuest
 
 		private ObnerixCore.State Apply(int deltaTimeMs)
 		{
-			ObnerixCore.Server server = ObnerixCoreMessaging.GetServer ();
+			ObnerixCoreMessaging.CoreServer server = ObnerixCoreMessaging.GetServer ();
 			server.MessageSend ((int)QuestMessage.SetBlockHold, new MessageParam<bool> (true));
 
 			return ObnerixCore.State.stateGenerate;

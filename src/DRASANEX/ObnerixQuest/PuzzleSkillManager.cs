@@ -9,6 +9,15 @@ namespace DRASANEX.ObnerixQuest
 
     public class PuzzleSkillManager : IHandler
     {
+        /// <summary>
+        /// パズルスキルのエフェクトの種類(PuzzleSkillEffectInfo.skillType). ミノのスプライトを飛ばすのは
+        /// MinoSpriteManager.Type.Normal と同じ.
+        /// </summary>
+        public static class PuzzleSkillType
+        {
+            public const int SPAWN_SPRITE = (int)MinoSpriteManager.Type.Normal;
+        }
+
         private QuestEngine mEngine;
 
         private PuzzleSkillBase mCurrentSkill;
@@ -317,7 +326,7 @@ namespace DRASANEX.ObnerixQuest
                 {
                     // The field is restored before the redraw message is sent, so the matrix view
                     // sees its original size.
-                    field.ReturnToOrigin();
+                    field.ReturnToOrigin(0);
 
                     if (mCurrentSkill != null)
                     {
@@ -329,7 +338,7 @@ namespace DRASANEX.ObnerixQuest
 
                     // Touch play uses the QuestMatrix message ID and other play uses the
                     // ObnerixMatrix one, so the matching matrix handler receives it.
-                    int id = (mEngine.TouchMode != TouchMode.None) ? (int)QuestMatrix.MessageID.CMD_MATRIX_FIELD_SKILL : (int)ObnerixMatrix.MessageID.CMD_MATRIX_FIELD_SKILL;
+                    int id = (mEngine.TouchMode != SystemMenuOptionSetting.TouchMode.None) ? (int)QuestMatrix.MessageID.CMD_MATRIX_FIELD_SKILL : (int)ObnerixMatrix.MessageID.CMD_MATRIX_FIELD_SKILL;
                     ObnerixCoreMessaging.GetServer().MessageSend(id, null);
 
                     mFieldSkill.Destruct();
@@ -411,7 +420,7 @@ namespace DRASANEX.ObnerixQuest
 
         /// <summary>
         /// Walks the enum range instead of the dictionary, so entries can be removed safely. A
-        /// foreach over the dictionary would throw on Remove. Types outside Status_e..Dummy94_e are
+        /// foreach over the dictionary would throw on Remove. Types outside Status_e..End_e are
         /// never swept, and null values are left in place.
         /// </summary>
         public void SweepDonePuzzleSkill(Dictionary<SkillData.SkillType, PuzzleSkillBase> skills)
@@ -421,7 +430,7 @@ namespace DRASANEX.ObnerixQuest
                 return;
             }
 
-            for (var type = SkillData.SkillType.Status_e; type <= SkillData.SkillType.Dummy94_e; type++)
+            for (var type = SkillData.SkillType.Status_e; type <= SkillData.SkillType.End_e; type++)
             {
                 PuzzleSkillBase puzzleSkill = null;
                 if (skills.TryGetValue(type, out puzzleSkill))
@@ -536,6 +545,22 @@ namespace DRASANEX.ObnerixQuest
         }
 
         /// <summary>
+        /// Stops one enemy skill (a cleared debuff) and drops it from the dictionary.
+        /// </summary>
+        public void StopEnemyPuzzleSkill(SkillData.SkillType type)
+        {
+            PuzzleSkillBase puzzleSkill = null;
+            if (mEnemySkills.TryGetValue(type, out puzzleSkill))
+            {
+                if (puzzleSkill != null && !puzzleSkill.IsDone)
+                {
+                    puzzleSkill.StopApplying();
+                }
+                mEnemySkills.Remove(type);
+            }
+        }
+
+        /// <summary>
         /// Enemy skills are stopped, not destroyed, and then dropped from the dictionary.
         /// </summary>
         public void ClearEnemySkill()
@@ -588,7 +613,7 @@ namespace DRASANEX.ObnerixQuest
 
                                 // Sends the field-skill message chosen by touch mode, as in
                                 // ReturnFieldSkill.
-                                int id = mEngine.TouchMode != TouchMode.None ? (int)QuestMatrix.MessageID.CMD_MATRIX_FIELD_SKILL : (int)ObnerixMatrix.MessageID.CMD_MATRIX_FIELD_SKILL;
+                                int id = mEngine.TouchMode != SystemMenuOptionSetting.TouchMode.None ? (int)QuestMatrix.MessageID.CMD_MATRIX_FIELD_SKILL : (int)ObnerixMatrix.MessageID.CMD_MATRIX_FIELD_SKILL;
                                 ObnerixCoreMessaging.GetServer().MessageSend(id, null);
 
                                 state = ObnerixCore.State.statePuzzleSkill;
@@ -640,7 +665,7 @@ namespace DRASANEX.ObnerixQuest
 
                                     mFieldSkill = puzzleSkill;
 
-                                    int id = mEngine.TouchMode != TouchMode.None ? (int)QuestMatrix.MessageID.CMD_MATRIX_FIELD_SKILL : (int)ObnerixMatrix.MessageID.CMD_MATRIX_FIELD_SKILL;
+                                    int id = mEngine.TouchMode != SystemMenuOptionSetting.TouchMode.None ? (int)QuestMatrix.MessageID.CMD_MATRIX_FIELD_SKILL : (int)ObnerixMatrix.MessageID.CMD_MATRIX_FIELD_SKILL;
                                     ObnerixCoreMessaging.GetServer().MessageSend(id, null);
                                 }
 

@@ -478,7 +478,7 @@ namespace DRASANEX.ObnerixQuest
 					mEngine.ChangeCurrentTetriminoForSkill(info);
 
 					// 表示を元に戻す
-					int nMessageType = (mEngine.TouchMode ==  QuestData.TouchMode.Block) ?
+					int nMessageType = (mEngine.TouchMode ==  SystemMenuOptionSetting.TouchMode.Swipe) ?
 								(int)MessageTypes.PuzzleChangeSkillTextureMode : (int)MessageTypes.ShowMiniHopper;
 					ObnerixCoreMessaging.GetServer().MessageSend( nMessageType, null);
 				}

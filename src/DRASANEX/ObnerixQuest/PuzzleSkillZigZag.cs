@@ -184,7 +184,7 @@ namespace DRASANEX.ObnerixQuest
 
 					mMatrix.SetAt(null, (int)info.startPos.x, (int)info.startPos.y - 1);
 
-					PuzzleSkillEffectInfo effectInfo = new PuzzleSkillEffectInfo(SkillData.SkillType.ZIGZAG, info);
+					PuzzleSkillEffectInfo effectInfo = new PuzzleSkillEffectInfo(SkillData.SkillType.ZigZag_e, info);
 					ObnerixCoreMessaging.GetServer().MessageSend(ObnerixCoreMessage.Id.eIdPuzzleSkillEffect, effectInfo);
 
 					mMinoSpriteList.Remove(info);

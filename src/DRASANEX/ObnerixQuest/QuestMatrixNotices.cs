@@ -19,3 +19,16 @@ namespace DRASANEX.ObnerixQuest
 		}
 	}
 }
+
+namespace DRASANEX.ObnerixQuest
+{
+	/// <summary>
+	/// Matrix notices of the puzzle skills (NotifyObservers params, after the matrix view's):
+	/// the whole field changed, or only some blocks did.
+	/// </summary>
+	public enum QuestEvent
+	{
+		DirtyAll = 21,
+		DirtyBricks = 22,
+	}
+}

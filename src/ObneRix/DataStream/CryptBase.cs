@@ -6,7 +6,7 @@ namespace ObneRix.DataStream
 {
 	/// <summary>
 	/// Server data that may arrive packed. A packed answer carries, instead of its own fields,
-	/// dataStream: the UTF-8 JSON of the object, compressed with GZDeflate, masked with
+	/// dataStream: the UTF-8 JSON of the object, gzip-compressed (GZDeflate), masked with
 	/// PackUtility.cryptDataFromKey(encrypt, ..., key, true) and written as Base64, and dataSize:
 	/// the byte length of that JSON. The subclass chooses the key.
 	/// </summary>

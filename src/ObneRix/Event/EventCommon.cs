@@ -122,6 +122,8 @@ namespace ObneRix.Event
 			ToBattleHistory_e,		// 戦績
 			ToEventRanking_e,		// ランキング
 			BackToBossDetail_e,		// ボスイベント詳細
+			BossInfomation_e,		// 選択中のボス情報
+			checkInEvent_e,			// イベント確認(リザルトの終了コード)
 		};
 		
 		public MenuId			menuId = MenuId.Default_e;

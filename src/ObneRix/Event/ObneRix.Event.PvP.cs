@@ -116,7 +116,7 @@ public static class PvP {
 	
 		public string	Name {
 			get {
-				string txt = LocalizedData.GetText( RecordDefines.RecordId.PvP_ArenaName_S, this.arenaId , false );
+				string txt = LocalizedData.GetText( LocalizedData.Category.PvPArenaName, this.arenaId , false );
 				return (txt != null)? txt : TxtLib.getStringWithEnumWithKey( TxtLib.Lib.EventLib , "pvpDefaultArenaName" ) ;
 			}
 		}

@@ -220,13 +220,13 @@ namespace ObneRix.Event
             {
                 // Handles the result of the stamina recovery scene opened from the shortage
                 // dialog.
-                switch ((RecoveryStamina.EndCode)code)
+                switch ((RecoveryStamina.Result)code)
                 {
-                    case RecoveryStamina.EndCode.Cancel:
+                    case RecoveryStamina.Result.none_e:
                         startSelection();
                         break;
 
-                    case RecoveryStamina.EndCode.Prohibit:
+                    case RecoveryStamina.Result.need_paidpoint_e:
                         sceneDialogBox(
                             "errShortageMino",
                             (dlg, key, buttonIdx) =>
@@ -240,14 +240,14 @@ namespace ObneRix.Event
                             string.Empty);
                         break;
 
-                    case RecoveryStamina.EndCode.Success_Item:
-                    case RecoveryStamina.EndCode.Success_Token:
+                    case RecoveryStamina.Result.recovery_by_item_e:
+                    case RecoveryStamina.Result.recovery_e:
                         // Stamina has been restored, so this goes through toExit again, and that
                         // repeats the stamina check and the deck save.
                         toExit(END_CODE_START);
                         break;
                     
-                    case RecoveryStamina.EndCode.Errorf:
+                    case RecoveryStamina.Result.error_e:
                         //通信エラー
                         sceneDialogBox(
                             "networkNotReachability",
@@ -260,7 +260,7 @@ namespace ObneRix.Event
                             string.Empty);
                         break;
 
-                    case RecoveryStamina.EndCode.Timeover:
+                    case RecoveryStamina.Result.timeover_e:
                         startSelection();
                         break;
                 }

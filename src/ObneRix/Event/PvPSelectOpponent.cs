@@ -33,7 +33,7 @@ namespace ObneRix.Event {
 		//-----------------------------------
 		//個別データ
 		private static MatchingList lastGetMatchingList  = null;	//下のデータとペアで参照すること
-		private static DateTime lastUpdateMatchingListDate = DateTime.MinValue;
+		private static System.DateTime lastUpdateMatchingListDate = System.DateTime.MinValue;
 
 		//-----------------------------------
 		//メンバー
@@ -157,7 +157,7 @@ namespace ObneRix.Event {
 		}
 
 		private void clearMatchingList() {
-			lastUpdateMatchingListDate = DateTime.MinValue;
+			lastUpdateMatchingListDate = System.DateTime.MinValue;
 			lastGetMatchingList        = null;
 		}
 
@@ -304,7 +304,7 @@ namespace ObneRix.Event {
 				return false;
 			}
 
-			friendDetail = showFriendInformation(fdi, PvPConstant.OPPONENT_DETAIL_POS);
+			friendDetail = showFriendInformation(fdi, PvP.OPPONENT_DETAIL_POS);
 
 			easeDir = EaseDirection.forward_e;
 			easeOutListView(sceneListView);

@@ -276,6 +276,15 @@ namespace ObneRix.Event
 				string s;
 				return this.GetExParamValue( key, out s );
 			}
+
+			// Any index outside buttonInfo gives null instead of throwing.
+			public ButtonInfo GetButtonInfo( int buttonIdx )
+			{
+				if( null == this.buttonInfo || 0 > buttonIdx || this.buttonInfo.Length <= buttonIdx ) {
+					return null;
+				}
+				return this.buttonInfo[ buttonIdx ];
+			}
 		}
 
 		[System.SerializableAttribute]

@@ -110,7 +110,7 @@ namespace ObneRix.Event {
 					allUIEnabled(true);
 					break;
 				case 1:	// UIの状態はメニュー終了するので元に戻さない
-					UserData.GuiStatus statusTmp 	= UserData.GetStatus();
+					UserData.Info statusTmp 	= UserData.GetStatus();
 					ModeQuestMenu.userStatus.Status = statusTmp;
 					//ミノ不足ダイアログ
 					sceneDialogBox(

@@ -686,7 +686,7 @@ namespace ObneRix.Event
 					return true;
 				}
 				// ここに来た時点で終了済み.
-				showEndEventDialog(endReason);
+				showEndEventDialog(endReason, null);
 				// 表示をリフレッシュします。
 				startGetEventList();
 			}
@@ -711,7 +711,7 @@ namespace ObneRix.Event
 				{
 					// 発見かつ討伐可能プレイヤーのみ振る舞いによるソート
 					(listView as RaidBossListView).sortMode = list.IsContainsExParam("DISCOVERER_IS_FINISHER") ?
-						RaidBossListView.SortMode.discoverer_is_finisher : RaidBossListView.SortMode.default_sort;
+						RaidBossListView.SortMode.byDiscovererFinish_e : RaidBossListView.SortMode.byDiscoverDateTime_e;
 				}
 
 				makeListWithArray<RaidBossListItemInfo, Raid.RaidBossInfo>(

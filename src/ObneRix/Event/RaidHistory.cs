@@ -171,7 +171,7 @@ namespace ObneRix.Event {
 			ModeQuestMenu.titleBar.SetButtonEnable( true, true );
 			sceneExitServerAccess();
 			switch( resultCode ) {
-			case PacketBase.Result.ok_e:
+			case PacketBase.Result.success_e:
 				// A failed response hands the packet to NetworkErrorHandler and leaves phase at
 				// connect_e.
 				historyList = packet.Server.JsonDecode<Raid.RaidHistoryList>(result_data);

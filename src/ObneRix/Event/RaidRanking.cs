@@ -23,8 +23,8 @@ namespace ObneRix.Event {
 			// raid_id was set before.
 			if(list != null) {
 				raidId = list.raidId;
-				modeInfo[(int)RankingMode.all_all_e].bannerName = list.bannerRankingAll;
-				modeInfo[(int)RankingMode.all_friend_e].bannerName = list.bannerRankingFriend;
+				modeInfo[(int)RankingMode.all_e].bannerName = list.bannerRankingAll;
+				modeInfo[(int)RankingMode.friend_e].bannerName = list.bannerRankingFriend;
 			}
 		}
 	}

@@ -235,7 +235,7 @@ namespace ObneRix.Quest
 
             switch (resultCode)
             {
-                case PacketBase.Result.SUCCESS:
+                case PacketBase.Result.success_e:
                     // 通信が成功
                     partList = packet.Server.JsonDecode<ObneRix.Event.Raid.ParticipantList>(result_data);
                     makeParticipantList(plView, partList, 0);

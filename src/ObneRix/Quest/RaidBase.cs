@@ -343,9 +343,9 @@ namespace ObneRix.Quest
 			// Only a result with EndCode 0 gives a banner; any other result type or code returns
 			// null.
 			if( bannerInfo != null && bannerInfo.EndCode == 0 ) {
-				info = getBanner( bannerInfo.filename );
+				info = getBanner( bannerInfo.Filename );
 				if( info == null ) {
-					info = entryBanner( bannerInfo.filename, bannerInfo.texture);
+					info = entryBanner( bannerInfo.Filename, bannerInfo.Texture);
 				}
 			}
 			return info;

@@ -187,7 +187,7 @@ namespace ObneRix.Quest
 
             sceneExitServerAccess();
             switch (resultCode) {
-                case PacketBase.Result.Success:		// 成功
+                case PacketBase.Result.success_e:		// 成功
                 historyList = packet.Server.JsonDecode<Event.Raid.RaidHistoryList>(result_data);
                     makeHistoryList(blView, historyList);
                     easeInListView(blView);
@@ -199,7 +199,7 @@ namespace ObneRix.Quest
                 // Every non-success result goes to the network error handler and the phase stays
                 // connect_e.
                 default:							// 失敗
-                case PacketBase.Result.NetError:	// 通信エラー
+                case PacketBase.Result.network_error_e:	// 通信エラー
                     entrySubScene<NetworkErrorHandler>(packet);
                     break;
             }

@@ -255,7 +255,7 @@ namespace ObneRix.Quest
 		private void setUnderTabButtonOnce( string buttonName, int buttonIdx )
 		{
 			Transform tran;
-			ObneRix.Event.Raid.RaidEventList.ButtonInfo info = null;
+			ObneRix.Event.ButtonInfo info = null;
 			bool isAvail = false;
 
 			if( null == underTabGo )
@@ -540,7 +540,7 @@ namespace ObneRix.Quest
 		/// <param name="obj">	ボタン内で指定したInt値が上がってくる</param>
 		private bool clickUnderTabButtonHandler( UIMessage instance, object obj )
 		{
-			ObneRix.Event.Raid.RaidEventList.ButtonInfo info = null;
+			ObneRix.Event.ButtonInfo info = null;
 
 			if( raidEventList == null )
 			{
@@ -639,7 +639,7 @@ namespace ObneRix.Quest
 				{
 					// If the picture fails, the intro animation is skipped and the screen goes
 					// straight to accepting input without a picture.
-					if( bannerResult == null || bannerResult.texture == null )
+					if( bannerResult == null || bannerResult.Texture == null )
 					{
 						// エラー処理
 						allUIEnabled( true );
@@ -648,7 +648,7 @@ namespace ObneRix.Quest
 					}
 					else
 					{
-						setEventImage( bannerResult.texture );
+						setEventImage( bannerResult.Texture );
 						TransitionParam param = getIO <TransitionParam>();
 
 						if( param != null && param.menuId != MenuId.information_e )

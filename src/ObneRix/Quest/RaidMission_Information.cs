@@ -252,7 +252,7 @@ namespace ObneRix.Quest
 			// 残りガッツ回復時間
 			gutsRecoverLabel1 = getWidget<UILabel>("string_gutsrecovery");
 			// The fixed caption is set once here; updateGuts only toggles it on and off.
-			gutsRecoverLabel1.text = TxtLib.getStringWithEnumWithKey(TxtLib.Lib.RaidLib, "timeRemainingGutsToRecovery");
+			gutsRecoverLabel1.text = TxtLib.getStringWithEnumWithKey(TxtLib.Lib.EventLib, "timeRemainingGutsToRecovery");
 			gutsRecoverLabel2 = getWidget<UILabel>("gutsrecovery");
 			gutsRecoverLabel2.text = string.Empty;
 
@@ -298,7 +298,7 @@ namespace ObneRix.Quest
 						// with no boss set.
 						uint useStamina = raidBossInfo != null ? raidBossInfo.useStamina : 1;
 						cost.text = string.Format(
-							TxtLib.getStringWithEnumWithKey(TxtLib.Lib.RaidLib, "useGutsCaution"), useStamina
+							TxtLib.getStringWithEnumWithKey(TxtLib.Lib.EventLib, "useGutsCaution"), useStamina
 						);
 					}
 				}
@@ -313,7 +313,7 @@ namespace ObneRix.Quest
 					if(null != cost) {
 						// A full-power attack is labelled with the whole stamina cap as its cost.
 						cost.text = string.Format(
-							TxtLib.getStringWithEnumWithKey(TxtLib.Lib.RaidLib, "useGutsCaution"), maxGuts
+							TxtLib.getStringWithEnumWithKey(TxtLib.Lib.EventLib, "useGutsCaution"), maxGuts
 						);
 					}
 				}
@@ -325,12 +325,12 @@ namespace ObneRix.Quest
 
 			if(null != ratio1) {
 				ratio1.text = string.Format(
-					TxtLib.getStringWithEnumWithKey(TxtLib.Lib.RaidLib, "gutsRatio"), 1
+					TxtLib.getStringWithEnumWithKey(TxtLib.Lib.EventLib, "gutsRatio"), 1
 				);
 			}
 			if(null != ratio3) {
 				ratio3.text = string.Format(
-					TxtLib.getStringWithEnumWithKey(TxtLib.Lib.RaidLib, "gutsRatioWithColor"), 4
+					TxtLib.getStringWithEnumWithKey(TxtLib.Lib.EventLib, "gutsRatioWithColor"), 4
 				);
 			}
 

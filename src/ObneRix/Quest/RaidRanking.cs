@@ -407,7 +407,7 @@ namespace ObneRix.Quest
 				Banner data = getBannerHandler(result);
 				// A banner that arrives late for another mode is ignored, because only a filename
 				// matching the current mode's banner is shown.
-				if (r != null && r.filename == modeInfo[(int)rankingMode].bannerName) {
+				if (r != null && r.Filename == modeInfo[(int)rankingMode].bannerName) {
 					setBanner(data);
 					showBanner(true);
 				}
@@ -447,7 +447,7 @@ namespace ObneRix.Quest
 
 			switch (resultCode) {
 				// 成功
-				case PacketBase.Result.SUCCESS:
+				case PacketBase.Result.success_e:
 					// サーバーから返ってきたJSONからクエストの情報を取得する
 					mi.rankingList = packet.Server.JsonDecode<RankingList>(result_data);
 					// Sorted by rank, and by spaceHeight where ranks are tied; this order is what

@@ -245,7 +245,7 @@ namespace ObneRix.Quest
                 this.initTitleBar(TITLE_NAME, this.titleButtonDelegate, true, true);
 
                 //// 説明画面
-                ModeQuestMenu.titleBar.SetButtonString(Button.right_e, MenuTitleBar.Kind.detail_e);
+                ModeQuestMenu.titleBar.SetButtonString(MenuTitleBar.Button.right_e, MenuTitleBar.Kind.detail_e);
 
                 // The home UI is built only during the session. Outside it, historyButton,
                 // infoWindow, infoLabel and gutsImage stay null.
@@ -262,15 +262,15 @@ namespace ObneRix.Quest
             if( param.transParam != null )
             {
                 this.transParam = param.transParam;
-                // The menu id in transParam chooses the first screen. Top_e and unknown ids both
+                // The menu id in transParam chooses the first screen. BackToEventTop_e and unknown ids
                 // fetch the list going forward.
-                if( this.transParam.menuId == TransitionParam.MenuId.Top_e )
+                if( this.transParam.menuId == TransitionParam.MenuId.BackToEventTop_e )
                 {
                     this.easeDir = RaidBase.EaseDirection.forward_e;
                     this.getRaidBossList();
                 }
                 //// 情報のランキングへ
-                else if( this.transParam.menuId == TransitionParam.MenuId.ToRaidRanking_e ) {
+                else if( this.transParam.menuId == TransitionParam.MenuId.ToEventRanking_e ) {
                     this.transitionEventInformation( true );
                 }
                 //// ボス詳細へ戻る
@@ -386,22 +386,22 @@ namespace ObneRix.Quest
                     {
                         switch (ret.EndCode)
                         {
-                        case RaidBossDetail.RaidBossReturn.Result.none_e:
+                        case (int)RaidBossDetail.EndCode.back_e:
                             this.transitionRaidBossList( true );
                             break;
 
-                        case RaidBossDetail.RaidBossReturn.Result.toGameStart_e:
+                        case (int)RaidBossDetail.EndCode.startBattle_e:
                             //// 親メニューでEntryするため、ガッツを引き継いでreturn
                             useGuts = ret.useGuts;
                             this.phase = Phase.exit_e;
                             break;
 
-                        case RaidBossDetail.RaidBossReturn.Result.toBlackMarker_e:
+                        case (int)RaidBossDetail.EndCode.toBuyMino_e:
                             //// ミノ購入へ.
                             this.menuExit(new RaidTopReturn((int)RaidTopReturn.Result.toBuyMino_e));
                             break;
 
-                        case RaidBossDetail.RaidBossReturn.Result.toUpdateUserData_e:
+                        case (int)RaidBossDetail.EndCode.toUpdateUserData_e:
                             this.menuExit(new RaidTopReturn((int)RaidTopReturn.Result.toUpdateUserData_e));
                             break;
                         }
@@ -579,7 +579,7 @@ namespace ObneRix.Quest
             if( null != this.eventInfo && this.eventInfo.isEventType_Boss() ) {
                 // 右下のボタン（バトル履歴）
                 this.historyButton = this.createHistoryRankingButton(this.prefabButtonDelegate);
-                this.historyButton.label.text = TxtLib.getStringWithEnumWithKey(TxtLib.Lib.RaidLib, "buttonTextHistory");
+                this.historyButton.label.text = TxtLib.getStringWithEnumWithKey(TxtLib.Lib.EventLib, "buttonTextHistory");
                 // The history button starts hidden. showRaidTopUI(true) reveals it when the list
                 // is shown.
                 VersionUtility.SetActive( this.historyButton.go, false );
@@ -615,7 +615,7 @@ namespace ObneRix.Quest
             string message;
             if( null != this.eventInfo && this.eventInfo.isEventType_Boss() ) {
                 //// ボスイベントの場合
-                message = TxtLib.getStringWithEnumWithKey(TxtLib.Lib.RaidLib, "raidTopBossNotFound");
+                message = TxtLib.getStringWithEnumWithKey(TxtLib.Lib.EventLib, "raidTopBossNotFound");
             }
             else {
                 //// それ以外のイベントの場合
@@ -800,7 +800,7 @@ namespace ObneRix.Quest
             ModeQuestMenu.titleBar.SetButtonEnable( true, true );
 
             //// 説明画面
-            ModeQuestMenu.titleBar.SetButtonString(Button.right_e, MenuTitleBar.Kind.detail_e);
+            ModeQuestMenu.titleBar.SetButtonString(MenuTitleBar.Button.right_e, MenuTitleBar.Kind.detail_e);
 
             //// RaidTopのTickerに戻す
             ModeQuestMenu.ticker.setMessage("raidTop");
@@ -976,7 +976,7 @@ namespace ObneRix.Quest
             if (null != tr2)
             {
                 this.gutsRecoverLabel1 = tr2.GetComponent<UILabel>();
-                this.gutsRecoverLabel1.text = TxtLib.getStringWithEnumWithKey(TxtLib.Lib.RaidLib, "timeRemainingGutsToRecovery");
+                this.gutsRecoverLabel1.text = TxtLib.getStringWithEnumWithKey(TxtLib.Lib.EventLib, "timeRemainingGutsToRecovery");
             }
             
             tr2 = this.gutsImage.transform.Find("gutsrecovery");
@@ -1076,7 +1076,7 @@ namespace ObneRix.Quest
 
             //// ボス情報追加
             Transform trInfo = trParent.Find( "Info" );
-            RaidBossInfomation bossinfo = SceneBase._guiMng.CreateRaidBossInfo( trParent , trInfo );
+            RaidBossInfomation bossinfo = SceneBase._guiMng.CreateRaidBossInfo( ObneRix.Event.Raid.GetGUIPath("RaidBoss_Information"), trParent , trInfo );
             bossinfo.SetInfo( info );
             // Moves the boss info object onto layer 11, the layer this dialog renders with.
             this.sceneSetLayer(bossinfo.gameObject , 11);

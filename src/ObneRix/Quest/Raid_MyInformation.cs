@@ -83,11 +83,11 @@ namespace ObneRix.Quest
             string eventTypeStr = ( eventInfo != null )? eventInfo.getEventTypeString() : string.Empty;
             if( eventInfo != null && eventInfo.isEventType_Ranking() ) {
                 // 順位表示（イベントタイプランキングのみ）
-                label.text = string.Format( TxtLib.getStringWithEnumWithKey(TxtLib.Lib.RaidLib, "unitOfRank") ,
+                label.text = string.Format( TxtLib.getStringWithEnumWithKey(TxtLib.Lib.EventLib, "unitOfRank") ,
                     (rel.ranking > 0) ? Utility.MakeCommaSeparatedNumString(rel.ranking) : "-"
                 );
                 Utility.AdjustTextWidth(label, 150f);
-                lib = TxtLib.Lib.RaidLib;
+                lib = TxtLib.Lib.EventLib;
                 // The caption key depends on the event type, for example "infoRank_" followed by
                 // the type string. Non-ranking events use the "empty" key instead.
                 tag = "infoRank_" + eventTypeStr;
@@ -115,8 +115,8 @@ namespace ObneRix.Quest
 
             TxtLib.OverwriteChildParam[] param = new TxtLib.OverwriteChildParam[]{
                 new TxtLib.OverwriteChildParam("string_rank", lib, tag),
-                new TxtLib.OverwriteChildParam("string_score", TxtLib.Lib.RaidLib, "infoNow_" + eventTypeStr),
-                new TxtLib.OverwriteChildParam("string_nextrewardscore", TxtLib.Lib.RaidLib, "infoNext_" + eventTypeStr),
+                new TxtLib.OverwriteChildParam("string_score", TxtLib.Lib.EventLib, "infoNow_" + eventTypeStr),
+                new TxtLib.OverwriteChildParam("string_nextrewardscore", TxtLib.Lib.EventLib, "infoNext_" + eventTypeStr),
             };
             // The callback writes text only to children that have a UILabel. Other matches are
             // skipped.

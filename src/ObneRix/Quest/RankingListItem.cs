@@ -1,6 +1,5 @@
 using System;
 using ObneRix.Event;
-using static ObneRix.Event.Raid;
 
 namespace ObneRix.Quest {
 /// <summary>
@@ -90,7 +89,7 @@ public class RankingListItem : RaidListItemBase {
 			//ランキングに１以下が含まれていたら
 			if (0 > userInfo.rank)
 			{
-				rankingLabel.text = string.Format(TxtLib.getStringWithEnumWithKey(TxtLib.Lib.RaidLib, "outOfRange"), 10);
+				rankingLabel.text = string.Format(TxtLib.getStringWithEnumWithKey(TxtLib.Lib.EventLib, "outOfRange"), 10);
 				Utility.AdjustTextWidth(rankingLabel, 246f);
 			}
 			else
