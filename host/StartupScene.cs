@@ -32,13 +32,38 @@ namespace Host
 			configure.downloadURL = server.TrimEnd('/') + "/download";
 			configure.isUseSSL = false;
 			configure.showFPS = false;
+			configureObject.AddComponent<ScreenSetting>();
 			configureObject.SetActive(true);
+
+			// The UI root with its cameras, which GUIManager finds by path.
+			GameObject uiRoot = new GameObject("UI_Root");
+			uiRoot.layer = 8;
+			uiRoot.AddComponent<UIRoot>();
+			GameObject uiCamera = AddChild(uiRoot, "Camera");
+			Camera camera = uiCamera.AddComponent<Camera>();
+			camera.orthographic = true;
+			camera.orthographicSize = 1f;
+			camera.cullingMask = 1 << 8;
+			uiCamera.AddComponent<UICamera>();
+			AddChild(uiCamera, "Anchor");
+			AddChild(uiRoot, "BackCamera").AddComponent<Camera>();
+			GameObject frontCamera = AddChild(uiRoot, "FrontCamera");
+			frontCamera.AddComponent<Camera>();
+			frontCamera.AddComponent<FrontCamera>();
 
 			GameObject bootstrapObject = new GameObject("Bootstrap");
 			bootstrapObject.SetActive(false);
 			Bootstrap bootstrap = bootstrapObject.AddComponent<Bootstrap>();
 			bootstrap.firstScene = firstScene;
 			bootstrapObject.SetActive(true);
+		}
+
+		private static GameObject AddChild(GameObject parent, string name)
+		{
+			GameObject child = new GameObject(name);
+			child.layer = parent.layer;
+			child.transform.parent = parent.transform;
+			return child;
 		}
 
 		/// <summary>The checkout's top folder: the one that holds assets/.</summary>

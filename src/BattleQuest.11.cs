@@ -958,6 +958,8 @@ public partial class BattleQuest : SceneBase
 		SkillData.Info info = (skillModel != null) ? SkillData.GetSkill(skillModel.SkillID) : null;
 		if (info == null || !SkillTargeting(skillGroup, info))
 		{
+			// No one to aim at: the performance is skipped and the result hits nobody.
+			skillTarget = new MonsterModel[0];
 			SkillBack();
 			return;
 		}
@@ -1178,7 +1180,10 @@ public partial class BattleQuest : SceneBase
 		NoneActiveAllEffect();
 		PlayDataClear();
 		seManager.Cancel();
-		shakeManager.ShakeEnd();
+		if (shakeManager != null)
+		{
+			shakeManager.ShakeEnd();
+		}
 		PlayModelsAnim(1);
 		PlayCameraAnim(1);
 		VisibleBG(bgID);
@@ -1202,7 +1207,10 @@ public partial class BattleQuest : SceneBase
 		}
 		ShowEnemyBalloon();
 		treasureInfo.SetVisibleBox(true);
-		conCamera.HolizontalFlip = false;
+		if (conCamera != null)
+		{
+			conCamera.HolizontalFlip = false;
+		}
 		RemoveRegistEffects();
 		SoundManager.ReleaseSkillSE();
 		alertMask.SetRenderQueue(4000);

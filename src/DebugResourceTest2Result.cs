@@ -158,7 +158,7 @@ public class DebugResourceTest2Result : SceneBase
 
 	private string CreateHPString(MonsterModel model)
 	{
-		int mstMaxHP = model.MstMaxHP;
+		int mstMaxHP = (int)model.MstMaxHP;
 		return string.Concat(new object[]
 		{
 			"HP:",

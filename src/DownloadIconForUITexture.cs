@@ -156,7 +156,7 @@ public class DownloadIconForUITexture : InitializedObjectBase
 		{
 			// On error the resource is released and isChanged stays true; iconRes is now null, so
 			// the load is tried again.
-			if( ( iconRes.Error != ResourceUnit.Error.NONE ) )
+			if( ( iconRes.Error != AssetBundleResource.LoaderError.None_e ) )
 			{
 				Debug.LogError( string.Format("Avatar: icon load error [ id:{0}, error:{1} ]", iconRes.IconId, iconRes.Error.ToString() ) ); 
 				releaseIcon();

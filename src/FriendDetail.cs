@@ -73,6 +73,13 @@ public class FriendDetail : SceneBase
     public const int    END_CODE_NORMAL                         = 0;					//終了コード：通常
     public const int END_CODE_API_MAINTENANCE = -1;					//終了コード：メンテ
 
+    /// <summary> 通常以外の終了コード </summary>
+    public enum ExitCode
+    {
+        FRIEND_DELETE = 1,      // フレンドを解除した(呼び出し元のリストは古い)
+    }
+    private bool _friendReleased = false;   // 解除済みならFRIEND_DELETEで終了
+
     PacketBase packet = null;
 
 
@@ -243,7 +250,7 @@ public class FriendDetail : SceneBase
                 break;
 
             case Phase.Exit_e:
-                sceneExit(new EndResult(END_CODE_NORMAL));
+                sceneExit(new EndResult(_friendReleased ? (int)ExitCode.FRIEND_DELETE : END_CODE_NORMAL));
                 break;
 
             case Phase.Abort_e:
@@ -427,6 +434,7 @@ public class FriendDetail : SceneBase
 
                     //フレンドリストから削除する
                     FriendData.RemoveFriend(_mInfo);
+                    _friendReleased = true;
 
                     break;
                 }

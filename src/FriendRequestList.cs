@@ -183,7 +183,7 @@ public class FriendRequestList : ModeQuestMenu
 			if(code==(int)NetworkErrorHandler.EndCode.Cancel_e || code==(int)NetworkErrorHandler.EndCode.Return_e)
 			{
 				allUIEnabled(true);
-				menuExit(new SceneBase.EndResult((int)DCategory.EndCode.BACK));
+				menuExit(new SceneBase.EndResult((int)FriendTop.Result.none_e));
 			}
 			else if(code==(int)NetworkErrorHandler.EndCode.Refreshed_e && currentApiName=="GetFriendList")
 			{
@@ -191,9 +191,9 @@ public class FriendRequestList : ModeQuestMenu
 			}
 			return;
 		}
-		if(endType == typeof(FriendRegist) && code == (int)FriendRegist.EndCode.BACK) {
+		if(endType == typeof(FriendRegist) && code == FriendRegist.END_CODE_API_MAINTENANCE) {
 			allUIEnabled(true);
-			menuExit(new SceneBase.EndResult((int)DCategory.EndCode.BACK));
+			menuExit(new SceneBase.EndResult((int)FriendTop.Result.none_e));
 			return;
 		}
 
@@ -410,7 +410,7 @@ public class FriendRequestList : ModeQuestMenu
 				phase = Phase.selectFriend_e;
 				break;
 				default:
-				menuExit(new SceneBase.EndResult((int)DCategory.EndCode.BACK));
+				menuExit(new SceneBase.EndResult((int)FriendTop.Result.none_e));
 				break;
 		}
 

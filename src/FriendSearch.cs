@@ -123,7 +123,7 @@ public class FriendSearch : ModeQuestMenu
 			phase = Phase.Display_e;
 			break;
 		case Phase.Exit_e:
-			menuExit(new SceneBase.EndResult((int)DCategory.EndCode.BACK));
+			menuExit(new SceneBase.EndResult((int)FriendTop.Result.none_e));
 			break;
 		case Phase.Abort_e:
 			if(!sceneIsFadeEnd()) {
@@ -163,7 +163,7 @@ public class FriendSearch : ModeQuestMenu
 			enabledEvent(_FriendSearchObject, true);
 			// GOTO_LIST clears the search field. Any other end puts back the text the user
 			// searched with.
-			if(code==(int)FriendRequest.EndCode.GOTO_LIST) {
+			if(code==(int)FriendRequest.Result.SuccessFriendRequest_e) {
 				_inputStr = string.Empty;
 				_FriendSearchWindow.InputText = string.Empty;
 			}

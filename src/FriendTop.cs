@@ -190,17 +190,17 @@ public class FriendTop : ModeQuestMenu
         if(endSceneType == typeof(FriendMail)) {
             // Mail can ask to jump to another screen; the code is passed up as this menu's own
             // Result and the refetch below is skipped.
-            if(result.EndCode == (int)FriendMail.Result.toSell_e) {
+            if(result.EndCode == FriendMail.END_CODE_TO_SELL) {
                 menuExit(new EndResult((int)Result.toSell_e));
                 allUIEnabled(true);
                 return;
             }
-            if(result.EndCode == (int)FriendMail.Result.toCombine_e) {
+            if(result.EndCode == FriendMail.END_CODE_TO_COMBINE) {
                 menuExit(new EndResult((int)Result.toCombine_e));
                 allUIEnabled(true);
                 return;
             }
-            if(result.EndCode == (int)FriendMail.Result.toSlotExtend_e) {
+            if(result.EndCode == FriendMail.END_CODE_TO_EXPAND_SLOT) {
                 menuExit(new EndResult((int)Result.toSlotExtend_e));
                 allUIEnabled(true);
                 return;

@@ -146,7 +146,7 @@ public class GetCampaign : SceneBase
 		case Request.ShopSaleInfo_e:
 			{
 				callGetApi("GetShopSaleInfo", getShopSaleInfo,
-					makeParam("provider_id", (int)ServerDataDefine.ShopProvider.Billing));
+					makeParam("provider_id", ObneRix.Constant.appProviderId));
 				break;
 			}
 		default:

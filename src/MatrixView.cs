@@ -26,6 +26,11 @@ public class MatrixView : CommonBaseView, IObserver
 		Hopper,
 	}
 
+	// ワンタッチ操作の落下候補: 候補を1つ出す、列を選んだ時の候補(ほかは消す)、すべて消す
+	private const int MSG_ONETOUCH_GHOST = 1068;
+	private const int MSG_ONETOUCH_GHOST_SELECTED = 1069;
+	private const int MSG_ONETOUCH_GHOST_CLEAR = 1070;
+
 	// MatrixThumbnailなどが送る、表示をやり直す通知
 	private const int UPDATE_RESET_VIEW = (int)UpdateNotification.Id.gameStateReady;
 
@@ -44,6 +49,9 @@ public class MatrixView : CommonBaseView, IObserver
 		ObnerixCoreMessaging.GetServer().AddHandler(this, (int)ObnerixCoreMessage.Id.MatrixChanged, false);
 		ObnerixCoreMessaging.GetServer().AddHandler(this, (int)ObnerixCoreMessage.Id.TetriminoChanged, false);
 		ObnerixCoreMessaging.GetServer().AddHandler(this, (int)ObnerixCoreMessage.Id.eIdPuzzleSkillEffect, false);
+		ObnerixCoreMessaging.GetServer().AddHandler(this, MSG_ONETOUCH_GHOST, false);
+		ObnerixCoreMessaging.GetServer().AddHandler(this, MSG_ONETOUCH_GHOST_SELECTED, false);
+		ObnerixCoreMessaging.GetServer().AddHandler(this, MSG_ONETOUCH_GHOST_CLEAR, false);
 	}
 
 	public MatrixViewMode Mode { get { return mMode; } }
@@ -69,6 +77,30 @@ public class MatrixView : CommonBaseView, IObserver
 				if (null != data)
 				{
 					Singleton<MinoSpriteManager>.GetInstance().CreateMinoSprite(data);
+				}
+			}
+			return false;
+		case MSG_ONETOUCH_GHOST:
+		case MSG_ONETOUCH_GHOST_SELECTED:
+			{
+				ObnerixMain main = mBase as ObnerixMain;
+				OneInputControlGhost ghost = pMessage as OneInputControlGhost;
+				if (null != main && null != ghost && mMode == MatrixViewMode.Normal)
+				{
+					if (messageId == MSG_ONETOUCH_GHOST_SELECTED)
+					{
+						main.ClearDropCandidates();
+					}
+					main.DrawDropCandidate(ghost);
+				}
+			}
+			return false;
+		case MSG_ONETOUCH_GHOST_CLEAR:
+			{
+				ObnerixMain main = mBase as ObnerixMain;
+				if (null != main)
+				{
+					main.ClearDropCandidates();
 				}
 			}
 			return false;

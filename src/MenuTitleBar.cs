@@ -321,6 +321,14 @@ public class MenuTitleBar : MonoBehaviour
     }
 
     /// <summary>
+    /// 左右のボタンをまとめて有効・無効にする.
+    /// </summary>
+    public void SetButtonEnable(bool isEnable)
+    {
+        SetButtonEnable(isEnable, isEnable);
+    }
+
+    /// <summary>
     /// 左右のボタンの有効状態を取得.
     /// </summary>
     public bool IsButtonEnable(Button btn)

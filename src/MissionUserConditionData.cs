@@ -227,7 +227,7 @@ public class MissionUserConditionData : DataCache {
         return LitJson.JsonMapper.ToJson(data);
     }
 
-    public static string getConditionName(string conditionId, List<string> errIds) {
+    public static string getConditionName(string conditionId, List<string> errIds = null) {
         if (string.IsNullOrEmpty(conditionId)) {
             return string.Empty;
         }

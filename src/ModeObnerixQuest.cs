@@ -1254,15 +1254,15 @@ public class ModeObnerixQuest : SceneBase
 			if(deck[i]!=null){
 				switch(i){
 				case (int)MonsterModel.PartyPost.Leader_e:
-				case (int)MonsterModel.PartyPost.Member1_e:
-				case (int)MonsterModel.PartyPost.Member2_e:
-				case (int)MonsterModel.PartyPost.Member3_e:
+				case (int)MonsterModel.PartyPost.Vanguard1_e:
+				case (int)MonsterModel.PartyPost.Vanguard2_e:
+				case (int)MonsterModel.PartyPost.Vanguard3_e:
 					deckMainNum++;
 					break;					
-				case (int)MonsterModel.PartyPost.Sub0_e:
-				case (int)MonsterModel.PartyPost.Sub1_e:
-				case (int)MonsterModel.PartyPost.Sub2_e:
-				case (int)MonsterModel.PartyPost.Sub3_e:
+				case (int)MonsterModel.PartyPost.Rearguard1_e:
+				case (int)MonsterModel.PartyPost.Rearguard2_e:
+				case (int)MonsterModel.PartyPost.Rearguard3_e:
+				case (int)MonsterModel.PartyPost.Rearguard4_e:
 					deckSubNum++;
 					break;
 				default:
@@ -1294,9 +1294,9 @@ public class ModeObnerixQuest : SceneBase
 			if(deck[i]!=null){
 			switch (i) {
 			case (int)MonsterModel.PartyPost.Leader_e:
-			case (int)MonsterModel.PartyPost.Member1_e:
-			case (int)MonsterModel.PartyPost.Member2_e:
-			case (int)MonsterModel.PartyPost.Member3_e:
+			case (int)MonsterModel.PartyPost.Vanguard1_e:
+			case (int)MonsterModel.PartyPost.Vanguard2_e:
+			case (int)MonsterModel.PartyPost.Vanguard3_e:
 
 				//編成結果を取得する
 				mainHero [index] = CreateHeroData (deck [i], i, false);
@@ -1319,10 +1319,10 @@ public class ModeObnerixQuest : SceneBase
 				index++;
 				break;
 
-			case (int)MonsterModel.PartyPost.Sub0_e:
-			case (int)MonsterModel.PartyPost.Sub1_e:
-			case (int)MonsterModel.PartyPost.Sub2_e:
-			case (int)MonsterModel.PartyPost.Sub3_e:
+			case (int)MonsterModel.PartyPost.Rearguard1_e:
+			case (int)MonsterModel.PartyPost.Rearguard2_e:
+			case (int)MonsterModel.PartyPost.Rearguard3_e:
+			case (int)MonsterModel.PartyPost.Rearguard4_e:
 
 				//サブは配列
 				subHero [subIndex] = CreateHeroData (deck [i], i, true);

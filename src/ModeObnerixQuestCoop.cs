@@ -1364,7 +1364,7 @@ public class ModeObnerixQuestCoop : ModeObnerixQuest
 		}
 		turn = Turn.WaitStageStart_e;
 		((ObnerixMainCoop)(object)sceneObjObnerixMain).AsyncPause();
-		battle.BossWaningSetActive(isActive: false);
+		battle.BossWaningSetActive(flg: false);
 		((BattleQuestCoop)(object)battle).SetPreemptiveEnemySkill();
 		battlePUN.SetWaitPreemptiveSkill_CMD(PlayerID);
 		float addTimer;
@@ -1742,7 +1742,7 @@ public class ModeObnerixQuestCoop : ModeObnerixQuest
 		{
 		case CoopPartyInfo.PlayerStatus.WaitContinue_e:
 			((BattleQuestCoop)(object)battle).SetName(playerPosition, BattleQuestCoop.NameType.Die_e);
-			((BattleQuestCoop)(object)battle).SetSkillBalloonVisible(GetPlayerPosition(id), visible: false);
+			((BattleQuestCoop)(object)battle).SetSkillBalloonVisible(GetPlayerPosition(id), flg: false);
 			((BattleQuestCoop)(object)battle).SendAsyncHostData();
 			break;
 		case CoopPartyInfo.PlayerStatus.Watch_e:
@@ -2276,7 +2276,7 @@ public class ModeObnerixQuestCoop : ModeObnerixQuest
 
 	public override void DoNextStart()
 	{
-		((BattleQuestCoop)(object)battle).SetSkillBalloonVisible(visible: true);
+		((BattleQuestCoop)(object)battle).SetSkillBalloonVisible(flg: true);
 		base.DoNextStart();
 	}
 

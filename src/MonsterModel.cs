@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class MonsterModel : MonsterObjectBase
+public partial class MonsterModel : MonsterObjectBase
 {
     /// <summary>相対位置</summary>
     public enum PartyPost

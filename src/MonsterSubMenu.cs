@@ -285,7 +285,7 @@ public class MonsterSubMenu : ModeQuestMenu
 		MonsterListItem item,
 		string dialogKey,
 		DialogBoxBase.OnFinish onFinish,
-		string key
+		string key = null
 	)
 	{
 		// モンスター情報取得

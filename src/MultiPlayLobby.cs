@@ -66,6 +66,7 @@ public class MultiPlayLobby : MonoBehaviour
         GameResult_e,
         EndGame_e,
         AppPause_e,
+        NULL_e = -1,    // プレイヤーがいない
     }
 
     //member

@@ -1,5 +1,6 @@
 using UnityEngine;
 using DRASANEX.ObnerixCore;
+using TNet;
 
 
 /// <summary>

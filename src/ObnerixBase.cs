@@ -162,12 +162,13 @@ public class ObnerixBase : SceneBase
 	protected DropData dropShadow = new DropData();
 	protected DropData dropGround = new DropData();
 
-	// 小さいブロック(NEXT、ホールド)の大きさと位置(NGUIのローカル座標)
+	// 小さいブロック(NEXT、ホールド)の大きさと位置(NGUIのローカル座標、上が正).
+	// NEXTは1つ目が右上で、2つ目からは下に並ぶので、1つ分の高さは負
 	protected int mSmallBlockDrawWidth = 20;
 	protected int mSmallBlockDrawHeight = 20;
 	protected int mNextDrawPosX = 253;
 	protected int mNextDrawPosY = 330;
-	protected int mNextDrawHeight = 70;
+	protected int mNextDrawHeight = -70;
 	protected Vector2 mHoldMinoDrawPosition = new Vector2(-30.0f, 20.0f);
 
 	public QuestEngine Engine { get { return mEngine; } }
@@ -554,7 +555,12 @@ public class ObnerixBase : SceneBase
 					Mino mino = matrix.GetAt(x, row);
 					if (null != mino)
 					{
+						// 色の無いミノは灰色のブロック
 						color = (int)mino.GetColor();
+						if (color < 0 || color >= BLOCK_COLOR_COUNT)
+						{
+							color = BLOCK_COLOR_COUNT;
+						}
 					}
 				}
 				SetFieldColor(mFieldBuffer[x, y], color);
@@ -600,7 +606,7 @@ public class ObnerixBase : SceneBase
 		}
 	}
 
-	private void SetDropData(DropData drop, int type, int rot, int rootCol, int rootRow, int color)
+	protected void SetDropData(DropData drop, int type, int rot, int rootCol, int rootRow, int color)
 	{
 		drop.type = type;
 		drop.rot = rot;

@@ -641,7 +641,7 @@ public class PackFileManager : Singleton<PackFileManager>, SingletonInterface, I
 	}
 
 	// ローカルファイルから読み込み指定
-	public bool loadSetupFromInner(IPackFileProgress progress)
+	public bool loadSetupFromInner(IPackFileProgress progress = null)
 	{
 		int max = loadList.Length;
 		if (progress != null)

@@ -339,7 +339,7 @@ public class QuestMap : InitializedObjectBase
 	/// </summary>
 	/// <param name="toAlpha">フェード先の透明度</param>
 	/// <param name="duration">時間</param>
-	public void SetFade( float toAlpha, float duration )
+	public void SetFade( float toAlpha, float duration = QuestMap.FADE_TIME )
 	{
 		if( this.mapFade != null ) {
 			this.mapFade.SetFade( toAlpha, duration );
@@ -891,7 +891,7 @@ public class QuestMap : InitializedObjectBase
 			return;	// スペシャル処理
 		}
 		// リーダーデッキをセット
-		var deck = UserMonsterData.GetMonster( UserData.GetDeck( deckNumber: -1 )[0] );
+		var deck = UserMonsterData.GetMonster( UserData.GetDeck( deckId: -1 )[0] );
 
 		// すでに配置しているリーダーモンスターを削除
 		if( this.leaderMonster != null )

@@ -522,7 +522,7 @@ public class QuestTop : ModeQuestMenu
                 // 結果を受け取った
                 bool receiveEventInfo = true;
                 switch (eventResult.endCode) {
-                    case GetEventInfo.RetCode.NO_EVENT:
+                    case GetEventInfo.END_CODE_NO_EVENT:
                         // イベント無し
                         eventInfo = null;
                         raidEventList = null;
@@ -532,13 +532,13 @@ public class QuestTop : ModeQuestMenu
                         receiveEventInfo = false;
                         break;
 
-                    case GetEventInfo.RetCode.NO_ERROR:
+                    case GetEventInfo.END_CODE_NO_UPDATE:
                         receiveEventInfo = false;
                         break;
 
-                    // Out-of-date event data sends the scene back to the event top once the load
-                    // finishes. The previous static event data is left in place.
-                    case GetEventInfo.RetCode.INVALID_DATE:
+                    // The player chose the event screen (boss appearance dialog), so the scene goes
+                    // back to the event top once the load finishes.
+                    case GetEventInfo.END_CODE_TO_EVENT:
                         eventTransParam = new EventTransitionParam{menuId = EventTransitionParam.MenuId.BackToEventTop_e};
                         break;
                 }
@@ -1296,7 +1296,7 @@ public class QuestTop : ModeQuestMenu
                 bool changeSceneFlag = true;
                 switch(endCode)
                 {
-                    case (int)EventTopBase.Result.OK:
+                    case (int)EventTopBase.EventTopResult.none_e:
                         {
                             // レイドだった場合
                             if (type == typeof(ObneRix.Event.RaidEventTop))
@@ -1353,11 +1353,11 @@ public class QuestTop : ModeQuestMenu
                             }
                         }
                         break;
-                    case (int)EventTopBase.Result.EXIT :
+                    case (int)EventTopBase.EventTopResult.toBuyMino_e :
                         changeSceneFlag = false; 
                         menuExit(new SceneBase.EndResult( (int)Result.close_e )); 
                         break ;
-                    case (int)EventTopBase.Result.CANCEL :
+                    case (int)EventTopBase.EventTopResult.toUpdateUserData_e :
                         allUIEnabled(true);
                         ModeQuestMenu.userStatus.Status = UserData.info; 
                         break ;
@@ -1405,7 +1405,7 @@ public class QuestTop : ModeQuestMenu
                 MatchingCoopRoom.PlayerCountResult result2 = result as MatchingCoopRoom.PlayerCountResult;
                 switch (endCode) {
                     // 開始
-                    case (int)MatchingCoopRoom.Result.GameStart:
+                    case (int)MatchingCoopRoom.Result.StartBattle_e:
                         {
                             if (result2 != null) {
                                 coopPlayerCountAtStart = result2.coopPlayerCountAtStart;
@@ -1416,12 +1416,12 @@ public class QuestTop : ModeQuestMenu
                         break;
 
                     // 編成確認
-                    case (int)MatchingCoopRoom.Result.Deck:
+                    case (int)MatchingCoopRoom.Result.QuestDeckCheck_e:
                         showDeckCheck();
                         break;
 
                     // 抜ける
-                    case (int)MatchingCoopRoom.Result.Leave:
+                    case (int)MatchingCoopRoom.Result.SelectCoopRoomMode_e:
                     // 部屋が無くなったので基本的に最初から。
                         toSelectCoopRoomMode();
                         break;
@@ -2316,7 +2316,7 @@ public class QuestTop : ModeQuestMenu
 
         if (null != ModeQuestMenu._backgroundMino) {                // メニュー背景画像更新
 
-            ModeQuestMenu._backgroundMino.SetType(isenable ? BackgroundMino.Type.CORAL : BackgroundMino.Type.NORMAL);
+            ModeQuestMenu._backgroundMino.SetType(isenable ? BackgroundMino.Type.Coop_e : BackgroundMino.Type.Normal_e);
         }
 
         if (isenable == true) {

@@ -482,7 +482,7 @@ public class RaidbossEncounter : SceneBase
 		// way the scene then exits.
 		if( buttonIdx == 0 )
 		{
-			endCode = (int)OutgameScene.EndCondition.RaidReward;
+			endCode = Result.END_CODE_TO_RAID;
 		}
 		
 		phase = Phase.Exit_e;
@@ -602,7 +602,7 @@ public class RaidbossEncounter : SceneBase
 				UnityEngine.Object.Destroy(bgObj);
 			}
 			// A failed background only logs a warning. The scene still goes on without a backdrop.
-			if ( BGResource.State.Success != bgRes.Error ) {
+			if ( AssetBundleResource.LoaderError.None_e != bgRes.Error ) {
 				Debug.LogWarning( bgRes.UniqueId + "は読み込めません" );
 			} else {
 				bgObj = bgRes.createObject();

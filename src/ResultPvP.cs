@@ -38,6 +38,15 @@ public class ResultPvP : ResultEventBase
 	
 	private const int BONUS_MAX = (int)ScoreLabelId.BonusMax_e;
 
+	/// <summary>
+	/// 終了コード (Result.getEndCode / setEndCode の値)
+	/// </summary>
+	private static class EndCode
+	{
+		public const int Retry_e	= (int)ObneRix.Event.EventTransitionParam.MenuId.checkInEvent_e;	// イベント確認をやり直す(報酬ダイアログで設定される)
+		public const int Continue_e	= END_CODE_TO_PVP;	// PvPイベントへ続ける
+	}
+
 	private ObneRix.Event.PvP.PvPResult pvpResult;
 
 	protected override void StartScene()

@@ -300,7 +300,7 @@ public class ShowLoginBonusInfo : LoginBonusBase
     {
         // Back only works while the stamp sheet is shown, preventing exit during the request or a
         // second exit.
-        if (buttonSide == MenuTitleBar.Button.Left && phase == Phase.DispStamp_e) {
+        if (buttonSide == MenuTitleBar.Button.left_e && phase == Phase.DispStamp_e) {
             phase = Phase.Exit_e;
             return true;
         }

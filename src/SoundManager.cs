@@ -479,7 +479,7 @@ public static class SoundManager
 	}
 
 	// ジングル再生
-	public static bool PlayJingle( JingleID jingleId, bool isResumeBgm )
+	public static bool PlayJingle( JingleID jingleId, bool isResumeBgm = true )
 	{
 		MP3Info info = _jingleInfoTable[(int)jingleId];
 

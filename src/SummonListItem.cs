@@ -99,17 +99,17 @@ public class SummonListItem : ComponentBase
 		title		= LocalizedData.GetText( 800, info.name, true );
 		switch ( info.costType )
 		{
-			case (int)Gacha.CostType.FREE	:
+			case (int)GachaList.CostType.freePoint_e	:
 				// Any discharge count other than 1 uses the count format. The count is only
 				// formatted in when the localized name is empty.
 				key			= ( 1 != info.dischargeNumber ) ? "gachaButtonDefaultWithCount" : "gachaButtonFreeDefault";
 				break;
 
-			case (int)Gacha.CostType.PAID	:
+			case (int)GachaList.CostType.paidPoint_e	:
 				key			= ( 1 != info.dischargeNumber ) ? "gachaButtonDefaultWithCount" : "gachaButtonPaidDefault";
 				break;
 
-			case (int)Gacha.CostType.TICKET	:
+			case (int)GachaList.CostType.gachaTicket_e	:
 				key			= ( 1 != info.dischargeNumber ) ? "gachaButtonDefaultWithCount" : "gachaButtonTicketDefault";
 				break;
 
@@ -418,15 +418,15 @@ public class SummonListItem : ComponentBase
 
 			switch ( info.costType )
 			{
-				case (int)Gacha.CostType.FREE	:
+				case (int)GachaList.CostType.freePoint_e	:
 					costName	= TxtLib.getStringWithEnumWithKey( TxtLib.Lib.GachaMenuLib, "freePointName" );
 					costCount	= string.Format( TxtLib.getStringWithEnumWithKey( TxtLib.Lib.GachaMenuLib, "gachaPtUnitFormatWithCost" ), UserData.FreePoint );
 					break;
 
-				case (int)Gacha.CostType.PAID	:
+				case (int)GachaList.CostType.paidPoint_e	:
 					break;
 
-				case (int)Gacha.CostType.TICKET	:
+				case (int)GachaList.CostType.gachaTicket_e	:
 					Gacha.Ticket		result3		= info.GetTicket();
 					if ( null != result3 )
 					{

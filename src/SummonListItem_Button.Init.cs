@@ -37,8 +37,12 @@ public partial class SummonListItem_Button
 		{
 			return false;
 		}
-		Vector3	scale	= box.transform.localScale;
-		buttonSize	= new Vector3( box.size.x * scale.x, box.size.y * scale.y, box.size.z * scale.z );
+		// 当たり判定の大きさを、このオブジェクト(ボタンの親)から見た大きさにする.
+		buttonSize	= box.size;
+		for( Transform trs = box.transform; null != trs && trs != transform; trs = trs.parent )
+		{
+			buttonSize	= Vector3.Scale( buttonSize, trs.localScale );
+		}
 
 		setTitle( button, info, buttonSize.x * TITLE_WIDTH_RATE );
 		setPrice( button, info, buttonSize.x * PRICE_WIDTH_RATE );

@@ -138,5 +138,11 @@ public abstract class TNBehaviour : MonoBehaviour
 			return mTNO;
 		}
 	}
+
+	/// <summary>Destroys the networked object this behaviour sits on, for everyone.</summary>
+	public void DestroySelf ()
+	{
+		tno.DestroySelf();
+	}
 }
 }

@@ -53,6 +53,19 @@ public static class Serialization
 
 	public static object ReadObject (this BinaryReader r) { return Read(r, 0); }
 
+	/// <summary>A count or other int: one byte below 255, else 255 and the full int.</summary>
+	public static void WriteInt (BinaryWriter w, int val)
+	{
+		if (val >= 0 && val < 255) w.Write((byte)val);
+		else { w.Write((byte)255); w.Write(val); }
+	}
+
+	public static int ReadInt (BinaryReader r)
+	{
+		byte b = r.ReadByte();
+		return (b < 255) ? b : r.ReadInt32();
+	}
+
 	static void Write (BinaryWriter w, object obj, int depth)
 	{
 		if (depth > MaxDepth) throw new InvalidOperationException("Object graph too deep to serialize");

@@ -174,7 +174,12 @@ namespace UnityEngine
 				return cached;
 			Object result;
 			KeyValuePair<string, byte[]> entry;
-			if (m_Entries.TryGetValue(key, out entry))
+			if (m_Entries.TryGetValue(key, out entry) && AssetFactory.IsPrefab(Path.GetExtension(entry.Key)) && (type == typeof(Object) || typeof(Component).IsAssignableFrom(type)))
+			{
+				// one prefab asset whatever type it is asked as
+				result = AssetFactory.FromPrefab(Load(name, typeof(GameObject)) as GameObject, type);
+			}
+			else if (m_Entries.ContainsKey(key))
 			{
 				byte[] bytes = entry.Value;
 				result = AssetFactory.FromData(Path.GetFileNameWithoutExtension(entry.Key), Path.GetExtension(entry.Key), () => bytes, type);

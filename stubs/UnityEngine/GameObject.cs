@@ -136,6 +136,15 @@ namespace UnityEngine
 			}
 			if (componentType == typeof(Transform))
 				return m_Transform;
+			// [RequireComponent]: the required components that are missing come first
+			foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				foreach (Type need in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+				{
+					if (need != null && !need.IsAbstract && GetComponent(need) == null)
+						AddComponent(need);
+				}
+			}
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			c.m_GameObject = this;
 			m_Components.Add(c);

@@ -264,7 +264,15 @@ namespace UnityEngine
 				Type found;
 				if (s_TypesByName.TryGetValue(name, out found))
 					return found;
-				foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+				// the game assembly first, as the engine looks up script names
+				List<Assembly> assemblies = new List<Assembly>(AppDomain.CurrentDomain.GetAssemblies());
+				int game = assemblies.FindIndex(a => a.GetName().Name == "Assembly-CSharp");
+				if (game > 0)
+				{
+					assemblies.Insert(0, assemblies[game]);
+					assemblies.RemoveAt(game + 1);
+				}
+				foreach (Assembly a in assemblies)
 				{
 					Type[] types;
 					try { types = a.GetTypes(); }
@@ -280,7 +288,9 @@ namespace UnityEngine
 					if (found != null)
 						break;
 				}
-				s_TypesByName[name] = found;
+				// not found yet: the assembly may load later
+				if (found != null)
+					s_TypesByName[name] = found;
 				return found;
 			}
 		}

@@ -71,6 +71,19 @@ namespace UnityEngine
 			return s_TextExtensions.Contains(ext);
 		}
 
+		internal static bool IsPrefab(string ext)
+		{
+			return ext.Equals(".prefab", StringComparison.OrdinalIgnoreCase);
+		}
+
+		// a prefab asked for as a component type: that component of its root, as the engine answers
+		internal static Object FromPrefab(GameObject go, Type type)
+		{
+			if (ReferenceEquals(go, null) || type == null || type.IsAssignableFrom(typeof(GameObject)))
+				return go;
+			return typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : null;
+		}
+
 		// the object for the data of a file with that extension, as the requested type (null: what the file is)
 		internal static Object FromData(string name, string ext, Func<byte[]> read, Type type)
 		{
@@ -80,13 +93,15 @@ namespace UnityEngine
 					type = typeof(TextAsset);
 				else if (s_ImageExtensions.Contains(ext))
 					type = typeof(Texture2D);
-				else if (ext.Equals(".prefab", StringComparison.OrdinalIgnoreCase))
+				else if (IsPrefab(ext))
 					type = typeof(GameObject);
 				else if (ext.Equals(".mat", StringComparison.OrdinalIgnoreCase))
 					type = typeof(Material);
 				else
 					type = typeof(TextAsset);
 			}
+			if (IsPrefab(ext) && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+				return FromPrefab(PlainPrefab.Read(name, read()), type);
 			if (type == typeof(TextAsset))
 			{
 				TextAsset t = new TextAsset(read());
@@ -168,6 +183,7 @@ namespace UnityEngine
 	public sealed class Resources
 	{
 		static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
+		static readonly HashSet<string> s_Loading = new HashSet<string>();
 
 		internal static void Clear()
 		{
@@ -228,10 +244,28 @@ namespace UnityEngine
 				chosen = f;
 				break;
 			}
-			if (chosen != null)
+			if (chosen != null && AssetFactory.IsPrefab(Path.GetExtension(chosen)) && (type == typeof(Object) || typeof(Component).IsAssignableFrom(type)))
 			{
+				// one prefab asset whatever type it is asked as
+				result = AssetFactory.FromPrefab(Load(path, typeof(GameObject)) as GameObject, type);
+			}
+			else if (chosen != null)
+			{
+				// a prefab that refers to itself through its resources gets null there
+				if (!s_Loading.Add(key))
+				{
+					Debug.LogWarning("Resources.Load: '" + path + "' refers to itself");
+					return null;
+				}
 				string c = chosen;
-				result = AssetFactory.FromData(name, Path.GetExtension(c), () => File.ReadAllBytes(c), type);
+				try
+				{
+					result = AssetFactory.FromData(name, Path.GetExtension(c), () => File.ReadAllBytes(c), type);
+				}
+				finally
+				{
+					s_Loading.Remove(key);
+				}
 			}
 			else
 			{

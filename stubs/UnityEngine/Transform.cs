@@ -378,6 +378,12 @@ namespace UnityEngine
 				return null;
 			if (name.Length == 0)
 				return this;
+			// a path from the scene's root, as GameObject.Find takes it
+			if (name[0] == '/')
+			{
+				GameObject found = GameObject.Find(name);
+				return found == null ? null : found.transform;
+			}
 			Transform cur = this;
 			foreach (string part in name.Split('/'))
 			{

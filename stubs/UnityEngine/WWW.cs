@@ -13,7 +13,15 @@ namespace UnityEngine
 {
 	public sealed class WWW : IDisposable
 	{
-		static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true, UseCookies = false });
+		// a server on this machine (the game server's stand-in) answers https with a certificate of
+		// its own making; any other host's certificate is checked as usual
+		static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler
+		{
+			AllowAutoRedirect = true,
+			UseCookies = false,
+			ServerCertificateCustomValidationCallback = (request, cert, chain, errors) =>
+				errors == System.Net.Security.SslPolicyErrors.None || request.RequestUri.IsLoopback,
+		});
 
 		readonly string m_Url;
 		readonly CancellationTokenSource m_Cancel = new CancellationTokenSource();

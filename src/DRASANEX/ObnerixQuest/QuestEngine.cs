@@ -286,16 +286,17 @@ namespace DRASANEX.ObnerixQuest
 		}
 
 		/// <summary>
-		/// Starts the quest: the status runs at once (the quest has no count down in the engine)
-		/// and the first piece is generated.
+		/// Starts the quest: the status runs at once (the quest has no count down in the engine).
+		/// The first start fills the queue from a seed of the battle's random numbers, starts the
+		/// timer and generates the first piece (or goes to the state a resumed battle saved).
 		/// </summary>
 		protected virtual void StartQuestGame()
 		{
-			SetGameStatus((int)GameStatus.Id.run);
 			if (mCurrentGameState == State.stateReady || mCurrentGameState == State.stateInvalid)
 			{
-				SetState(State.stateGenerate);
+				Initialize(RandomGenerator.Range(1, int.MaxValue));
 			}
+			SetGameStatus((int)GameStatus.Id.run);
 		}
 
 		protected override void Initialize(int param)

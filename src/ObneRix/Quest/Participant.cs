@@ -341,7 +341,6 @@ namespace ObneRix.Quest
                         null,
                         0,
                         true)
-                , false
                 );
             // Turns on the left title button so Back can close the monster view.
             ModeQuestMenu.titleBar.SetButtonEnable(MenuTitleBar.Button.left_e, true);

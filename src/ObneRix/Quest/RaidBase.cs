@@ -192,7 +192,7 @@ namespace ObneRix.Quest
 		/// <summary>
 		/// Bossの戦闘結果情報表示ダイアログを作成します
 		/// </summary>
-		protected RaidBoss_Result createBossBattleResultWindow( RaidBossInfo info, UIMessage.EventHandler onClickDelegate )
+		protected RaidBoss_Result createBossBattleResultWindow( RaidBossInfo info, UIMessage.EventHandler onClickDelegate = null )
 		{
 			GameObject go					   	= loadRaidUI( "RaidBoss_Result" );
 			RaidBoss_Result result				= go.AddComponent<RaidBoss_Result>();

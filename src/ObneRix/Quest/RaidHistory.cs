@@ -189,7 +189,7 @@ namespace ObneRix.Quest
             switch (resultCode) {
                 case PacketBase.Result.success_e:		// 成功
                 historyList = packet.Server.JsonDecode<Event.Raid.RaidHistoryList>(result_data);
-                    makeHistoryList(blView, historyList);
+                    makeHistoryList(blView, historyList, 0);
                     easeInListView(blView);
 
                     showBanner(true);

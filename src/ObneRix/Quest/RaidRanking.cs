@@ -520,7 +520,7 @@ namespace ObneRix.Quest
 			// Scrolling is reset before the items are rebuilt, so the centering step below starts
 			// from the top.
 			rlView.ScrollPosition = Vector3.zero;
-			makeRankingList(rlView, list);
+			makeRankingList(rlView, list, 0);
 
 			// フレンドランキングの場合はヘッダ追加
 			if (rankingMode == RankingMode.friend_e) {

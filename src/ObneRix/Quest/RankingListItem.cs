@@ -43,13 +43,13 @@ public class RankingListItem : RaidListItemBase {
 		avatarFrame = createAvatarFrame("PlayerFrame_node");
 		avatarFrame.ActiveButton = false;
 		
-		// RaidEnabled is a static switch that is set only around createMonsterFrame, so only this
-		// frame is built in raid mode; the switch is cleared again straight after.
-		MonsterFrame.RaidEnabled = true;
+		// EventEnabled is a static switch that is set only around createMonsterFrame, so only this
+		// frame shows the raid (event) bonus icons; the switch is cleared again straight after.
+		MonsterFrame.EventEnabled = true;
 		monsterFrame = createMonsterFrame("MonsterFrame_node");
 		monsterFrame.FrameViewMode = MonsterFrame.ViewMode.helper_e;
 		monsterFrame.ActiveButton = true;
-		MonsterFrame.RaidEnabled = false;
+		MonsterFrame.EventEnabled = false;
 
 		for( int i = 0; i < (int)StatusPos.max_e; ++i) {
 			UISprite spr = findComponent<UISprite>(string.Format("icon_status{0}", i+1));

@@ -104,8 +104,8 @@ public static partial class PluginInterface
 
 	public static bool IsNetworkReachableMobile() { return false; }
 
-	/// <summary>The stand-in checks no certificates: the game server stand-in is plain HTTP on loopback.</summary>
-	public static void VerifySSL(string url, byte[] publicKeys, bool check, bool skipRootCheck) { }
+	/// <summary>The stand-in pins no certificates: the game server stand-in on loopback answers with its own.</summary>
+	public static void VerifySSL(string url, byte[][] publicKeys, bool check, bool skipRootCheck) { }
 
 	public static long GetTaskInfo_MemoryUsage()
 	{

@@ -87,6 +87,11 @@ namespace ObneRix.DataStream.ServerData
 				none_e = 0,
 				minoBonus_e,	///< ミノボーナス
 			}
+			/// <summary> typeの拡張種別 </summary>
+			public enum ExType
+			{
+				LIMITED_ADDITIONAL = 2,	///< 購入回数制限付きの追加購入(iParam1:回数 iParam4:上限 sParam1:リセット時刻)
+			}
 
 			public string productId;
 			public int type;		// 0:none 1:ミノ特殊ボーナス

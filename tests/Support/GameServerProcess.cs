@@ -1,0 +1,87 @@
+// Runs the game server stand-in (stubs/GameServer) on a free loopback port for the tests that reach it.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace Tests.Support
+{
+	public sealed class GameServerProcess : IDisposable
+	{
+		private readonly Process process;
+
+		public string BaseUrl { get; private set; }
+
+		public GameServerProcess()
+		{
+			int port = FreePort();
+			string repo = Repo.Root;
+			ProcessStartInfo start = new ProcessStartInfo("dotnet",
+				"run --no-build --project \"" + Path.Combine(repo, "stubs", "GameServer") + "\" -- --port " + port);
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			start.RedirectStandardError = true;
+			process = Process.Start(start);
+			process.OutputDataReceived += (s, e) => { };
+			process.ErrorDataReceived += (s, e) => { };
+			process.BeginOutputReadLine();
+			process.BeginErrorReadLine();
+			BaseUrl = "http://127.0.0.1:" + port + "/";
+
+			DateTime until = DateTime.UtcNow.AddSeconds(60);
+			while (DateTime.UtcNow < until)
+			{
+				try
+				{
+					using (TcpClient client = new TcpClient())
+					{
+						client.Connect(IPAddress.Loopback, port);
+						return;
+					}
+				}
+				catch (SocketException)
+				{
+					if (process.HasExited) break;
+					Thread.Sleep(200);
+				}
+			}
+			throw new InvalidOperationException("the game server stand-in did not start");
+		}
+
+		private static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		public void Dispose()
+		{
+			try
+			{
+				if (!process.HasExited) process.Kill(true);
+			}
+			catch (InvalidOperationException)
+			{
+			}
+			process.Dispose();
+		}
+	}
+
+	public static class Repo
+	{
+		public static string Root
+		{
+			get
+			{
+				DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
+				while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Obnerix.slnx"))) dir = dir.Parent;
+				return dir.FullName;
+			}
+		}
+	}
+}
