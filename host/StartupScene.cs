@@ -15,6 +15,8 @@ namespace Host
 		public static void Build(string server, string saveFolder, string firstScene = "Boot")
 		{
 			string repo = FindRepo();
+			// The game runs as on an Android device: its save folders sit under persistentDataPath.
+			EngineHost.Platform = RuntimePlatform.Android;
 			EngineHost.ResourcesFolder = Path.Combine(repo, "assets", "Resources");
 			EngineHost.PersistentDataPath = saveFolder;
 			EngineHost.TemporaryCachePath = Path.Combine(saveFolder, "cache");
@@ -66,15 +68,17 @@ namespace Host
 			return child;
 		}
 
-		/// <summary>The checkout's top folder: the one that holds assets/.</summary>
+		/// <summary>The checkout's top folder: the one that holds Obnerix.slnx.</summary>
 		public static string FindRepo()
 		{
-			DirectoryInfo dir = new DirectoryInfo(System.AppContext.BaseDirectory);
-			while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "assets")))
+			foreach (string start in new[] { System.AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
 			{
-				dir = dir.Parent;
+				for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+				{
+					if (File.Exists(Path.Combine(dir.FullName, "Obnerix.slnx"))) return dir.FullName;
+				}
 			}
-			return dir != null ? dir.FullName : Directory.GetCurrentDirectory();
+			return Directory.GetCurrentDirectory();
 		}
 	}
 }
