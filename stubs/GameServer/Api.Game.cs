@@ -873,7 +873,7 @@ namespace GameServer
 				}
 				return Reply.Ok(Empty());
 			});
-			// Presents: each mail's attachment (type 1 free points, 2 paid points, 3 money, 4 monster) goes to the user once.
+			// Presents: each mail's attachment (type 1 paid points, 2 free points, 3 money, 4 monster) goes to the user once.
 			On("AcceptMailAttachmentData", r =>
 			{
 				var list = new JsonArray();
@@ -888,8 +888,8 @@ namespace GameServer
 					long type = GameState.Long(a, "type");
 					long point = GameState.Long(a, "point");
 					JsonNode monsterData = null;
-					if (type == 1) _state.User["freePoint"] = GameState.Long(_state.User, "freePoint") + point;
-					else if (type == 2) _state.User["paidPoint"] = GameState.Long(_state.User, "paidPoint") + point;
+					if (type == 2) _state.User["freePoint"] = GameState.Long(_state.User, "freePoint") + point;
+					else if (type == 1) _state.User["paidPoint"] = GameState.Long(_state.User, "paidPoint") + point;
 					else if (type == 3) _state.User["money"] = GameState.Long(_state.User, "money") + point;
 					else if (type == 4)
 					{
