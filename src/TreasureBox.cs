@@ -1,5 +1,4 @@
 using UnityEngine;
-using MotionBlur;
 
 /// <summary>
 /// 宝箱
