@@ -91,12 +91,42 @@ namespace Host
 		/// <summary>A tap on the object at path, as UICamera delivers a touch: press, release, click.</summary>
 		public static bool Tap(string path)
 		{
-			GameObject target = GameObject.Find(path);
+			GameObject target = Resolve(path);
 			if (target == null || !target.activeInHierarchy) return false;
 			UICamera.Notify(target, "OnPress", true);
 			UICamera.Notify(target, "OnPress", false);
 			UICamera.Notify(target, "OnClick", null);
 			return true;
+		}
+
+		/// <summary>
+		/// The active object at a path as `screen` prints it. A name may hold '/' itself (the game names
+		/// an instance after its resource id, e.g. "Home/WidgetQuest"), so segments are joined as needed.
+		/// </summary>
+		public static GameObject Resolve(string path)
+		{
+			string[] parts = path.Trim('/').Split('/');
+			foreach (GameObject root in EngineHost.RootObjects)
+			{
+				Transform found = Resolve(root.transform, parts, 0);
+				if (found != null) return found.gameObject;
+			}
+			return null;
+		}
+
+		private static Transform Resolve(Transform node, string[] parts, int index)
+		{
+			for (int n = index + 1; n <= parts.Length; n++)
+			{
+				if (node.name != string.Join("/", parts, index, n - index)) continue;
+				if (n == parts.Length) return node.gameObject.activeInHierarchy ? node : null;
+				for (int i = 0; i < node.childCount; i++)
+				{
+					Transform found = Resolve(node.GetChild(i), parts, n);
+					if (found != null) return found;
+				}
+			}
+			return null;
 		}
 
 		/// <summary>Each active object's path, with the text of its label or the name of its sprite.</summary>

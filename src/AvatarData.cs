@@ -25,6 +25,8 @@ public class AvatarData : DataCache
     {
 		public int avatarNum;
 		public Info[] avatarList;
+		public Data() {}
+		public Data(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) {}
 	}
 
     public enum Gender

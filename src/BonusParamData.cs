@@ -36,6 +36,8 @@ public class BonusParamData : DataCache
     {
         public int bonusNum;
         public Info[] bonusList;
+        public Data() {}
+        public Data(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) {}
     }
     #endregion
 

@@ -42,6 +42,8 @@ public class EmoticonData : DataCache
     {
         public int dataNum;
         public Info[] dataList;
+        public Data() {}
+        public Data(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) {}
     }
 
     public const string apiName = "GetEmoticonList";

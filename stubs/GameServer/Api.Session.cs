@@ -104,6 +104,31 @@ namespace GameServer
 			On("GetLocalizedTextList", r =>
 			{
 				JsonObject texts = _state.Master["texts"] as JsonObject ?? new JsonObject();
+				// One category's subcategory (a quest's scenario texts): "category" and "subcategory",
+				// answered as that one category's data; texts["category"]["subcategory"] holds them.
+				if (r["category"].Length != 0)
+				{
+					if (r["version"] == _state.MasterVersion)
+					{
+						return Reply.Fail("same_version");
+					}
+					var subList = new JsonArray();
+					if (texts[r["category"]] is JsonObject subCat && subCat[r["subcategory"]] is JsonObject sub)
+					{
+						foreach (var t in sub)
+						{
+							subList.Add(new JsonObject { ["textId"] = t.Key, ["text"] = GameState.Clone(t.Value) });
+						}
+					}
+					return Reply.Ok(new JsonObject
+					{
+						["version"] = _state.MasterVersion,
+						["category"] = (int)r.Long("category"),
+						["subcategory"] = r["subcategory"],
+						["textNum"] = subList.Count,
+						["textList"] = subList,
+					});
+				}
 				var list = new JsonArray();
 				foreach (string entry in r["list"].Split('*', StringSplitOptions.RemoveEmptyEntries))
 				{

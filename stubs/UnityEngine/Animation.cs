@@ -232,6 +232,8 @@ namespace UnityEngine
 		List<string> m_ClipNames = new List<string>();
 		AnimationClip m_DefaultClip;
 		WrapMode m_WrapMode = WrapMode.Default;
+		// the clips a prefab lists, taken into the clip list on first use
+		[SerializeField] AnimationClip[] m_Animations;
 		// states made from the clips for this instance (a copy made by Instantiate makes its own)
 		List<AnimationState> m_States;
 		int m_StatesOwner;
@@ -262,8 +264,25 @@ namespace UnityEngine
 			}
 		}
 
+		void TakeSerializedClips()
+		{
+			if (m_Animations == null)
+				return;
+			AnimationClip[] clips = m_Animations;
+			m_Animations = null;
+			foreach (AnimationClip c in clips)
+			{
+				if (c != null && !m_ClipNames.Contains(c.name))
+				{
+					m_Clips.Add(c);
+					m_ClipNames.Add(c.name);
+				}
+			}
+		}
+
 		List<AnimationState> States()
 		{
+			TakeSerializedClips();
 			if (m_States == null || m_StatesOwner != GetInstanceID())
 			{
 				m_StatesOwner = GetInstanceID();
@@ -332,12 +351,14 @@ namespace UnityEngine
 
 		public AnimationClip GetClip(string name)
 		{
+			TakeSerializedClips();
 			int i = m_ClipNames.IndexOf(name);
 			return i >= 0 ? m_Clips[i] : null;
 		}
 
 		public int GetClipCount()
 		{
+			TakeSerializedClips();
 			return m_Clips.Count;
 		}
 

@@ -24,9 +24,9 @@ namespace Tests.Data
 		}
 
 		/// <summary>Writes obj in the save format an older version of the game wrote.</summary>
-		public static bool Write(string filename, string version, object obj, bool useBackup)
+		public static bool Write(string filename, string version, object obj, bool useBackup, TargetDir dir = TargetDir.Document_e)
 		{
-			return dataSave(filename, version, obj, TargetDir.Document_e, useBackup);
+			return dataSave(filename, version, obj, dir, useBackup);
 		}
 
 		/// <summary>Reads a save file back: its version text and the object it holds.</summary>

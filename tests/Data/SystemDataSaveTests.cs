@@ -18,6 +18,7 @@ namespace Tests.Data
 
 			SystemData.setAccountData("7", "200000000007", "secret7");
 			SystemData.setSystemExData("7", "code7");
+			SystemData.addPaymentProduct("ticket7");
 			SystemData.OptionInfo option = new SystemData.OptionInfo();
 			option.enableBGM = false;
 			option.modeTouch = (int)SystemMenuOptionSetting.TouchMode.Swipe;
@@ -37,8 +38,10 @@ namespace Tests.Data
 			state._isCoopQuest = true;
 			SystemData.State = state;
 
-			// The system and ex files keep a backup; the others do not.
-			Assert.True(File.Exists(SaveFiles.Doc("ObneRix.sys")) && File.Exists(SaveFiles.Doc("ObneRix.2nd")));
+			// On Android the files go to Documents under persistentDataPath; the system and ex files
+			// keep a backup, the others do not.
+			Assert.True(File.Exists(Path.Combine(EngineHost.PersistentDataPath, "Documents", "ObneRix.sys")));
+			Assert.True(File.Exists(SaveFiles.Doc("ObneRix.2nd")));
 			Assert.True(File.Exists(SaveFiles.Doc("ObneRixEx.sys")) && File.Exists(SaveFiles.Doc("ObneRixEx.2nd")));
 			Assert.False(File.Exists(SaveFiles.Doc("Option.2nd")));
 
@@ -53,6 +56,7 @@ namespace Tests.Data
 			Assert.Equal("200000000007", SystemData.Account.gameuser_id);
 			Assert.Equal("secret7", SystemData.Account.password);
 			Assert.Equal("code7", SystemData.SystemEx.secret_code);
+			Assert.True(SystemData.IsPurchased("ticket7"));
 			Assert.False(SystemData.Option.enableBGM);
 			Assert.Equal((int)SystemMenuOptionSetting.TouchMode.Swipe, SystemData.Option.modeTouch);
 			Assert.Equal("Nick", SystemData.Tutorial.nickname);
@@ -68,6 +72,14 @@ namespace Tests.Data
 			Assert.False(SoundManager.enabledBGM);
 			Assert.False(ObnerixMain.isOneTouch);
 			Assert.False(BattleQuest.isSendBattleData);
+
+			// A cleared purchase stays cleared after loading.
+			SystemData.ClearPurchased("ticket7");
+			SystemData.loadData();
+			Assert.False(SystemData.IsPurchased("ticket7"));
+
+			SystemData.Option = new SystemData.OptionInfo();
+			SystemData.loadData();
 		}
 
 		/// <summary>

@@ -17,7 +17,7 @@ namespace Tests.Support
 		public GameServerProcess()
 		{
 			int port = FreePort();
-			string repo = Repo.Root;
+			string repo = Host.StartupScene.FindRepo();
 			ProcessStartInfo start = new ProcessStartInfo("dotnet",
 				"run --no-build --project \"" + Path.Combine(repo, "stubs", "GameServer") + "\" -- --port " + port);
 			start.UseShellExecute = false;
@@ -69,19 +69,6 @@ namespace Tests.Support
 			{
 			}
 			process.Dispose();
-		}
-	}
-
-	public static class Repo
-	{
-		public static string Root
-		{
-			get
-			{
-				DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-				while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Obnerix.slnx"))) dir = dir.Parent;
-				return dir.FullName;
-			}
 		}
 	}
 }

@@ -42,14 +42,14 @@ namespace DRASANEX.ObnerixCore
 	}
 
 	/// <summary>
-	/// Combo state: first until a clear follows another clear, then bonus.
+	/// Combo state: first after a lock without a clear, bonus while clears follow each other.
 	/// </summary>
 	public class Combo
 	{
 		public enum Bonus
 		{
+			none = -1,
 			first = 0,
-			none = first,
 			bonus,
 		};
 	}

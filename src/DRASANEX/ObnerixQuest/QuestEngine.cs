@@ -401,7 +401,9 @@ namespace DRASANEX.ObnerixQuest
 
 			mGravity.ResetMinosMarkedForFreeFallingFlag();
 			SendMessage(ObnerixCoreMessage.Id.eIdEliminateStateDone, null);
-			mScoreSystem.OnEliminationDone(lines > 0);
+			// Every lock is scored (as in WiFiEngine): a lock without lines ends the combo, and
+			// ObnerixMain shows a T-spin that clears nothing.
+			mScoreSystem.OnEliminationDone(true);
 			return next;
 		}
 
@@ -570,7 +572,8 @@ namespace DRASANEX.ObnerixQuest
 				mTopOutTutorialSent = true;
 				mUnpauseNextState = State.stateTopOut;
 				ObnerixCoreMessaging.GetServer().MessageSend((int)BattleMessage.TutorialPause, null);
-				return State.stateTopOut;
+				// ObnerixMain has paused the engine for the notice: stay paused
+				return GetState();
 			}
 			mTopOutTutorialSent = false;
 

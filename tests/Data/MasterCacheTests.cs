@@ -1,0 +1,54 @@
+using Tests.Support;
+using Xunit;
+
+namespace Tests.Data
+{
+	public class MasterCacheTests
+	{
+		/// <summary>
+		/// GetMasterData fetches every master from the server and keeps it; at the next boot the
+		/// loads the scene runs first read each cache back, the version it then sends is current
+		/// for the server, and a cache saved under another data version is not used.
+		/// </summary>
+		[Fact]
+		public void MasterDataIsKeptForTheNextBoot()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				ServerScene scene = new ServerScene(server.BaseUrl);
+				SystemData.setAccountData("1", "100000000001", "standin");
+				scene.Login();
+				GetMasterData.SceneParam param = new GetMasterData.SceneParam();
+				param.nextScene = GetMasterData.NEXT_NONE;
+				SceneBase master = scene.Controller.LoadScene("GetMasterData", true, param);
+				Assert.True(Frames.RunUntil(() => master == null, 60));
+
+				Assert.True(MonsterData.load());
+				Assert.True(SkillData.load());
+				Assert.True(MonsterLevelUpInfo.load());
+				Assert.True(EvolutionCombineData.load());
+				Assert.True(AvatarData.load());
+				Assert.True(QuestData.InitDataCache());
+				Assert.True(GachaList.Load());
+				Assert.True(GachaTopicMonsterData.load());
+				Assert.True(SkillAIList.load());
+				Assert.True(EventMonsterBonusData.load());
+				Assert.True(QuestMonsterBonusData.load());
+				Assert.True(MonsterTypeCategoryData.load());
+				Assert.True(TeamSkillConditionData.load());
+				Assert.True(BonusParamData.load());
+				Assert.True(EvolutionMaterialViewData.load());
+				Assert.True(MissionUserConditionData.load());
+				Assert.True(EmoticonData.load());
+				Assert.True(MonsterData.ContainsMonster(6));
+
+				scene.Post("GetMonsterList", "version", MonsterData.Version);
+				Assert.Equal(PacketBase.Result.same_version_e, scene.Code);
+				Assert.Equal(PacketBase.Status.complete_e, scene.Packet.status);
+
+				Assert.True(SaveFiles.Write("MonsterList.dat", "0.0.1", new MonsterData.List(), false, DataCache.TargetDir.LibraryCaches_e));
+				Assert.False(MonsterData.load());
+			}
+		}
+	}
+}
