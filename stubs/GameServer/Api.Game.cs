@@ -142,7 +142,6 @@ namespace GameServer
 				}
 				return Reply.Ok(new JsonObject { ["helperNum"] = list.Count, ["helperList"] = list });
 			});
-			On("SearchRaidHelper", r => Reply.Fail("no_event"));
 
 			// A battle: stamina is taken and the battle id kept until EndBattle.
 			On("StartBattle", r =>
@@ -196,7 +195,7 @@ namespace GameServer
 				}
 				return Reply.Ok(BattleData());
 			});
-			// The battle ends: battle_id equal to the running battle's id is a win, anything else a loss.
+			// The battle ends: battle_id (the client's session-key token) holding the running battle's id is a win, anything else a loss.
 			On("EndBattle", r =>
 			{
 				JsonObject b = _state.Root["battle"] as JsonObject;
@@ -204,7 +203,8 @@ namespace GameServer
 				{
 					return Reply.Fail("no_battle");
 				}
-				bool win = r["battle_id"] == GameState.Long(b, "battleId").ToString();
+				int sentId;
+				bool win = Token.SessionInt(r["battle_id"], SessionKeyOf(r), out sentId) && sentId == GameState.Long(b, "battleId");
 				long getExp = 0;
 				long getMoney = 0;
 				var got = new JsonArray();
@@ -238,7 +238,8 @@ namespace GameServer
 					["isMaxFriend"] = _state.Friends.Count >= GameState.Long(_state.User, "maxFriend", 20) ? 1 : 0,
 				});
 			});
-			// Continuing costs paid points, which the stand-in user does not have unless the data file gives some.
+			// Continuing costs paid points, which the stand-in user does not have unless the data file gives some;
+			// the shortage is "need_point", the answer ContinueBattle handles.
 			On("ContinueBattle", r =>
 			{
 				JsonObject b = _state.Root["battle"] as JsonObject;
@@ -250,7 +251,7 @@ namespace GameServer
 				long paid = GameState.Long(_state.User, "paidPoint");
 				if (paid < cost)
 				{
-					return Reply.Fail("need_paid_point");
+					return Reply.Fail("need_point");
 				}
 				_state.User["paidPoint"] = paid - cost;
 				b["continueNum"] = GameState.Long(b, "continueNum") + 1;
@@ -295,12 +296,6 @@ namespace GameServer
 				}
 				return Reply.Ok(new JsonObject { ["friendUserList"] = list });
 			});
-
-			// Events: none runs in the stand-in.
-			foreach (string api in new string[] { "CheckRaidEvent", "GetRaidEventList", "GetPvPEventList", "GetEventInfo" })
-			{
-				On(api, r => Reply.Fail("no_event"));
-			}
 		}
 
 		// ---- monsters ----

@@ -103,6 +103,8 @@ namespace GameServer
 			RegisterGacha();
 			RegisterFriend();
 			RegisterOther();
+			RegisterRaid();
+			RegisterPvP();
 		}
 
 		private void On(string api, Func<Request, Reply> handler)

@@ -1,6 +1,7 @@
 // Stand-in game server state: one user, its monsters, deck, quest progress, friends and mail, plus master data, from gamedata.json.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -30,6 +31,8 @@ namespace GameServer
 			s.Master = root["master"].AsObject();
 			s.User = root["user"].AsObject();
 			s.Account = root["account"].AsObject();
+			s.CurrentEvent = Str(root["events"], "current");
+			s.SeedEvents(DateTime.UtcNow);
 			return s;
 		}
 
@@ -60,6 +63,15 @@ namespace GameServer
 		public JsonArray QuestPlay { get { return Arr(Root, "questPlay"); } }
 		public JsonArray Library { get { return Arr(Root, "library"); } }
 		public JsonArray Decks { get { return Arr(Root, "decks"); } }
+
+		// The event GetEventInfo names: "raid", "pvp" or none.
+		public string CurrentEvent = string.Empty;
+
+		public JsonObject Event(string kind)
+		{
+			JsonObject events = Root["events"] as JsonObject;
+			return events == null ? null : events[kind] as JsonObject;
+		}
 
 		public long NextId(string key)
 		{
@@ -97,6 +109,11 @@ namespace GameServer
 				{
 					return l;
 				}
+				// A value the stand-in stored as an int reads only as an int.
+				if (v.TryGetValue(out int i))
+				{
+					return i;
+				}
 				if (v.TryGetValue(out double d))
 				{
 					return (long)d;
@@ -126,6 +143,10 @@ namespace GameServer
 				{
 					return l;
 				}
+				if (v.TryGetValue(out int i))
+				{
+					return i;
+				}
 			}
 			return def;
 		}
@@ -151,6 +172,75 @@ namespace GameServer
 		public static JsonObject Now()
 		{
 			return Date(DateTime.UtcNow);
+		}
+
+		public static string DateText(DateTime utc)
+		{
+			return utc.ToString("yyyy-MM-dd HH:mm:ss");
+		}
+
+		/// <summary>
+		/// A date kept as "yyyy-MM-dd HH:mm:ss" (UTC); DateTime.MinValue when missing.
+		/// </summary>
+		public static DateTime Time(JsonNode o, string key)
+		{
+			DateTime t;
+			if (DateTime.TryParseExact(Str(o, key), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out t))
+			{
+				return t;
+			}
+			return DateTime.MinValue;
+		}
+
+		/// <summary>
+		/// The events' hour offsets ("startHours" ...) become dates around the server's start ("startDate" ...).
+		/// </summary>
+		private void SeedEvents(DateTime now)
+		{
+			now = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
+			string[] keys = { "start", "endBattle", "matchingEnd", "end" };
+			foreach (string kind in new string[] { "raid", "pvp" })
+			{
+				JsonObject ev = Event(kind);
+				if (ev == null)
+				{
+					continue;
+				}
+				foreach (string k in keys)
+				{
+					if (ev[k + "Hours"] != null)
+					{
+						ev[k + "Date"] = DateText(now.AddHours(Dbl(ev, k + "Hours")));
+					}
+				}
+				JsonObject user = ev["user"] as JsonObject;
+				if (user == null)
+				{
+					user = new JsonObject();
+					ev["user"] = user;
+				}
+				if (ev["maxEventStamina"] != null)
+				{
+					user["lastUpdateEventStaminaDate"] = DateText(now);
+				}
+				foreach (JsonNode b in ev["bosses"] as JsonArray ?? new JsonArray())
+				{
+					DateTime found = now.AddHours(Dbl(b, "startHours"));
+					b["startDate"] = DateText(found);
+					b["limitDate"] = DateText(found.AddHours(Dbl(b, "limitHours", 24)));
+					// The one who found a boss is always among its participants.
+					string discoverer = Str(b, "discoverer");
+					bool listed = false;
+					foreach (JsonNode p in Arr(b.AsObject(), "participants"))
+					{
+						listed |= Str(p, "gameuserId") == discoverer;
+					}
+					if (!listed && discoverer.Length != 0)
+					{
+						Arr(b.AsObject(), "participants").Add(new JsonObject { ["gameuserId"] = discoverer, ["battleCount"] = 0, ["totalDamage"] = 0, ["createDate"] = DateText(found) });
+					}
+				}
+			}
 		}
 
 		// ---- master look-ups ----

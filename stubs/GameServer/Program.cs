@@ -18,6 +18,7 @@ namespace GameServer
 			// Settings: command line first, then environment, then defaults.
 			int port = 8980;
 			string dataPath = null;
+			string eventText = Environment.GetEnvironmentVariable("GAMESERVER_EVENT");
 			string portText = Environment.GetEnvironmentVariable("GAMESERVER_PORT");
 			string dataText = Environment.GetEnvironmentVariable("GAMESERVER_DATA");
 			for (int i = 0; i < args.Length; i++)
@@ -38,9 +39,17 @@ namespace GameServer
 				{
 					dataText = args[i].Substring(7);
 				}
+				else if (args[i] == "--event" && i + 1 < args.Length)
+				{
+					eventText = args[++i];
+				}
+				else if (args[i].StartsWith("--event="))
+				{
+					eventText = args[i].Substring(8);
+				}
 				else if (args[i] == "--help" || args[i] == "-h")
 				{
-					Console.WriteLine("GameServer [--port N] [--data gamedata.json]   (env GAMESERVER_PORT, GAMESERVER_DATA)");
+					Console.WriteLine("GameServer [--port N] [--data gamedata.json] [--event raid|pvp|none]   (env GAMESERVER_PORT, GAMESERVER_DATA, GAMESERVER_EVENT)");
 					return 0;
 				}
 			}
@@ -57,6 +66,11 @@ namespace GameServer
 			}
 
 			GameState state = GameState.Load(dataPath);
+			if (!string.IsNullOrEmpty(eventText))
+			{
+				// The event GetEventInfo names, over the data file's "current".
+				state.CurrentEvent = eventText == "none" ? string.Empty : eventText;
+			}
 			Api api = new Api(state, port);
 			Download download = new Download(state, port);
 
@@ -106,6 +120,7 @@ namespace GameServer
 				}
 			});
 			Console.WriteLine("GameServer listening on 127.0.0.1:" + port + " (http and https), data " + dataPath);
+			Console.WriteLine("event " + (state.CurrentEvent.Length == 0 ? "none" : state.CurrentEvent));
 			Console.WriteLine("serverURL 127.0.0.1:" + port + "  connect file http://127.0.0.1:" + port + "/connect/");
 			app.Run();
 			return 0;

@@ -629,6 +629,8 @@ namespace DRASANEX.ObnerixQuest
 			DropTime = QUICKDROP_LIFETIME;
 
 			ObnerixCoreMessaging.GetServer().MessageSend(ObnerixCoreMessage.Id.eIdStockReleaseStart, mLineStockInfo);
+			// ObnerixMain makes the battle scene attack with the released lines
+			ObnerixCoreMessaging.GetServer().MessageSend((int)ObnerixSkillMessage.AttackStackAttack1, mLineStockInfo);
 			ObnerixCoreMessaging.GetServer().MessageSend(ObnerixCoreMessage.Id.eIdPlayQuakeStockDownStart, null);
 			mMatrix.NotifyObservers(Matrix.Update.updateLineStackBeingReleased);
 		}
