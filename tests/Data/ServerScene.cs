@@ -38,12 +38,18 @@ namespace Tests.Data
 
 		/// <summary>
 		/// The game starts in a new process: the managers Instance.Awake gets from Singleton are
-		/// made anew rather than kept from an earlier test (their objects are gone).
+		/// made anew rather than kept from an earlier test (their objects are gone), and no master
+		/// data is held in memory yet (its version is the empty one a new process starts with).
 		/// </summary>
 		private static void newProcess()
 		{
 			foreach (Type type in typeof(Instance).Assembly.GetTypes())
 			{
+				FieldInfo version = type.GetField("_version", BindingFlags.Static | BindingFlags.NonPublic);
+				if (typeof(DataCache).IsAssignableFrom(type) && null != version && version.FieldType == typeof(string) && !version.IsLiteral)
+				{
+					version.SetValue(null, string.Empty);
+				}
 				if (typeof(SingletonInterface).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters
 					&& null != type.GetConstructor(Type.EmptyTypes))
 				{
