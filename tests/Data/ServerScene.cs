@@ -1,6 +1,5 @@
 // Test support: what the start-up scene and Instance.Awake set up for the game's server calls, and one call run to its answer.
 using System;
-using System.Reflection;
 using UnityEngine;
 
 namespace Tests.Data
@@ -22,7 +21,7 @@ namespace Tests.Data
 			string save = Tests.Support.Frames.Fresh();
 			// ServerAccess times a request out by game time: frames follow the real clock here.
 			EngineHost.FixedFrameDelta = 0f;
-			newProcess();
+			Tests.Support.Frames.NewProcess();
 			Host.StartupScene.Build(baseUrl, save, string.Empty);
 			Controller = AccessInstance<Configure>.accessGO().GetComponent<SceneController>();
 
@@ -34,28 +33,6 @@ namespace Tests.Data
 			};
 			// Configure starts (and loads the save data) in the first frame.
 			EngineHost.RunFrame();
-		}
-
-		/// <summary>
-		/// The game starts in a new process: the managers Instance.Awake gets from Singleton are
-		/// made anew rather than kept from an earlier test (their objects are gone), and no master
-		/// data is held in memory yet (its version is the empty one a new process starts with).
-		/// </summary>
-		private static void newProcess()
-		{
-			foreach (Type type in typeof(Instance).Assembly.GetTypes())
-			{
-				FieldInfo version = type.GetField("_version", BindingFlags.Static | BindingFlags.NonPublic);
-				if (typeof(DataCache).IsAssignableFrom(type) && null != version && version.FieldType == typeof(string) && !version.IsLiteral)
-				{
-					version.SetValue(null, string.Empty);
-				}
-				if (typeof(SingletonInterface).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters
-					&& null != type.GetConstructor(Type.EmptyTypes))
-				{
-					typeof(Singleton<>).MakeGenericType(type).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-				}
-			}
 		}
 
 		/// <summary>

@@ -1,6 +1,7 @@
 // Drives the engine stand-in's frames for the tests.
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 namespace Tests.Support
@@ -30,6 +31,28 @@ namespace Tests.Support
 				if (condition()) return true;
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// The game starts in a new process: the managers Instance.Awake gets from Singleton are
+		/// made anew rather than kept from an earlier test (their objects are gone), and no master
+		/// data is held in memory yet (its version is the empty one a new process starts with).
+		/// </summary>
+		public static void NewProcess()
+		{
+			foreach (Type type in typeof(Instance).Assembly.GetTypes())
+			{
+				FieldInfo version = type.GetField("_version", BindingFlags.Static | BindingFlags.NonPublic);
+				if (typeof(DataCache).IsAssignableFrom(type) && null != version && version.FieldType == typeof(string) && !version.IsLiteral)
+				{
+					version.SetValue(null, string.Empty);
+				}
+				if (typeof(SingletonInterface).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters
+					&& null != type.GetConstructor(Type.EmptyTypes))
+				{
+					typeof(Singleton<>).MakeGenericType(type).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+				}
+			}
 		}
 	}
 }
