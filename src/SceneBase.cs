@@ -26,6 +26,8 @@ public abstract class SceneBase : MonoBehaviour
 		public const int Next	= 1;
 		/// <summary> メニュー系の汎用終了コード: 取り消し(通信エラーのキャンセルと同じ値) </summary>
 		public const int Cancel	= -1;
+		/// <summary> 親がremoveSubSceneで取り除いたときの終了コード(どの通知先の終了コードとも重ならない値) </summary>
+		public const int Removed	= -200;
 
 		/// <summary> 結果を持たない終了 </summary>
 		public enum RESULT
@@ -572,18 +574,25 @@ public abstract class SceneBase : MonoBehaviour
 	}
 
 	/// <summary>
-	/// サブシーンを終了通知なしで取り除きます.
+	/// サブシーンをすぐに取り除き、親へ終了コードRemovedで通知します.
+	/// 終了済みのシーンなら何もしません(毎フレーム呼ばれても通知は一度だけ).
 	/// </summary>
 	protected void removeSubScene(SceneBase scene)
 	{
-		if (null == (object)scene)
+		if (null == (object)scene || scene._isFinalized)
 		{
 			return;
 		}
+		SceneBase parent = scene._parentScene;
 		scene.finalizeScene();
 		if (null != scene)
 		{
 			Destroy(scene.gameObject);
+		}
+
+		if (null != parent && !parent._isFinalized)
+		{
+			parent.trapException(delegate() { parent.EndSubSceneNotify(scene, new EndResult(EndResult.Removed)); });
 		}
 	}
 	#endregion

@@ -21,14 +21,20 @@ namespace Tests.Support
 			return save;
 		}
 
-		/// <summary>Runs frames until the condition holds; false if it never did within the time.</summary>
-		public static bool RunUntil(Func<bool> condition, double seconds = 60)
+		/// <summary>
+		/// Runs frames until the condition holds; false if it never did within the time. With
+		/// frameMs, each frame lasts at least that long, as on a device (the host paces them so).
+		/// </summary>
+		public static bool RunUntil(Func<bool> condition, double seconds = 60, int frameMs = 0)
 		{
 			DateTime until = DateTime.UtcNow.AddSeconds(seconds);
 			while (DateTime.UtcNow < until)
 			{
+				DateTime frameEnd = DateTime.UtcNow.AddMilliseconds(frameMs);
 				EngineHost.RunFrame();
 				if (condition()) return true;
+				TimeSpan rest = frameEnd - DateTime.UtcNow;
+				if (rest > TimeSpan.Zero) System.Threading.Thread.Sleep(rest);
 			}
 			return false;
 		}
