@@ -102,10 +102,11 @@ namespace Host
 		/// <summary>
 		/// The active object at a path as `screen` prints it. A name may hold '/' itself (the game names
 		/// an instance after its resource id, e.g. "Home/WidgetQuest"), so segments are joined as needed.
+		/// A trailing '/' names a child with an empty name (a list row named after missing data).
 		/// </summary>
 		public static GameObject Resolve(string path)
 		{
-			string[] parts = path.Trim('/').Split('/');
+			string[] parts = path.TrimStart('/').Split('/');
 			foreach (GameObject root in EngineHost.RootObjects)
 			{
 				Transform found = Resolve(root.transform, parts, 0);

@@ -41,11 +41,17 @@ namespace Tests.Support
 
 		/// <summary>
 		/// The game starts in a new process: the managers Instance.Awake gets from Singleton are
-		/// made anew rather than kept from an earlier test (their objects are gone), and no master
-		/// data is held in memory yet (its version is the empty one a new process starts with).
+		/// made anew rather than kept from an earlier test (their objects are gone), no master data
+		/// is held in memory yet (its version is the empty one a new process starts with), and the
+		/// statics an earlier game left are as a new process has them: Boot's one-time set-up not
+		/// done, no battle running, no account read, no puzzle message handlers.
 		/// </summary>
 		public static void NewProcess()
 		{
+			typeof(Boot).GetField("isFirstInit", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+			NetworkErrorHandler.isBattle = false;
+			typeof(SystemData).GetField("account", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			DRASANEX.ObnerixCore.ObnerixCoreMessaging.GetServer().AllRemoveHandler();
 			foreach (Type type in typeof(Instance).Assembly.GetTypes())
 			{
 				FieldInfo version = type.GetField("_version", BindingFlags.Static | BindingFlags.NonPublic);

@@ -1,0 +1,76 @@
+using System;
+using System.Linq;
+using DRASANEX.ObnerixCore;
+using Tests.Support;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Battle
+{
+	public class QuestBattleTests
+	{
+		private const string Gui = "/UI_Root/Camera/Anchor/GUI Root/";
+		// Requests time out by game time (a fixed 1/30 s a frame here): while the game waits for the
+		// server, a frame lasts at least this long.
+		private const int FrameMs = 10;
+
+		/// <summary>
+		/// A story quest battle started as the quest screen starts it, after Boot has logged the
+		/// player in: the pieces placed with the engine's keys clear lines into the stock, its
+		/// release hurts the enemies, both stages are won, EndBattle is sent and the quest screen
+		/// shows the result it answered.
+		/// </summary>
+		[Fact]
+		public void QuestBattleIsWonAndItsRewardReachesTheResultScreen()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				string save = Frames.Fresh();
+				Frames.NewProcess();
+				Host.StartupScene.Build(server.BaseUrl, save);
+				SceneController scenes = AccessInstance<Configure>.accessGO().GetComponent<SceneController>();
+				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Gui + "termsOfService/DialogPanel/Terms/button_agree") != null, 60, FrameMs));
+
+				new GameObject("BattleEntry").AddComponent<BattleEntry>();
+				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeObnerixQuest, 60, FrameMs));
+				ModeObnerixQuest mode = (ModeObnerixQuest)scenes.CurrentScene;
+				UserData.Info before = UserData.GetStatus();
+				uint level = before.level, exp = before.exp, money = before.money;
+				// the battle seeds its numbers (and so the pieces) from the clock once loaded: fixed seeds instead
+				Assert.True(Frames.RunUntil(() => mode.MainTurn == ModeObnerixQuest.Turn.FirstScenarioCheck_e));
+				RandomGenerator.Initialize(7u);
+				UnityEngine.Random.InitState(7);
+				Assert.True(Frames.RunUntil(() => mode.MainTurn == ModeObnerixQuest.Turn.Battle_e));
+
+				ObnerixMain main = ObnerixMainAccessor.Main;
+				BattleQuest battle = mode.GetComponentInChildren<BattleQuest>();
+				PuzzlePlayer player = new PuzzlePlayer(main);
+				uint enemyHp = battle.AllEnemyHp;
+				int stock = 0;
+				bool hurt = false;
+				Assert.True(0 < enemyHp);
+				Assert.True(Frames.RunUntil(() =>
+				{
+					player.Step();
+					stock = Math.Max(stock, main.getLineStockCount());
+					hurt |= 0 == mode.stageCount && battle.EnemyModel.Sum(enemy => (long)enemy.HP) < enemyHp;
+					return mode.MainTurn == ModeObnerixQuest.Turn.Quest_Clear_End_e || main.getEngineState() == ObnerixCore.State.stateTopOut;
+				}, 120));
+				Assert.Equal(ModeObnerixQuest.Turn.Quest_Clear_End_e, mode.MainTurn);
+				Assert.True(2 <= stock);
+				Assert.True(hurt);
+				Assert.Equal(1, mode.stageCount);
+				Assert.True(0 < battle.HeroHP);
+
+				// the tips after the clear, then EndBattle and back to the quest screen with the result
+				Assert.True(Frames.RunUntil(() => Host.Program.Tap(Gui + "Tips/DialogPanel/button00"), 60, FrameMs));
+				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeQuest && null != scenes.CurrentScene.GetComponentInChildren<Result>(), 60, FrameMs));
+				UserData.Info after = UserData.GetStatus();
+				Assert.True(level < after.level && exp < after.exp && money < after.money);
+				string reward = Gui + "uiTop_Result/Quest/QuestResult/";
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(reward + "GoldV \"" + (after.money - money) + "\"")
+					&& Host.Program.Screen().Contains(reward + "ExpV \"" + (after.exp - exp) + "\""), 60, FrameMs));
+			}
+		}
+	}
+}
