@@ -29,7 +29,9 @@ namespace Tests.Battle
 				Frames.NewProcess();
 				Host.StartupScene.Build(server.BaseUrl, save);
 				SceneController scenes = AccessInstance<Configure>.accessGO().GetComponent<SceneController>();
-				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Gui + "termsOfService/DialogPanel/Terms/button_agree") != null, 60, FrameMs));
+				// Boot has logged in once it asks for the terms, or shows the title when they were agreed.
+				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Gui + "termsOfService/DialogPanel/Terms/button_agree") != null
+					|| Host.Program.Resolve(Gui + "title/TitleMenu/TapToStart") != null, 60, FrameMs));
 
 				new GameObject("BattleEntry").AddComponent<BattleEntry>();
 				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeObnerixQuest, 60, FrameMs));

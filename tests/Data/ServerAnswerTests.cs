@@ -85,6 +85,7 @@ namespace Tests.Data
 			using (GameServerProcess server = new GameServerProcess())
 			{
 				ServerScene scene = new ServerScene(server.BaseUrl);
+				SystemData.setAccountData("1", "100000000001", "standin");
 
 				// No session yet.
 				scene.Post(UserData.apiName);

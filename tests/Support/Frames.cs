@@ -44,11 +44,12 @@ namespace Tests.Support
 		/// made anew rather than kept from an earlier test (their objects are gone), no master data
 		/// is held in memory yet (its version is the empty one a new process starts with), and the
 		/// statics an earlier game left are as a new process has them: Boot's one-time set-up not
-		/// done, no battle running, no account read, no puzzle message handlers.
+		/// done, no battle running, no request under way, no account read, no puzzle message handlers.
 		/// </summary>
 		public static void NewProcess()
 		{
 			typeof(Boot).GetField("isFirstInit", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+			typeof(ServerAccess).GetField("_mutex", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 			NetworkErrorHandler.isBattle = false;
 			typeof(SystemData).GetField("account", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			DRASANEX.ObnerixCore.ObnerixCoreMessaging.GetServer().AllRemoveHandler();
