@@ -72,7 +72,9 @@ namespace Host
 				if (!Tap(arg)) Console.WriteLine("no active object at " + arg);
 				return 1;
 			case "key":
-				EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
+				KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), arg, true);
+				EngineHost.PressKey(key);
+				EngineHost.ReleaseKey(key);
 				return 1;
 			case "wait":
 				return int.Parse(arg);

@@ -159,6 +159,11 @@ public class ListViewBase : PacketBase
 		set
 		{
 			_eventEnabled = value;
+			// The list's root goes too: a handled tap turns every root off until its owner turns it on.
+			if (null != EventRoot)
+			{
+				EventRoot.IsEnabled = value;
+			}
 			foreach (ListViewItem item in listItems)
 			{
 				if (null == item)
@@ -177,13 +182,14 @@ public class ListViewBase : PacketBase
 		}
 	}
 
-	/// <summary> 表示するか </summary>
+	/// <summary> 表示するか. 項目の入力のまとめ役も一緒に止めたり戻したりします </summary>
 	public bool IsVisible
 	{
 		get { return VersionUtility.IsActiveSelf(listView); }
 		set
 		{
 			VersionUtility.SetActiveSelf(listView, value);
+			EventRoot.IsEnabled = value;
 			if (null != _slider)
 			{
 				VersionUtility.SetActiveSelf(_slider.gameObject, value);

@@ -439,6 +439,10 @@ public partial class ObnerixMain : ObnerixBase, IHandler
 		}
 
 		if (messageId == (int)ObnerixMessage.LockCurrentTetrimino ) {
+			// In the tutorial each placed piece moves the script on, whether or not it clears a line.
+			if ( IsTutorial() ) {
+				FixTutorialMino();
+			}
 			// With no drop data the attribute is sent as 0. The last piece colour goes in the
 			// userData slot either way.
 			if ( dropData != null ) {

@@ -88,7 +88,7 @@ public abstract class SceneBase : MonoBehaviour
 	/// </summary>
 	public enum SceneResult
 	{
-		SUCCESS	= 0,	///< 成功
+		SUCCESS	= 1,	///< 成功(ModeQuestはGameFirstの1でユーザデータを読み直す)
 	}
 
 	/// <summary>

@@ -317,7 +317,7 @@ namespace GameServer
 				["useStamina"] = GameState.Long(boss, "useStamina", 1),
 				["battleCount"] = GameState.Long(me, "battleCount"),
 				["flag"] = ParticipantFlag(boss, MyId),
-				["userName"] = GameState.Str(finder, "nickname"),
+				["userName"] = GameState.Str(boss, "discoverer") == MyId ? string.Empty : GameState.Str(finder, "nickname"),
 				["limitDate"] = GameState.Date(GameState.Time(boss, "limitDate")),
 				["startDate"] = GameState.Date(GameState.Time(boss, "startDate")),
 				["escapeTime"] = GameState.Long(boss, "escapeTime"),
@@ -426,7 +426,7 @@ namespace GameServer
 			{
 				["actId"] = string.Empty,
 				["monsterId"] = GameState.Long(boss, "monsterId"),
-				["slot"] = 0,
+				["slot"] = 3,
 				["level"] = GameState.Long(boss, "level", 1),
 				["skillId"] = 0,
 				["skillRank"] = 1,
@@ -533,29 +533,38 @@ namespace GameServer
 			};
 		}
 
+		/// <summary>
+		/// The event shown to the client (GetEventInfo, the home info) in its EventInfo form, or null when none runs.
+		/// </summary>
+		private JsonObject CurrentEventInfo()
+		{
+			JsonObject ev = _state.CurrentEvent.Length == 0 ? null : _state.Event(_state.CurrentEvent);
+			if (ev == null || !Within(ev, "startDate", "endDate"))
+			{
+				return null;
+			}
+			bool pvp = _state.CurrentEvent == "pvp";
+			return new JsonObject
+			{
+				["eventId"] = GameState.Str(ev, "eventId"),
+				["eventType"] = GameState.Long(ev, "eventType", pvp ? 5 : 1),
+				["startDate"] = GameState.Date(GameState.Time(ev, "startDate")),
+				["endDate"] = GameState.Date(GameState.Time(ev, "endDate")),
+				["endBattleDate"] = pvp ? null : GameState.Date(GameState.Time(ev, "endBattleDate")),
+				["endEncountDate"] = null,
+				["matchingEndDate"] = pvp ? GameState.Date(GameState.Time(ev, "matchingEndDate")) : null,
+				["pointEventNum"] = 0,
+				["pointEventList"] = new JsonArray(),
+			};
+		}
+
 		private void RegisterRaid()
 		{
 			// The event GetEventInfo names; its dates come from the events' seeded hours.
 			On("GetEventInfo", r =>
 			{
-				JsonObject ev = _state.CurrentEvent.Length == 0 ? null : _state.Event(_state.CurrentEvent);
-				if (ev == null || !Within(ev, "startDate", "endDate"))
-				{
-					return Reply.Fail("no_event");
-				}
-				bool pvp = _state.CurrentEvent == "pvp";
-				return Reply.Ok(new JsonObject
-				{
-					["eventId"] = GameState.Str(ev, "eventId"),
-					["eventType"] = GameState.Long(ev, "eventType", pvp ? 5 : 1),
-					["startDate"] = GameState.Date(GameState.Time(ev, "startDate")),
-					["endDate"] = GameState.Date(GameState.Time(ev, "endDate")),
-					["endBattleDate"] = pvp ? null : GameState.Date(GameState.Time(ev, "endBattleDate")),
-					["endEncountDate"] = null,
-					["matchingEndDate"] = pvp ? GameState.Date(GameState.Time(ev, "matchingEndDate")) : null,
-					["pointEventNum"] = 0,
-					["pointEventList"] = new JsonArray(),
-				});
+				JsonObject info = CurrentEventInfo();
+				return info == null ? Reply.Fail("no_event") : Reply.Ok(info);
 			});
 			// The raid check after a quest: the user's event state, and a boss found when the user has none alive.
 			On("CheckRaidEvent", r =>
@@ -656,7 +665,7 @@ namespace GameServer
 				{
 					if (GameState.Long(f, "status", 1) == 1)
 					{
-						list.Add(HelperInfo(f, 0));
+						list.Add(HelperInfo(f, 1));
 					}
 				}
 				return Reply.Ok(new JsonObject { ["helperNum"] = list.Count, ["helperList"] = list });

@@ -129,7 +129,7 @@ namespace GameServer
 
 		private void RegisterQuest()
 		{
-			// Helpers: the user's friends (type 0).
+			// Helpers: the user's friends (type 1, HelperData.FriendType.Friend_e).
 			On("GetHelperList", r =>
 			{
 				var list = new JsonArray();
@@ -137,7 +137,7 @@ namespace GameServer
 				{
 					if (GameState.Long(f, "status", 1) == 1)
 					{
-						list.Add(HelperInfo(f, 0));
+						list.Add(HelperInfo(f, 1));
 					}
 				}
 				return Reply.Ok(new JsonObject { ["helperNum"] = list.Count, ["helperList"] = list });
@@ -342,6 +342,19 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>The exp a monster needs from its level to the next (the level table's "exp"); 0 when the table has no row.</summary>
+		private long NextLevelExp(long levelUpInfoId, int level)
+		{
+			foreach (JsonNode row in _state.Arr(_state.Master, "levelUp"))
+			{
+				if (GameState.Long(row, "monsterLevelUpInfoId", 1) == levelUpInfoId && GameState.Long(row, "level") == level)
+				{
+					return GameState.Long(row, "exp");
+				}
+			}
+			return 0;
+		}
+
 		private void RegisterMonster()
 		{
 			On("SellMonster", r =>
@@ -398,13 +411,21 @@ namespace GameServer
 				long oldExp = GameState.Long(baseMon, "exp");
 				long newExp = oldExp + exp;
 				int limit = baseMst == null ? 1 : (int)GameState.Long(baseMst, "limitLv", 1);
-				int newLevel = _state.LevelForExp(baseMst == null ? 1 : GameState.Long(baseMst, "monsterLevelUpInfoId", 1), newExp, limit);
-				long maxExp = _state.ExpForLevel(baseMst == null ? 1 : GameState.Long(baseMst, "monsterLevelUpInfoId", 1), limit);
-				long roundDown = 0;
-				if (newLevel >= limit && maxExp > 0 && newExp > maxExp)
+				long levelUpInfoId = baseMst == null ? 1 : GameState.Long(baseMst, "monsterLevelUpInfoId", 1);
+				// A monster's exp counts toward its next level, as the client's preview reckons it:
+				// each level's "exp" of the level table is spent in turn; at the level cap the rest is cut.
+				int newLevel = oldLevel;
+				long need;
+				while (newLevel < limit && (need = NextLevelExp(levelUpInfoId, newLevel)) > 0 && newExp >= need)
 				{
-					roundDown = newExp - maxExp;
-					newExp = maxExp;
+					newExp -= need;
+					newLevel++;
+				}
+				long roundDown = 0;
+				if (newLevel >= limit)
+				{
+					roundDown = newExp;
+					newExp = 0;
 				}
 				baseMon["exp"] = newExp;
 				baseMon["level"] = newLevel;
@@ -423,7 +444,7 @@ namespace GameServer
 					["diffSkillLvUse"] = 0,
 					["roundDownExp"] = roundDown,
 					["successExpRate"] = 1.0,
-					["successName"] = string.Empty,
+					["successName"] = "succsess",
 					["isMaterialMonsterSameAttribute"] = 0,
 					["hpPlus"] = GameState.Long(baseMon, "hpPlus"),
 					["atkPlus"] = GameState.Long(baseMon, "atkPlus"),
@@ -528,7 +549,7 @@ namespace GameServer
 					return Reply.Fail("need_paid_point");
 				}
 				long limit = GameState.Long(_state.Master, "limitMaxMonster", 500);
-				long max = Math.Min(limit, GameState.Long(_state.User, "maxMonster", 100) + 5 * count);
+				long max = Math.Min(limit, GameState.Long(_state.User, "maxMonster", 100) + count);
 				_state.User["paidPoint"] = paid - cost;
 				_state.User["maxMonster"] = max;
 				return Reply.Ok(new JsonObject { ["maxMonster"] = max, ["paidPoint"] = paid - cost, ["extensionCount"] = count, ["paidCost"] = cost, ["limitMaxMonster"] = limit });
@@ -571,7 +592,7 @@ namespace GameServer
 				}
 				return Reply.Ok(new JsonObject { ["isViewDrawRate"] = 1, ["drawList"] = list, ["drawNum"] = list.Count });
 			});
-			// A draw: the cost by costType (0 money, 1 free points, 2 paid points), then monsters by ratio.
+			// A draw: the cost by costType (0 friend points, 1 paid points, 2 tickets, which the stand-in holds none of), then monsters by ratio.
 			On("AlphaGacha", r =>
 			{
 				JsonObject g = MasterGacha(r.Long("gacha_id"));
@@ -581,11 +602,11 @@ namespace GameServer
 				}
 				long costType = GameState.Long(g, "costType");
 				long cost = GameState.Long(g, "cost");
-				string field = costType == 0 ? "money" : costType == 2 ? "paidPoint" : "freePoint";
-				long have = GameState.Long(_state.User, field);
-				if (have < cost)
+				string field = costType == 0 ? "freePoint" : costType == 1 ? "paidPoint" : null;
+				long have = field == null ? 0 : GameState.Long(_state.User, field);
+				if (field == null || have < cost)
 				{
-					return Reply.Fail(costType == 2 ? "need_paid_point" : costType == 0 ? "need_money" : "need_point");
+					return Reply.Fail("cost_short");
 				}
 				int count = (int)Math.Max(1, GameState.Long(g, "dischargeNumber", 1));
 				if (_state.Monsters.Count + count > GameState.Long(_state.User, "maxMonster", 100))
@@ -641,7 +662,7 @@ namespace GameServer
 					["retryCount"] = 0,
 					["costType"] = costType,
 					["nextGachaInfo"] = null,
-					["userStockCount"] = 0,
+					["userStockCount"] = GameState.Long(g, "userStockCount", -1),
 				});
 			});
 			// No retry draws in the stand-in.
@@ -859,8 +880,17 @@ namespace GameServer
 				}
 				return Reply.Ok(Empty());
 			});
+			// A mail whose present is not yet received stays.
 			On("DeleteMail", r =>
 			{
+				foreach (long id in r.Ids("ids"))
+				{
+					JsonObject m = MailById(id);
+					if (m != null && m["attachment"] != null && GameState.Long(m, "accepted") == 0)
+					{
+						return Reply.Fail("attachment_data_found");
+					}
+				}
 				foreach (long id in r.Ids("ids"))
 				{
 					JsonObject m = MailById(id);
@@ -908,7 +938,7 @@ namespace GameServer
 				}
 				if (list.Count == 0)
 				{
-					return Reply.Fail("attachment_data_found");
+					return Reply.Fail("data_not_found");
 				}
 				return Reply.Ok(new JsonObject { ["mailAttachmentDataNum"] = list.Count, ["mailAttachmentDataList"] = list });
 			});
@@ -950,18 +980,90 @@ namespace GameServer
 			});
 			On("GetLoginBonusInfo", r => Reply.Ok(LoginBonusInfo()));
 			On("GetNews", r => Reply.Ok(new JsonObject { ["newsNum"] = 0, ["newsList"] = new JsonArray(), ["newList"] = new JsonArray() }));
-			On("AcceptAchievementMission", r => Reply.Fail("not_found"));
-
-			// Billing: no products, and nothing is ever paid.
-			On("GetPaymentProductList", r => Reply.Ok(new JsonObject
+			// An achievement's reward: reward_mode 1 takes a cleared mission (status 1 or 101) to received (2)
+			// and gives the user its prizes (the mission's attachData, prize ids joined by '*'; types as
+			// for mail presents); reward_mode 0 only marks a mission whose condition is met as cleared.
+			On("AcceptAchievementMission", r =>
 			{
-				["data"] = new JsonArray(),
-				["exDataNum"] = 0,
-				["exDataList"] = new JsonArray(),
-				["limitedBonusNum"] = 0,
-				["limitedBonusList"] = new JsonArray(),
-			}));
-			On("Prepayment", r => Reply.Fail("unknown_productid"));
+				long id = r.Long("achievement_id");
+				long mode = r.Long("reward_mode");
+				JsonObject status = null;
+				foreach (JsonNode n in _state.Arr(_state.Achievements, "statuses"))
+				{
+					if (GameState.Long(n, "achievementId") == id) status = n.AsObject();
+				}
+				JsonObject mission = null;
+				foreach (JsonNode n in _state.Arr(_state.Master, "achievementMission"))
+				{
+					if (GameState.Long(n, "id") == id) mission = n.AsObject();
+				}
+				long now = GameState.Long(status, "status");
+				if (status == null || mission == null || (now != 1 && now != 101) || (mode == 0 && now != 101))
+				{
+					return Reply.Fail("invalid_state");
+				}
+				JsonArray prizes = null;
+				if (mode == 1)
+				{
+					prizes = new JsonArray();
+					foreach (string prizeId in GameState.Str(mission, "attachData").Split('*'))
+					{
+						foreach (JsonNode p in _state.Arr(_state.Master, "managementPrize"))
+						{
+							if (GameState.Long(p, "prizeId").ToString() != prizeId) continue;
+							string data = GameState.Str(p, "data");
+							JsonNode d = JsonNode.Parse(data);
+							long type = GameState.Long(d, "type");
+							long point = GameState.Long(d, "point");
+							if (type == 1) _state.User["paidPoint"] = GameState.Long(_state.User, "paidPoint") + point;
+							else if (type == 2) _state.User["freePoint"] = GameState.Long(_state.User, "freePoint") + point;
+							else if (type == 3) _state.User["money"] = GameState.Long(_state.User, "money") + point;
+							else if (type == 4) _state.AddMonster(GameState.Long(d, "monsterId"), (int)GameState.Long(d, "level", 1));
+							prizes.Add(data);
+						}
+					}
+				}
+				status["status"] = mode == 1 ? 2 : 1;
+				return Reply.Ok(new JsonObject
+				{
+					["achievementId"] = id,
+					["rewardMode"] = mode,
+					["isAccept"] = mode == 1,
+					["prizeNum"] = prizes == null ? 0 : prizes.Count,
+					["prizeList"] = prizes,
+				});
+			});
+
+			// Billing: the master's products, on sale from a day ago for a month; a known product may
+			// be prepaid, and nothing is ever paid.
+			On("GetPaymentProductList", r =>
+			{
+				var data = new JsonArray();
+				foreach (JsonNode p in _state.Arr(_state.Master, "products"))
+				{
+					JsonObject d = p.DeepClone().AsObject();
+					d["start_date"] = GameState.Date(DateTime.UtcNow.AddDays(-1));
+					d["end_date"] = GameState.Date(DateTime.UtcNow.AddDays(30));
+					d["create_date"] = GameState.Date(DateTime.UtcNow.AddDays(-1));
+					data.Add(new JsonObject { ["detail"] = new JsonArray(d) });
+				}
+				return Reply.Ok(new JsonObject
+				{
+					["data"] = data,
+					["exDataNum"] = 0,
+					["exDataList"] = new JsonArray(),
+					["limitedBonusNum"] = 0,
+					["limitedBonusList"] = new JsonArray(),
+				});
+			});
+			On("Prepayment", r =>
+			{
+				foreach (JsonNode p in _state.Arr(_state.Master, "products"))
+				{
+					if (GameState.Str(p, "product_id") == r["product_id"]) return Reply.Ok(Empty());
+				}
+				return Reply.Fail("unknown_productid");
+			});
 			On("PaymentGoogle", r => Reply.Fail("unknown_productid"));
 		}
 	}

@@ -221,12 +221,30 @@ namespace GameServer
 				return Reply.Ok(new JsonObject { ["version"] = _state.MasterVersion, ["missionNum"] = list.Count, ["missionList"] = list });
 			});
 
-			// Achievements: the stand-in has none, so both parts stay as the client holds them.
-			On("GetAchievementMissionList", r => Reply.Ok(new JsonObject
+			// Achievements and their prizes: each part ("achievementMission@V*managementPrize@V") is
+			// sent whole unless the client already holds the master's version.
+			On("GetAchievementMissionList", r =>
 			{
-				["achievementMission"] = new JsonObject { ["info"] = "same_version" },
-				["managementPrize"] = new JsonObject { ["info"] = "same_version" },
-			}));
+				var held = new Dictionary<string, string>();
+				foreach (string part in r["version"].Split('*'))
+				{
+					int at = part.IndexOf('@');
+					if (at > 0) held[part.Substring(0, at)] = part.Substring(at + 1);
+				}
+				var reply = new JsonObject();
+				foreach (string key in new[] { "achievementMission", "managementPrize" })
+				{
+					string v;
+					if (held.TryGetValue(key, out v) && v == _state.MasterVersion)
+					{
+						reply[key] = new JsonObject { ["info"] = "same_version" };
+						continue;
+					}
+					JsonArray src = _state.Arr(_state.Master, key);
+					reply[key] = new JsonObject { ["version"] = _state.MasterVersion, ["info"] = string.Empty, ["dataNum"] = src.Count, ["dataList"] = src.DeepClone() };
+				}
+				return Reply.Ok(reply);
+			});
 		}
 
 		private void MasterList(string api, string numKey, string listKey, string masterKey)
@@ -361,9 +379,13 @@ namespace GameServer
 			};
 		}
 
+		// The user's achievement progress values and mission statuses, as the data file seeds them.
 		private JsonObject AchievementUserData()
 		{
-			return new JsonObject { ["dataNum"] = 0, ["dataList"] = new JsonArray(), ["statusNum"] = 0, ["statusList"] = new JsonArray() };
+			JsonObject a = _state.Achievements;
+			JsonArray values = _state.Arr(a, "values");
+			JsonArray statuses = _state.Arr(a, "statuses");
+			return new JsonObject { ["dataNum"] = values.Count, ["dataList"] = values.DeepClone(), ["statusNum"] = statuses.Count, ["statusList"] = statuses.DeepClone() };
 		}
 
 		private void RegisterUser()
@@ -389,7 +411,7 @@ namespace GameServer
 				["achievementUserData"] = AchievementUserData(),
 				["friendTopData"] = FriendTop(),
 				["saleInfo"] = new JsonObject { ["message"] = string.Empty, ["saleProductNum"] = 0, ["saleProductList"] = new JsonArray() },
-				["eventInfo"] = null,
+				["eventInfo"] = CurrentEventInfo(),
 				["nowDate"] = GameState.Now(),
 			}));
 			On("GetShopSaleInfo", r => Reply.Ok(new JsonObject

@@ -119,6 +119,11 @@ namespace GameServer
 
 		public async Task Handle(HttpContext context)
 		{
+			await Handle(context, await ReadRequest(context));
+		}
+
+		public static async Task<Request> ReadRequest(HttpContext context)
+		{
 			var req = new Request();
 			req.Api = context.Request.Query["api"].ToString();
 			foreach (var q in context.Request.Query)
@@ -144,7 +149,11 @@ namespace GameServer
 					}
 				}
 			}
+			return req;
+		}
 
+		public async Task Handle(HttpContext context, Request req)
+		{
 			Reply reply;
 			lock (_state.Lock)
 			{

@@ -60,6 +60,7 @@ namespace GameServer
 		public JsonArray Monsters { get { return Arr(Root, "monsters"); } }
 		public JsonArray Friends { get { return Arr(Root, "friends"); } }
 		public JsonArray Mails { get { return Arr(Root, "mails"); } }
+		public JsonObject Achievements { get { if (Root["achievements"] == null) Root["achievements"] = new JsonObject(); return Root["achievements"].AsObject(); } }
 		public JsonArray QuestPlay { get { return Arr(Root, "questPlay"); } }
 		public JsonArray Library { get { return Arr(Root, "library"); } }
 		public JsonArray Decks { get { return Arr(Root, "decks"); } }

@@ -73,6 +73,7 @@ namespace GameServer
 			}
 			Api api = new Api(state, port);
 			Download download = new Download(state, port);
+			Accounts accounts = new Accounts(api, state, dataPath, port);
 
 			var cert = TlsSniff.CreateCertificate();
 			var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { Args = new string[0] });
@@ -95,7 +96,7 @@ namespace GameServer
 				{
 					if (path == "/index.php" || path == "/index.php/")
 					{
-						await api.Handle(context);
+						await accounts.Handle(context);
 					}
 					else if (path.StartsWith("/connect/"))
 					{

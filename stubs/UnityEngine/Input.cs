@@ -147,6 +147,28 @@ namespace UnityEngine
 					}
 				}
 			}
+			inputString = TypedText();
+		}
+
+		// the text typed this frame (inputString): the keys that went down, as a keyboard gives them
+		static string TypedText()
+		{
+			bool shift = s_Held.Contains(KeyCode.LeftShift) || s_Held.Contains(KeyCode.RightShift);
+			string text = string.Empty;
+			foreach (KeyCode key in s_Down)
+			{
+				if (key >= KeyCode.A && key <= KeyCode.Z)
+					text += (char)((shift ? 'A' : 'a') + (key - KeyCode.A));
+				else if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9)
+					text += (char)('0' + (key - KeyCode.Alpha0));
+				else if (key == KeyCode.Space)
+					text += ' ';
+				else if (key == KeyCode.Backspace)
+					text += '\b';
+				else if (key == KeyCode.Return || key == KeyCode.KeypadEnter)
+					text += '\n';
+			}
+			return text;
 		}
 
 		internal static void EndFrame()

@@ -44,7 +44,7 @@ namespace Tests.Support
 		/// made anew rather than kept from an earlier test (their objects are gone), no master data
 		/// is held in memory yet (its version is the empty one a new process starts with), and the
 		/// statics an earlier game left are as a new process has them: Boot's one-time set-up not
-		/// done, no battle running, no request under way, no account read, no puzzle message handlers.
+		/// done, no battle running, no request under way, no account or saved data read, no puzzle message handlers.
 		/// </summary>
 		public static void NewProcess()
 		{
@@ -52,6 +52,11 @@ namespace Tests.Support
 			typeof(ServerAccess).GetField("_mutex", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 			NetworkErrorHandler.isBattle = false;
 			typeof(SystemData).GetField("account", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			foreach (string name in new string[] { "systemEx", "payment", "session", "version", "option", "tutorial", "state" })
+			{
+				FieldInfo saved = typeof(SystemData).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
+				saved.SetValue(null, Activator.CreateInstance(saved.FieldType));
+			}
 			DRASANEX.ObnerixCore.ObnerixCoreMessaging.GetServer().AllRemoveHandler();
 			foreach (Type type in typeof(Instance).Assembly.GetTypes())
 			{

@@ -14,12 +14,17 @@ namespace Tests.Support
 
 		public string BaseUrl { get; private set; }
 
-		public GameServerProcess()
+		public GameServerProcess() : this(string.Empty)
+		{
+		}
+
+		/// <summary>The stand-in with further options, e.g. "--data FILE" for another seed.</summary>
+		public GameServerProcess(string options)
 		{
 			int port = FreePort();
 			string repo = Host.StartupScene.FindRepo();
 			ProcessStartInfo start = new ProcessStartInfo("dotnet",
-				"run --no-build --project \"" + Path.Combine(repo, "stubs", "GameServer") + "\" -- --port " + port);
+				"run --no-build --project \"" + Path.Combine(repo, "stubs", "GameServer") + "\" -- --port " + port + " " + options);
 			start.UseShellExecute = false;
 			start.RedirectStandardOutput = true;
 			start.RedirectStandardError = true;

@@ -178,6 +178,6 @@ public static partial class PluginInterface
 		Store.testMode = val;
 	}
 
-	/// <summary>Test-mode price: none is known to the stand-in.</summary>
-	public static int GetTestProductPrice(string productId) { return 0; }
+	/// <summary>Test-mode price: none is known to the stand-in (negative: no store price, the server's stays).</summary>
+	public static int GetTestProductPrice(string productId) { return -1; }
 }

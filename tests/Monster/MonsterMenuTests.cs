@@ -1,0 +1,87 @@
+using Tests.Support;
+using Xunit;
+
+namespace Tests.Monster
+{
+	public class MonsterMenuTests
+	{
+		private const string Combine = Play.Gui + "uiTop_MonsterTop/uiTop_MonsterCombine/";
+		private const string Sell = Play.Gui + "uiTop_MonsterTop/uiTop_MonsterSell/";
+
+		/// <summary>
+		/// The monster menu's power-up, from the home screen: the base monster (level 3, in the team)
+		/// and one monster outside every team as its material are picked, the power-up is confirmed,
+		/// CombineMonster answers, its effect and the result detail play, and the screen returns to
+		/// the power-up home. The base has the level and exp the server answered, the fed monster is
+		/// gone and the coins are paid.
+		/// </summary>
+		[Fact]
+		public void PowerUpFeedsAMonsterToTheBaseAndTheServerRaisesItsLevel()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				SceneController scenes = Play.Start(server);
+				Assert.True(Play.ToHome());
+
+				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/menu/button_monster"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_MonsterTop/SystemMenuListView/Power-up"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "tutorialCombineStep1/DialogPanel/button00"));
+				Assert.Equal(5, UserMonsterData.NumMonsters);
+				uint money = UserData.Money;
+
+				// the base: the first of the list (the team comes first), monster 3
+				Assert.True(Play.TapWhenShown(Combine + "monster_gousei_main/WindowBefore/monster"));
+				Assert.True(Play.TapWhenShown(Combine + "ListView/000"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "Monster/DialogPanel/button02"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "tutorialCombineStep2/DialogPanel/button00"));
+				// the material: the last of the list, outside every team
+				Assert.True(Play.TapWhenShown(Combine + "monster_gousei_main/button_allselect"));
+				Assert.True(Play.TapWhenShown(Combine + "ListView/004"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_determine"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "tutorialCombineStep3/DialogPanel/button00"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_determine"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "doYouCompose/DialogPanel/button01"));
+
+				// the result detail, then back to the power-up home
+				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Play.Gui + "monster_detail/level") != null, 60, Play.FrameMs));
+				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_return"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Combine + "monster_gousei_main/button_allselect") != null, 60, Play.FrameMs));
+
+				UserMonsterData.Info baseMonster = UserMonsterData.GetMonster(3);
+				Assert.Equal(4, baseMonster.level);
+				Assert.Equal(100, baseMonster.exp);
+				Assert.Equal(4, UserMonsterData.NumMonsters);
+				Assert.Equal(money - 300u, UserData.Money);
+				Assert.Equal("ModeQuest", scenes.CurrentScene.GetType().Name);
+			}
+		}
+
+		/// <summary>
+		/// The monster menu's sale, from the home screen: a monster outside every team is checked in
+		/// the list and sold; SellMonster answers the price and the monsters left, and the list and
+		/// the coins show them.
+		/// </summary>
+		[Fact]
+		public void SaleRemovesTheMonsterAndPaysItsPrice()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				Play.Start(server);
+				Assert.True(Play.ToHome());
+
+				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/menu/button_monster"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_MonsterTop/SystemMenuListView/Sell"));
+				Assert.True(Play.TapWhenShown(Sell + "ListView/004"));
+				uint money = UserData.Money;
+				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_determine"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "MonsterSell/DialogPanel/button01"));
+
+				Assert.True(Frames.RunUntil(() => UserMonsterData.NumMonsters == 4, 60, Play.FrameMs));
+				Assert.Null(UserMonsterData.GetMonster(4));
+				Assert.Equal(money + 50u, UserData.Money);
+				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Sell + "monster_select/Label") != null
+					&& Host.Program.Screen().Contains(Sell + "monster_select/Label \"4/100\""), 60, Play.FrameMs));
+			}
+		}
+	}
+}

@@ -1,0 +1,73 @@
+using System;
+using DRASANEX.ObnerixCore;
+using Tests.Battle;
+using Tests.Support;
+using Xunit;
+
+namespace Tests.Raid
+{
+	public class RaidTests
+	{
+		private const string Gui = Play.Gui;
+
+		/// <summary>
+		/// The raid event from the home screen: its widget opens the event top with the live bosses,
+		/// the player's own boss is attacked for one event stamina with a friend's help and the deck,
+		/// and the raid battle is fought with the engine's keys until the boss falls; EndRaidBattle
+		/// sends the damage, the server takes it off the boss and pays the win, and the raid result
+		/// screen shows the money, experience and score it answered.
+		/// </summary>
+		[Fact]
+		public void RaidBattleDamageReachesTheServerAndTheResultScreen()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				SceneController scenes = Play.Start(server);
+				Assert.True(Play.ToHome());
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_HomeTop/HomeWidget_EventRaid/Home/WidgetEventRaid"));
+				Assert.True(Play.TapWhenShown(Gui + "tutorialRaidStep1/DialogPanel/button00"));
+				string boss = Gui + "uiTop_ObneRix.Event.RaidEventTop/ListView/000";
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(boss + "/hp \"1,500\""), 60, Play.FrameMs));
+				Assert.True(Play.TapWhenShown(boss));
+				Assert.True(Play.TapWhenShown(Gui + "tutorialRaidStep2/DialogPanel/button00"));
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.RaidBossDetail/RaidMission_Information/Button_magni_one"));
+				Assert.True(Play.TapWhenShown(Gui + "UseGutsConfirm/DialogPanel/button01"));
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_QuestTop/HelperListView/000/select_button"));
+				Assert.True(Play.TapWhenShown(Gui + "Help/HelpBase/DialogPanel/return"));
+				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_determine"));
+
+				// the battle seeds its numbers from the clock once loaded: fixed seeds instead
+				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeObnerixQuestRaid, 60, Play.FrameMs));
+				ModeObnerixQuestRaid mode = (ModeObnerixQuestRaid)scenes.CurrentScene;
+				Assert.True(Frames.RunUntil(() => mode.MainTurn == ModeObnerixQuest.Turn.QuestStart_e));
+				RandomGenerator.Initialize(7u);
+				UnityEngine.Random.InitState(7);
+				Assert.True(Frames.RunUntil(() => mode.MainTurn == ModeObnerixQuest.Turn.Battle_e));
+				ObnerixMain main = ObnerixMainAccessor.Main;
+				BattleQuest battle = mode.GetComponentInChildren<BattleQuest>();
+				PuzzlePlayer player = new PuzzlePlayer(main);
+				Assert.Equal(1500u, battle.StartRaidBossHP);
+				uint money = UserData.GetStatus().money;
+				Assert.True(Frames.RunUntil(() =>
+				{
+					player.Step();
+					return mode.MainTurn == ModeObnerixQuest.Turn.Quest_Clear_End_e || main.getEngineState() == ObnerixCore.State.stateTopOut;
+				}, 180));
+				Assert.Equal(ModeObnerixQuest.Turn.Quest_Clear_End_e, mode.MainTurn);
+				Assert.Equal(1500u, battle.GetRaidBattleDamage());
+
+				// the tips after the clear, then EndRaidBattle and the raid result
+				Assert.True(Frames.RunUntil(() => Host.Program.Tap(Gui + "Tips/DialogPanel/button00"), 60, Play.FrameMs));
+				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeQuest && null != scenes.CurrentScene.GetComponentInChildren<ResultRaid>(), 60, Play.FrameMs));
+				// the win's money, paid by the server only when the damage took the boss's last HP
+				Assert.Equal(money + 300, UserData.GetStatus().money);
+				string result = Gui + "uiTop_ResultRaid/Event/Raid/RaidResultWin/";
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(result + "Reward/GoldV \"300\"")
+					&& Host.Program.Screen().Contains(result + "Reward/ExpV \"20\""), 60, Play.FrameMs));
+				// the score: discovery 50, joining 10 + 1500 damage / 100, the finish 100
+				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_determine"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(result + "Score/GetScore/point \"175\""), 60, Play.FrameMs));
+			}
+		}
+	}
+}
