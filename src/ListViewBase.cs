@@ -488,17 +488,19 @@ public class ListViewBase : PacketBase
 		_lastViewCenter = float.NaN;
 	}
 
-	/// <summary> 上の余白の項目を作ります </summary>
+	/// <summary> 上の余白の項目を作ります(前の上の余白は破棄) </summary>
 	public T createMarginTop<T>(string name) where T : MarginListItem
 	{
+		if (null != marginTop) Destroy(marginTop.gameObject);
 		T margin = createMargin<T>(name);
 		marginTop = margin;
 		return margin;
 	}
 
-	/// <summary> 下の余白の項目を作ります </summary>
+	/// <summary> 下の余白の項目を作ります(前の下の余白は破棄) </summary>
 	public T createMarginBottom<T>(string name) where T : MarginListItem
 	{
+		if (null != marginBottom) Destroy(marginBottom.gameObject);
 		T margin = createMargin<T>(name);
 		marginBottom = margin;
 		return margin;

@@ -467,7 +467,7 @@ namespace GameServer
 				JsonObject evo = null;
 				foreach (JsonNode e in _state.Arr(_state.Master, "evolutionCombine"))
 				{
-					if (GameState.Long(e, "id") == r.Long("combine_info_id")) evo = e.AsObject();
+					if (GameState.Long(e, "evolutionCombineInfoId") == r.Long("combine_info_id")) evo = e.AsObject();
 				}
 				if (evo == null || GameState.Long(evo, "monsterId") != GameState.Long(baseMon, "monsterId"))
 				{
@@ -483,7 +483,7 @@ namespace GameServer
 					}
 					materials.Add(m);
 				}
-				long cost = GameState.Long(evo, "cost");
+				long cost = GameState.Long(evo, "money");
 				long money = GameState.Long(_state.User, "money");
 				if (money < cost)
 				{
@@ -586,7 +586,7 @@ namespace GameServer
 						list.Add(new JsonObject
 						{
 							["monsterId"] = GameState.Long(rw["monsterInfo"], "monsterId"),
-							["rate"] = total == 0 ? 0.0 : 100.0 * GameState.Long(rw, "ratio") / total,
+							["rate"] = total == 0 ? 0.0 : (double)GameState.Long(rw, "ratio") / total,
 						});
 					}
 				}

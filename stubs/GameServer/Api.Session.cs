@@ -296,6 +296,12 @@ namespace GameServer
 			JsonObject u = _state.User;
 			int deckNo = (int)GameState.Long(u, "deckNo", 1);
 			long[] current = _state.Deck(deckNo - 1);
+			// numFriend is the registered friends only (status 1), not requests sent or received.
+			int friends = 0;
+			foreach (JsonNode f in _state.Friends)
+			{
+				if (GameState.Long(f, "status", 1) == 1) friends++;
+			}
 			var deckList = new JsonArray();
 			for (int d = 0; d < _state.Decks.Count; d++)
 			{
@@ -325,10 +331,10 @@ namespace GameServer
 				["freePoint"] = GameState.Long(u, "freePoint"),
 				["paidPoint"] = GameState.Long(u, "paidPoint"),
 				["healSecPerStamina"] = GameState.Long(u, "healSecPerStamina", 300),
-				["numFriend"] = _state.Friends.Count,
+				["numFriend"] = friends,
 				["maxFriend"] = GameState.Long(u, "maxFriend", 20),
 				["maxMonster"] = GameState.Long(u, "maxMonster", 100),
-				["deckCost"] = _state.DeckCost(current),
+				["deckCost"] = GameState.Long(u, "deckCost"),
 				["totalPower"] = GameState.Long(u, "totalPower"),
 				["deckNo"] = deckNo,
 				["nowDate"] = GameState.Now(),

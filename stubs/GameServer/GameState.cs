@@ -283,31 +283,6 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Level from total exp, by the master level table of the monster (MonsterLevelUpInfo rows).
-		/// </summary>
-		public int LevelForExp(long levelUpInfoId, long exp, int limitLv)
-		{
-			int level = 1;
-			foreach (JsonNode row in Arr(Master, "levelUp"))
-			{
-				long id = Long(row, "monsterLevelUpInfoId", 1);
-				if (id != levelUpInfoId && !(levelUpInfoId == 0 && id == 1))
-				{
-					continue;
-				}
-				if (Long(row, "total") <= exp && Long(row, "level") > level)
-				{
-					level = (int)Long(row, "level");
-				}
-			}
-			if (limitLv > 0 && level > limitLv)
-			{
-				level = limitLv;
-			}
-			return level;
-		}
-
-		/// <summary>
 		/// Parameter value from base to max over the level range, as MonsterData.Info.calcParam does.
 		/// </summary>
 		public static long CalcParam(JsonObject mst, int level, string baseKey, string maxKey, string growthKey, int arousal, string arousalKey)
@@ -407,7 +382,7 @@ namespace GameServer
 				["id"] = NextId("nextMonsterId"),
 				["monsterId"] = monsterId,
 				["level"] = level,
-				["exp"] = ExpForLevel(mst == null ? 1 : Long(mst, "monsterLevelUpInfoId", 1), level),
+				["exp"] = 0,
 				["skillIdLeader"] = mst == null ? 0 : Long(mst, "skillIdLeader"),
 				["skillIdUse"] = skillIdUse,
 				["skillLvUse"] = skillLvUse,
@@ -419,18 +394,6 @@ namespace GameServer
 			Monsters.Add(m);
 			AddLibrary(monsterId);
 			return m;
-		}
-
-		public long ExpForLevel(long levelUpInfoId, int level)
-		{
-			foreach (JsonNode row in Arr(Master, "levelUp"))
-			{
-				if ((Long(row, "monsterLevelUpInfoId", 1) == levelUpInfoId || levelUpInfoId == 0) && Long(row, "level") == level)
-				{
-					return Long(row, "total");
-				}
-			}
-			return 0;
 		}
 
 		public void AddLibrary(long monsterId)

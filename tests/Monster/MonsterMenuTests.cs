@@ -1,4 +1,6 @@
+using System.Text.Json;
 using Tests.Support;
+using UnityEngine;
 using Xunit;
 
 namespace Tests.Monster
@@ -7,6 +9,7 @@ namespace Tests.Monster
 	{
 		private const string Combine = Play.Gui + "uiTop_MonsterTop/uiTop_MonsterCombine/";
 		private const string Sell = Play.Gui + "uiTop_MonsterTop/uiTop_MonsterSell/";
+		private const string Evolution = Play.Gui + "uiTop_MonsterTop/uiTop_MonsterEvolutionList/";
 
 		/// <summary>
 		/// The monster menu's power-up, from the home screen: the base monster (level 3, in the team)
@@ -81,6 +84,50 @@ namespace Tests.Monster
 				Assert.Equal(money + 50u, UserData.Money);
 				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Sell + "monster_select/Label") != null
 					&& Host.Program.Screen().Contains(Sell + "monster_select/Label \"4/100\""), 60, Play.FrameMs));
+			}
+		}
+
+		/// <summary>
+		/// The monster menu's evolution, from the home screen: the evolution list's first row (monster 1,
+		/// in the team, whose one material, another monster 1 outside every team, is at hand) is opened,
+		/// the evolution is confirmed, EvolutionCombineMonster answers and the result detail shows the
+		/// evolved monster. On the server the base is now monster 6 and the material is gone, and the
+		/// coins are paid.
+		/// </summary>
+		[Fact]
+		public void EvolutionTurnsTheBaseIntoItsEvolvedMonsterAndUsesUpTheMaterial()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				Play.Start(server);
+				Assert.True(Play.ToHome());
+
+				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/menu/button_monster"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_MonsterTop/SystemMenuListView/Evolution"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "tutorialEvolutionStep1/DialogPanel/button00"));
+				uint money = UserData.Money;
+				Assert.True(Play.TapWhenShown(Evolution + "EvolutionListView/000"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "tutorialEvolutionStep2/DialogPanel/button00"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_determine"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "doYouCompose/DialogPanel/button01"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(Play.Gui + "monster_detail/name \"Monster 6\""), 60, Play.FrameMs));
+				Assert.Equal(money - 500u, UserData.Money);
+
+				// the server's monsters, as GetMonsterData answers them
+				ServerAccess.Result answer = null;
+				PacketBase packet = new GameObject("Packet").AddComponent<PacketBase>();
+				packet.DelegateResult = (code, result) => answer = result;
+				packet.InitPacket();
+				packet.post(UserMonsterData.apiName);
+				Assert.True(Frames.RunUntil(() => answer != null, 30, Play.FrameMs));
+				var monsters = new System.Collections.Generic.Dictionary<long, long>();
+				foreach (JsonElement m in JsonDocument.Parse(answer.result_data).RootElement.GetProperty("monsterList").EnumerateArray())
+				{
+					monsters[m.GetProperty("id").GetInt64()] = m.GetProperty("monsterId").GetInt64();
+				}
+				Assert.Equal(6, monsters[1]);
+				Assert.False(monsters.ContainsKey(4));
+				Assert.Equal(4, monsters.Count);
 			}
 		}
 	}

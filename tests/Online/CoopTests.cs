@@ -1,11 +1,5 @@
 using System;
-using System.Collections.Concurrent;
-using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Tests.Support;
 using Xunit;
@@ -25,13 +19,13 @@ namespace Tests.Online
 		{
 			using (GameServerProcess server = new GameServerProcess("--event none"))
 			{
-				PhotonNetwork.relayPort = FreePort();
+				PhotonNetwork.relayPort = SecondHost.FreePort();
 				SceneController scenes = Play.Start(server);
 				Assert.True(Play.ToHome());
 				Assert.True(ToCoopRoom(Play.TapWhenShown));
 				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Play.Gui + "CoopRoom/host_button") != null, 60, Play.FrameMs));
 
-				using (SecondHost second = new SecondHost(server.BaseUrl, PhotonNetwork.relayPort))
+				using (SecondHost second = new SecondHost(server.BaseUrl, new Dictionary<string, string> { { "PHOTON_RELAY_PORT", PhotonNetwork.relayPort.ToString() } }))
 				{
 					Task<bool> guest = Task.Run(() => second.ToHome() && ToCoopRoom(second.TapWhenShown) && second.TapWhenShown(Play.Gui + "CoopRoom/button"));
 					// the guest's row shows in the room, and once it is ready the host's Go starts the battle
@@ -62,105 +56,6 @@ namespace Tests.Online
 				if (!tapWhenShown(Play.Gui + path)) return false;
 			}
 			return true;
-		}
-
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
-		/// <summary>A second game: the host program in its own process, driven by its typed commands.</summary>
-		private sealed class SecondHost : IDisposable
-		{
-			private readonly Process process;
-			private readonly StringBuilder output = new StringBuilder();
-			private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
-
-			public SecondHost(string serverUrl, int relayPort)
-			{
-				string repo = Host.StartupScene.FindRepo();
-				string save = Path.Combine(Path.GetTempPath(), "obnerix-tests-" + Guid.NewGuid().ToString("N"));
-				ProcessStartInfo start = new ProcessStartInfo("dotnet", "run --no-build --project \"" + Path.Combine(repo, "host")
-					+ "\" -- --server " + serverUrl + " --save \"" + save + "\"");
-				start.UseShellExecute = false;
-				start.RedirectStandardInput = true;
-				start.RedirectStandardOutput = true;
-				start.RedirectStandardError = true;
-				start.Environment["PHOTON_RELAY_PORT"] = relayPort.ToString();
-				process = Process.Start(start);
-				process.OutputDataReceived += (s, e) =>
-				{
-					if (e.Data == null) return;
-					lock (output) output.AppendLine(e.Data);
-					lines.Add(e.Data);
-				};
-				process.ErrorDataReceived += (s, e) => { };
-				process.BeginOutputReadLine();
-				process.BeginErrorReadLine();
-			}
-
-			/// <summary>As Play.ToHome: the terms, the title, the login dialogs.</summary>
-			public bool ToHome()
-			{
-				return TapWhenShown(Play.Gui + "termsOfService/DialogPanel/Terms/button_agree")
-					&& TapWhenShown(Play.Gui + "title/TitleMenu/TapToStart")
-					&& TapWhenShown(Play.Gui + "LoginBonusFriendPoint/DialogPanel/button00")
-					&& TapWhenShown(Play.Gui + "GachaNews/DialogPanel/button00");
-			}
-
-			public string Output
-			{
-				get { lock (output) return output.ToString(); }
-			}
-
-			private void Send(string command)
-			{
-				process.StandardInput.WriteLine(command);
-				process.StandardInput.Flush();
-			}
-
-			/// <summary>Asks for the screen until the object at path shows, then taps it a second later.</summary>
-			public bool TapWhenShown(string path)
-			{
-				DateTime until = DateTime.UtcNow.AddSeconds(120);
-				while (DateTime.UtcNow < until && !process.HasExited)
-				{
-					while (lines.TryTake(out _)) { }
-					Send("screen");
-					// an unknown command answers with the command list: the end of the screen
-					Send("end");
-					string line;
-					bool shown = false;
-					while (lines.TryTake(out line, 30000) && !line.StartsWith("commands:"))
-					{
-						shown |= line.StartsWith(path + " ") || line.StartsWith(path + "/");
-					}
-					if (shown)
-					{
-						Send("wait 30");
-						Send("tap " + path);
-						return true;
-					}
-					Thread.Sleep(500);
-				}
-				return false;
-			}
-
-			public void Dispose()
-			{
-				try
-				{
-					if (!process.HasExited) process.Kill(true);
-				}
-				catch (InvalidOperationException)
-				{
-				}
-				process.Dispose();
-			}
 		}
 	}
 }

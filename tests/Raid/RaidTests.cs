@@ -14,8 +14,9 @@ namespace Tests.Raid
 		/// The raid event from the home screen: its widget opens the event top with the live bosses,
 		/// the player's own boss is attacked for one event stamina with a friend's help and the deck,
 		/// and the raid battle is fought with the engine's keys until the boss falls; EndRaidBattle
-		/// sends the damage, the server takes it off the boss and pays the win, and the raid result
-		/// screen shows the money, experience and score it answered.
+		/// sends the damage, the server takes it off the boss and pays the win, the raid result
+		/// screen shows the money, experience and score it answered, and the event's ranking then
+		/// holds the player's new points.
 		/// </summary>
 		[Fact]
 		public void RaidBattleDamageReachesTheServerAndTheResultScreen()
@@ -67,6 +68,13 @@ namespace Tests.Raid
 				// the score: discovery 50, joining 10 + 1500 damage / 100, the finish 100
 				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_determine"));
 				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(result + "Score/GetScore/point \"175\""), 60, Play.FrameMs));
+				// its rewards, then the event's ranking as the server counts it now
+				Assert.True(Play.TapWhenShown(Gui + "getRaidReward/DialogPanel/button00"));
+				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_determine"));
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.RaidEventInformation/Event_Information/Event_tabbutton/total"));
+				string me = Gui + "uiTop_ObneRix.Event.RaidRanking/ListView/003/";
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(me + "name \"Player\"")
+					&& Host.Program.Screen().Contains(me + "score \"175\""), 60, Play.FrameMs));
 			}
 		}
 	}

@@ -51,6 +51,9 @@ namespace Tests.Support
 			typeof(Boot).GetField("isFirstInit", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 			typeof(ServerAccess).GetField("_mutex", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 			NetworkErrorHandler.isBattle = false;
+			Type battleSave = typeof(BattleInfo).GetNestedType("SaveData", BindingFlags.NonPublic);
+			battleSave.GetField("data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new BattleInfo.Data());
+			battleSave.GetField("isLoadSub", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 			typeof(SystemData).GetField("account", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			foreach (string name in new string[] { "systemEx", "payment", "session", "version", "option", "tutorial", "state" })
 			{

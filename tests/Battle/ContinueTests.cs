@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.Linq;
+using Tests.Support;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Battle
+{
+	public class ContinueTests
+	{
+		private const string Gui = Play.Gui;
+
+		// home -> quest -> its first mission -> a helper -> the deck check -> the quest battle
+		private static bool ToBattle(SceneController scenes)
+		{
+			return Play.TapWhenShown(Gui + "uiTop_HomeTop/HomeWidget_Quest/Home/WidgetQuest")
+				&& Play.TapWhenShown(Gui + "uiTop_QuestTop/QuestMap/MAP_000/rootNode/iconNode/node01")
+				&& Play.TapWhenShown(Gui + "uiTop_QuestTop/MissionListView/")
+				&& Play.TapWhenShown(Gui + "uiTop_QuestTop/HelperListView/000/select_button")
+				&& Play.TapWhenShown(Gui + "Help/HelpBase/DialogPanel/return")
+				&& Play.TapWhenShown(Gui + "tutorialQuestDeckCheck/DialogPanel/button00")
+				&& Play.TapWhenShown(Gui + "CommonView/title/button_determine")
+				&& Frames.RunUntil(() => scenes.CurrentScene is ModeObnerixQuest
+					&& ((ModeObnerixQuest)scenes.CurrentScene).MainTurn == ModeObnerixQuest.Turn.Battle_e, 60, Play.FrameMs);
+		}
+
+		// pieces hard-dropped where they fall until the field tops out and the hero falls to it and the enemies
+		private static bool Lose(string until)
+		{
+			int frame = 0;
+			return Frames.RunUntil(() =>
+			{
+				if (0 == ++frame % 2) EngineHost.PressKey(KeyCode.UpArrow);
+				else EngineHost.ReleaseKey(KeyCode.UpArrow);
+				Host.Program.Tap(Gui + "tutorialTopOut/DialogPanel/button00");
+				return Host.Program.Resolve(until) != null;
+			}, 240, Play.FrameMs);
+		}
+
+		/// <summary>
+		/// A lost quest battle continued: the field tops out until the hero's HP is gone, the
+		/// continue dialog offers to go on for crystals, ContinueBattle pays them to the server, and
+		/// the hero revives to fight on.
+		/// </summary>
+		[Fact]
+		public void LostBattleIsContinuedForCrystals()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				SceneController scenes = Play.Start(server);
+				Assert.True(Play.ToHome());
+				Assert.True(ToBattle(scenes));
+				ModeObnerixQuest mode = (ModeObnerixQuest)scenes.CurrentScene;
+				BattleQuest battle = mode.GetComponentInChildren<BattleQuest>();
+				uint crystals = UserData.ClippedPaidPoint;
+
+				string offer = Gui + "doYouContinueWithRequireCountWithCurrentCount/DialogPanel/";
+				Assert.True(Lose(offer + "button01"));
+				Assert.Equal(0u, battle.HeroHP);
+				Assert.True(Play.TapWhenShown(offer + "button01"));
+				Assert.True(Frames.RunUntil(() => mode.MainTurn == ModeObnerixQuest.Turn.Battle_e && 0 < battle.HeroHP, 60, Play.FrameMs));
+				Assert.Equal(crystals - 5, UserData.ClippedPaidPoint);
+			}
+		}
+
+		/// <summary>
+		/// Stamina recovered for crystals: with one stamina left, choosing a mission that costs three
+		/// offers the recovery, RecoveryStamina asks its cost and buys it from the server, and the
+		/// quest screen goes on to the helpers with the stamina full and the crystals taken.
+		/// </summary>
+		[Fact]
+		public void ShortStaminaIsRecoveredForCrystals()
+		{
+			string seed = Path.Combine(Path.GetTempPath(), "obnerix-stamina-" + Guid.NewGuid().ToString("N") + ".json");
+			File.WriteAllText(seed, File.ReadAllText(Path.Combine(Host.StartupScene.FindRepo(), "stubs", "GameServer", "gamedata.json"))
+				.Replace("\"nowStamina\": 20,", "\"nowStamina\": 1,")
+				.Replace("\"lastUpdateStaminaDate\": \"2020-01-01 00:00:00\"", "\"lastUpdateStaminaDate\": \"" + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss") + "\""));
+			using (GameServerProcess server = new GameServerProcess("--data \"" + seed + "\""))
+			{
+				SceneController scenes = Play.Start(server);
+				Assert.True(Play.ToHome());
+				Assert.Equal(1u, UserData.NowStamina);
+				uint crystals = UserData.ClippedPaidPoint;
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_HomeTop/HomeWidget_Quest/Home/WidgetQuest"));
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_QuestTop/QuestMap/MAP_000/rootNode/iconNode/node01"));
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_QuestTop/MissionListView/"));
+				Assert.True(Play.TapWhenShown(Gui + "errQuestNotStartCauseNoStaminaCancelOK/DialogPanel/button01"));
+				Assert.True(Play.TapWhenShown(Gui + "doYouHeal/DialogPanel/button01"));
+				Assert.True(Play.TapWhenShown(Gui + "fullHeal/DialogPanel/button00"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Gui + "uiTop_QuestTop/HelperListView/000/select_button") != null, 60, Play.FrameMs));
+				Assert.Equal(UserData.MaxStamina, UserData.NowStamina);
+				Assert.Equal(crystals - 5, UserData.ClippedPaidPoint);
+			}
+			File.Delete(seed);
+		}
+
+		/// <summary>
+		/// A quest battle resumed after the game was quit in it: the battle saved as it went, and on
+		/// the next start Boot finds the save, ResumeBattle loads it and the battle goes on where it
+		/// stopped, with the same battle, hero HP and pieces on the field.
+		/// </summary>
+		[Fact]
+		public void QuitBattleIsResumedOnTheNextStart()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				SceneController scenes = Play.Start(server);
+				Assert.True(Play.ToHome());
+				Assert.True(ToBattle(scenes));
+				ModeObnerixQuest mode = (ModeObnerixQuest)scenes.CurrentScene;
+				ObnerixMain main = ObnerixMainAccessor.Main;
+				// a few pieces hard-dropped, then a second's rest for the battle to save itself
+				int frame = 0, idle = 0;
+				Assert.True(Frames.RunUntil(() =>
+				{
+					if (0 == ++frame % 2 && Blocks(main) < 8) EngineHost.PressKey(KeyCode.UpArrow);
+					else EngineHost.ReleaseKey(KeyCode.UpArrow);
+					return 8 <= Blocks(main) && 60 < ++idle;
+				}, 60, Play.FrameMs));
+				int battleId = UserData.BattleId;
+				int blocks = Blocks(main);
+				uint hp = mode.GetComponentInChildren<BattleQuest>().HeroHP;
+				Assert.True(0 < blocks);
+
+				// the game is quit and started again on the same device
+				string save = EngineHost.PersistentDataPath;
+				EngineHost.Reset();
+				EngineHost.FixedFrameDelta = 0f;
+				Frames.NewProcess();
+				Host.StartupScene.Build(server.BaseUrl, save);
+				scenes = AccessInstance<Configure>.accessGO().GetComponent<SceneController>();
+				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeObnerixQuest
+					&& ((ModeObnerixQuest)scenes.CurrentScene).MainTurn == ModeObnerixQuest.Turn.Battle_e, 60, Play.FrameMs));
+				mode = (ModeObnerixQuest)scenes.CurrentScene;
+				Assert.True(mode.isResumeBattle);
+				Assert.Equal(battleId, BattleInfo.Param.BattleId);
+				Assert.Equal(blocks, Blocks(ObnerixMainAccessor.Main));
+				Assert.Equal(hp, mode.GetComponentInChildren<BattleQuest>().HeroHP);
+			}
+		}
+
+		// the blocks standing on the field
+		private static int Blocks(ObnerixMain main)
+		{
+			return main.Field_buf.Cast<ObnerixBase.ObnerixField>().Count(cell => cell != null && cell.color >= 0);
+		}
+	}
+}

@@ -1,0 +1,114 @@
+// A second game for the online tests: the host program (host/) in its own process against the same game server, driven by its typed commands.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Tests.Support;
+
+namespace Tests.Online
+{
+	/// <summary>A second game: the host program in its own process, driven by its typed commands.</summary>
+	internal sealed class SecondHost : IDisposable
+	{
+		private readonly Process process;
+		private readonly StringBuilder output = new StringBuilder();
+		private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+
+		public SecondHost(string serverUrl, IDictionary<string, string> environment)
+		{
+			string repo = Host.StartupScene.FindRepo();
+			string save = Path.Combine(Path.GetTempPath(), "obnerix-tests-" + Guid.NewGuid().ToString("N"));
+			ProcessStartInfo start = new ProcessStartInfo("dotnet", "run --no-build --project \"" + Path.Combine(repo, "host")
+				+ "\" -- --server " + serverUrl + " --save \"" + save + "\"");
+			start.UseShellExecute = false;
+			start.RedirectStandardInput = true;
+			start.RedirectStandardOutput = true;
+			start.RedirectStandardError = true;
+			foreach (KeyValuePair<string, string> setting in environment) start.Environment[setting.Key] = setting.Value;
+			process = Process.Start(start);
+			process.OutputDataReceived += (s, e) =>
+			{
+				if (e.Data == null) return;
+				lock (output) output.AppendLine(e.Data);
+				lines.Add(e.Data);
+			};
+			process.ErrorDataReceived += (s, e) => { };
+			process.BeginOutputReadLine();
+			process.BeginErrorReadLine();
+		}
+
+		/// <summary>As Play.ToHome: the terms, the title, the login dialogs.</summary>
+		public bool ToHome()
+		{
+			return TapWhenShown(Play.Gui + "termsOfService/DialogPanel/Terms/button_agree")
+				&& TapWhenShown(Play.Gui + "title/TitleMenu/TapToStart")
+				&& TapWhenShown(Play.Gui + "LoginBonusFriendPoint/DialogPanel/button00")
+				&& TapWhenShown(Play.Gui + "GachaNews/DialogPanel/button00");
+		}
+
+		/// <summary>A free loopback port for a relay or lobby of the test's own.</summary>
+		public static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		public string Output
+		{
+			get { lock (output) return output.ToString(); }
+		}
+
+		private void Send(string command)
+		{
+			process.StandardInput.WriteLine(command);
+			process.StandardInput.Flush();
+		}
+
+		/// <summary>Asks for the screen until the object at path shows, then taps it a second later.</summary>
+		public bool TapWhenShown(string path)
+		{
+			DateTime until = DateTime.UtcNow.AddSeconds(120);
+			while (DateTime.UtcNow < until && !process.HasExited)
+			{
+				while (lines.TryTake(out _)) { }
+				Send("screen");
+				// an unknown command answers with the command list: the end of the screen
+				Send("end");
+				string line;
+				bool shown = false;
+				while (lines.TryTake(out line, 30000) && !line.StartsWith("commands:"))
+				{
+					shown |= line.StartsWith(path + " ") || line.StartsWith(path + "/");
+				}
+				if (shown)
+				{
+					Send("wait 30");
+					Send("tap " + path);
+					return true;
+				}
+				Thread.Sleep(500);
+			}
+			return false;
+		}
+
+		public void Dispose()
+		{
+			try
+			{
+				if (!process.HasExited) process.Kill(true);
+			}
+			catch (InvalidOperationException)
+			{
+			}
+			process.Dispose();
+		}
+	}
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Tests.Support;
+using Xunit;
+
+namespace Tests.Online
+{
+	public class WiFiTests
+	{
+		private const string Entrance = Play.Gui + "uiTop_ModeWiFi/CommonView/uiTop_WiFiEntrance/Entrance/";
+
+		/// <summary>
+		/// Local Wi-Fi play from the title in two running games: this one creates a lobby (its TNet game server
+		/// and lobby on loopback), a second host process lists it, joins and is ready, and this game, the lobby's
+		/// host, starts the battle, which begins in both.
+		/// </summary>
+		[Fact]
+		public void SecondHostJoinsTheLobbyAndTheGameStartsForBoth()
+		{
+			string lobbyPort = SecondHost.FreePort().ToString();
+			string before = Environment.GetEnvironmentVariable("TNET_LOBBY_PORT");
+			Environment.SetEnvironmentVariable("TNET_LOBBY_PORT", lobbyPort);
+			try
+			{
+				using (GameServerProcess server = new GameServerProcess("--event none"))
+				{
+					SceneController scenes = Play.Start(server);
+					Assert.True(ToEntrance(Play.TapWhenShown) && Play.TapWhenShown(Entrance + "Button_create"));
+					string lobby = Play.Gui + "uiTop_ModeWiFi/CommonView/uiTop_WiFiLobbyHost/";
+					Assert.True(Frames.RunUntil(() => Host.Program.Resolve(lobby + "ButtonUnder") != null, 60, Play.FrameMs));
+
+					using (SecondHost second = new SecondHost(server.BaseUrl, new Dictionary<string, string> { { "TNET_LOBBY_PORT", lobbyPort } }))
+					{
+						string guestLobby = Play.Gui + "uiTop_ModeWiFi/CommonView/uiTop_WiFiLobbyClient/";
+						Task<bool> guest = Task.Run(() => ToEntrance(second.TapWhenShown) && second.TapWhenShown(Entrance + "Button_select")
+							&& second.TapWhenShown(Play.Gui + "uiTop_ModeWiFi/CommonView/uiTop_WiFiLobbySelect/ListView/000")
+							&& second.TapWhenShown(guestLobby + "ButtonUnder"));
+						// the guest's row shows in the host's lobby; once it is ready the host's start begins the battle
+						Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(lobby + "ListView/001/Node_player/Label_name \"Player2\""), 240, Play.FrameMs));
+						int frames = 0;
+						Assert.True(Frames.RunUntil(() =>
+						{
+							if (++frames % 30 == 0) Host.Program.Tap(lobby + "ButtonUnder");
+							return scenes.CurrentScene is ModeObnerixQuestWiFi;
+						}, 120, Play.FrameMs));
+						Assert.True(guest.Result);
+						Assert.True(Frames.RunUntil(() => second.Output.Contains("scene load : ModeObnerixQuestWiFi"), 60, Play.FrameMs));
+					}
+					TNet.TNServerInstance.Stop();
+				}
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TNET_LOBBY_PORT", before);
+			}
+		}
+
+		/// <summary>The terms, the title's Wi-Fi button, and the about-Wi-Fi-play dialog a first visit shows.</summary>
+		private static bool ToEntrance(Func<string, bool> tapWhenShown)
+		{
+			return tapWhenShown(Play.Gui + "termsOfService/DialogPanel/Terms/button_agree")
+				&& tapWhenShown(Play.Gui + "title/TitleMenu/StartToWiFi")
+				&& tapWhenShown(Play.Gui + "aboutWiFiPlay/DialogPanel/button00");
+		}
+	}
+}
