@@ -25,7 +25,7 @@ namespace Tests.Battle
 					&& ((ModeObnerixQuest)scenes.CurrentScene).MainTurn == ModeObnerixQuest.Turn.Battle_e, 60, Play.FrameMs);
 		}
 
-		// pieces hard-dropped where they fall until the field tops out and the hero falls to it and the enemies
+		// pieces hard-dropped where they fall: the field tops out again and again and, with the enemies' attacks, the hero falls
 		private static bool Lose(string until)
 		{
 			int frame = 0;
