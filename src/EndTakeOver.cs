@@ -35,8 +35,8 @@ public partial class EndTakeOver : SceneBase
 		// ID is sent as an empty string.
 		string format = "{0:D" + 12.ToString() + "}";
 		string text = string.Empty;
-		int result = 0;
-		if (int.TryParse(getIO<Param>().uid, out result))
+		long result = 0;
+		if (long.TryParse(getIO<Param>().uid, out result))
 		{
 			text = string.Format(format, result);
 		}

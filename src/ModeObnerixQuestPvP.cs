@@ -227,7 +227,7 @@ public class ModeObnerixQuestPvP : ModeObnerixQuest
 		if ( isTimerMode )
 		{
 			UserMonsterData.Info[] mDeck = questParam.DeckMonster;
-			int skillId = mDeck[3].SkillIdLeader;
+			int skillId = mDeck[3] == null ? 0 : mDeck[3].SkillIdLeader;	// the fourth place may be empty
 	
 			SkillData.Info skillInfo = SkillData.GetSkill(skillId);
 			if ( skillInfo != null )

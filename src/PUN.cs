@@ -226,6 +226,8 @@ public class PUN : MonoBehaviour, PUNCallbacks
 
 	/// <summary>
 	/// この端末にある同期オブジェクトを全て破棄する
+	/// At once: Close disconnects right after, offline that calls OnDisconnectedFromPhoton at once,
+	/// and a scene's lost-connection fallback must then find its objects gone.
 	/// </summary>
 	public void destoryAll()
 	{
@@ -235,7 +237,7 @@ public class PUN : MonoBehaviour, PUNCallbacks
 		{
 			if (null != obj)
 			{
-				Destroy(obj.gameObject);
+				DestroyImmediate(obj.gameObject);
 			}
 		}
 	}

@@ -40,8 +40,8 @@ public class SearchUserFromUid : SceneBase
 		// The ID is zero-padded to 12 digits; a non-numeric ID is sent as an empty string.
 		string format = "{0:D" + 12.ToString() + "}";
 		string text = string.Empty;
-		int result = 0;
-		if (int.TryParse(getIO<Param>().uid, out result))
+		long result = 0;
+		if (long.TryParse(getIO<Param>().uid, out result))
 		{
 			text = string.Format(format, result);
 		}

@@ -61,7 +61,8 @@ public class StackReleaseView : ClickableView
 
 	private void ReleaseStack()
 	{
-		if (null != mBase.Engine)
+		// the stock goes to the attack only while the battle waits for one (as at time up)
+		if (null != mBase.Engine && ((ObnerixMain)mBase).SceneBattleQuest.CheckUseStackAttack())
 		{
 			mBase.Engine.HandleGameAction((uint)ObnerixSkillMessage.AttackStackAttack1, null);
 		}

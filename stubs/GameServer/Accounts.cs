@@ -19,6 +19,7 @@ namespace GameServer
 		{
 			_apis.Add(first);
 			_states.Add(state);
+			first.Everyone = _states;
 			_dataPath = dataPath;
 			_port = port;
 		}
@@ -76,7 +77,7 @@ namespace GameServer
 			state.User["nickname"] = GameState.Str(state.User, "nickname") + (_states.Count + 1);
 			state.User["viewUserUid"] = (long.Parse(GameState.Str(state.User, "viewUserUid")) + _states.Count).ToString();
 			_states.Add(state);
-			_apis.Add(new Api(state, _port));
+			_apis.Add(new Api(state, _port) { Everyone = _states });
 			return _states.Count - 1;
 		}
 	}

@@ -567,6 +567,26 @@ namespace GameServer
 			return null;
 		}
 
+		/// <summary>The gacha "one more" draws, as GetGachaList lists it: a step gacha's next step, else the same gacha; none after a type 4 gacha.</summary>
+		private JsonObject NextGachaInfo(JsonObject g)
+		{
+			if (GameState.Long(g, "type") == 4)
+			{
+				return null;
+			}
+			long next = GameState.Long(g, "gachaId");
+			string group = GameState.Str(g, "stepGroup");
+			foreach (JsonNode s in _state.Arr(_state.Master, "gacha"))
+			{
+				if (group.Length != 0 && GameState.Str(s, "stepGroup") == group && GameState.Long(s, "stepNumber") == GameState.Long(g, "stepNumber") + 1) next = GameState.Long(s, "gachaId");
+			}
+			foreach (JsonNode info in GachaListData()["gachaList"].AsArray())
+			{
+				if (GameState.Long(info, "gachaId") == next) return info.DeepClone().AsObject();
+			}
+			return null;
+		}
+
 		private void RegisterGacha()
 		{
 			On("GetGachaDrawList", r =>
@@ -661,7 +681,7 @@ namespace GameServer
 					["maxRetryCount"] = 0,
 					["retryCount"] = 0,
 					["costType"] = costType,
-					["nextGachaInfo"] = null,
+					["nextGachaInfo"] = NextGachaInfo(g),
 					["userStockCount"] = GameState.Long(g, "userStockCount", -1),
 				});
 			});
@@ -742,17 +762,21 @@ namespace GameServer
 			{
 				string uid = r["user_uid"];
 				JsonObject u = KnownUser(null, uid);
-				if (u == null && uid == GameState.Str(_state.User, "viewUserUid"))
+				// A device's own user, or another device's (the takeover's source, found from the title).
+				foreach (GameState s in Everyone)
 				{
-					u = new JsonObject
+					if (u == null && uid == GameState.Str(s.User, "viewUserUid"))
 					{
-						["gameuserId"] = GameState.Str(_state.User, "gameuserId"),
-						["viewUserUid"] = uid,
-						["avatarId"] = GameState.Long(_state.User, "avatarId"),
-						["nickname"] = GameState.Str(_state.User, "nickname"),
-						["level"] = GameState.Long(_state.User, "level", 1),
-						["totalPower"] = GameState.Long(_state.User, "totalPower"),
-					};
+						u = new JsonObject
+						{
+							["gameuserId"] = GameState.Str(s.User, "gameuserId"),
+							["viewUserUid"] = uid,
+							["avatarId"] = GameState.Long(s.User, "avatarId"),
+							["nickname"] = GameState.Str(s.User, "nickname"),
+							["level"] = GameState.Long(s.User, "level", 1),
+							["totalPower"] = GameState.Long(s.User, "totalPower"),
+						};
+					}
 				}
 				if (u == null)
 				{
@@ -825,10 +849,20 @@ namespace GameServer
 				_state.Friends.Remove(f);
 				return Reply.Ok(Empty());
 			});
+			// The gift box: one present to a friend (every level reaches presentBorderLevel 1, FriendTop); then presentStatus is 1.
 			On("FriendPresent", r =>
 			{
 				JsonObject f = _state.Friend(r["present_user_id"]);
-				return f == null ? Reply.Fail("user_not_found") : Reply.Ok(Empty());
+				if (f == null)
+				{
+					return Reply.Fail("user_not_found");
+				}
+				if (GameState.Long(_state.User, "presentStatus") != 0)
+				{
+					return Reply.Fail("already_register");
+				}
+				_state.User["presentStatus"] = 1;
+				return Reply.Ok(Empty());
 			});
 			On("GetHelperProfit", r => Reply.Ok(new JsonObject { ["friendHelperCount"] = 0, ["freeHelperCount"] = 0, ["freePoint"] = 0 }));
 
@@ -942,8 +976,28 @@ namespace GameServer
 				}
 				return Reply.Ok(new JsonObject { ["mailAttachmentDataNum"] = list.Count, ["mailAttachmentDataList"] = list });
 			});
-			// Sent mail goes nowhere: the other users are not played by anyone.
-			On("SendMail", r => r["to"].Length == 0 ? Reply.Fail("invalid_param") : Reply.Ok(Empty()));
+			// Sent mail goes to the addressee's mailbox, kept with that user of the data file (no one plays them).
+			On("SendMail", r =>
+			{
+				JsonObject to = KnownUser(r["to"], null);
+				if (to == null)
+				{
+					return Reply.Fail("user_not_found");
+				}
+				_state.Arr(to, "mails").Add(new JsonObject
+				{
+					["mailDataId"] = _state.NextId("nextMailDataId"),
+					["gameuserId"] = GameState.Str(_state.User, "gameuserId"),
+					["type"] = 3,
+					["status"] = 0,
+					["subject"] = r["subject"],
+					["message"] = r["message"],
+					["nickname"] = GameState.Str(_state.User, "nickname"),
+					["level"] = GameState.Long(_state.User, "level", 1),
+					["avatarId"] = GameState.Long(_state.User, "avatarId"),
+				});
+				return Reply.Ok(Empty());
+			});
 		}
 
 		// ---- the rest ----

@@ -50,22 +50,49 @@ namespace GameServer
 			On("StartTakeover", r =>
 			{
 				string code = NewKey().Substring(0, 8);
+				DateTime expiration = DateTime.UtcNow.AddDays(7);
 				_state.Root["takeoverCode"] = code;
+				_state.Root["takeoverExpiration"] = GameState.DateText(expiration);
 				return Reply.Ok(new JsonObject
 				{
 					["uid"] = GameState.Str(_state.User, "viewUserUid"),
 					["code"] = code,
-					["expiration"] = GameState.Date(DateTime.UtcNow.AddDays(7)),
+					["expiration"] = GameState.Date(expiration),
 				});
 			});
+			// The account of any device (uid and its code); test_mode only finds it, else the asking device
+			// signs in as that account from now on (its app_id and password) and the code is used up.
 			On("EndTakeover", r =>
 			{
-				string code = GameState.Str(_state.Root, "takeoverCode", null);
-				if (code == null || r["uid"] != GameState.Str(_state.User, "viewUserUid") || r["code"] != code)
+				GameState from = null;
+				foreach (GameState s in Everyone)
+				{
+					string code = GameState.Str(s.Root, "takeoverCode", null);
+					if (code != null && r["uid"] == GameState.Str(s.User, "viewUserUid") && r["code"] == code)
+					{
+						from = s;
+					}
+				}
+				if (from == null)
 				{
 					return Reply.Fail("not_found");
 				}
-				return Reply.Ok(new JsonObject { ["gameuserId"] = GameState.Str(_state.User, "gameuserId") });
+				if (GameState.Time(from.Root, "takeoverExpiration") < DateTime.UtcNow)
+				{
+					return Reply.Fail("expiration");
+				}
+				if (from == _state)
+				{
+					return Reply.Fail("same_user");
+				}
+				if (r["test_mode"] == "1")
+				{
+					return Reply.Fail("found");
+				}
+				from.Account["app_id"] = GameState.Str(_state.Account, "app_id");
+				from.Account["password"] = GameState.Str(_state.Account, "password");
+				from.Root.Remove("takeoverCode");
+				return Reply.Ok(new JsonObject { ["gameuserId"] = GameState.Str(from.User, "gameuserId") });
 			});
 			On("UpdateSecretCode", r =>
 			{
@@ -73,8 +100,32 @@ namespace GameServer
 				_state.Root["secretCode"] = code;
 				return Reply.Ok(new JsonObject { ["secretCode"] = code });
 			});
-			// No serial codes are registered in the stand-in.
-			On("SerialCode", r => Reply.Fail("invalid_code"));
+			// A serial code of the data file's list, once per user: its type. No code at all is an invalid code.
+			On("SerialCode", r =>
+			{
+				if (r["code"].Length == 0)
+				{
+					return Reply.Fail("invalid_code");
+				}
+				foreach (JsonNode c in _state.Arr(_state.Root, "serialCodes"))
+				{
+					if (GameState.Str(c, "code") != r["code"])
+					{
+						continue;
+					}
+					JsonArray used = _state.Arr(_state.Root, "usedSerialCodes");
+					foreach (JsonNode u in used)
+					{
+						if (u.GetValue<string>() == r["code"])
+						{
+							return Reply.Fail("used");
+						}
+					}
+					used.Add(r["code"]);
+					return Reply.Ok(new JsonObject { ["type"] = GameState.Str(c, "type") });
+				}
+				return Reply.Fail("not_found");
+			});
 		}
 
 		private void RegisterMaster()
@@ -381,7 +432,7 @@ namespace GameServer
 				["requestFriends"] = requests,
 				["unreadMail"] = unread,
 				["presentBorderLevel"] = 1,
-				["presentStatus"] = 0,
+				["presentStatus"] = GameState.Long(_state.User, "presentStatus"),
 			};
 		}
 

@@ -88,6 +88,8 @@ namespace GameServer
 
 		private readonly GameState _state;
 		private readonly int _port;
+		/// <summary>Every device's account on this server, this one's among them (Accounts keeps the list).</summary>
+		public List<GameState> Everyone;
 		private readonly Dictionary<string, Func<Request, Reply>> _handlers = new Dictionary<string, Func<Request, Reply>>();
 		private readonly Random _random = new Random();
 

@@ -426,21 +426,6 @@ namespace GameServer
 			return deck;
 		}
 
-		public int DeckCost(long[] deck)
-		{
-			int cost = 0;
-			foreach (long id in deck)
-			{
-				JsonObject m = id == 0 ? null : UserMonster(id);
-				JsonObject mst = m == null ? null : MasterMonster(Long(m, "monsterId"));
-				if (mst != null)
-				{
-					cost += (int)Long(mst, "cost");
-				}
-			}
-			return cost;
-		}
-
 		/// <summary>
 		/// Stamina recovered by the time passed since the last update, written back into the user.
 		/// </summary>

@@ -40,6 +40,35 @@ namespace Tests.Friend
 			}
 		}
 
+		/// <summary>
+		/// From the friend list, the mail button of a friend's row opens the mail editor; the text
+		/// typed into it is sent to the server, which keeps it for that friend and answers success,
+		/// so the game shows that the mail was sent and returns to the friend list.
+		/// </summary>
+		[Fact]
+		public void AMailWrittenToAFriendIsSentToTheServer()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				Play.Start(server);
+				Assert.True(Play.ToHome());
+
+				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/menu/button_friend"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_FriendTop/SystemMenuListView/friendList"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_FriendTop/uiTop_FriendList/FriendListView/000/mail"));
+				Assert.True(Shown("MailEdit/String \"Friend A\""));
+				Assert.True(Play.TapWhenShown(Play.Gui + "MailEdit/Input"));
+				Host.Program.Run("key H");
+				Host.Program.Run("key I");
+				Assert.True(Shown("MailEdit/Input/Label \"hi\""));
+				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_determine"));
+
+				Assert.True(Play.TapWhenShown(Play.Gui + "sendMsg/DialogPanel/button00"));
+				Assert.True(Shown("CommonView/title/string \"title_friendlist\""));
+				Assert.Null(Host.Program.Resolve(Play.Gui + "MailEdit"));
+			}
+		}
+
 		private static bool Shown(string line)
 		{
 			return Frames.RunUntil(() => Host.Program.Screen().Contains(Play.Gui + line + "\n"), 30, Play.FrameMs);

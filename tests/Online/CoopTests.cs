@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Tests.Support;
 using Xunit;
@@ -12,7 +13,9 @@ namespace Tests.Online
 		/// Online co-op from the start in two running games: this one and a second host process against the
 		/// same game server (each its own account). Both pick the co-op special quest and free matching; this
 		/// game finds no room and opens one (starting the room relay, the Photon stand-in), the second joins
-		/// it and is ready, this game, the room's host, starts, and the co-op battle begins in both.
+		/// it and is ready, this game, the room's host, starts, and the co-op battle begins in both. The second
+		/// then leaves and the host plays for it: this game's stock releases hurt the enemies, the quest is
+		/// cleared and the co-op result shows.
 		/// </summary>
 		[Fact]
 		public void TwoHostsMeetInACoopRoomAndTheBattleStartsInBoth()
@@ -42,6 +45,20 @@ namespace Tests.Online
 					Assert.Equal(2, PhotonNetwork.playerList.Length);
 					Assert.True(Frames.RunUntil(() => second.Output.Contains("scene load : ModeObnerixQuestCoop"), 60, Play.FrameMs));
 				}
+				ModeObnerixQuestCoop coop = (ModeObnerixQuestCoop)scenes.CurrentScene;
+				BattleQuest battle = coop.GetComponentInChildren<BattleQuest>();
+				Tests.Battle.PuzzlePlayer player = new Tests.Battle.PuzzlePlayer(ObnerixMainAccessor.Main);
+				long enemyHp = battle.EnemyModel.Sum(enemy => (long)enemy.HP);
+				bool hurt = false;
+				Assert.True(Frames.RunUntil(() =>
+				{
+					player.Step();
+					hurt |= battle.EnemyModel.Sum(enemy => (long)enemy.HP) < enemyHp;
+					return coop.MainTurn == ModeObnerixQuest.Turn.Quest_Clear_End_e;
+				}, 200, Play.FrameMs));
+				Assert.True(hurt);
+				Assert.True(Play.TapWhenShown(Play.Gui + "Tips/DialogPanel/button00"));
+				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeQuest && null != scenes.CurrentScene.GetComponentInChildren<ResultCoop>(), 90, Play.FrameMs));
 				PhotonNetwork.Disconnect();
 			}
 		}

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Text.Json.Nodes;
 using DRASANEX.ObnerixCore;
 using Tests.Battle;
 using Tests.Support;
@@ -75,6 +77,37 @@ namespace Tests.Raid
 				string me = Gui + "uiTop_ObneRix.Event.RaidRanking/ListView/003/";
 				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(me + "name \"Player\"")
 					&& Host.Program.Screen().Contains(me + "score \"175\""), 60, Play.FrameMs));
+			}
+		}
+
+		/// <summary>
+		/// Event stamina bought back with crystals: with one event stamina left, the boss detail's
+		/// full attack (three) opens RecoveryGuts, which asks the server's price and buys the refill;
+		/// the crystals are taken, the event stamina is full and the attack goes on to the helpers.
+		/// </summary>
+		[Fact]
+		public void ShortEventStaminaIsBoughtBackWithCrystals()
+		{
+			JsonNode data = JsonNode.Parse(File.ReadAllText(Path.Combine(Host.StartupScene.FindRepo(), "stubs", "GameServer", "gamedata.json")));
+			data["events"]["raid"]["user"]["eventStamina"] = 1;
+			string seed = Path.Combine(Path.GetTempPath(), "obnerix-guts-" + Guid.NewGuid().ToString("N") + ".json");
+			File.WriteAllText(seed, data.ToJsonString());
+			using (GameServerProcess server = new GameServerProcess("--data \"" + seed + "\""))
+			{
+				Play.Start(server);
+				Assert.True(Play.ToHome());
+				uint crystals = UserData.ClippedPaidPoint;
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_HomeTop/HomeWidget_EventRaid/Home/WidgetEventRaid"));
+				Assert.True(Play.TapWhenShown(Gui + "tutorialRaidStep1/DialogPanel/button00"));
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.RaidEventTop/ListView/000"));
+				Assert.True(Play.TapWhenShown(Gui + "tutorialRaidStep2/DialogPanel/button00"));
+				Assert.Equal(1u, ObneRix.Event.Raid.GetNowEventStamina());
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.RaidBossDetail/RaidMission_Information/Button_magni_four"));
+				Assert.True(Play.TapWhenShown(Gui + "doYouRecoverTheGuts/DialogPanel/button01"));
+				Assert.True(Play.TapWhenShown(Gui + "fullRecoverTheGuts/DialogPanel/button00"));
+				Assert.Equal(crystals - 5, UserData.ClippedPaidPoint);
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(Gui + "uiTop_QuestTop/HelperListView/000/select_button"), 60, Play.FrameMs));
+				Assert.Equal(10u, ObneRix.Event.Raid.GetNowEventStamina());
 			}
 		}
 	}

@@ -44,12 +44,13 @@ namespace Tests.Support
 		/// made anew rather than kept from an earlier test (their objects are gone), no master data
 		/// is held in memory yet (its version is the empty one a new process starts with), and the
 		/// statics an earlier game left are as a new process has them: Boot's one-time set-up not
-		/// done, no battle running, no request under way, no account or saved data read, no puzzle message handlers.
+		/// done, the installation's id read anew from its save folder, no battle running, no request under way, no account or saved data read, no puzzle message handlers.
 		/// </summary>
 		public static void NewProcess()
 		{
 			typeof(Boot).GetField("isFirstInit", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 			typeof(ServerAccess).GetField("_mutex", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+			typeof(PluginInterface).GetField("deviceId", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			NetworkErrorHandler.isBattle = false;
 			Type battleSave = typeof(BattleInfo).GetNestedType("SaveData", BindingFlags.NonPublic);
 			battleSave.GetField("data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new BattleInfo.Data());

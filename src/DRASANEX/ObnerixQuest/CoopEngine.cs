@@ -33,6 +33,7 @@ namespace DRASANEX.ObnerixQuest
 			DropTime = QUICKDROP_LIFETIME;
 
 			ObnerixCoreMessaging.GetServer().MessageSend(ObnerixCoreMessage.Id.eIdStockReleaseStart, mLineStockInfo);
+			ObnerixCoreMessaging.GetServer().MessageSend((int)ObnerixSkillMessage.AttackStackAttackCoop, mLineStockInfo);
 			ObnerixCoreMessaging.GetServer().MessageSend(ObnerixCoreMessage.Id.eIdPlayQuakeStockDownStart, null);
 			this.mMatrix.NotifyObservers(Matrix.Update.updateLineStackBeingReleased);
 		}

@@ -36,11 +36,13 @@ namespace DRASANEX.ObnerixQuest
 
 	/// <summary>
 	/// Stack attack release requests (the player's own, and the co-op one with its stack data).
+	/// In co-op the report (AttackStackAttackCoop) comes first; once every player has reported,
+	/// ObnerixMainCoop.SetStackData sends 1088 for the attack itself.
 	/// </summary>
 	public enum ObnerixSkillMessage
 	{
-		AttackStackAttackCoop = 1088,
-		AttackStackAttack1 = 1090,
+		AttackStackAttack1 = 1088,
+		AttackStackAttackCoop = 1090,
 	};
 
 	/// <summary>

@@ -1,0 +1,106 @@
+using System;
+using DRASANEX.ObnerixCore;
+using Tests.Battle;
+using Tests.Support;
+using Xunit;
+
+namespace Tests.Event
+{
+	public class PvPTests
+	{
+		private const string Gui = Play.Gui;
+
+		/// <summary>
+		/// The PvP event from the quest screen: its map node opens the arena list, an arena the
+		/// opponents GetPvPMatchingList picked, and the deck check of both decks starts the battle
+		/// (StartPvPBattle, the arena's stamina taken); the battle against the opponent's deck is
+		/// fought with the engine's keys until the opponent falls, EndPvPBattle sends the win, the
+		/// server pays its ranking and battle points and money, and the PvP result screen shows
+		/// what it answered.
+		/// </summary>
+		[Fact]
+		public void PvPBattleIsWonAndItsPointsReachTheServerAndTheResultScreen()
+		{
+			using (GameServerProcess server = new GameServerProcess("--event pvp"))
+			{
+				SceneController scenes = Play.Start(server);
+				Assert.True(Play.ToHome());
+				Assert.True(Play.TapWhenShown(Gui + "CommonView/menu/button_quest"));
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_QuestTop/QuestMap/MAP_000/node_battle"));
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.PvPEventTop/ListView/000"));
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.PvPSelectOpponent/ListView/000"));
+				string deckCheck = Gui + "uiTop_ObneRix.Event.PvPQuestDeckCheck/PvPDeckCheck/deck_opponent/";
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(deckCheck + "nickname \"Friend A\""), 60, Play.FrameMs));
+				uint stamina = UserData.NowStamina;
+				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_determine"));
+
+				// the battle seeds its numbers from the clock once loaded: fixed seeds instead
+				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeObnerixQuestPvP, 60, Play.FrameMs));
+				ModeObnerixQuestPvP mode = (ModeObnerixQuestPvP)scenes.CurrentScene;
+				Assert.Equal(stamina - 2, UserData.NowStamina);
+				Assert.True(Frames.RunUntil(() => mode.MainTurn == ModeObnerixQuest.Turn.QuestStart_e));
+				RandomGenerator.Initialize(7u);
+				UnityEngine.Random.InitState(7);
+				Assert.True(Frames.RunUntil(() => mode.MainTurn == ModeObnerixQuest.Turn.Battle_e));
+				ObnerixMain main = ObnerixMainAccessor.Main;
+				BattleQuestPvP battle = mode.GetComponentInChildren<BattleQuestPvP>();
+				PuzzlePlayer player = new PuzzlePlayer(main);
+				uint money = UserData.GetStatus().money;
+				Assert.True(Frames.RunUntil(() =>
+				{
+					player.Step();
+					return mode.MainTurn == ModeObnerixQuest.Turn.Quest_Clear_End_e || main.getEngineState() == ObnerixCore.State.stateTopOut;
+				}, 180));
+				Assert.Equal(ModeObnerixQuest.Turn.Quest_Clear_End_e, mode.MainTurn);
+				Assert.True(0 < battle.HeroHP);
+
+				// the tips after the win, then EndPvPBattle and the PvP result: the win's money and points, as the server paid them
+				Assert.True(Frames.RunUntil(() => Host.Program.Tap(Gui + "Tips/DialogPanel/button00"), 60, Play.FrameMs));
+				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeQuest && null != scenes.CurrentScene.GetComponentInChildren<ResultPvP>(), 60, Play.FrameMs));
+				Assert.Equal(money + 200, UserData.GetStatus().money);
+				string result = Gui + "uiTop_ResultPvP/Event/PvP/PvPResult/";
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(result + "Reward/GoldV \"200\""), 60, Play.FrameMs));
+				// the ranking points: 1000 held, 30 won; the battle points: 100 won, 100 more to the next reward
+				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_determine"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(result + "Score/GetRankingPoint/point \"+30\"")
+					&& Host.Program.Screen().Contains(result + "Score/NowRankingPoint/point \"1030\"")
+					&& Host.Program.Screen().Contains(result + "Score/GetScore/point \"100\""), 60, Play.FrameMs));
+			}
+		}
+
+		/// <summary>
+		/// The PvP battle's time limit: when the battle timer runs out (BattleTimer sends the
+		/// time-up, ObnerixMain.TimeupProcess answers it) with no stack to release, the opponent
+		/// takes its turn, and after it the board falls again and the timer restarts, turn after
+		/// turn, rather than the board staying stopped.
+		/// </summary>
+		[Fact]
+		public void PvPBattleGoesOnWhenItsTimeRunsOut()
+		{
+			using (GameServerProcess server = new GameServerProcess("--event pvp"))
+			{
+				SceneController scenes = Play.Start(server);
+				Assert.True(Play.ToHome());
+				Assert.True(Play.TapWhenShown(Gui + "CommonView/menu/button_quest"));
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_QuestTop/QuestMap/MAP_000/node_battle"));
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.PvPEventTop/ListView/000"));
+				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.PvPSelectOpponent/ListView/000"));
+				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_determine"));
+				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeObnerixQuestPvP, 60, Play.FrameMs));
+				ModeObnerixQuestPvP mode = (ModeObnerixQuestPvP)scenes.CurrentScene;
+				Assert.True(Frames.RunUntil(() => mode.MainTurn == ModeObnerixQuest.Turn.Battle_e));
+				ObnerixMain main = ObnerixMainAccessor.Main;
+				BattleQuestPvP battle = mode.GetComponentInChildren<BattleQuestPvP>();
+				Assert.True(main.isBattleTimerMode());
+				Assert.True(Frames.RunUntil(() => main.getEngineState() == ObnerixCore.State.stateFalling));
+				// a short limit: each time-up with no stack stops the board for the opponent's turn, after which it falls again
+				main.setMaxBattleTimer(2f);
+				for (int turn = 0; turn < 3; turn++)
+				{
+					Assert.True(Frames.RunUntil(() => main.getEngineState() == ObnerixCore.State.statePause, 20));
+					Assert.True(Frames.RunUntil(() => battle.State == BattleQuest.Battle.Idle_e && main.getEngineState() == ObnerixCore.State.stateFalling, 20));
+				}
+			}
+		}
+	}
+}
