@@ -17,8 +17,7 @@ namespace Tests.Online
 		/// then leaves and the host plays for it: this game's stock releases hurt the enemies, the quest is
 		/// cleared and the co-op result shows.
 		/// </summary>
-		// Passes alone and with the Wi-Fi test; after some other test of the suite the first host does not reach the room (cause not found yet).
-		[Fact(Skip = "fails after some other test of the suite: run it alone with --filter")]
+		[Fact]
 		public void TwoHostsMeetInACoopRoomAndTheBattleStartsInBoth()
 		{
 			using (GameServerProcess server = new GameServerProcess("--event none"))

@@ -40,37 +40,23 @@ namespace Tests.Support
 		}
 
 		/// <summary>
-		/// The game starts in a new process: the managers Instance.Awake gets from Singleton are
-		/// made anew rather than kept from an earlier test (their objects are gone), no master data
-		/// is held in memory yet (its version is the empty one a new process starts with), and the
-		/// statics an earlier game left are as a new process has them: Boot's one-time set-up not
-		/// done, the installation's id read anew from its save folder, no battle running, no request under way, no account or saved data read, no puzzle message handlers.
+		/// The game starts in a new process: every static of the game's code is as a new process
+		/// has it (each field back to its default, each type's static initializer run again), and
+		/// the managers Instance.Awake gets from Singleton are made anew rather than kept from an
+		/// earlier test (their objects are gone).
 		/// </summary>
 		public static void NewProcess()
 		{
-			typeof(Boot).GetField("isFirstInit", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-			typeof(ServerAccess).GetField("_mutex", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-			typeof(PluginInterface).GetField("deviceId", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			NetworkErrorHandler.isBattle = false;
-			Type battleSave = typeof(BattleInfo).GetNestedType("SaveData", BindingFlags.NonPublic);
-			battleSave.GetField("data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new BattleInfo.Data());
-			battleSave.GetField("isLoadSub", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-			typeof(SystemData).GetField("account", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			foreach (string name in new string[] { "systemEx", "payment", "session", "version", "option", "tutorial", "state" })
-			{
-				FieldInfo saved = typeof(SystemData).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
-				saved.SetValue(null, Activator.CreateInstance(saved.FieldType));
-			}
-			DRASANEX.ObnerixCore.ObnerixCoreMessaging.GetServer().AllRemoveHandler();
 			foreach (Type type in typeof(Instance).Assembly.GetTypes())
 			{
-				FieldInfo version = type.GetField("_version", BindingFlags.Static | BindingFlags.NonPublic);
-				if (typeof(DataCache).IsAssignableFrom(type) && null != version && version.FieldType == typeof(string) && !version.IsLiteral)
+				if (type.ContainsGenericParameters || type.Name.StartsWith("<PrivateImplementationDetails>")) continue;
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					version.SetValue(null, string.Empty);
+					if (!field.IsLiteral && !field.IsInitOnly) field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
 				}
-				if (typeof(SingletonInterface).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters
-					&& null != type.GetConstructor(Type.EmptyTypes))
+				// Reflection runs a type initializer once only: its code is called directly.
+				if (null != type.TypeInitializer) unsafe { ((delegate*<void>)type.TypeInitializer.MethodHandle.GetFunctionPointer())(); }
+				if (typeof(SingletonInterface).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract && null != type.GetConstructor(Type.EmptyTypes))
 				{
 					typeof(Singleton<>).MakeGenericType(type).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 				}

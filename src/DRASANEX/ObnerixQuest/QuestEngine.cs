@@ -275,11 +275,8 @@ namespace DRASANEX.ObnerixQuest
 					ProcessOnTouchLineStack();
 					return true;
 				case (uint)ObnerixMessage.TopOutAttack:
-					// 敵のトップアウト攻撃: 落下中のピースごと盤面をトップアウトさせる
-					if (GetState() == State.stateFalling || GetState() == State.stateLock || GetState() == State.statePause)
-					{
-						SetState(State.stateTopOut, true);
-					}
+					// 時間切れでストックがある: 技を使わせる(ストックを解放する)
+					ProcessOnTouchLineStack();
 					return true;
 			}
 			return base.HandleGameAction(messageId, pMessage);
