@@ -780,7 +780,7 @@ namespace GameServer
 				}
 				if (u == null)
 				{
-					return Reply.Fail("user_not_found");
+					return Reply.Fail("not_found");
 				}
 				return Reply.Ok(new JsonObject
 				{

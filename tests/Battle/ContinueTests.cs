@@ -65,6 +65,40 @@ namespace Tests.Battle
 		}
 
 		/// <summary>
+		/// A quest battle given up from the pause menu: its retire asks doYouRetire, whose "no"
+		/// lets the battle go on; asked again and confirmed, EndBattle ends the battle at the
+		/// server and the quest screen's missions show again.
+		/// </summary>
+		[Fact]
+		public void QuestBattleIsGivenUpFromThePauseMenu()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				SceneController scenes = Play.Start(server);
+				Assert.True(Play.ToHome());
+				Assert.True(ToBattle(scenes));
+				ModeObnerixQuest mode = (ModeObnerixQuest)scenes.CurrentScene;
+				ObnerixMain main = ObnerixMainAccessor.Main;
+				Assert.NotEqual(0, UserData.BattleId);
+
+				string pause = Gui + "ObnerixMainPanel/pauseButton", retire = Gui + "doYouRetire/DialogPanel/";
+				Assert.True(Play.TapWhenShown(pause));
+				Assert.True(Play.TapWhenShown(Gui + "PauseMenu/DialogPanel/button00"));
+				Assert.True(Play.TapWhenShown(retire + "button00"));
+				// the count down after the pause, then the pieces fall again
+				Assert.True(Frames.RunUntil(() => !main.isPause && main.IsDropEnableFalling, 60, Play.FrameMs));
+				Assert.Equal(ModeObnerixQuest.Turn.Battle_e, mode.MainTurn);
+
+				Assert.True(Play.TapWhenShown(pause));
+				Assert.True(Play.TapWhenShown(Gui + "PauseMenu/DialogPanel/button00"));
+				Assert.True(Play.TapWhenShown(retire + "button01"));
+				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeQuest
+					&& Host.Program.Resolve(Gui + "uiTop_QuestTop/MissionListView/") != null, 60, Play.FrameMs));
+				Assert.Equal(0, UserData.BattleId);
+			}
+		}
+
+		/// <summary>
 		/// Stamina recovered for crystals: with one stamina left, choosing a mission that costs three
 		/// offers the recovery, RecoveryStamina asks its cost and buys it from the server, and the
 		/// quest screen goes on to the helpers with the stamina full and the crystals taken.
@@ -82,12 +116,10 @@ namespace Tests.Battle
 				Assert.True(Play.ToHome());
 				Assert.Equal(1u, UserData.NowStamina);
 				uint crystals = UserData.ClippedPaidPoint;
-				Assert.True(Play.TapWhenShown(Gui + "uiTop_HomeTop/HomeWidget_Quest/Home/WidgetQuest"));
-				Assert.True(Play.TapWhenShown(Gui + "uiTop_QuestTop/QuestMap/MAP_000/rootNode/iconNode/node01"));
-				Assert.True(Play.TapWhenShown(Gui + "uiTop_QuestTop/MissionListView/"));
-				Assert.True(Play.TapWhenShown(Gui + "errQuestNotStartCauseNoStaminaCancelOK/DialogPanel/button01"));
-				Assert.True(Play.TapWhenShown(Gui + "doYouHeal/DialogPanel/button01"));
-				Assert.True(Play.TapWhenShown(Gui + "fullHeal/DialogPanel/button00"));
+				Assert.Null(Play.TapInTurn("uiTop_HomeTop/HomeWidget_Quest/Home/WidgetQuest",
+					"uiTop_QuestTop/QuestMap/MAP_000/rootNode/iconNode/node01", "uiTop_QuestTop/MissionListView/",
+					"errQuestNotStartCauseNoStaminaCancelOK/DialogPanel/button01", "doYouHeal/DialogPanel/button01",
+					"fullHeal/DialogPanel/button00"));
 				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Gui + "uiTop_QuestTop/HelperListView/000/select_button") != null, 60, Play.FrameMs));
 				Assert.Equal(UserData.MaxStamina, UserData.NowStamina);
 				Assert.Equal(crystals - 5, UserData.ClippedPaidPoint);

@@ -60,6 +60,13 @@ namespace Tests.Battle
 			presses++;
 		}
 
+		/// <summary>Lets go of the key held since the last step.</summary>
+		public void Release()
+		{
+			if (held != KeyCode.None) EngineHost.ReleaseKey(held);
+			held = KeyCode.None;
+		}
+
 		// a flick up from the lowest stock row, one touch phase a frame
 		private void Flick()
 		{

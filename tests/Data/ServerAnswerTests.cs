@@ -1,3 +1,4 @@
+using System;
 using Tests.Support;
 using Xunit;
 
@@ -122,6 +123,40 @@ namespace Tests.Data
 				Assert.Equal("network_error", answer.result_info);
 				Assert.Equal(PacketBase.Result.network_error_e, scene.Code);
 				Assert.Equal(PacketBase.Status.error_e, scene.Packet.status);
+			}
+		}
+
+		/// <summary>
+		/// A lost connection: a call from the home screen asks to retry or cancel, retry asks again
+		/// while the server is away, cancel goes back to the title, whose login can only be retried,
+		/// and once the server is back that retry reaches the title and the home screen.
+		/// </summary>
+		[Fact]
+		public void LostConnectionGoesBackToTheTitleAndItsLoginIsRetried()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				SceneController scenes = Play.Start(server);
+				Assert.True(Play.ToHome());
+				int frames = 0;
+				Frames.RunUntil(() => ++frames >= 300, 30, Play.FrameMs);
+				server.Dispose();
+
+				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/menu/button_friend"));
+				string waitMinute = Play.Gui + "waitMinute/DialogPanel/";
+				Assert.True(Play.TapWhenShown(waitMinute + "button01"));
+				Assert.True(Play.TapWhenShown(waitMinute + "button00"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Play.Gui + "networkErrorRetryOnly/DialogPanel/button00") != null, 60, Play.FrameMs));
+				Assert.Equal("Boot", scenes.CurrentScene.GetType().Name);
+				Assert.Null(Host.Program.Resolve(Play.Gui + "title/TitleMenu/TapToStart"));
+
+				using (new GameServerProcess(string.Empty, new Uri(server.BaseUrl).Port))
+				{
+					Assert.True(Play.TapWhenShown(Play.Gui + "networkErrorRetryOnly/DialogPanel/button00"));
+					Assert.True(Play.TapWhenShown(Play.Gui + "title/TitleMenu/TapToStart"));
+					Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Play.Gui + "uiTop_HomeTop/HomeWidget_Quest") != null, 60, Play.FrameMs));
+					Assert.Equal("ModeQuest", scenes.CurrentScene.GetType().Name);
+				}
 			}
 		}
 	}

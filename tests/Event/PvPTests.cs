@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using DRASANEX.ObnerixCore;
 using Tests.Battle;
 using Tests.Support;
@@ -25,10 +26,8 @@ namespace Tests.Event
 			{
 				SceneController scenes = Play.Start(server);
 				Assert.True(Play.ToHome());
-				Assert.True(Play.TapWhenShown(Gui + "CommonView/menu/button_quest"));
-				Assert.True(Play.TapWhenShown(Gui + "uiTop_QuestTop/QuestMap/MAP_000/node_battle"));
-				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.PvPEventTop/ListView/000"));
-				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.PvPSelectOpponent/ListView/000"));
+				Assert.Null(Play.TapInTurn("CommonView/menu/button_quest", "uiTop_QuestTop/QuestMap/MAP_000/node_battle",
+					"uiTop_ObneRix.Event.PvPEventTop/ListView/000", "uiTop_ObneRix.Event.PvPSelectOpponent/ListView/000"));
 				string deckCheck = Gui + "uiTop_ObneRix.Event.PvPQuestDeckCheck/PvPDeckCheck/deck_opponent/";
 				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(deckCheck + "nickname \"Friend A\""), 60, Play.FrameMs));
 				uint stamina = UserData.NowStamina;
@@ -69,24 +68,67 @@ namespace Tests.Event
 		}
 
 		/// <summary>
-		/// The PvP battle's time limit: when the battle timer runs out (BattleTimer sends the
-		/// time-up, ObnerixMain.TimeupProcess answers it) with no stack to release, the opponent
-		/// takes its turn, and after it the board falls again and the timer restarts, turn after
-		/// turn, rather than the board staying stopped.
+		/// A lost PvP battle given up: with a short time limit the opponent's turns bring the hero
+		/// down, and the continue dialog offers to go on for crystals; giving up asks to confirm,
+		/// whose first answer goes back to the offer; confirmed, EndPvPBattle sends the loss and
+		/// the PvP result screen shows the ranking points lost and the battle points won.
 		/// </summary>
-		// Passed in its own runs and in one whole-suite run, failed at the board falling again in another: timing not yet made sure.
-		[Fact(Skip = "timing-dependent in the whole suite: run it alone with --filter")]
-		public void PvPBattleGoesOnWhenItsTimeRunsOut()
+		[Fact]
+		public void LostPvPBattleIsGivenUpAndItsLossReachesTheResultScreen()
 		{
 			using (GameServerProcess server = new GameServerProcess("--event pvp"))
 			{
 				SceneController scenes = Play.Start(server);
 				Assert.True(Play.ToHome());
-				Assert.True(Play.TapWhenShown(Gui + "CommonView/menu/button_quest"));
-				Assert.True(Play.TapWhenShown(Gui + "uiTop_QuestTop/QuestMap/MAP_000/node_battle"));
-				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.PvPEventTop/ListView/000"));
-				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.PvPSelectOpponent/ListView/000"));
+				Assert.Null(Play.TapInTurn("CommonView/menu/button_quest", "uiTop_QuestTop/QuestMap/MAP_000/node_battle",
+					"uiTop_ObneRix.Event.PvPEventTop/ListView/000", "uiTop_ObneRix.Event.PvPSelectOpponent/ListView/000",
+					"CommonView/title/button_determine"));
+				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeObnerixQuestPvP, 60, Play.FrameMs));
+				ModeObnerixQuestPvP mode = (ModeObnerixQuestPvP)scenes.CurrentScene;
+				Assert.True(Frames.RunUntil(() => mode.MainTurn == ModeObnerixQuest.Turn.Battle_e));
+				ObnerixMain main = ObnerixMainAccessor.Main;
+				Assert.True(Frames.RunUntil(() => main.getEngineState() == ObnerixCore.State.stateFalling));
+				main.setMaxBattleTimer(1f);
+
+				string offer = Gui + "doYouContinuePvP/DialogPanel/", retire = Gui + "doYouRetirePvPWhenGameOver/DialogPanel/";
+				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(offer + "button00") != null, 120, Play.FrameMs));
+				Assert.Equal(0u, mode.GetComponentInChildren<BattleQuestPvP>().HeroHP);
+				Assert.True(Play.TapWhenShown(offer + "button00"));
+				Assert.True(Play.TapWhenShown(retire + "button00"));
+				Assert.True(Play.TapWhenShown(offer + "button00"));
+				Assert.True(Play.TapWhenShown(retire + "button01"));
+
+				// EndPvPBattle's loss: 1000 ranking points held, 10 lost; 20 battle points won
+				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeQuest && null != scenes.CurrentScene.GetComponentInChildren<ResultPvP>(), 60, Play.FrameMs));
+				string result = Gui + "uiTop_ResultPvP/Event/PvP/PvPResult/";
 				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_determine"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(result + "Score/GetRankingPoint/point \"-10\"")
+					&& Host.Program.Screen().Contains(result + "Score/NowRankingPoint/point \"990\"")
+					&& Host.Program.Screen().Contains(result + "Score/GetScore/point \"20\""), 60, Play.FrameMs));
+			}
+		}
+
+		/// <summary>
+		/// The PvP battle's time limit: when the battle timer runs out (BattleTimer sends the
+		/// time-up, ObnerixMain.TimeupProcess answers it) with no stack to release, the opponent
+		/// takes its turn, and after it the board falls again and the timer restarts, turn after
+		/// turn, rather than the board staying stopped. A time-up with a line in the stock
+		/// releases it (TopOutAttack): the stock's attack reaches the opponent.
+		/// </summary>
+		[Fact]
+		public void PvPBattleGoesOnWhenItsTimeRunsOut()
+		{
+			// an arena where the hero takes a tenth of the damage: the opponent's turns do not bring it down within the test
+			string seed = Path.Combine(Path.GetTempPath(), "obnerix-pvp-" + Guid.NewGuid().ToString("N") + ".json");
+			File.WriteAllText(seed, File.ReadAllText(Path.Combine(Host.StartupScene.FindRepo(), "stubs", "GameServer", "gamedata.json"))
+				.Replace("\"dmgRate\": 1.0,", "\"dmgRate\": 0.1,"));
+			using (GameServerProcess server = new GameServerProcess("--event pvp --data \"" + seed + "\""))
+			{
+				SceneController scenes = Play.Start(server);
+				Assert.True(Play.ToHome());
+				Assert.Null(Play.TapInTurn("CommonView/menu/button_quest", "uiTop_QuestTop/QuestMap/MAP_000/node_battle",
+					"uiTop_ObneRix.Event.PvPEventTop/ListView/000", "uiTop_ObneRix.Event.PvPSelectOpponent/ListView/000",
+					"CommonView/title/button_determine"));
 				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeObnerixQuestPvP, 60, Play.FrameMs));
 				ModeObnerixQuestPvP mode = (ModeObnerixQuestPvP)scenes.CurrentScene;
 				Assert.True(Frames.RunUntil(() => mode.MainTurn == ModeObnerixQuest.Turn.Battle_e));
@@ -101,7 +143,27 @@ namespace Tests.Event
 					Assert.True(Frames.RunUntil(() => main.getEngineState() == ObnerixCore.State.statePause, 20));
 					Assert.True(Frames.RunUntil(() => battle.State == BattleQuest.Battle.Idle_e && main.getEngineState() == ObnerixCore.State.stateFalling, 20));
 				}
+
+				// lines cleared into the stock with time to spare, then the time runs out with the stock held
+				main.setMaxBattleTimer(60f);
+				PuzzlePlayer player = new PuzzlePlayer(main);
+				Assert.True(Frames.RunUntil(() =>
+				{
+					player.Step();
+					return 1 <= main.getLineStockCount() && main.IsDropEnableFalling;
+				}, 60));
+				player.Release();
+				uint opponentHp = battle.AllEnemyHp;
+				main.setMaxBattleTimer(2f);
+				bool released = false;
+				Assert.True(Frames.RunUntil(() =>
+				{
+					released |= main.getEngineState() == ObnerixCore.State.stateReleaseLineStack;
+					return released && 0 == main.getLineStockCount() && battle.AllEnemyHp < opponentHp;
+				}, 20));
+				Assert.True(0 < battle.HeroHP);
 			}
+			File.Delete(seed);
 		}
 	}
 }

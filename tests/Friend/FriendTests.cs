@@ -20,13 +20,11 @@ namespace Tests.Friend
 				Play.Start(server);
 				Assert.True(Play.ToHome());
 
-				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/menu/button_friend"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_FriendTop/SystemMenuListView/friendRequest"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_FriendTop/uiTop_FriendRequestList/FriendListView/000/detail"));
+				Assert.Null(Play.TapInTurn("CommonView/menu/button_friend", "uiTop_FriendTop/SystemMenuListView/friendRequest",
+					"uiTop_FriendTop/uiTop_FriendRequestList/FriendListView/000/detail"));
 				Assert.True(Shown("FriendDetail/avatar/name \"Applicant\""));
-				Assert.True(Play.TapWhenShown(Play.Gui + "FriendDetail/right_button"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "doYouRequestFriend/DialogPanel/button01"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "registrationFriend/DialogPanel/button00"));
+				Assert.Null(Play.TapInTurn("FriendDetail/right_button", "doYouRequestFriend/DialogPanel/button01",
+					"registrationFriend/DialogPanel/button00"));
 				Assert.True(Shown("CommonView/title/string \"title_friend_applied\""));
 				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_return"));
 				Assert.True(Shown("CommonView/title/string \"title_friend\""));
@@ -53,9 +51,8 @@ namespace Tests.Friend
 				Play.Start(server);
 				Assert.True(Play.ToHome());
 
-				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/menu/button_friend"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_FriendTop/SystemMenuListView/friendList"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_FriendTop/uiTop_FriendList/FriendListView/000/mail"));
+				Assert.Null(Play.TapInTurn("CommonView/menu/button_friend", "uiTop_FriendTop/SystemMenuListView/friendList",
+					"uiTop_FriendTop/uiTop_FriendList/FriendListView/000/mail"));
 				Assert.True(Shown("MailEdit/String \"Friend A\""));
 				Assert.True(Play.TapWhenShown(Play.Gui + "MailEdit/Input"));
 				Host.Program.Run("key H");
@@ -66,6 +63,39 @@ namespace Tests.Friend
 				Assert.True(Play.TapWhenShown(Play.Gui + "sendMsg/DialogPanel/button00"));
 				Assert.True(Shown("CommonView/title/string \"title_friendlist\""));
 				Assert.Null(Host.Program.Resolve(Play.Gui + "MailEdit"));
+			}
+		}
+
+		/// <summary>
+		/// The friend menu's refusals: the request the server holds is opened and denied, which the
+		/// game asks to confirm and then reports, and the server drops it; a search for an id no
+		/// player has is answered not found, and after that dialog the search window is back with
+		/// the id typed.
+		/// </summary>
+		[Fact]
+		public void AReceivedRequestIsDeniedAndASearchForAnUnknownIdIsNotFound()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				Play.Start(server);
+				Assert.True(Play.ToHome());
+
+				Assert.Null(Play.TapInTurn("CommonView/menu/button_friend", "uiTop_FriendTop/SystemMenuListView/friendRequest",
+					"uiTop_FriendTop/uiTop_FriendRequestList/FriendListView/000/detail", "FriendDetail/left_button"));
+				Assert.True(Shown("doYouDenialFriendRequest/DialogPanel/MailSender/sender_name \"Applicant\""));
+				Assert.True(Play.TapWhenShown(Play.Gui + "doYouDenialFriendRequest/DialogPanel/button01"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "deniedFriendRequest/DialogPanel/button00"));
+				Assert.Equal(0, FriendData.GetReceiveNum());
+				Assert.Null(FriendData.GetFriend("100000000005"));
+
+				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_return"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_FriendTop/SystemMenuListView/friendSearch"));
+				const string window = "uiTop_FriendTop/uiTop_FriendSearch/DialogFriendSearch/Window/";
+				Assert.True(Play.TapWhenShown(Play.Gui + window + "Input"));
+				foreach (string key in new[] { "Alpha9", "Alpha8", "Alpha7", "Alpha6" }) Host.Program.Run("key " + key);
+				Assert.True(Play.TapWhenShown(Play.Gui + window + "search"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "errFriendNotFoundWithErrorNum/DialogPanel/button00"));
+				Assert.True(Shown(window + "Input/Input_Label \"9876\""));
 			}
 		}
 

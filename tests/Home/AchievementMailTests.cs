@@ -46,9 +46,8 @@ namespace Tests.Home
 				Assert.True(Play.ToHome());
 				uint money = UserData.Money;
 
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_HomeTop/HomeWidget_Achievement/Home/WidgetAchievement"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_AchievementTop/ListView/000"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "AchievementInfo/DialogPanel/AchievementReward/achievementReceive"));
+				Assert.Null(Play.TapInTurn("uiTop_HomeTop/HomeWidget_Achievement/Home/WidgetAchievement",
+					"uiTop_AchievementTop/ListView/000", "AchievementInfo/DialogPanel/AchievementReward/achievementReceive"));
 
 				Assert.True(Frames.RunUntil(() => AchievementData.GetStatus(1) == AchievementData.STATUS_RECEIVED, 60, Play.FrameMs));
 				Assert.Equal(money + 500, UserData.Money);

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Text.Json;
 using Tests.Support;
 using UnityEngine;
@@ -10,6 +12,7 @@ namespace Tests.Monster
 		private const string Combine = Play.Gui + "uiTop_MonsterTop/uiTop_MonsterCombine/";
 		private const string Sell = Play.Gui + "uiTop_MonsterTop/uiTop_MonsterSell/";
 		private const string Evolution = Play.Gui + "uiTop_MonsterTop/uiTop_MonsterEvolutionList/";
+		private const string Material = Play.Gui + "uiTop_MonsterTop/uiTop_MaterialEvolutionList/";
 
 		/// <summary>
 		/// The monster menu's power-up, from the home screen: the base monster (level 3, in the team)
@@ -26,9 +29,8 @@ namespace Tests.Monster
 				SceneController scenes = Play.Start(server);
 				Assert.True(Play.ToHome());
 
-				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/menu/button_monster"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_MonsterTop/SystemMenuListView/Power-up"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "tutorialCombineStep1/DialogPanel/button00"));
+				Assert.Null(Play.TapInTurn("CommonView/menu/button_monster", "uiTop_MonsterTop/SystemMenuListView/Power-up",
+					"tutorialCombineStep1/DialogPanel/button00"));
 				Assert.Equal(5, UserMonsterData.NumMonsters);
 				uint money = UserData.Money;
 
@@ -40,10 +42,8 @@ namespace Tests.Monster
 				// the material: the last of the list, outside every team
 				Assert.True(Play.TapWhenShown(Combine + "monster_gousei_main/button_allselect"));
 				Assert.True(Play.TapWhenShown(Combine + "ListView/004"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_determine"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "tutorialCombineStep3/DialogPanel/button00"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_determine"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "doYouCompose/DialogPanel/button01"));
+				Assert.Null(Play.TapInTurn("CommonView/title/button_determine", "tutorialCombineStep3/DialogPanel/button00",
+					"CommonView/title/button_determine", "doYouCompose/DialogPanel/button01"));
 
 				// the result detail, then back to the power-up home
 				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Play.Gui + "monster_detail/level") != null, 60, Play.FrameMs));
@@ -88,6 +88,37 @@ namespace Tests.Monster
 		}
 
 		/// <summary>
+		/// The monster menu's material evolution, from the home screen: the special material (monster 4)
+		/// is picked; its evolution (base monster 1 and one monster 2, both outside every team) is
+		/// confirmed in its dialog, EvolutionCombineMonster answers and the result dialog shows; the base
+		/// is now monster 4, the material is gone and the coins are paid.
+		/// </summary>
+		[Fact]
+		public void MaterialEvolutionIsConfirmedAndTurnsTheBaseIntoTheMaterialMonster()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				Play.Start(server);
+				Assert.True(Play.ToHome());
+
+				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/menu/button_monster"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_MonsterTop/SystemMenuListView/Evolution material"));
+				// the count the player has (after a colour mark while the player can make it)
+				Func<string, bool> possessed = count => Host.Program.Screen().Split('\n').Any(line => line.StartsWith(Material + "004/possessed ") && line.EndsWith(count + "\""));
+				Assert.True(Frames.RunUntil(() => possessed("0"), 60, Play.FrameMs));
+				uint money = UserData.Money;
+				Assert.True(Play.TapWhenShown(Material + "004"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "MaterialCombineConfirm/DialogPanel/button01"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "MaterialCombineResult/DialogPanel/button00"));
+
+				Assert.True(Frames.RunUntil(() => possessed("1"), 60, Play.FrameMs));
+				Assert.Equal(4u, UserMonsterData.GetMonster(4).monsterId);
+				Assert.Null(UserMonsterData.GetMonster(5));
+				Assert.Equal(money - 300u, UserData.Money);
+			}
+		}
+
+		/// <summary>
 		/// The monster menu's evolution, from the home screen: the evolution list's first row (monster 1,
 		/// in the team, whose one material, another monster 1 outside every team, is at hand) is opened,
 		/// the evolution is confirmed, EvolutionCombineMonster answers and the result detail shows the
@@ -102,14 +133,12 @@ namespace Tests.Monster
 				Play.Start(server);
 				Assert.True(Play.ToHome());
 
-				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/menu/button_monster"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_MonsterTop/SystemMenuListView/Evolution"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "tutorialEvolutionStep1/DialogPanel/button00"));
+				Assert.Null(Play.TapInTurn("CommonView/menu/button_monster", "uiTop_MonsterTop/SystemMenuListView/Evolution",
+					"tutorialEvolutionStep1/DialogPanel/button00"));
 				uint money = UserData.Money;
 				Assert.True(Play.TapWhenShown(Evolution + "EvolutionListView/000"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "tutorialEvolutionStep2/DialogPanel/button00"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_determine"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "doYouCompose/DialogPanel/button01"));
+				Assert.Null(Play.TapInTurn("tutorialEvolutionStep2/DialogPanel/button00", "CommonView/title/button_determine",
+					"doYouCompose/DialogPanel/button01"));
 				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(Play.Gui + "monster_detail/name \"Monster 6\""), 60, Play.FrameMs));
 				Assert.Equal(money - 500u, UserData.Money);
 

@@ -66,6 +66,12 @@ namespace Tests.Online
 			get { lock (output) return output.ToString(); }
 		}
 
+		/// <summary>A typed command for the second game (key, wait ...).</summary>
+		public void Command(string command)
+		{
+			Send(command);
+		}
+
 		private void Send(string command)
 		{
 			process.StandardInput.WriteLine(command);

@@ -32,12 +32,9 @@ namespace Tests.Raid
 				string boss = Gui + "uiTop_ObneRix.Event.RaidEventTop/ListView/000";
 				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(boss + "/hp \"1,500\""), 60, Play.FrameMs));
 				Assert.True(Play.TapWhenShown(boss));
-				Assert.True(Play.TapWhenShown(Gui + "tutorialRaidStep2/DialogPanel/button00"));
-				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.RaidBossDetail/RaidMission_Information/Button_magni_one"));
-				Assert.True(Play.TapWhenShown(Gui + "UseGutsConfirm/DialogPanel/button01"));
-				Assert.True(Play.TapWhenShown(Gui + "uiTop_QuestTop/HelperListView/000/select_button"));
-				Assert.True(Play.TapWhenShown(Gui + "Help/HelpBase/DialogPanel/return"));
-				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_determine"));
+				Assert.Null(Play.TapInTurn("tutorialRaidStep2/DialogPanel/button00",
+					"uiTop_ObneRix.Event.RaidBossDetail/RaidMission_Information/Button_magni_one", "UseGutsConfirm/DialogPanel/button01",
+					"uiTop_QuestTop/HelperListView/000/select_button", "Help/HelpBase/DialogPanel/return", "CommonView/title/button_determine"));
 
 				// the battle seeds its numbers from the clock once loaded: fixed seeds instead
 				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeObnerixQuestRaid, 60, Play.FrameMs));
@@ -71,9 +68,8 @@ namespace Tests.Raid
 				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_determine"));
 				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(result + "Score/GetScore/point \"175\""), 60, Play.FrameMs));
 				// its rewards, then the event's ranking as the server counts it now
-				Assert.True(Play.TapWhenShown(Gui + "getRaidReward/DialogPanel/button00"));
-				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_determine"));
-				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.RaidEventInformation/Event_Information/Event_tabbutton/total"));
+				Assert.Null(Play.TapInTurn("getRaidReward/DialogPanel/button00", "CommonView/title/button_determine",
+					"uiTop_ObneRix.Event.RaidEventInformation/Event_Information/Event_tabbutton/total"));
 				string me = Gui + "uiTop_ObneRix.Event.RaidRanking/ListView/003/";
 				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(me + "name \"Player\"")
 					&& Host.Program.Screen().Contains(me + "score \"175\""), 60, Play.FrameMs));
@@ -97,14 +93,12 @@ namespace Tests.Raid
 				Play.Start(server);
 				Assert.True(Play.ToHome());
 				uint crystals = UserData.ClippedPaidPoint;
-				Assert.True(Play.TapWhenShown(Gui + "uiTop_HomeTop/HomeWidget_EventRaid/Home/WidgetEventRaid"));
-				Assert.True(Play.TapWhenShown(Gui + "tutorialRaidStep1/DialogPanel/button00"));
-				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.RaidEventTop/ListView/000"));
-				Assert.True(Play.TapWhenShown(Gui + "tutorialRaidStep2/DialogPanel/button00"));
+				Assert.Null(Play.TapInTurn("uiTop_HomeTop/HomeWidget_EventRaid/Home/WidgetEventRaid",
+					"tutorialRaidStep1/DialogPanel/button00", "uiTop_ObneRix.Event.RaidEventTop/ListView/000",
+					"tutorialRaidStep2/DialogPanel/button00"));
 				Assert.Equal(1u, ObneRix.Event.Raid.GetNowEventStamina());
-				Assert.True(Play.TapWhenShown(Gui + "uiTop_ObneRix.Event.RaidBossDetail/RaidMission_Information/Button_magni_four"));
-				Assert.True(Play.TapWhenShown(Gui + "doYouRecoverTheGuts/DialogPanel/button01"));
-				Assert.True(Play.TapWhenShown(Gui + "fullRecoverTheGuts/DialogPanel/button00"));
+				Assert.Null(Play.TapInTurn("uiTop_ObneRix.Event.RaidBossDetail/RaidMission_Information/Button_magni_four",
+					"doYouRecoverTheGuts/DialogPanel/button01", "fullRecoverTheGuts/DialogPanel/button00"));
 				Assert.Equal(crystals - 5, UserData.ClippedPaidPoint);
 				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(Gui + "uiTop_QuestTop/HelperListView/000/select_button"), 60, Play.FrameMs));
 				Assert.Equal(10u, ObneRix.Event.Raid.GetNowEventStamina());

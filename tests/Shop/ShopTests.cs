@@ -21,18 +21,15 @@ namespace Tests.Shop
 				uint crystals = UserData.ClippedPaidPoint, box = UserData.MaxMonster;
 				Assert.True(0 < crystals);
 
-				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/menu/button_shop"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_ShopTop/ShopTop/extend_stock"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "doYouExpandRoom/DialogPanel/button01"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "RoomExpandDone/DialogPanel/button00"));
+				Assert.Null(Play.TapInTurn("CommonView/menu/button_shop", "uiTop_ShopTop/ShopTop/extend_stock",
+					"doYouExpandRoom/DialogPanel/button01", "RoomExpandDone/DialogPanel/button00"));
 				Assert.Equal(box + 5, UserData.MaxMonster);
 				Assert.True(UserData.ClippedPaidPoint < crystals);
 				crystals = UserData.ClippedPaidPoint;
 				Assert.Contains(Play.Gui + "CommonView/status/crystalmino \"" + crystals + "\"", Host.Program.Screen());
 
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_ShopTop/ShopTop/buy_mino"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_BuyMino/BuyMinoListView/crystal_10/buy"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "canceled/DialogPanel/button00"));
+				Assert.Null(Play.TapInTurn("uiTop_ShopTop/ShopTop/buy_mino", "uiTop_BuyMino/BuyMinoListView/crystal_10/buy",
+					"canceled/DialogPanel/button00"));
 				Assert.Equal(crystals, UserData.ClippedPaidPoint);
 				Assert.IsType<ModeQuest>(scenes.CurrentScene);
 			}
@@ -51,9 +48,8 @@ namespace Tests.Shop
 				Assert.True(Play.ToHome());
 				Assert.True(SystemData.Option.enableSe);
 
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_HomeTop/HomeWidget_System/Home/WidgetSystem"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_SystemMenuTop/SystemMenuListView/Settings"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_SystemMenuOptionSetting/ListView/option/se/button_on_se"));
+				Assert.Null(Play.TapInTurn("uiTop_HomeTop/HomeWidget_System/Home/WidgetSystem",
+					"uiTop_SystemMenuTop/SystemMenuListView/Settings", "uiTop_SystemMenuOptionSetting/ListView/option/se/button_on_se"));
 				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Play.Gui + "uiTop_SystemMenuOptionSetting/ListView/option/se/button_off_se") != null, 10, Play.FrameMs));
 				Assert.False(SoundManager.enabledSe);
 

@@ -19,9 +19,9 @@ namespace Tests.Start
 			{
 				Play.Start(server);
 				Assert.True(Play.ToHome());
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_HomeTop/HomeWidget_System/Home/WidgetSystem"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_SystemMenuTop/SystemMenuListView/Model change"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_SystemMenuModelChange/DialogModelChangeForSystem/Window/issue/button_issue"));
+				Assert.Null(Play.TapInTurn("uiTop_HomeTop/HomeWidget_System/Home/WidgetSystem",
+					"uiTop_SystemMenuTop/SystemMenuListView/Model change",
+					"uiTop_SystemMenuModelChange/DialogModelChangeForSystem/Window/issue/button_issue"));
 				Assert.True(Frames.RunUntil(() => !string.IsNullOrEmpty(SystemData.State._modelChangeCode), 10, Play.FrameMs));
 				string oldId = SystemData.Account.gameuser_id, uid = UserData.info.viewUserUid, code = SystemData.State._modelChangeCode;
 

@@ -19,9 +19,13 @@ namespace Tests.Support
 		}
 
 		/// <summary>The stand-in with further options, e.g. "--data FILE" for another seed.</summary>
-		public GameServerProcess(string options)
+		public GameServerProcess(string options) : this(options, FreePort())
 		{
-			int port = FreePort();
+		}
+
+		/// <summary>The stand-in on a given port, e.g. started again where a running game points.</summary>
+		public GameServerProcess(string options, int port)
+		{
 			string repo = Host.StartupScene.FindRepo();
 			ProcessStartInfo start = new ProcessStartInfo("dotnet",
 				"run --no-build --project \"" + Path.Combine(repo, "stubs", "GameServer") + "\" -- --port " + port + " " + options);

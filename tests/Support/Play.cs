@@ -29,6 +29,16 @@ namespace Tests.Support
 			return Host.Program.Tap(path);
 		}
 
+		/// <summary>Taps the objects below the GUI root in turn, each when shown; the first that never was, or null.</summary>
+		public static string TapInTurn(params string[] paths)
+		{
+			foreach (string path in paths)
+			{
+				if (!TapWhenShown(Gui + path)) return path;
+			}
+			return null;
+		}
+
 		/// <summary>Agrees to the terms, starts from the title, closes the login dialogs and waits for the home screen.</summary>
 		public static bool ToHome()
 		{

@@ -42,7 +42,8 @@ namespace DRASANEX.ObnerixCore
 			// Game flow requests handled by the engine.
 			eIdEnterGameScene = 1021,
 			eIdStartOrResumeGame = 1023,
-			eIdGameEnd = 1024,
+			// ObnerixMainWiFi ends its play with 1095 (a top-out's result wait, a network error); 1094 pauses.
+			eIdGameEnd = 1095,
 			eIdGameReset = 1027,
 
 			// Battle side (ObnerixMain) notices.
@@ -94,7 +95,7 @@ namespace DRASANEX.ObnerixCore
 			eIdEnterWaiting = 1060,
 			eIdEnterGameOver = 1061,
 			eIdGameOver = 1063,
-			eIdPause = 1095,
+			eIdPause = 1024,
 
 			// Line clears.
 			eIdLineClearDetected = 1064,

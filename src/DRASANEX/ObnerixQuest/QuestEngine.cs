@@ -582,6 +582,11 @@ namespace DRASANEX.ObnerixQuest
 
 			SendMessage(ObnerixCoreMessage.Id.TopOut, null);
 			SendCompletionMessages();
+			// ObnerixMain may have ended play meanwhile (the Wi-Fi battle's top-out): that stays
+			if (GetState() == State.stateGameOver)
+			{
+				return State.stateGameOver;
+			}
 			return State.stateGenerate;
 		}
 
