@@ -41,7 +41,8 @@ namespace Tests.Battle
 		/// <summary>
 		/// A lost quest battle continued: the field tops out until the hero's HP is gone, the
 		/// continue dialog offers to go on for crystals, ContinueBattle pays them to the server, and
-		/// the hero revives to fight on.
+		/// the hero revives to fight on: a hard-dropped piece locks on the field, and the battle is
+		/// then given up from the pause menu to the quest screen.
 		/// </summary>
 		[Fact]
 		public void LostBattleIsContinuedForCrystals()
@@ -61,6 +62,21 @@ namespace Tests.Battle
 				Assert.True(Play.TapWhenShown(offer + "button01"));
 				Assert.True(Frames.RunUntil(() => mode.MainTurn == ModeObnerixQuest.Turn.Battle_e && 0 < battle.HeroHP, 60, Play.FrameMs));
 				Assert.Equal(crystals - 5, UserData.ClippedPaidPoint);
+
+				// play goes on: a piece hard-dropped locks on the field
+				ObnerixMain main = ObnerixMainAccessor.Main;
+				int blocks = Blocks(main), frame = 0;
+				Assert.True(Frames.RunUntil(() =>
+				{
+					if (0 == ++frame % 2) EngineHost.PressKey(KeyCode.UpArrow);
+					else EngineHost.ReleaseKey(KeyCode.UpArrow);
+					return Blocks(main) != blocks;
+				}, 30, Play.FrameMs));
+				EngineHost.ReleaseKey(KeyCode.UpArrow);
+				Assert.Null(Play.TapInTurn("ObnerixMainPanel/pauseButton", "PauseMenu/DialogPanel/button00", "doYouRetire/DialogPanel/button01"));
+				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeQuest
+					&& Host.Program.Resolve(Gui + "uiTop_QuestTop/MissionListView/") != null, 60, Play.FrameMs));
+				Assert.Equal(0, UserData.BattleId);
 			}
 		}
 
