@@ -239,7 +239,9 @@ namespace GameServer
 				});
 			});
 			// Continuing costs paid points, which the stand-in user does not have unless the data file gives some;
-			// the shortage is "need_point", the answer ContinueBattle handles.
+			// the shortage is "need_point", the answer ContinueBattle handles. The price the client shows
+			// (continue_point) must be StartBattle's; a battle whose continues are limited (continue_limit 1,
+			// ContinueBattle.CONTINUE_TYPE_LIMIT: co-op) has StartBattle's continueLimitNum of them.
 			On("ContinueBattle", r =>
 			{
 				JsonObject b = _state.Root["battle"] as JsonObject;
@@ -249,6 +251,14 @@ namespace GameServer
 				}
 				long cost = GameState.Long(_state.Master, "continuePoint", 5);
 				long paid = GameState.Long(_state.User, "paidPoint");
+				if (r.Long("continue_point", cost) != cost)
+				{
+					return new Reply { Info = "invalid_continue_point", Data = new JsonObject { ["paidPoint"] = paid, ["continuePoint"] = cost, ["continueNum"] = GameState.Long(b, "continueNum") } };
+				}
+				if (r.Long("continue_limit") == 1 && GameState.Long(b, "continueNum") >= GameState.Long(_state.Master, "continueLimitNum", 3))
+				{
+					return Reply.Fail("continue_limit");
+				}
 				if (paid < cost)
 				{
 					return Reply.Fail("need_point");
