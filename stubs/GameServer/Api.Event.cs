@@ -322,7 +322,8 @@ namespace GameServer
 				["startDate"] = GameState.Date(GameState.Time(boss, "startDate")),
 				["escapeTime"] = GameState.Long(boss, "escapeTime"),
 				["rewardInfo"] = null,
-				["participateFlag"] = true,
+				// whether the user has fought the boss (a discoverer joins it unfought)
+				["participateFlag"] = GameState.Long(me, "battleCount") > 0,
 			};
 		}
 
@@ -908,6 +909,7 @@ namespace GameServer
 
 		/// <summary>
 		/// An opponent in the client's OpponentInfo form: its deck slots 1-4 monsters, 5-8 equipment (none here).
+		/// A seeded opponent's deck holds four monsters: the battle fills an empty one of slots 1-4 with a dummy.
 		/// </summary>
 		private JsonObject OpponentInfo(JsonObject o)
 		{
@@ -1094,6 +1096,7 @@ namespace GameServer
 				return Reply.Ok(StartPvPData(b));
 			});
 			// The end of a PvP battle: battle_id is the running battle's id on a win, another id on a loss.
+			// A loss is always a give-up (the client ends a PvP battle lost only through its retire dialogs), which pays retireBp.
 			On("EndPvPBattle", r =>
 			{
 				JsonObject ev = _state.Event("pvp");
@@ -1116,7 +1119,7 @@ namespace GameServer
 				long battlePoint = GameState.Long(u, "battlePoint");
 				// Arenas without ranking (pointType 1) move no ranking points.
 				long getRanking = GameState.Long(arena, "pointType") == 1 ? 0 : win ? GameState.Long(ev, "winRankingPoint") : -Math.Min(rankingPoint, GameState.Long(ev, "loseRankingPoint"));
-				long getBattle = win ? GameState.Long(ev, "winBattlePoint") : GameState.Long(ev, "loseBattlePoint");
+				long getBattle = win ? GameState.Long(ev, "winBattlePoint") : GameState.Long(ev, "retireBp");
 				u["rankingPoint"] = rankingPoint + getRanking;
 				u["battlePoint"] = battlePoint + getBattle;
 				u["battleCount"] = GameState.Long(u, "battleCount") + 1;

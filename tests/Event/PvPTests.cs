@@ -71,7 +71,9 @@ namespace Tests.Event
 		/// A lost PvP battle given up: with a short time limit the opponent's turns bring the hero
 		/// down, and the continue dialog offers to go on for crystals; giving up asks to confirm,
 		/// whose first answer goes back to the offer; confirmed, EndPvPBattle sends the loss and
-		/// the PvP result screen shows the ranking points lost and the battle points won.
+		/// the PvP result screen shows the ranking points lost and the give-up's battle points
+		/// (retireBp); closed, it goes back to the PvP event top with the points the server counted,
+		/// not to the title (the opponent's deck gave the battle no dummy monster).
 		/// </summary>
 		[Fact]
 		public void LostPvPBattleIsGivenUpAndItsLossReachesTheResultScreen()
@@ -98,13 +100,20 @@ namespace Tests.Event
 				Assert.True(Play.TapWhenShown(offer + "button00"));
 				Assert.True(Play.TapWhenShown(retire + "button01"));
 
-				// EndPvPBattle's loss: 1000 ranking points held, 10 lost; 20 battle points won
+				// EndPvPBattle's loss: 1000 ranking points held, 10 lost; the give-up's 10 battle points won
 				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeQuest && null != scenes.CurrentScene.GetComponentInChildren<ResultPvP>(), 60, Play.FrameMs));
 				string result = Gui + "uiTop_ResultPvP/Event/PvP/PvPResult/";
 				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_determine"));
 				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(result + "Score/GetRankingPoint/point \"-10\"")
 					&& Host.Program.Screen().Contains(result + "Score/NowRankingPoint/point \"990\"")
-					&& Host.Program.Screen().Contains(result + "Score/GetScore/point \"20\""), 60, Play.FrameMs));
+					&& Host.Program.Screen().Contains(result + "Score/GetScore/point \"10\""), 60, Play.FrameMs));
+
+				// the result closed: the PvP event top with the server's points, not the title
+				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_determine"));
+				string info = Gui + "uiTop_ObneRix.Event.PvPEventTop/Event_MyInformation/";
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(info + "count_top \"990unitOfRankingPoint\"")
+					&& Host.Program.Screen().Contains(info + "count_center \"10unitOfBattlePoint\""), 60, Play.FrameMs));
+				Assert.Null(Host.Program.Resolve(Gui + "updateToTitle"));
 			}
 		}
 

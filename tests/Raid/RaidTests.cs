@@ -14,7 +14,8 @@ namespace Tests.Raid
 
 		/// <summary>
 		/// The raid event from the home screen: its widget opens the event top with the live bosses,
-		/// the player's own boss is attacked for one event stamina with a friend's help and the deck,
+		/// a boss's detail closed with Return leaves the boss rows answering (the row opens its detail
+		/// again), the player's own boss is attacked for one event stamina with a friend's help and the deck,
 		/// and the raid battle is fought with the engine's keys until the boss falls; EndRaidBattle
 		/// sends the damage, the server takes it off the boss and pays the win, the raid result
 		/// screen shows the money, experience and score it answered, and the event's ranking then
@@ -32,8 +33,13 @@ namespace Tests.Raid
 				string boss = Gui + "uiTop_ObneRix.Event.RaidEventTop/ListView/000";
 				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(boss + "/hp \"1,500\""), 60, Play.FrameMs));
 				Assert.True(Play.TapWhenShown(boss));
-				Assert.Null(Play.TapInTurn("tutorialRaidStep2/DialogPanel/button00",
-					"uiTop_ObneRix.Event.RaidBossDetail/RaidMission_Information/Button_magni_one", "UseGutsConfirm/DialogPanel/button01",
+				string attack = Gui + "uiTop_ObneRix.Event.RaidBossDetail/RaidMission_Information/Button_magni_one";
+				Assert.True(Play.TapWhenShown(Gui + "tutorialRaidStep2/DialogPanel/button00"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(attack) != null, 60, Play.FrameMs));
+				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_return"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(attack) == null, 60, Play.FrameMs));
+				Assert.True(Play.TapWhenShown(boss));
+				Assert.Null(Play.TapInTurn("uiTop_ObneRix.Event.RaidBossDetail/RaidMission_Information/Button_magni_one", "UseGutsConfirm/DialogPanel/button01",
 					"uiTop_QuestTop/HelperListView/000/select_button", "Help/HelpBase/DialogPanel/return", "CommonView/title/button_determine"));
 
 				// the battle seeds its numbers from the clock once loaded: fixed seeds instead

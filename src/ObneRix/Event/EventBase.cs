@@ -746,6 +746,8 @@ namespace ObneRix.Event
 			listView.DragPanel.enabled = false;
 			listView.createMarginTop<MarginListItem>("Top");
 			listView.createMarginBottom<MarginListItem>("Bottom");
+			// The list's input root joins the scene's roots, so allUIEnabled turns it on again after a handled tap.
+			_messRoot.Add(listView.listTransform.name, listView.EventRoot);
 		
 			// デフォルトのGameObjectはスクロールバーが初期化されていないので調整する
 			UIScrollBar sb = listView.ScrollBar;
