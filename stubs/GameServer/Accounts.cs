@@ -1,6 +1,7 @@
 // Stand-in game server: more than one device. The first device to create an account gets the data file's account; each
 // further device (a second host playing co-op with the first) gets one more account of its own, a fresh copy of the data
 // file under a new game user id. Requests reach the account by the session id, a login by its game user id.
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
@@ -66,13 +67,15 @@ namespace GameServer
 			return 0;
 		}
 
-		/// <summary>One more account: the data file again, under the first account's game user id plus the accounts so far (after the data file's other users).</summary>
+		/// <summary>One more account: the data file again, under the first account's game user id plus the accounts so far (after the data file's other users), with its own app_id and password.</summary>
 		private int AddAccount()
 		{
 			GameState state = GameState.Load(_dataPath);
 			state.CurrentEvent = _states[0].CurrentEvent;
 			long id = long.Parse(GameState.Str(state.Account, "gameuser_id")) + 100 * _states.Count;
 			state.Account["gameuser_id"] = id.ToString();
+			state.Account["app_id"] = (_states.Count + 1).ToString();
+			state.Account["password"] = Guid.NewGuid().ToString("N");
 			state.User["gameuserId"] = id.ToString();
 			state.User["nickname"] = GameState.Str(state.User, "nickname") + (_states.Count + 1);
 			state.User["viewUserUid"] = (long.Parse(GameState.Str(state.User, "viewUserUid")) + _states.Count).ToString();

@@ -62,13 +62,13 @@ namespace GameServer
 			});
 			// The account of any device (uid and its code); test_mode only finds it, else the asking device
 			// signs in as that account from now on (its app_id and password) and the code is used up.
+			// A known uid with another code (or none issued) misses the code: miss_lock_code.
 			On("EndTakeover", r =>
 			{
 				GameState from = null;
 				foreach (GameState s in Everyone)
 				{
-					string code = GameState.Str(s.Root, "takeoverCode", null);
-					if (code != null && r["uid"] == GameState.Str(s.User, "viewUserUid") && r["code"] == code)
+					if (r["uid"] == GameState.Str(s.User, "viewUserUid"))
 					{
 						from = s;
 					}
@@ -76,6 +76,10 @@ namespace GameServer
 				if (from == null)
 				{
 					return Reply.Fail("not_found");
+				}
+				if (r["code"] != GameState.Str(from.Root, "takeoverCode", null))
+				{
+					return Reply.Fail("miss_lock_code");
 				}
 				if (GameState.Time(from.Root, "takeoverExpiration") < DateTime.UtcNow)
 				{

@@ -10,7 +10,8 @@ namespace Tests.Start
 		/// The account move: the old device issues its id and move code in the system menu's model
 		/// change; a new device (a new game process with its own save, its own account at first)
 		/// types them into the title's model-change dialog, confirms the player the server finds,
-		/// and after the reboot reaches the home screen as the old player (the same game user id).
+		/// and after the reboot reaches the home screen as the old player (the same game user id);
+		/// the old device, started again, is refused at login (errMesLoginNotFound).
 		/// </summary>
 		[Fact]
 		public void NewDeviceTakesOverTheOldAccountFromTheTitle()
@@ -24,6 +25,7 @@ namespace Tests.Start
 					"uiTop_SystemMenuModelChange/DialogModelChangeForSystem/Window/issue/button_issue"));
 				Assert.True(Frames.RunUntil(() => !string.IsNullOrEmpty(SystemData.State._modelChangeCode), 10, Play.FrameMs));
 				string oldId = SystemData.Account.gameuser_id, uid = UserData.info.viewUserUid, code = SystemData.State._modelChangeCode;
+				string oldSave = EngineHost.PersistentDataPath;
 
 				Play.Start(server);
 				Assert.True(Play.TapWhenShown(Play.Gui + "termsOfService/DialogPanel/Terms/button_agree"));
@@ -46,6 +48,13 @@ namespace Tests.Start
 				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Play.Gui + "uiTop_HomeTop/HomeWidget_Quest") != null, 60, Play.FrameMs));
 				Assert.Equal(oldId, SystemData.Account.gameuser_id);
 				Assert.Equal(oldId, UserData.info.gameuserId);
+
+				// the old device, started again, is refused: its account has moved
+				EngineHost.Reset();
+				EngineHost.FixedFrameDelta = 0f;
+				Frames.NewProcess();
+				Host.StartupScene.Build(server.BaseUrl, oldSave);
+				Assert.True(Play.TapWhenShown(Play.Gui + "errMesLoginNotFound/DialogPanel/button00"));
 			}
 		}
 
