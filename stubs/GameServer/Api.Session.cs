@@ -152,6 +152,27 @@ namespace GameServer
 			MasterList("GetMissionUserConditionList", null, "dataList", "missionUserCondition");
 			MasterList("GetEmoticonList", null, "dataList", "emoticons");
 
+			// A privilege API (privilege_info "PrivilegeAPI=GetVersionInfo:api"): the versions of the masters and texts served.
+			On("GetVersionInfo", r =>
+			{
+				if (!GameState.Str(_state.Root, "privilegeInfo").Contains("GetVersionInfo:api"))
+				{
+					return Reply.Fail("unknown");
+				}
+				var list = new JsonArray();
+				foreach (string name in new[] { "MONSTER_LIST", "SKILL_LIST", "MONSTER_LEVEL_UP_LIST", "EVO_COMBINE_LIST", "AVATAR_LIST", "GACHA_TOPIC_MONSTER_LIST",
+					"SKILL_AI_LIST", "EVENT_MONSTER_BONUS_LIST", "QUEST_MONSTER_BONUS_LIST", "MONSTER_TYPE_CATEGORY_LIST", "TEAM_SKILL_CONDITION_LIST", "BONUS_PARAM_LIST",
+					"EVOLUTION_MATERIAL_VIEW_LIST", "MISSION_USER_CONDITION_LIST", "EMOTICON_LIST", "ACHIEVEMENT_MISSION_LIST", "MANAGEMENT_PRIZE_LIST" })
+				{
+					list.Add(new JsonObject { ["id"] = 0, ["name"] = name, ["version"] = _state.MasterVersion });
+				}
+				foreach (var t in _state.Master["texts"] as JsonObject ?? new JsonObject())
+				{
+					list.Add(new JsonObject { ["id"] = int.Parse(t.Key), ["name"] = "LOCALIZED_TEXT_LIST", ["version"] = _state.MasterVersion });
+				}
+				return Reply.Ok(new JsonObject { ["versionNum"] = list.Count, ["versionList"] = list });
+			});
+
 			// The gacha list is sent whole each time (GachaList.Version is always empty on the client).
 			On("GetGachaList", r => Reply.Ok(GachaListData()));
 

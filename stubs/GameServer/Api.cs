@@ -210,7 +210,7 @@ namespace GameServer
 			{
 				env["session_id"] = _state.SessionId;
 				env["session_id2"] = _state.SessionId2;
-				env["privilege_info"] = string.Empty;
+				env["privilege_info"] = GameState.Str(_state.Root, "privilegeInfo");
 				env["version_info"] = new JsonArray(string.Empty, string.Empty, string.Empty);
 				env["login_date"] = GameState.Now();
 			}

@@ -21,6 +21,7 @@ namespace GameServer
 			string eventText = Environment.GetEnvironmentVariable("GAMESERVER_EVENT");
 			string portText = Environment.GetEnvironmentVariable("GAMESERVER_PORT");
 			string dataText = Environment.GetEnvironmentVariable("GAMESERVER_DATA");
+			string privilegeText = Environment.GetEnvironmentVariable("GAMESERVER_PRIVILEGE");
 			for (int i = 0; i < args.Length; i++)
 			{
 				if ((args[i] == "--port" || args[i] == "-p") && i + 1 < args.Length)
@@ -47,9 +48,13 @@ namespace GameServer
 				{
 					eventText = args[i].Substring(8);
 				}
+				else if (args[i] == "--privilege" && i + 1 < args.Length)
+				{
+					privilegeText = args[++i];
+				}
 				else if (args[i] == "--help" || args[i] == "-h")
 				{
-					Console.WriteLine("GameServer [--port N] [--data gamedata.json] [--event raid|pvp|none]   (env GAMESERVER_PORT, GAMESERVER_DATA, GAMESERVER_EVENT)");
+					Console.WriteLine("GameServer [--port N] [--data gamedata.json] [--event raid|pvp|none] [--privilege INFO]   (env GAMESERVER_PORT, GAMESERVER_DATA, GAMESERVER_EVENT, GAMESERVER_PRIVILEGE)");
 					return 0;
 				}
 			}
@@ -70,6 +75,11 @@ namespace GameServer
 			{
 				// The event GetEventInfo names, over the data file's "current".
 				state.CurrentEvent = eventText == "none" ? string.Empty : eventText;
+			}
+			if (!string.IsNullOrEmpty(privilegeText))
+			{
+				// The first account's privilege_info at login, over the data file's "privilegeInfo".
+				state.Root["privilegeInfo"] = privilegeText;
 			}
 			Api api = new Api(state, port);
 			Download download = new Download(state, port);
