@@ -62,13 +62,13 @@ namespace GameServer
 			});
 			// The account of any device (uid and its code); test_mode only finds it, else the asking device
 			// signs in as that account from now on (its app_id and password) and the code is used up.
+			// A known uid with another code (or none issued) misses the code: miss_lock_code.
 			On("EndTakeover", r =>
 			{
 				GameState from = null;
 				foreach (GameState s in Everyone)
 				{
-					string code = GameState.Str(s.Root, "takeoverCode", null);
-					if (code != null && r["uid"] == GameState.Str(s.User, "viewUserUid") && r["code"] == code)
+					if (r["uid"] == GameState.Str(s.User, "viewUserUid"))
 					{
 						from = s;
 					}
@@ -76,6 +76,10 @@ namespace GameServer
 				if (from == null)
 				{
 					return Reply.Fail("not_found");
+				}
+				if (r["code"] != GameState.Str(from.Root, "takeoverCode", null))
+				{
+					return Reply.Fail("miss_lock_code");
 				}
 				if (GameState.Time(from.Root, "takeoverExpiration") < DateTime.UtcNow)
 				{
@@ -147,6 +151,27 @@ namespace GameServer
 			MasterList("GetEvolutionMaterialViewList", null, "viewList", "evolutionMaterialView");
 			MasterList("GetMissionUserConditionList", null, "dataList", "missionUserCondition");
 			MasterList("GetEmoticonList", null, "dataList", "emoticons");
+
+			// A privilege API (privilege_info "PrivilegeAPI=GetVersionInfo:api"): the versions of the masters and texts served.
+			On("GetVersionInfo", r =>
+			{
+				if (!GameState.Str(_state.Root, "privilegeInfo").Contains("GetVersionInfo:api"))
+				{
+					return Reply.Fail("unknown");
+				}
+				var list = new JsonArray();
+				foreach (string name in new[] { "MONSTER_LIST", "SKILL_LIST", "MONSTER_LEVEL_UP_LIST", "EVO_COMBINE_LIST", "AVATAR_LIST", "GACHA_TOPIC_MONSTER_LIST",
+					"SKILL_AI_LIST", "EVENT_MONSTER_BONUS_LIST", "QUEST_MONSTER_BONUS_LIST", "MONSTER_TYPE_CATEGORY_LIST", "TEAM_SKILL_CONDITION_LIST", "BONUS_PARAM_LIST",
+					"EVOLUTION_MATERIAL_VIEW_LIST", "MISSION_USER_CONDITION_LIST", "EMOTICON_LIST", "ACHIEVEMENT_MISSION_LIST", "MANAGEMENT_PRIZE_LIST" })
+				{
+					list.Add(new JsonObject { ["id"] = 0, ["name"] = name, ["version"] = _state.MasterVersion });
+				}
+				foreach (var t in _state.Master["texts"] as JsonObject ?? new JsonObject())
+				{
+					list.Add(new JsonObject { ["id"] = int.Parse(t.Key), ["name"] = "LOCALIZED_TEXT_LIST", ["version"] = _state.MasterVersion });
+				}
+				return Reply.Ok(new JsonObject { ["versionNum"] = list.Count, ["versionList"] = list });
+			});
 
 			// The gacha list is sent whole each time (GachaList.Version is always empty on the client).
 			On("GetGachaList", r => Reply.Ok(GachaListData()));
