@@ -13,8 +13,8 @@ namespace Tests.Online
 		/// <summary>
 		/// Local Wi-Fi play from the title in two running games: this one creates a lobby (its TNet game server
 		/// and lobby on loopback), a second host process lists it, joins and is ready, and this game, the lobby's
-		/// host, starts the battle, which begins in both. The guest's field then tops out: it has lost, and this
-		/// game, first, shows the battle's result and is back in its lobby, where the guest has yet to return.
+		/// host, starts the battle, which begins in both. The guest's field then tops out: it has lost, and both
+		/// games show their results (this one first, the guest second) and post them to the server.
 		/// </summary>
 		[Fact]
 		public void SecondHostJoinsTheLobbyAndTheBattleIsPlayedToItsResult()
@@ -48,12 +48,16 @@ namespace Tests.Online
 						Assert.True(guest.Result);
 						Assert.True(Frames.RunUntil(() => second.Output.Contains("scene load : ModeObnerixQuestWiFi"), 60, Play.FrameMs));
 
-						// the guest hard-drops until its field tops out: it loses, and this game wins, shows its result and is back in its lobby
+						// the guest hard-drops until its field tops out: it loses, and both games show their results and post them
 						for (int i = 0; i < 40; i++) { second.Command("key UpArrow"); second.Command("wait 15"); }
+						guest = Task.Run(() => second.TapWhenShown(Play.Gui + "Tips/DialogPanel/button00")
+							&& second.TapWhenShown(Play.Gui + "resultWiFiPlay/DialogPanel/button00"));
 						Assert.True(Play.TapWhenShown(Play.Gui + "Tips/DialogPanel/button00"));
 						Assert.Equal(1, UnityEngine.Object.FindObjectOfType<ObnerixMainWiFi>().Rank);
 						Assert.True(Play.TapWhenShown(Play.Gui + "resultWiFiPlay/DialogPanel/button00"));
-						Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(lobby + "ListView/001/Node_notAvailable/Label_message \"waitingForReturn\""), 120, Play.FrameMs));
+						Assert.True(Frames.RunUntil(() => guest.IsCompleted && Host.Program.Resolve(lobby + "ButtonUnder") != null, 120, Play.FrameMs));
+						Assert.True(guest.Result);
+						Assert.Equal(2, server.Output.Split("api MultiPvPEndBattle -> ok").Length - 1);
 					}
 					TNet.TNServerInstance.Stop();
 				}

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 
 namespace Tests.Support
@@ -11,8 +12,15 @@ namespace Tests.Support
 	public sealed class GameServerProcess : IDisposable
 	{
 		private readonly Process process;
+		private readonly StringBuilder output = new StringBuilder();
 
 		public string BaseUrl { get; private set; }
+
+		/// <summary>What the stand-in printed so far: one line for each API it answered.</summary>
+		public string Output
+		{
+			get { lock (output) return output.ToString(); }
+		}
 
 		public GameServerProcess() : this(string.Empty)
 		{
@@ -33,7 +41,7 @@ namespace Tests.Support
 			start.RedirectStandardOutput = true;
 			start.RedirectStandardError = true;
 			process = Process.Start(start);
-			process.OutputDataReceived += (s, e) => { };
+			process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
 			process.ErrorDataReceived += (s, e) => { };
 			process.BeginOutputReadLine();
 			process.BeginErrorReadLine();

@@ -574,6 +574,21 @@ namespace DRASANEX.ObnerixQuest
 			}
 			mTopOutTutorialSent = false;
 
+			// A Wi-Fi battle's top-out loses it: the loss goes out first, and ObnerixMain hears of the
+			// top-out once the lobby's host has ranked it (ObnerixMainWiFi's ChangeGameResultWait ends play by that rank)
+			NetWiFiObject mine = NetWiFiObjectUtil.GetMine();
+			if (mine != null && !NetWiFiObjectUtil.GetSoloMode())
+			{
+				if (!mine.IsLose())
+				{
+					NetWiFiObjectUtil.SendLose();
+				}
+				if (NetWiFiObjectUtil.GetRank(mine.GetPlayerID()) == 0)
+				{
+					return GetState();
+				}
+			}
+
 			mTetriminoManager.SetTetriminoType(TetriminoId.Type.typeInvalid);
 			mMatrix.ClearAllMinosOfType(MinoType.Type.normal);
 			mMatrix.ClearAllMinosOfType(MinoType.Type.garbage);
