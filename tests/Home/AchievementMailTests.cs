@@ -10,7 +10,8 @@ namespace Tests.Home
 		/// <summary>
 		/// From the home screen's mail button to the mail list; opening the system mail that holds a
 		/// present (100 free points in the server's seed) receives it: the server hands the attachment
-		/// over and the player's free points grow by it, and the mail is marked read.
+		/// over and the player's free points grow by it, the mail's text shows them, and the mail is
+		/// marked read.
 		/// </summary>
 		[Fact]
 		public void OpeningAMailReceivesItsPresent()
@@ -27,6 +28,7 @@ namespace Tests.Home
 				Assert.True(Play.TapWhenShown(row.Substring(0, row.LastIndexOf("/name ", StringComparison.Ordinal)) + "/mail"));
 
 				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Play.Gui + "mailReadFromAdmin/DialogPanel/button01") != null, 60, Play.FrameMs));
+				Assert.Contains(Play.Gui + "mailReadFromAdmin/DialogPanel/TextPanel/Text \"100\"", Host.Program.Screen());
 				Assert.Equal(freePoint + 100, UserData.info.freePoint);
 				Assert.Equal(1, FriendData.GetMails().First(mail => mail.subject == "Present").status);
 			}
