@@ -1,6 +1,9 @@
 // Stand-in game server: quest battles, monsters, gacha, friends, mail and the remaining menu APIs.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -700,7 +703,42 @@ namespace GameServer
 			{
 				On(api, r => Reply.Fail("no_retry"));
 			}
-			On("GetGachaNews", r => Reply.Ok(new JsonObject { ["newsNum"] = 0, ["newsList"] = new JsonArray() }));
+			On("GetGachaNews", r => NewsReply(r, "gachaNews", n => true));
+		}
+
+		// News of a master list, each message as the client's GetNews.Decode reads it ("size:" and gzip in Base64).
+		private Reply NewsReply(Request r, string key, Func<JsonNode, bool> shown)
+		{
+			var list = new JsonArray();
+			var ids = new List<string>();
+			foreach (JsonNode n in _state.Arr(_state.Master, key))
+			{
+				if (!shown(n))
+				{
+					continue;
+				}
+				JsonObject news = n.DeepClone().AsObject();
+				byte[] text = Encoding.UTF8.GetBytes(GameState.Str(n, "message"));
+				var packed = new MemoryStream();
+				using (var gzip = new GZipStream(packed, CompressionMode.Compress))
+				{
+					gzip.Write(text, 0, text.Length);
+				}
+				news["message"] = text.Length + ":" + Convert.ToBase64String(packed.ToArray());
+				news["order"] = list.Count;
+				news["endDate"] = GameState.Date(DateTime.UtcNow.AddDays(30));
+				list.Add(news);
+				ids.Add(GameState.Str(n, "newsId"));
+			}
+			if (list.Count == 0)
+			{
+				return Reply.Fail("no_message");
+			}
+			if (r["news_ids"] == string.Join("*", ids))
+			{
+				return Reply.Fail("no_update");
+			}
+			return Reply.Ok(new JsonObject { ["newsNum"] = list.Count, ["newsList"] = list });
 		}
 
 		// ---- friends and mail ----
@@ -874,7 +912,18 @@ namespace GameServer
 				_state.User["presentStatus"] = 1;
 				return Reply.Ok(Empty());
 			});
-			On("GetHelperProfit", r => Reply.Ok(new JsonObject { ["friendHelperCount"] = 0, ["freeHelperCount"] = 0, ["freePoint"] = 0 }));
+			// The friend points others' battles with this user as helper earned (the data file's helperProfit), paid once.
+			On("GetHelperProfit", r =>
+			{
+				JsonObject profit = _state.Root["helperProfit"] as JsonObject;
+				if (profit == null || GameState.Long(profit, "freePoint") == 0)
+				{
+					return Reply.Fail("no_profit");
+				}
+				_state.User["freePoint"] = GameState.Long(_state.User, "freePoint") + GameState.Long(profit, "freePoint");
+				_state.Root.Remove("helperProfit");
+				return Reply.Ok(profit);
+			});
 
 			On("GetMailList", r =>
 			{
@@ -1012,38 +1061,84 @@ namespace GameServer
 
 		// ---- the rest ----
 
-		private JsonObject LoginBonusInfo()
+		private JsonObject LoginBonusInfo(JsonArray bonus, long stampGet)
 		{
 			return new JsonObject
 			{
 				["totalLoginCount"] = GameState.Long(_state.Root, "totalLoginCount"),
 				["continueLoginCount"] = GameState.Long(_state.Root, "continueLoginCount"),
-				["loginStampCount"] = 0,
-				["loginStampGetCount"] = 0,
-				["bonus"] = new JsonArray(),
-				["loginStampPrizeList"] = new JsonArray(),
+				["loginStampCount"] = GameState.Long(_state.Root, "loginStampCount"),
+				["loginStampGetCount"] = stampGet,
+				["bonus"] = bonus,
+				["loginStampPrizeList"] = _state.Arr(LoginBonusTable, "stamp").DeepClone(),
 				["nextBonus"] = new JsonArray(),
 			};
 		}
 
+		private JsonObject LoginBonusTable
+		{
+			get { return _state.Master["loginBonus"] as JsonObject ?? new JsonObject(); }
+		}
+
+		// One bonus (type 1 total, 2 continued, 3 stamp) of the prizes given; each prize goes to the user
+		// (type 1 monster box, 3 money, 4 paid points, 5 free points).
+		private void GiveLoginBonus(JsonArray bonus, int type, JsonArray list)
+		{
+			string[] fields = { null, "maxMonster", null, "money", "paidPoint", "freePoint" };
+			foreach (JsonNode prize in list)
+			{
+				long kind = GameState.Long(prize, "type");
+				if (kind < fields.Length && fields[kind] != null)
+				{
+					_state.User[fields[kind]] = GameState.Long(_state.User, fields[kind]) + GameState.Long(prize, "count");
+				}
+			}
+			bonus.Add(new JsonObject { ["type"] = type, ["list"] = list.DeepClone() });
+		}
+
 		private void RegisterOther()
 		{
-			// Counts login days; the stand-in gives no bonus items.
+			// Counts login days; the first login of a day earns the bonus table's entries for the total and the
+			// continued login days ("days") and the stamp card's next stamp (the card starts again when full).
 			On("LoginBonus", r =>
 			{
 				string today = DateTime.UtcNow.ToString("yyyy-MM-dd");
 				string last = GameState.Str(_state.Root, "lastLoginDay");
-				if (last != today)
+				var bonus = new JsonArray();
+				if (last == today)
 				{
-					bool yesterday = last == DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd");
-					_state.Root["totalLoginCount"] = GameState.Long(_state.Root, "totalLoginCount") + 1;
-					_state.Root["continueLoginCount"] = yesterday ? GameState.Long(_state.Root, "continueLoginCount") + 1 : 1;
-					_state.Root["lastLoginDay"] = today;
+					return Reply.Ok(LoginBonusInfo(bonus, 0));
 				}
-				return Reply.Ok(LoginBonusInfo());
+				bool yesterday = last == DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd");
+				_state.Root["totalLoginCount"] = GameState.Long(_state.Root, "totalLoginCount") + 1;
+				_state.Root["continueLoginCount"] = yesterday ? GameState.Long(_state.Root, "continueLoginCount") + 1 : 1;
+				_state.Root["lastLoginDay"] = today;
+				string[] counts = { "totalLoginCount", "continueLoginCount" };
+				string[] tables = { "total", "continue" };
+				for (int i = 0; i < 2; i++)
+				{
+					foreach (JsonNode entry in _state.Arr(LoginBonusTable, tables[i]))
+					{
+						if (GameState.Long(entry, "days") == GameState.Long(_state.Root, counts[i]))
+						{
+							GiveLoginBonus(bonus, i + 1, entry["list"].AsArray());
+						}
+					}
+				}
+				JsonArray card = _state.Arr(LoginBonusTable, "stamp");
+				if (card.Count == 0)
+				{
+					return Reply.Ok(LoginBonusInfo(bonus, 0));
+				}
+				long stamps = GameState.Long(_state.Root, "loginStampCount") % card.Count + 1;
+				_state.Root["loginStampCount"] = stamps;
+				GiveLoginBonus(bonus, 3, new JsonArray(card[(int)stamps - 1].DeepClone()));
+				return Reply.Ok(LoginBonusInfo(bonus, 1));
 			});
-			On("GetLoginBonusInfo", r => Reply.Ok(LoginBonusInfo()));
-			On("GetNews", r => Reply.Ok(new JsonObject { ["newsNum"] = 0, ["newsList"] = new JsonArray(), ["newList"] = new JsonArray() }));
+			On("GetLoginBonusInfo", r => Reply.Ok(LoginBonusInfo(new JsonArray(), 0)));
+			// The news of the menus type_flag names (bit 1 << "menu"): no_message when there is none, no_update when
+			// the client's news_ids are the same.
+			On("GetNews", r => NewsReply(r, "news", n => (r.Long("type_flag") & (1L << (int)GameState.Long(n, "menu"))) != 0));
 			// An achievement's reward: reward_mode 1 takes a cleared mission (status 1 or 101) to received (2)
 			// and gives the user its prizes (the mission's attachData, prize ids joined by '*'; types as
 			// for mail presents); reward_mode 0 only marks a mission whose condition is met as cleared.

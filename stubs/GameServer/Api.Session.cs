@@ -398,6 +398,20 @@ namespace GameServer
 			return o;
 		}
 
+		// The home's quest/achievement messages or banners, shown from yesterday for a month.
+		private JsonArray Dated(string key)
+		{
+			var list = new JsonArray();
+			foreach (JsonNode n in _state.Arr(_state.Master, key))
+			{
+				JsonObject copy = n.DeepClone().AsObject();
+				copy["startDate"] = GameState.Date(DateTime.UtcNow.AddDays(-1));
+				copy["endDate"] = GameState.Date(DateTime.UtcNow.AddDays(30));
+				list.Add(copy);
+			}
+			return list;
+		}
+
 		private JsonObject MonsterList(IEnumerable<JsonNode> monsters)
 		{
 			var list = new JsonArray();
@@ -463,8 +477,8 @@ namespace GameServer
 			On("GetQuestData", r => Reply.Ok(QuestData()));
 			On("GetHomeInfo", r => Reply.Ok(new JsonObject
 			{
-				["buttonInfo"] = new JsonArray(),
-				["bannerInfo"] = new JsonArray(),
+				["buttonInfo"] = Dated("homeButtons"),
+				["bannerInfo"] = Dated("homeBanners"),
 				["achievementUserData"] = AchievementUserData(),
 				["friendTopData"] = FriendTop(),
 				["saleInfo"] = new JsonObject { ["message"] = string.Empty, ["saleProductNum"] = 0, ["saleProductList"] = new JsonArray() },

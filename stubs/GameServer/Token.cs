@@ -69,7 +69,7 @@ namespace GameServer
 			}
 		}
 
-		private static void CryptDataFromKey(bool encrypt, byte[] data, int offset, int length, string key, bool useHash)
+		internal static void CryptDataFromKey(bool encrypt, byte[] data, int offset, int length, string key, bool useHash)
 		{
 			byte[] raw = Encoding.UTF8.GetBytes(key ?? string.Empty);
 			byte[] keyBytes = useHash ? MD5.HashData(raw) : (raw.Length > 0 ? raw : new byte[1]);
