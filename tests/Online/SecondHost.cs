@@ -47,8 +47,23 @@ namespace Tests.Online
 		{
 			return TapWhenShown(Play.Gui + "termsOfService/DialogPanel/Terms/button_agree")
 				&& TapWhenShown(Play.Gui + "title/TitleMenu/TapToStart")
-				&& TapWhenShown(Play.Gui + "LoginBonusFriendPoint/DialogPanel/button00")
-				&& TapWhenShown(Play.Gui + "GachaNews/DialogPanel/button00");
+				&& PassLogin();
+		}
+
+		/// <summary>As Play.PassLogin: closes each login dialog that shows (the stamp sheet by a touch) until the home screen.</summary>
+		public bool PassLogin()
+		{
+			DateTime until = DateTime.UtcNow.AddSeconds(120);
+			while (DateTime.UtcNow < until && !process.HasExited)
+			{
+				List<string> screen = Screen();
+				if (screen.Exists(line => line.StartsWith(Play.Gui + "uiTop_HomeTop/HomeWidget_Quest/"))) return true;
+				string dialog = Array.Find(Play.LoginDialogs, d => screen.Exists(line => line.StartsWith(Play.Gui + d + "/") || line.StartsWith(Play.Gui + d + " ")));
+				if (dialog != null) Send("wait 30\ntap " + Play.Gui + dialog + "\nwait 60");
+				else if (screen.Exists(line => line.StartsWith(Play.Gui + "uiTop_LoginBonus/LoginStampSheet/"))) Send("wait 90\nkey Mouse0\nwait 30");
+				Thread.Sleep(500);
+			}
+			return false;
 		}
 
 		/// <summary>A free loopback port for a relay or lobby of the test's own.</summary>
@@ -84,17 +99,7 @@ namespace Tests.Online
 			DateTime until = DateTime.UtcNow.AddSeconds(120);
 			while (DateTime.UtcNow < until && !process.HasExited)
 			{
-				while (lines.TryTake(out _)) { }
-				Send("screen");
-				// an unknown command answers with the command list: the end of the screen
-				Send("end");
-				string line;
-				bool shown = false;
-				while (lines.TryTake(out line, 30000) && !line.StartsWith("commands:"))
-				{
-					shown |= line.StartsWith(path + " ") || line.StartsWith(path + "/");
-				}
-				if (shown)
+				if (Screen().Exists(line => line.StartsWith(path + " ") || line.StartsWith(path + "/")))
 				{
 					Send("wait 30");
 					Send("tap " + path);
@@ -103,6 +108,22 @@ namespace Tests.Online
 				Thread.Sleep(500);
 			}
 			return false;
+		}
+
+		/// <summary>The lines of the screen the second game prints.</summary>
+		private List<string> Screen()
+		{
+			while (lines.TryTake(out _)) { }
+			Send("screen");
+			// an unknown command answers with the command list: the end of the screen
+			Send("end");
+			List<string> screen = new List<string>();
+			string line;
+			while (lines.TryTake(out line, 30000) && !line.StartsWith("commands:"))
+			{
+				screen.Add(line);
+			}
+			return screen;
 		}
 
 		public void Dispose()

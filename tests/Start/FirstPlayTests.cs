@@ -79,11 +79,7 @@ namespace Tests.Start
 				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_determine"));
 
 				// home, with what InitGame registered
-				Assert.True(Frames.RunUntil(() =>
-				{
-					if (!Host.Program.Tap(Play.Gui + "LoginBonusFriendPoint/DialogPanel/button00")) Host.Program.Tap(Play.Gui + "GachaNews/DialogPanel/button00");
-					return Host.Program.Resolve(Play.Gui + "uiTop_HomeTop/HomeWidget_Quest") != null;
-				}, 60, Play.FrameMs));
+				Assert.True(Play.PassLogin());
 				Assert.Contains(Play.Gui + "CommonView/status/name \"mika\"", Host.Program.Screen());
 				Assert.Equal("mika", UserData.info.nickname);
 				Assert.Equal(2u, UserData.info.avatarId);

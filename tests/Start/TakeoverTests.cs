@@ -41,9 +41,7 @@ namespace Tests.Start
 				Assert.True(Frames.RunUntil(() => null == Host.Program.Resolve(Play.Gui + "title/TitleMenu/TapToStart"), 60, Play.FrameMs));
 				Assert.True(Play.TapWhenShown(Play.Gui + "title/TitleMenu/TapToStart"));
 				Assert.True(SystemData.State._modelChangeDone);
-				Assert.True(Play.TapWhenShown(Play.Gui + "LoginBonusFriendPoint/DialogPanel/button00"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "GachaNews/DialogPanel/button00"));
-				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Play.Gui + "uiTop_HomeTop/HomeWidget_Quest") != null, 60, Play.FrameMs));
+				Assert.True(Play.PassLogin());
 				Assert.Equal(oldId, SystemData.Account.gameuser_id);
 				Assert.Equal(oldId, UserData.info.gameuserId);
 			}

@@ -22,7 +22,6 @@ namespace Tests.Summon
 				ulong[] had = UserMonsterData.GetMonsters().Select(m => m.id).ToArray();
 
 				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/menu/button_gacha"));
-				Assert.True(Play.TapWhenShown(Play.Gui + "GachaNews/DialogPanel/button00"));
 				Assert.True(Play.TapWhenShown("/ModeQuest/SummonTop/SummonGachaSelect_ScrollView/ScrollView/list/001/UIBase/ButtonBase/1/gacha_point"));
 				Assert.True(Play.TapWhenShown(Play.Gui + "FriendGacha/DialogPanel/button02"));
 				// the result: the gift list over the drawn monster and its rarity stars

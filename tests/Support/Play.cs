@@ -1,4 +1,5 @@
 // Plays the game as a player would, from the start-up scene the host builds.
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Tests.Support
@@ -44,9 +45,41 @@ namespace Tests.Support
 		{
 			return TapWhenShown(Gui + "termsOfService/DialogPanel/Terms/button_agree")
 				&& TapWhenShown(Gui + "title/TitleMenu/TapToStart")
-				&& TapWhenShown(Gui + "LoginBonusFriendPoint/DialogPanel/button00")
-				&& TapWhenShown(Gui + "GachaNews/DialogPanel/button00")
-				&& Frames.RunUntil(() => Host.Program.Resolve(Gui + "uiTop_HomeTop/HomeWidget_Quest") != null, 60, FrameMs);
+				&& PassLogin();
+		}
+
+		/// <summary>The close buttons of the login dialogs (login bonuses, friend points, news), below the GUI root.</summary>
+		public static readonly string[] LoginDialogs =
+		{
+			"LoginStampBonus/DialogPanel/button00", "LoginBonusAccumulate/DialogPanel/button00", "LoginBonusContinue/DialogPanel/button00",
+			"LoginBonusFriendPoint/DialogPanel/button00", "GachaNews/DialogPanel/button00", "Dialoges/BannerDialog2/DialogPanel/RightButton",
+		};
+
+		/// <summary>The login dialogs PassLogin closed last.</summary>
+		public static List<string> Closed;
+
+		/// <summary>Closes each login dialog that shows (the stamp sheet by a touch once it has stamped) until the home screen.</summary>
+		public static bool PassLogin()
+		{
+			Closed = new List<string>();
+			return Frames.RunUntil(() =>
+			{
+				foreach (string dialog in LoginDialogs)
+				{
+					if (Host.Program.Resolve(Gui + dialog) == null || !TapWhenShown(Gui + dialog)) continue;
+					Closed.Add(dialog);
+					Frames.RunUntil(() => Host.Program.Resolve(Gui + dialog) == null, 5, FrameMs);
+				}
+				if (Host.Program.Resolve(Gui + "uiTop_LoginBonus/LoginStampSheet") != null)
+				{
+					Closed.Add("LoginStampSheet");
+					Frames.RunUntil(() => false, 1.5, FrameMs);
+					EngineHost.PressKey(KeyCode.Mouse0);
+					Frames.RunUntil(() => true);
+					EngineHost.ReleaseKey(KeyCode.Mouse0);
+				}
+				return Host.Program.Resolve(Gui + "uiTop_HomeTop/HomeWidget_Quest") != null;
+			}, 60, FrameMs);
 		}
 	}
 }
