@@ -912,7 +912,8 @@ namespace GameServer
 				_state.User["presentStatus"] = 1;
 				return Reply.Ok(Empty());
 			});
-			// The friend points others' battles with this user as helper earned (the data file's helperProfit), paid once.
+			// The friend points others' battles with this user as helper earned since it was last asked (the data
+			// file's helperProfit, already in the user's free points), told once.
 			On("GetHelperProfit", r =>
 			{
 				JsonObject profit = _state.Root["helperProfit"] as JsonObject;
@@ -920,7 +921,6 @@ namespace GameServer
 				{
 					return Reply.Fail("no_profit");
 				}
-				_state.User["freePoint"] = GameState.Long(_state.User, "freePoint") + GameState.Long(profit, "freePoint");
 				_state.Root.Remove("helperProfit");
 				return Reply.Ok(profit);
 			});
