@@ -1061,8 +1061,26 @@ namespace GameServer
 
 		// ---- the rest ----
 
+		// The login counts and the bonus tables they index: total (bonus type 1) and continued (2) login days.
+		private static readonly string[] LoginCounts = { "totalLoginCount", "continueLoginCount" };
+		private static readonly string[] LoginTables = { "total", "continue" };
+
+		// The login counts, the bonuses given now, the stamp card and the next total and continued bonuses (type 1, 2) to come.
 		private JsonObject LoginBonusInfo(JsonArray bonus, long stampGet)
 		{
+			var next = new JsonArray();
+			for (int i = 0; i < 2; i++)
+			{
+				long days = GameState.Long(_state.Root, LoginCounts[i]);
+				foreach (JsonNode entry in _state.Arr(LoginBonusTable, LoginTables[i]))
+				{
+					if (GameState.Long(entry, "days") > days)
+					{
+						next.Add(new JsonObject { ["type"] = i + 1, ["list"] = entry["list"].DeepClone(), ["afterDays"] = GameState.Long(entry, "days") - days });
+						break;
+					}
+				}
+			}
 			return new JsonObject
 			{
 				["totalLoginCount"] = GameState.Long(_state.Root, "totalLoginCount"),
@@ -1071,7 +1089,7 @@ namespace GameServer
 				["loginStampGetCount"] = stampGet,
 				["bonus"] = bonus,
 				["loginStampPrizeList"] = _state.Arr(LoginBonusTable, "stamp").DeepClone(),
-				["nextBonus"] = new JsonArray(),
+				["nextBonus"] = next,
 			};
 		}
 
@@ -1113,13 +1131,11 @@ namespace GameServer
 				_state.Root["totalLoginCount"] = GameState.Long(_state.Root, "totalLoginCount") + 1;
 				_state.Root["continueLoginCount"] = yesterday ? GameState.Long(_state.Root, "continueLoginCount") + 1 : 1;
 				_state.Root["lastLoginDay"] = today;
-				string[] counts = { "totalLoginCount", "continueLoginCount" };
-				string[] tables = { "total", "continue" };
 				for (int i = 0; i < 2; i++)
 				{
-					foreach (JsonNode entry in _state.Arr(LoginBonusTable, tables[i]))
+					foreach (JsonNode entry in _state.Arr(LoginBonusTable, LoginTables[i]))
 					{
-						if (GameState.Long(entry, "days") == GameState.Long(_state.Root, counts[i]))
+						if (GameState.Long(entry, "days") == GameState.Long(_state.Root, LoginCounts[i]))
 						{
 							GiveLoginBonus(bonus, i + 1, entry["list"].AsArray());
 						}
