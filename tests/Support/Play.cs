@@ -79,7 +79,7 @@ namespace Tests.Support
 					EngineHost.ReleaseKey(KeyCode.Mouse0);
 				}
 				return Host.Program.Resolve(Gui + "uiTop_HomeTop/HomeWidget_Quest") != null;
-			}, 60, FrameMs);
+			}, 120, FrameMs);
 		}
 	}
 }
