@@ -155,6 +155,7 @@ public class MonsterEdit : MonsterSubMenu
 		CreateLeaderSkillUI(widget);
 
 		selectHome = initMonsterSelectUI();
+		selLeftButton.text = TxtLib.getStringWithEnumWithKey(TxtLib.Lib.MonsterMenuLib, "release");
 		createMonsterListView(MonsterListItem.ItemPrefabType.Default, true, false);
 		initSortButton();
 		setMonsterNum(mlView.MonsterNum, (int)UserData.MaxMonster);
@@ -522,6 +523,15 @@ public class MonsterEdit : MonsterSubMenu
 		setSlotMonster(selectSlot, 0);
 		toSelectDeck();
 		return true;
+	}
+
+	/// <summary>
+	/// ソートダイアログの終了: ソートボタンで止めた選択画面の操作を戻します.
+	/// </summary>
+	protected override void didFinishSortDialog(MonsterListView.SortType sort)
+	{
+		setSelectVisible(selectHome, true);
+		AllUIEnabled(true);
 	}
 
 	/// <summary>
