@@ -352,14 +352,14 @@ namespace GameServer
 			}
 		}
 
-		/// <summary>The exp a monster needs from its level to the next (the level table's "exp"); 0 when the table has no row.</summary>
-		private long NextLevelExp(long levelUpInfoId, int level)
+		/// <summary>The exp a monster needs from its level to the next (the level table's "exp", or another column by key); 0 when the table has no row.</summary>
+		private long NextLevelExp(long levelUpInfoId, int level, string key = "exp")
 		{
 			foreach (JsonNode row in _state.Arr(_state.Master, "levelUp"))
 			{
 				if (GameState.Long(row, "monsterLevelUpInfoId", 1) == levelUpInfoId && GameState.Long(row, "level") == level)
 				{
-					return GameState.Long(row, "exp");
+					return GameState.Long(row, key);
 				}
 			}
 			return 0;
@@ -389,7 +389,8 @@ namespace GameServer
 				_state.User["money"] = GameState.Long(_state.User, "money") + price;
 				return Reply.Ok(new JsonObject { ["price"] = price, ["monster"] = MonsterList(_state.Monsters) });
 			});
-			// Power-up: the materials' combine exp goes to the base; it costs money per material.
+			// Power-up: the materials' combine exp goes to the base; it costs, as MonsterCombine reckons it,
+			// 100 × base level per material plus 1% of the materials' accumulated exp (level "total" + exp).
 			On("CombineMonster", r =>
 			{
 				JsonObject baseMon = _state.UserMonster(r.Long("base_id"));
@@ -399,7 +400,7 @@ namespace GameServer
 				{
 					return Reply.Fail(baseMon == null ? "need_monster" : error);
 				}
-				long cost = 0;
+				long materialExp = 0;
 				long exp = 0;
 				foreach (JsonObject m in list)
 				{
@@ -409,8 +410,9 @@ namespace GameServer
 					}
 					JsonObject mst = _state.MasterMonster(GameState.Long(m, "monsterId"));
 					exp += mst == null ? 0 : GameState.Long(mst, "combineExp") * GameState.Long(m, "level", 1);
-					cost += 100 * GameState.Long(baseMon, "level", 1);
+					materialExp += NextLevelExp(mst == null ? 1 : GameState.Long(mst, "monsterLevelUpInfoId", 1), (int)GameState.Long(m, "level", 1), "total") + GameState.Long(m, "exp");
 				}
+				long cost = (long)(GameState.Long(baseMon, "level", 1) * 100 * list.Count + materialExp * 0.01f);
 				long money = GameState.Long(_state.User, "money");
 				if (money < cost)
 				{
