@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using Tests.Support;
 using UnityEngine;
 using Xunit;
@@ -13,18 +15,24 @@ namespace Tests.Monster
 		private const string Sell = Play.Gui + "uiTop_MonsterTop/uiTop_MonsterSell/";
 		private const string Evolution = Play.Gui + "uiTop_MonsterTop/uiTop_MonsterEvolutionList/";
 		private const string Material = Play.Gui + "uiTop_MonsterTop/uiTop_MaterialEvolutionList/";
+		private const string Edit = Play.Gui + "uiTop_MonsterTop/uiTop_MonsterEdit/";
 
 		/// <summary>
 		/// The monster menu's power-up, from the home screen: the base monster (level 3, in the team)
 		/// and one monster outside every team as its material are picked, the power-up is confirmed,
 		/// CombineMonster answers, its effect and the result detail play, and the screen returns to
 		/// the power-up home. The base has the level and exp the server answered, the fed monster is
-		/// gone and the coins are paid.
+		/// gone and the coins shown are paid: 100 × base level per material plus 1% of the materials'
+		/// exp (the material here holds 100).
 		/// </summary>
 		[Fact]
 		public void PowerUpFeedsAMonsterToTheBaseAndTheServerRaisesItsLevel()
 		{
-			using (GameServerProcess server = new GameServerProcess())
+			JsonNode data = JsonNode.Parse(File.ReadAllText(Path.Combine(Host.StartupScene.FindRepo(), "stubs", "GameServer", "gamedata.json")));
+			data["monsters"][3]["exp"] = 100;
+			string seed = Path.Combine(Path.GetTempPath(), "obnerix-combine-" + Guid.NewGuid().ToString("N") + ".json");
+			File.WriteAllText(seed, data.ToJsonString());
+			using (GameServerProcess server = new GameServerProcess("--data \"" + seed + "\""))
 			{
 				SceneController scenes = Play.Start(server);
 				Assert.True(Play.ToHome());
@@ -42,8 +50,9 @@ namespace Tests.Monster
 				// the material: the last of the list, outside every team
 				Assert.True(Play.TapWhenShown(Combine + "monster_gousei_main/button_allselect"));
 				Assert.True(Play.TapWhenShown(Combine + "ListView/004"));
-				Assert.Null(Play.TapInTurn("CommonView/title/button_determine", "tutorialCombineStep3/DialogPanel/button00",
-					"CommonView/title/button_determine", "doYouCompose/DialogPanel/button01"));
+				Assert.Null(Play.TapInTurn("CommonView/title/button_determine", "tutorialCombineStep3/DialogPanel/button00"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(Combine + "monster_gousei_main/WindowCoinExp/labelCoin \"301\""), 60, Play.FrameMs));
+				Assert.Null(Play.TapInTurn("CommonView/title/button_determine", "doYouCompose/DialogPanel/button01"));
 
 				// the result detail, then back to the power-up home
 				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Play.Gui + "monster_detail/level") != null, 60, Play.FrameMs));
@@ -54,7 +63,7 @@ namespace Tests.Monster
 				Assert.Equal(4, baseMonster.level);
 				Assert.Equal(100, baseMonster.exp);
 				Assert.Equal(4, UserMonsterData.NumMonsters);
-				Assert.Equal(money - 300u, UserData.Money);
+				Assert.Equal(money - 301u, UserData.Money);
 				Assert.Equal("ModeQuest", scenes.CurrentScene.GetType().Name);
 			}
 		}
@@ -157,6 +166,66 @@ namespace Tests.Monster
 				Assert.Equal(6, monsters[1]);
 				Assert.False(monsters.ContainsKey(4));
 				Assert.Equal(4, monsters.Count);
+			}
+		}
+
+		/// <summary>
+		/// The monster menu's team edit, from the home screen: a monster outside the team (monster 5) is
+		/// picked for the empty slot 4 and the cost follows; monster 1 is taken out of slot 2 with the
+		/// select list's remove button; Return saves the team (ChangeDeck), and the server's deck is the new one.
+		/// </summary>
+		[Fact]
+		public void TeamEditPlacesAMonsterAndTheServerKeepsTheTeam()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				Play.Start(server);
+				Assert.True(Play.ToHome());
+
+				Func<string, bool> cost = text => Host.Program.Screen().Contains(Edit + "monsterEdit/monster_formation/status/cost \"" + text + "\"");
+				Assert.Null(Play.TapInTurn("CommonView/menu/button_monster", "uiTop_MonsterTop/SystemMenuListView/Team"));
+				Assert.True(Frames.RunUntil(() => cost("11/30"), 60, Play.FrameMs));
+				Assert.True(Play.TapWhenShown(Edit + "monsterEdit/monster_formation/main_monster4"));
+				Assert.True(Play.TapWhenShown(Edit + "ListView/000"));
+				Assert.True(Frames.RunUntil(() => cost("14/30"), 60, Play.FrameMs));
+				Assert.True(Play.TapWhenShown(Edit + "monsterEdit/monster_formation/main_monster2"));
+				Assert.True(Play.TapWhenShown(Edit + "monster_select/button_left"));
+				Assert.True(Frames.RunUntil(() => cost("11/30"), 60, Play.FrameMs));
+				Assert.Null(Play.TapInTurn("CommonView/title/button_return", "editFormationSave/DialogPanel/button01"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Play.Gui + "uiTop_MonsterTop/SystemMenuListView/Team") != null, 60, Play.FrameMs));
+
+				// the server's deck, as GetUserData answers it
+				ServerAccess.Result answer = null;
+				PacketBase packet = new GameObject("Packet").AddComponent<PacketBase>();
+				packet.DelegateResult = (code, result) => answer = result;
+				packet.InitPacket();
+				packet.post(UserData.apiName);
+				Assert.True(Frames.RunUntil(() => answer != null, 30, Play.FrameMs));
+				JsonElement deck = JsonDocument.Parse(answer.result_data).RootElement.GetProperty("deckList")[0];
+				Assert.Equal(new long[] { 3, 0, 2, 5, 0, 0, 0, 0 }, Enumerable.Range(1, 8).Select(i => deck.GetProperty("deck" + i).GetInt64()));
+			}
+		}
+
+		/// <summary>
+		/// The monster lists' sort dialog, from the team edit's select list: the level key is picked, the
+		/// list is sorted again (the level 3 monster first) and the key is kept for the other lists.
+		/// </summary>
+		[Fact]
+		public void SortDialogSortsTheListByTheKeyPicked()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				Play.Start(server);
+				Assert.True(Play.ToHome());
+
+				Assert.Null(Play.TapInTurn("CommonView/menu/button_monster", "uiTop_MonsterTop/SystemMenuListView/Team",
+					"uiTop_MonsterTop/uiTop_MonsterEdit/monsterEdit/monster_formation/main_monster4"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(Edit + "ListView/000/attribute [attribute_water]"), 60, Play.FrameMs));
+				Assert.Null(Play.TapInTurn("uiTop_MonsterTop/uiTop_MonsterEdit/monster_select/button_sort", "DialogSort/button_lv"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(Edit + "ListView/000/attribute [attribute_ground]"), 60, Play.FrameMs));
+
+				Assert.Null(Play.TapInTurn("CommonView/title/button_return", "CommonView/title/button_return", "uiTop_MonsterTop/SystemMenuListView/Sell"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(Sell + "monster_select/button_sort/Label \"sortByLv\""), 60, Play.FrameMs));
 			}
 		}
 	}
