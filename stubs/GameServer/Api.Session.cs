@@ -537,7 +537,7 @@ namespace GameServer
 				_state.User["avatarId"] = avatarId;
 				return Reply.Ok(new JsonObject { ["selectId"] = avatarId });
 			});
-			On("CheckNickname", r => r["nickname"].Trim().Length == 0 ? Reply.Fail("invalid_param") : Reply.Ok(Empty()));
+			On("CheckNickname", r => r["nickname"].Trim().Length == 0 ? Reply.Fail("negative") : Reply.Ok(Empty()));
 			// First start: nickname, avatar and the first monster chosen in the tutorial.
 			On("InitGame", r =>
 			{

@@ -64,17 +64,23 @@ namespace Tests.Start
 				}, 240));
 				EngineHost.FixedFrameDelta = 0f;
 
-				// the nickname, typed into the field, then the avatar
+				// the nickname, typed into the field: an NG word is refused (and taken out of the field), a
+				// blank name is refused by the server's check, then the name is accepted; then the avatar
 				string nameEntry = Play.Gui + "uiTop_GameFirst/Tutorial_NickName/Window/";
-				Assert.True(Play.TapWhenShown(nameEntry + "Input"));
-				foreach (KeyCode key in new[] { KeyCode.M, KeyCode.I, KeyCode.K, KeyCode.A })
+				foreach (string name in new[] { "admin", "  ", "\b\bmika" })
 				{
-					EngineHost.PressKey(key);
-					Frames.RunUntil(() => true);
-					EngineHost.ReleaseKey(key);
-					Frames.RunUntil(() => true);
+					Assert.True(Play.TapWhenShown(nameEntry + "Input"));
+					foreach (char c in name)
+					{
+						KeyCode key = c == ' ' ? KeyCode.Space : c == '\b' ? KeyCode.Backspace : KeyCode.A + (c - 'a');
+						EngineHost.PressKey(key);
+						Frames.RunUntil(() => true);
+						EngineHost.ReleaseKey(key);
+						Frames.RunUntil(() => true);
+					}
+					Assert.True(Play.TapWhenShown(nameEntry + "button_determine"));
+					if (name != "\b\bmika") Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(nameEntry + "String2 \"StringNG\""), 20, Play.FrameMs));
 				}
-				Assert.True(Play.TapWhenShown(nameEntry + "button_determine"));
 				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_GameFirstAvatarMenu/ListView/2"));
 				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_determine"));
 
