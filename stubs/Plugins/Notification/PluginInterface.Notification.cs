@@ -55,6 +55,8 @@ public static partial class PluginInterface
 		}
 		scheduledNotifications.RemoveAll(n => n.id == param.id && n.tag == param.tag);
 		scheduledNotifications.Add(param);
+		// logged, so the host's output shows what is scheduled
+		UnityEngine.Debug.Log("local notification scheduled: " + param.tag + " " + param.data);
 	}
 
 	public static void CancelLocalNotification(string key, int keyId)
