@@ -1,6 +1,6 @@
 // The host: builds the start-up scene, then runs frames at Configure.FPS until Application.Quit,
 // handing typed commands from standard input to the engine stand-in.
-//   tap PATH     OnPress/OnClick on the object at PATH, through UICamera
+//   tap PATH     OnPress/OnClick on the object at PATH, through UICamera (PATH#N: the Nth at PATH)
 //   key NAME     a key (a KeyCode name) pressed for one frame
 //   wait N       run N frames before the next command
 //   screen       print what the screen shows: each active object's path with its label or sprite
@@ -21,13 +21,16 @@ namespace Host
 		{
 			string server = "http://127.0.0.1:8980/";
 			string save = Path.Combine(Path.GetTempPath(), "obnerix-host");
-			for (int i = 0; i + 1 < args.Length; i += 2)
+			bool debugPage = false;
+			for (int i = 0; i < args.Length; i++)
 			{
-				if (args[i] == "--server") server = args[i + 1];
-				else if (args[i] == "--save") save = args[i + 1];
+				if (args[i] == "--debug-page") debugPage = true;
+				else if (i + 1 == args.Length) break;
+				else if (args[i] == "--server") server = args[++i];
+				else if (args[i] == "--save") save = args[++i];
 			}
 			Directory.CreateDirectory(save);
-			StartupScene.Build(server, save);
+			StartupScene.Build(server, save, "Boot", debugPage);
 
 			BlockingCollection<string> commands = new BlockingCollection<string>();
 			Thread reader = new Thread(() =>
@@ -105,27 +108,32 @@ namespace Host
 		/// The active object at a path as `screen` prints it. A name may hold '/' itself (the game names
 		/// an instance after its resource id, e.g. "Home/WidgetQuest"), so segments are joined as needed.
 		/// A trailing '/' names a child with an empty name (a list row named after missing data).
+		/// "PATH#N" is the Nth active object at PATH, where objects share a name and a touch tells
+		/// them apart by their place on the screen.
 		/// </summary>
 		public static GameObject Resolve(string path)
 		{
+			int mark = path.LastIndexOf('#'), nth;
+			if (mark < 0 || !int.TryParse(path.Substring(mark + 1), out nth)) nth = 1;
+			else path = path.Substring(0, mark);
 			string[] parts = path.TrimStart('/').Split('/');
 			foreach (GameObject root in EngineHost.RootObjects)
 			{
-				Transform found = Resolve(root.transform, parts, 0);
+				Transform found = Resolve(root.transform, parts, 0, ref nth);
 				if (found != null) return found.gameObject;
 			}
 			return null;
 		}
 
-		private static Transform Resolve(Transform node, string[] parts, int index)
+		private static Transform Resolve(Transform node, string[] parts, int index, ref int nth)
 		{
 			for (int n = index + 1; n <= parts.Length; n++)
 			{
 				if (node.name != string.Join("/", parts, index, n - index)) continue;
-				if (n == parts.Length) return node.gameObject.activeInHierarchy ? node : null;
+				if (n == parts.Length) return node.gameObject.activeInHierarchy && --nth == 0 ? node : null;
 				for (int i = 0; i < node.childCount; i++)
 				{
-					Transform found = Resolve(node.GetChild(i), parts, n);
+					Transform found = Resolve(node.GetChild(i), parts, n, ref nth);
 					if (found != null) return found;
 				}
 			}

@@ -10,9 +10,10 @@ namespace Host
 	{
 		/// <summary>
 		/// Points the engine stand-in at its folders and builds the start-up scene. server is the game
-		/// server stand-in's base address, for example "http://127.0.0.1:8980/".
+		/// server stand-in's base address, for example "http://127.0.0.1:8980/"; debugPage is the
+		/// scene's Configure.isDebugPage (the system menu's debug page).
 		/// </summary>
-		public static void Build(string server, string saveFolder, string firstScene = "Boot")
+		public static void Build(string server, string saveFolder, string firstScene = "Boot", bool debugPage = false)
 		{
 			string repo = FindRepo();
 			// The game runs as on an Android device: its save folders sit under persistentDataPath.
@@ -34,6 +35,7 @@ namespace Host
 			configure.downloadURL = server.TrimEnd('/') + "/download";
 			configure.isUseSSL = false;
 			configure.showFPS = false;
+			configure.isDebugPage = debugPage;
 			configureObject.AddComponent<ScreenSetting>();
 			configureObject.SetActive(true);
 
