@@ -35,6 +35,7 @@ public static class PhotonNetwork
 
 	static PhotonRelayLink link;
 	static readonly ConcurrentQueue<object[]> incoming = new ConcurrentQueue<object[]>();
+	static readonly List<object[]> outgoing = new List<object[]>();
 	static bool connectedToRelay;
 	static bool connectingToRelay;
 	static bool insideLobbyField;
@@ -316,6 +317,7 @@ public static class PhotonNetwork
 
 	static void CloseLink()
 	{
+		SendOutgoing();
 		if (link != null)
 		{
 			link.Close();
@@ -418,7 +420,7 @@ public static class PhotonNetwork
 		{
 			return false;
 		}
-		link.Send(new object[] { "leave" });
+		Post(new object[] { "leave" });
 		return true;
 	}
 
@@ -459,7 +461,7 @@ public static class PhotonNetwork
 		{
 			return false;
 		}
-		return link.Send(new object[] { "close", kickPlayer.ID });
+		return Post(new object[] { "close", kickPlayer.ID });
 	}
 
 	/// <summary>Room property changes go to the relay, which tells every player (offline: applied here).</summary>
@@ -484,7 +486,7 @@ public static class PhotonNetwork
 		}
 		if (link != null)
 		{
-			link.Send(new object[] { "roomprops", props, listed, open, visible });
+			Post(new object[] { "roomprops", props, listed, open, visible });
 		}
 	}
 
@@ -520,7 +522,7 @@ public static class PhotonNetwork
 		}
 		if (!offlineModeField && inRoom && link != null)
 		{
-			link.Send(new object[] { "playerprops", props.Clone() });
+			Post(new object[] { "playerprops", props.Clone() });
 			return;
 		}
 		MergePlayerProps(target, props);
@@ -617,7 +619,7 @@ public static class PhotonNetwork
 		GameObject go = DoInstantiate(prefabName, viewId, position, rotation, group, data, localPlayer);
 		if (go == null && !offlineModeField && link != null)
 		{
-			link.Send(new object[] { "uncache", viewId });
+			Post(new object[] { "uncache", viewId });
 			SendEvent(0, -1, false, viewId, new object[] { "destroy", viewId });
 		}
 		return go;
@@ -702,7 +704,7 @@ public static class PhotonNetwork
 		}
 		if (!offlineModeField && inRoom && link != null)
 		{
-			link.Send(new object[] { "uncache", view.viewID });
+			Post(new object[] { "uncache", view.viewID });
 			SendEvent(0, -1, false, view.viewID, new object[] { "destroy", view.viewID });
 		}
 		LocalDestroy(view);
@@ -788,11 +790,33 @@ public static class PhotonNetwork
 		}
 	}
 
+	/// <summary>
+	/// As in PUN, room operations and events go out with the next PhotonHandler update, after it has
+	/// handled what came in: no answer to them is handled in the frame that sent them.
+	/// </summary>
+	static bool Post(object[] msg)
+	{
+		outgoing.Add(msg);
+		return true;
+	}
+
+	static void SendOutgoing()
+	{
+		if (link != null)
+		{
+			foreach (object[] msg in outgoing)
+			{
+				link.Send(msg);
+			}
+		}
+		outgoing.Clear();
+	}
+
 	static void SendEvent(int mode, int actor, bool cache, int viewId, object[] payload)
 	{
 		if (link != null)
 		{
-			link.Send(new object[] { "event", mode, actor, cache, viewId, payload });
+			Post(new object[] { "event", mode, actor, cache, viewId, payload });
 		}
 	}
 
@@ -830,6 +854,7 @@ public static class PhotonNetwork
 			nextSerializeTime = Time.realtimeSinceStartup + 1f / Math.Max(1, sendRateOnSerialize);
 			SerializeViews();
 		}
+		SendOutgoing();
 	}
 
 	static void SerializeViews()

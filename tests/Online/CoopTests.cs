@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Tests.Support;
+using UnityEngine;
 using Xunit;
 
 namespace Tests.Online
@@ -13,12 +14,12 @@ namespace Tests.Online
 		/// Online co-op from the start in two running games: this one and a second host process against the
 		/// same game server (each its own account). Both pick the co-op special quest and free matching; this
 		/// game finds no room and opens one (starting the room relay, the Photon stand-in), the second joins
-		/// it and is ready, this game, the room's host, starts, and the co-op battle begins in both. The second
-		/// then leaves and the host plays for it: this game's stock releases hurt the enemies, the quest is
-		/// cleared and the co-op result shows.
+		/// it and is ready, this game, the room's host, starts, and the co-op battle begins in both. Both then
+		/// play it: each hard-drops its pieces where they fall until its field has topped out its hero's HP
+		/// away, each gives up on its continue dialog, and both show the co-op result.
 		/// </summary>
 		[Fact]
-		public void TwoHostsMeetInACoopRoomAndTheBattleStartsInBoth()
+		public void TwoHostsMeetInACoopRoomAndPlayTheBattleToBothResults()
 		{
 			using (GameServerProcess server = new GameServerProcess("--event none"))
 			{
@@ -44,21 +45,24 @@ namespace Tests.Online
 					Assert.True(guest.Result);
 					Assert.Equal(2, PhotonNetwork.playerList.Length);
 					Assert.True(Frames.RunUntil(() => second.Output.Contains("scene load : ModeObnerixQuestCoop"), 60, Play.FrameMs));
+
+					string giveUp = Play.Gui + "doYouContinueWithRequireCountWithCurrentCountCoop/DialogPanel/button00";
+					Task<bool> guestResult = Task.Run(() => second.Shows(giveUp, "key UpArrow") && second.TapWhenShown(giveUp)
+						&& second.Shows(Play.Gui + "uiTop_ResultCoop", null));
+					int frame = 0;
+					Assert.True(Frames.RunUntil(() =>
+					{
+						if (0 == ++frame % 2) EngineHost.PressKey(KeyCode.UpArrow);
+						else EngineHost.ReleaseKey(KeyCode.UpArrow);
+						return Host.Program.Resolve(giveUp) != null;
+					}, 120, Play.FrameMs));
+					EngineHost.ReleaseKey(KeyCode.UpArrow);
+					Assert.Equal(0u, mode.GetComponentInChildren<BattleQuest>().HeroHP);
+					Assert.True(Play.TapWhenShown(giveUp));
+					Assert.True(Frames.RunUntil(() => guestResult.IsCompleted && scenes.CurrentScene is ModeQuest
+						&& null != scenes.CurrentScene.GetComponentInChildren<ResultCoop>(), 180, Play.FrameMs));
+					Assert.True(guestResult.Result);
 				}
-				ModeObnerixQuestCoop coop = (ModeObnerixQuestCoop)scenes.CurrentScene;
-				BattleQuest battle = coop.GetComponentInChildren<BattleQuest>();
-				Tests.Battle.PuzzlePlayer player = new Tests.Battle.PuzzlePlayer(ObnerixMainAccessor.Main);
-				long enemyHp = battle.EnemyModel.Sum(enemy => (long)enemy.HP);
-				bool hurt = false;
-				Assert.True(Frames.RunUntil(() =>
-				{
-					player.Step();
-					hurt |= battle.EnemyModel.Sum(enemy => (long)enemy.HP) < enemyHp;
-					return coop.MainTurn == ModeObnerixQuest.Turn.Quest_Clear_End_e;
-				}, 200, Play.FrameMs));
-				Assert.True(hurt);
-				Assert.True(Play.TapWhenShown(Play.Gui + "Tips/DialogPanel/button00"));
-				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeQuest && null != scenes.CurrentScene.GetComponentInChildren<ResultCoop>(), 90, Play.FrameMs));
 				PhotonNetwork.Disconnect();
 			}
 		}

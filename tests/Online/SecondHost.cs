@@ -81,10 +81,24 @@ namespace Tests.Online
 		/// <summary>Asks for the screen until the object at path shows, then taps it a second later.</summary>
 		public bool TapWhenShown(string path)
 		{
+			if (!Shows(path, null)) return false;
+			Send("wait 30");
+			Send("tap " + path);
+			return true;
+		}
+
+		/// <summary>Asks for the screen until the object at path shows; a typed command (a key ...), if any, goes in three times, 6 frames apart, between the looks.</summary>
+		public bool Shows(string path, string command)
+		{
 			DateTime until = DateTime.UtcNow.AddSeconds(120);
 			while (DateTime.UtcNow < until && !process.HasExited)
 			{
 				while (lines.TryTake(out _)) { }
+				for (int i = 0; command != null && i < 3; i++)
+				{
+					Send(command);
+					Send("wait 6");
+				}
 				Send("screen");
 				// an unknown command answers with the command list: the end of the screen
 				Send("end");
@@ -94,12 +108,7 @@ namespace Tests.Online
 				{
 					shown |= line.StartsWith(path + " ") || line.StartsWith(path + "/");
 				}
-				if (shown)
-				{
-					Send("wait 30");
-					Send("tap " + path);
-					return true;
-				}
+				if (shown) return true;
 				Thread.Sleep(500);
 			}
 			return false;
