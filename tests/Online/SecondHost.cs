@@ -96,15 +96,24 @@ namespace Tests.Online
 		/// <summary>Asks for the screen until the object at path shows, then taps it a second later.</summary>
 		public bool TapWhenShown(string path)
 		{
+			if (!Shows(path, null)) return false;
+			Send("wait 30");
+			Send("tap " + path);
+			return true;
+		}
+
+		/// <summary>Asks for the screen until the object at path shows; a typed command (a key ...), if any, goes in three times, 6 frames apart, between the looks.</summary>
+		public bool Shows(string path, string command)
+		{
 			DateTime until = DateTime.UtcNow.AddSeconds(120);
 			while (DateTime.UtcNow < until && !process.HasExited)
 			{
-				if (Screen().Exists(line => line.StartsWith(path + " ") || line.StartsWith(path + "/")))
+				for (int i = 0; command != null && i < 3; i++)
 				{
-					Send("wait 30");
-					Send("tap " + path);
-					return true;
+					Send(command);
+					Send("wait 6");
 				}
+				if (Screen().Exists(line => line.StartsWith(path + " ") || line.StartsWith(path + "/"))) return true;
 				Thread.Sleep(500);
 			}
 			return false;
