@@ -392,7 +392,8 @@ namespace GameServer
 				_state.User["money"] = GameState.Long(_state.User, "money") + price;
 				return Reply.Ok(new JsonObject { ["price"] = price, ["monster"] = MonsterList(_state.Monsters) });
 			});
-			// Power-up: the materials' combine exp goes to the base; it costs, as MonsterCombine reckons it,
+			// Power-up: the materials' combine exp goes to the base, as MonsterCombine reckons it (× 1.5 for a
+			// material of the base's attribute; a negative combineExp from rarity, level and cost); it costs
 			// 100 × base level per material plus 1% of the materials' accumulated exp (level "total" + exp).
 			On("CombineMonster", r =>
 			{
@@ -403,8 +404,10 @@ namespace GameServer
 				{
 					return Reply.Fail(baseMon == null ? "need_monster" : error);
 				}
+				JsonObject baseMst = _state.MasterMonster(GameState.Long(baseMon, "monsterId"));
 				long materialExp = 0;
 				long exp = 0;
+				bool sameAttribute = false;
 				foreach (JsonObject m in list)
 				{
 					if (GameState.Long(m, "id") == GameState.Long(baseMon, "id") || InDeck(GameState.Long(m, "id")))
@@ -412,7 +415,12 @@ namespace GameServer
 						return Reply.Fail("invalid_param");
 					}
 					JsonObject mst = _state.MasterMonster(GameState.Long(m, "monsterId"));
-					exp += mst == null ? 0 : GameState.Long(mst, "combineExp") * GameState.Long(m, "level", 1);
+					float attributeBonus = mst != null && baseMst != null && GameState.Long(mst, "attribute") == GameState.Long(baseMst, "attribute") ? 1.5f : 1.0f;
+					sameAttribute |= attributeBonus > 1.0f;
+					long combineExp = mst == null ? 0 : GameState.Long(mst, "combineExp");
+					int rareIndex = mst == null || (GameState.Long(mst, "specialParam") & 4) != 0 ? 0 : (int)Math.Min(Math.Max(0, GameState.Long(mst, "rare")), CombineRare.Length - 1);
+					exp += combineExp >= 0 ? (long)(combineExp * attributeBonus)
+						: (long)((10.0f * CombineRare[rareIndex] * (GameState.Long(m, "level", 1) * 200f) + GameState.Long(mst, "cost") * 100f) * attributeBonus);
 					materialExp += NextLevelExp(mst == null ? 1 : GameState.Long(mst, "monsterLevelUpInfoId", 1), (int)GameState.Long(m, "level", 1), "total") + GameState.Long(m, "exp");
 				}
 				long cost = (long)(GameState.Long(baseMon, "level", 1) * 100 * list.Count + materialExp * 0.01f);
@@ -421,7 +429,6 @@ namespace GameServer
 				{
 					return Reply.Fail("need_money");
 				}
-				JsonObject baseMst = _state.MasterMonster(GameState.Long(baseMon, "monsterId"));
 				int oldLevel = (int)GameState.Long(baseMon, "level", 1);
 				long oldExp = GameState.Long(baseMon, "exp");
 				long newExp = oldExp + exp;
@@ -460,7 +467,7 @@ namespace GameServer
 					["roundDownExp"] = roundDown,
 					["successExpRate"] = 1.0,
 					["successName"] = "succsess",
-					["isMaterialMonsterSameAttribute"] = 0,
+					["isMaterialMonsterSameAttribute"] = sameAttribute ? 1 : 0,
 					["hpPlus"] = GameState.Long(baseMon, "hpPlus"),
 					["atkPlus"] = GameState.Long(baseMon, "atkPlus"),
 					["defPlus"] = GameState.Long(baseMon, "defPlus"),
@@ -1063,6 +1070,8 @@ namespace GameServer
 
 		// ---- the rest ----
 
+		// MonsterCombine's rarity coefficients (RE) for a negative combineExp.
+		private static readonly float[] CombineRare = { 1.5f, 0.3f, 0.5f, 1.5f, 1.8f, 2.1f, 2.4f, 2.8f, 3.2f, 5f, 10f, 15f };
 		// The login counts and the bonus tables they index: total (bonus type 1) and continued (2) login days.
 		private static readonly string[] LoginCounts = { "totalLoginCount", "continueLoginCount" };
 		private static readonly string[] LoginTables = { "total", "continue" };

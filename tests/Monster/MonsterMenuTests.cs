@@ -23,13 +23,14 @@ namespace Tests.Monster
 		/// CombineMonster answers, its effect and the result detail play, and the screen returns to
 		/// the power-up home. The base has the level and exp the server answered, the fed monster is
 		/// gone and the coins shown are paid: 100 × base level per material plus 1% of the materials'
-		/// exp (the material here holds 100).
+		/// exp (the material here: level 2 and 100 more); the exp given is the one the window shows.
 		/// </summary>
 		[Fact]
 		public void PowerUpFeedsAMonsterToTheBaseAndTheServerRaisesItsLevel()
 		{
 			JsonNode data = JsonNode.Parse(File.ReadAllText(Path.Combine(Host.StartupScene.FindRepo(), "stubs", "GameServer", "gamedata.json")));
 			data["monsters"][3]["exp"] = 100;
+			data["monsters"][3]["level"] = 2;
 			string seed = Path.Combine(Path.GetTempPath(), "obnerix-combine-" + Guid.NewGuid().ToString("N") + ".json");
 			File.WriteAllText(seed, data.ToJsonString());
 			using (GameServerProcess server = new GameServerProcess("--data \"" + seed + "\""))
@@ -51,7 +52,8 @@ namespace Tests.Monster
 				Assert.True(Play.TapWhenShown(Combine + "monster_gousei_main/button_allselect"));
 				Assert.True(Play.TapWhenShown(Combine + "ListView/004"));
 				Assert.Null(Play.TapInTurn("CommonView/title/button_determine", "tutorialCombineStep3/DialogPanel/button00"));
-				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(Combine + "monster_gousei_main/WindowCoinExp/labelCoin \"301\""), 60, Play.FrameMs));
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(Combine + "monster_gousei_main/WindowCoinExp/labelCoin \"302\""), 60, Play.FrameMs));
+				Assert.Contains(Combine + "monster_gousei_main/WindowCoinExp/labelExp \"100\"", Host.Program.Screen());
 				Assert.Null(Play.TapInTurn("CommonView/title/button_determine", "doYouCompose/DialogPanel/button01"));
 
 				// the result detail, then back to the power-up home
@@ -63,7 +65,7 @@ namespace Tests.Monster
 				Assert.Equal(4, baseMonster.level);
 				Assert.Equal(100, baseMonster.exp);
 				Assert.Equal(4, UserMonsterData.NumMonsters);
-				Assert.Equal(money - 301u, UserData.Money);
+				Assert.Equal(money - 302u, UserData.Money);
 				Assert.Equal("ModeQuest", scenes.CurrentScene.GetType().Name);
 			}
 		}
