@@ -1179,7 +1179,16 @@ namespace GameServer
 			On("GetMultiPvPUserData", r =>
 			{
 				string id = r["gameuser_id"].Length == 0 ? MyId : r["gameuser_id"];
-				JsonObject rec = _state.Root["multiPvP"] as JsonObject;
+				// Another device's player keeps the record in that account's state.
+				GameState owner = _state;
+				foreach (GameState s in Everyone)
+				{
+					if (id == GameState.Str(s.User, "gameuserId"))
+					{
+						owner = s;
+					}
+				}
+				JsonObject rec = owner.Root["multiPvP"] as JsonObject;
 				JsonNode mine = rec == null ? null : rec[id];
 				return Reply.Ok(new JsonObject
 				{
