@@ -27,9 +27,9 @@ namespace Tests.Event
 				SceneController scenes = Play.Start(server);
 				Assert.True(Play.ToHome());
 				Assert.Null(Play.TapInTurn("CommonView/menu/button_quest", "uiTop_QuestTop/QuestMap/MAP_000/node_battle",
-					"uiTop_ObneRix.Event.PvPEventTop/ListView/000", "uiTop_ObneRix.Event.PvPSelectOpponent/ListView/000"));
+					"uiTop_ObneRix.Event.PvPEventTop/ListView/000", "uiTop_ObneRix.Event.PvPSelectOpponent/ListView/002"));
 				string deckCheck = Gui + "uiTop_ObneRix.Event.PvPQuestDeckCheck/PvPDeckCheck/deck_opponent/";
-				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(deckCheck + "nickname \"Friend A\""), 60, Play.FrameMs));
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(deckCheck + "nickname \"Stranger\""), 60, Play.FrameMs));
 				uint stamina = UserData.NowStamina;
 				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_determine"));
 
