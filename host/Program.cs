@@ -1,6 +1,7 @@
 // The host: builds the start-up scene, then runs frames at Configure.FPS until Application.Quit,
 // handing typed commands from standard input to the engine stand-in.
 //   tap PATH     OnPress/OnClick on the object at PATH, through UICamera (PATH#N: the Nth at PATH)
+//   hold PATH    a long touch on the object at PATH: pressed, held while frames run, then released
 //   key NAME     a key (a KeyCode name) pressed for one frame
 //   wait N       run N frames before the next command
 //   screen       print what the screen shows: each active object's path with its label or sprite
@@ -46,13 +47,14 @@ namespace Host
 			while (!EngineHost.QuitRequested)
 			{
 				string command;
-				while (waitFrames == 0 && commands.TryTake(out command))
+				while (waitFrames == 0 && held == null && commands.TryTake(out command))
 				{
 					waitFrames = Run(command.Trim());
 				}
 				if (waitFrames > 0) waitFrames--;
 
 				EngineHost.RunFrame();
+				if (held != null && Time.realtimeSinceStartup >= heldUntil) Release();
 
 				Configure configure = AccessInstance<Configure>.access();
 				int fps = (configure != null && configure.FPS > 0) ? configure.FPS : 30;
@@ -74,6 +76,9 @@ namespace Host
 			case "tap":
 				if (!Tap(arg)) Console.WriteLine("no active object at " + arg);
 				return 1;
+			case "hold":
+				if (!Hold(arg)) Console.WriteLine("no active object at " + arg);
+				return 0;
 			case "key":
 				KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), arg, true);
 				EngineHost.PressKey(key);
@@ -88,7 +93,7 @@ namespace Host
 				Application.Quit();
 				return 0;
 			default:
-				Console.WriteLine("commands: tap PATH, key NAME, wait N, screen, quit");
+				Console.WriteLine("commands: tap PATH, hold PATH, key NAME, wait N, screen, quit");
 				return 0;
 			}
 		}
@@ -102,6 +107,30 @@ namespace Host
 			UICamera.Notify(target, "OnPress", false);
 			UICamera.Notify(target, "OnClick", null);
 			return true;
+		}
+
+		/// <summary>UIMessage counts a press held 0.35 s as a long press; a hold lasts a little longer.</summary>
+		private const float HoldSeconds = 0.5f;
+		private static GameObject held;
+		private static float heldUntil;
+
+		/// <summary>A long touch on the object at path: pressed now, released once HoldSeconds have passed.</summary>
+		public static bool Hold(string path)
+		{
+			GameObject target = Resolve(path);
+			if (target == null || !target.activeInHierarchy) return false;
+			UICamera.Notify(target, "OnPress", true);
+			held = target;
+			heldUntil = Time.realtimeSinceStartup + HoldSeconds;
+			return true;
+		}
+
+		/// <summary>The held touch let go, as UICamera ends a touch on the object it was pressed on.</summary>
+		private static void Release()
+		{
+			UICamera.Notify(held, "OnPress", false);
+			UICamera.Notify(held, "OnClick", null);
+			held = null;
 		}
 
 		/// <summary>
