@@ -1,7 +1,8 @@
 // The host: builds the start-up scene, then runs frames at Configure.FPS until Application.Quit,
 // handing typed commands from standard input to the engine stand-in.
 //   tap PATH     OnPress/OnClick on the object at PATH, through UICamera (PATH#N: the Nth at PATH)
-//   hold PATH    a long touch on the object at PATH: pressed, held while frames run, then released
+//   hold PATH    a long touch on the object at PATH (PATH#N as for tap): pressed, held for 0.5 s of
+//                frames, then released
 //   key NAME     a key (a KeyCode name) pressed for one frame
 //   wait N       run N frames before the next command
 //   screen       print what the screen shows: each active object's path with its label or sprite
@@ -54,7 +55,7 @@ namespace Host
 				if (waitFrames > 0) waitFrames--;
 
 				EngineHost.RunFrame();
-				if (held != null && Time.realtimeSinceStartup >= heldUntil) Release();
+				if (held != null && (heldFor += Time.deltaTime) >= HoldSeconds) Release();
 
 				Configure configure = AccessInstance<Configure>.access();
 				int fps = (configure != null && configure.FPS > 0) ? configure.FPS : 30;
@@ -109,19 +110,19 @@ namespace Host
 			return true;
 		}
 
-		/// <summary>UIMessage counts a press held 0.35 s as a long press; a hold lasts a little longer.</summary>
+		/// <summary>UIMessage counts a press held 0.35 s (the frames' deltaTime) as a long press; a hold lasts a little longer.</summary>
 		private const float HoldSeconds = 0.5f;
 		private static GameObject held;
-		private static float heldUntil;
+		private static float heldFor;
 
-		/// <summary>A long touch on the object at path: pressed now, released once HoldSeconds have passed.</summary>
+		/// <summary>A long touch on the object at path: pressed now, released once its frames have run HoldSeconds.</summary>
 		public static bool Hold(string path)
 		{
 			GameObject target = Resolve(path);
 			if (target == null || !target.activeInHierarchy) return false;
 			UICamera.Notify(target, "OnPress", true);
 			held = target;
-			heldUntil = Time.realtimeSinceStartup + HoldSeconds;
+			heldFor = 0f;
 			return true;
 		}
 
