@@ -130,9 +130,56 @@ namespace GameServer
 			return _state.MonsterInfo(m);
 		}
 
+		// A helper GetHelperList offers: a friend (status 1), or another user of the data file who is none (no friend entry).
+		private JsonObject Helper(string gameuserId)
+		{
+			JsonObject f = _state.Friend(gameuserId);
+			if (f != null)
+			{
+				return GameState.Long(f, "status", 1) == 1 ? f : null;
+			}
+			return KnownUser(gameuserId, null);
+		}
+
+		// A user's clear of a mission (its "cleared" entry, with the battle's time), or null.
+		private static JsonNode Cleared(JsonNode u, string questId, string missionId)
+		{
+			foreach (JsonNode c in u["cleared"] as JsonArray ?? new JsonArray())
+			{
+				if (GameState.Str(c, "questId") == questId && GameState.Str(c, "missionId") == missionId)
+				{
+					return c;
+				}
+			}
+			return null;
+		}
+
+		// The early-clear bonuses of a mission cleared now that still have places left (nowCount below firstNum)
+		// and that this user has not had: each counts the clear and pays its paid points; the points paid.
+		private long EarlyClearBonus(string questId, string missionId)
+		{
+			long paid = 0;
+			DateTime now = DateTime.UtcNow;
+			foreach (JsonNode e in _state.Arr(_state.Root, "earlyClearBonus"))
+			{
+				if (GameState.Str(e, "questId") != questId || GameState.Str(e, "missionId") != missionId
+					|| now < GameState.Time(e, "startDate") || GameState.Time(e, "endDate") < now
+					|| GameState.Long(e, "nowCount") >= GameState.Long(e, "firstNum") || GameState.Long(e, "receiveBonus") != 0)
+				{
+					continue;
+				}
+				e["nowCount"] = GameState.Long(e, "nowCount") + 1;
+				e["receiveBonus"] = true;
+				paid += GameState.Long(e, "paidPoint");
+			}
+			_state.User["paidPoint"] = GameState.Long(_state.User, "paidPoint") + paid;
+			return paid;
+		}
+
 		private void RegisterQuest()
 		{
-			// Helpers: the user's friends (type 1, HelperData.FriendType.Friend_e).
+			// Helpers: the user's friends (type 1, HelperData.FriendType.Friend_e), then the other users of the data
+			// file who are not friends (type 2, Helper_e).
 			On("GetHelperList", r =>
 			{
 				var list = new JsonArray();
@@ -141,6 +188,13 @@ namespace GameServer
 					if (GameState.Long(f, "status", 1) == 1)
 					{
 						list.Add(HelperInfo(f, 1));
+					}
+				}
+				foreach (JsonNode u in _state.Arr(_state.Root, "users"))
+				{
+					if (_state.Friend(GameState.Str(u, "gameuserId")) == null)
+					{
+						list.Add(HelperInfo(u, 2));
 					}
 				}
 				return Reply.Ok(new JsonObject { ["helperNum"] = list.Count, ["helperList"] = list });
@@ -159,7 +213,7 @@ namespace GameServer
 					return Reply.Fail("invalid_state");
 				}
 				string helper = r["helper_gameuser_id"];
-				if (helper.Length != 0 && _state.Friend(helper) == null)
+				if (helper.Length != 0 && Helper(helper) == null)
 				{
 					return Reply.Fail("helper_not_found");
 				}
@@ -199,6 +253,7 @@ namespace GameServer
 				return Reply.Ok(BattleData());
 			});
 			// The battle ends: battle_id (the client's session-key token) holding the running battle's id is a win, anything else a loss.
+			// A win pays the mission's early-clear bonuses (getPaidPoint).
 			On("EndBattle", r =>
 			{
 				JsonObject b = _state.Root["battle"] as JsonObject;
@@ -210,6 +265,7 @@ namespace GameServer
 				bool win = Token.SessionInt(r["battle_id"], SessionKeyOf(r), out sentId) && sentId == GameState.Long(b, "battleId");
 				long getExp = 0;
 				long getMoney = 0;
+				long getPaidPoint = 0;
 				var got = new JsonArray();
 				if (win)
 				{
@@ -227,6 +283,7 @@ namespace GameServer
 					play["clearCount"] = GameState.Long(play, "clearCount") + 1;
 					_state.User["money"] = GameState.Long(_state.User, "money") + getMoney;
 					_state.AddUserExp(getExp);
+					getPaidPoint = EarlyClearBonus(GameState.Str(b, "questId"), GameState.Str(b, "missionId"));
 				}
 				_state.User["battleId"] = 0;
 				_state.Root.Remove("battle");
@@ -235,7 +292,7 @@ namespace GameServer
 					["status"] = UserInfo(),
 					["getExp"] = getExp,
 					["getMoney"] = getMoney,
-					["getPaidPoint"] = 0,
+					["getPaidPoint"] = getPaidPoint,
 					["monsterNum"] = got.Count,
 					["monsterList"] = got,
 					["isMaxFriend"] = _state.Friends.Count >= GameState.Long(_state.User, "maxFriend", 20) ? 1 : 0,
@@ -297,9 +354,67 @@ namespace GameServer
 					["lastUpdateStaminaDate"] = GameState.Now(),
 				});
 			});
-			On("GetQuestClearUserList", r => Reply.Ok(new JsonObject { ["userNum"] = 0, ["userList"] = new JsonArray() }));
-			On("GetQuestClearDeck", r => Reply.Ok(new JsonObject { ["slotNum"] = 0, ["slotList"] = new JsonArray() }));
-			On("GetEarlyClearBonusData", r => Reply.Ok(new JsonObject { ["earlyClearBonusNum"] = 0, ["earlyClearBonusList"] = new JsonArray() }));
+			// The players who cleared a mission: the users of the data file with it among their "cleared", with the battle's time and their leader.
+			On("GetQuestClearUserList", r =>
+			{
+				var list = new JsonArray();
+				foreach (JsonNode u in _state.Arr(_state.Root, "users"))
+				{
+					JsonNode clear = Cleared(u, r["quest_id"], r["mission_id"]);
+					if (clear != null)
+					{
+						list.Add(new JsonObject
+						{
+							["gameuserId"] = GameState.Str(u, "gameuserId"),
+							["nickname"] = GameState.Str(u, "nickname"),
+							["level"] = GameState.Long(u, "level", 1),
+							["avatarId"] = GameState.Long(u, "avatarId"),
+							["hpBase"] = GameState.Long(u, "hpBase"),
+							["battleTime"] = GameState.Dbl(clear, "battleTime"),
+							["leader"] = HelperLeader(u),
+							["totalPower"] = GameState.Long(u, "totalPower"),
+						});
+					}
+				}
+				return Reply.Ok(new JsonObject { ["userNum"] = list.Count, ["userList"] = list });
+			});
+			// A cleared player's deck: the user's "deck" (slots 1-8, each a monster and its level).
+			On("GetQuestClearDeck", r =>
+			{
+				JsonObject u = KnownUser(r["clear_gameuser_id"], null);
+				if (u == null || Cleared(u, r["quest_id"], r["mission_id"]) == null)
+				{
+					return Reply.Fail("user_not_found");
+				}
+				var list = new JsonArray();
+				foreach (JsonNode d in _state.Arr(u, "deck"))
+				{
+					JsonObject m = _state.MonsterInfo(new JsonObject { ["id"] = GameState.Long(d, "slot"), ["monsterId"] = GameState.Long(d, "monsterId"), ["level"] = GameState.Long(d, "level", 1) });
+					m["uid"] = GameState.Str(u, "gameuserId");
+					list.Add(new JsonObject { ["slot"] = GameState.Long(d, "slot"), ["monsterInfo"] = m });
+				}
+				return Reply.Ok(new JsonObject { ["slotNum"] = list.Count, ["slotList"] = list });
+			});
+			// The early-clear bonuses of the data file, counted by EndBattle, with whether this user had each.
+			On("GetEarlyClearBonusData", r =>
+			{
+				var list = new JsonArray();
+				foreach (JsonNode e in _state.Arr(_state.Root, "earlyClearBonus"))
+				{
+					list.Add(new JsonObject
+					{
+						["bonusId"] = GameState.Long(e, "bonusId"),
+						["receiveBonus"] = GameState.Long(e, "receiveBonus") != 0,
+						["startDate"] = GameState.Date(GameState.Time(e, "startDate")),
+						["endDate"] = GameState.Date(GameState.Time(e, "endDate")),
+						["firstNum"] = GameState.Long(e, "firstNum"),
+						["nowCount"] = GameState.Long(e, "nowCount"),
+						["tickerTextBeing"] = GameState.Str(e, "tickerTextBeing"),
+						["tickerTextEnd"] = GameState.Str(e, "tickerTextEnd"),
+					});
+				}
+				return Reply.Ok(new JsonObject { ["earlyClearBonusNum"] = list.Count, ["earlyClearBonusList"] = list });
+			});
 			On("GetFriendUserList", r =>
 			{
 				var list = new JsonArray();

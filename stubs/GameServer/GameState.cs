@@ -242,6 +242,12 @@ namespace GameServer
 					}
 				}
 			}
+			// The early-clear bonuses run from "startHours" to "endHours" as well.
+			foreach (JsonNode e in Arr(Root, "earlyClearBonus"))
+			{
+				e["startDate"] = DateText(now.AddHours(Dbl(e, "startHours")));
+				e["endDate"] = DateText(now.AddHours(Dbl(e, "endHours")));
+			}
 		}
 
 		// ---- master look-ups ----
