@@ -423,7 +423,7 @@ namespace GameServer
 			return o;
 		}
 
-		// The home's quest/achievement messages or banners, shown from yesterday for a month.
+		// The home's quest/achievement messages or banners, or the shop's sale products, shown from yesterday for a month.
 		private JsonArray Dated(string key)
 		{
 			var list = new JsonArray();
@@ -435,6 +435,13 @@ namespace GameServer
 				list.Add(copy);
 			}
 			return list;
+		}
+
+		// The shop's sale: the master's saleMessage and its saleProducts.
+		private JsonObject SaleInfo()
+		{
+			JsonArray list = Dated("saleProducts");
+			return new JsonObject { ["message"] = GameState.Str(_state.Master, "saleMessage"), ["saleProductNum"] = list.Count, ["saleProductList"] = list };
 		}
 
 		private JsonObject MonsterList(IEnumerable<JsonNode> monsters)
@@ -506,13 +513,13 @@ namespace GameServer
 				["bannerInfo"] = Dated("homeBanners"),
 				["achievementUserData"] = AchievementUserData(),
 				["friendTopData"] = FriendTop(),
-				["saleInfo"] = new JsonObject { ["message"] = string.Empty, ["saleProductNum"] = 0, ["saleProductList"] = new JsonArray() },
+				["saleInfo"] = SaleInfo(),
 				["eventInfo"] = CurrentEventInfo(),
 				["nowDate"] = GameState.Now(),
 			}));
 			On("GetShopSaleInfo", r => Reply.Ok(new JsonObject
 			{
-				["saleInfo"] = new JsonObject { ["message"] = string.Empty, ["saleProductNum"] = 0, ["saleProductList"] = new JsonArray() },
+				["saleInfo"] = SaleInfo(),
 			}));
 			On("SetTotalPower", r =>
 			{
