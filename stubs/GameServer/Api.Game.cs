@@ -609,6 +609,109 @@ namespace GameServer
 			return null;
 		}
 
+		/// <summary>What the user holds of a gacha's cost: friend points (costType 0), paid points (1) or the gacha's ticket (2); -1 for another cost.</summary>
+		private long GachaBalance(JsonObject g)
+		{
+			switch (GameState.Long(g, "costType"))
+			{
+				case 0: return GameState.Long(_state.User, "freePoint");
+				case 1: return GameState.Long(_state.User, "paidPoint");
+				case 2: return GameState.Long(UserTicket(GameState.Long(g, "ticketId")), "stockCount");
+				default: return -1;
+			}
+		}
+
+		private void PayGacha(JsonObject g, long left)
+		{
+			switch (GameState.Long(g, "costType"))
+			{
+				case 0: _state.User["freePoint"] = left; break;
+				case 1: _state.User["paidPoint"] = left; break;
+				case 2: UserTicket(GameState.Long(g, "ticketId"))["stockCount"] = left; break;
+			}
+		}
+
+		/// <summary>The user's count of a gacha ticket (the data file's gachaTickets), added at 0 when the user holds none.</summary>
+		private JsonObject UserTicket(long ticketId)
+		{
+			foreach (JsonNode t in _state.Arr(_state.Root, "gachaTickets"))
+			{
+				if (GameState.Long(t, "ticketId") == ticketId) return t.AsObject();
+			}
+			var held = new JsonObject { ["ticketId"] = ticketId, ["stockCount"] = 0 };
+			_state.Arr(_state.Root, "gachaTickets").Add(held);
+			return held;
+		}
+
+		/// <summary>The rewards of count draws, each picked by ratio; null when the gacha's ratios add up to nothing.</summary>
+		private JsonArray DrawRewards(JsonObject g, int count)
+		{
+			JsonArray rewards = _state.Arr(g, "gachaRewardList");
+			long total = 0;
+			foreach (JsonNode rw in rewards) total += GameState.Long(rw, "ratio");
+			if (total <= 0)
+			{
+				return null;
+			}
+			var drawn = new JsonArray();
+			for (int i = 0; i < count; i++)
+			{
+				long pick = (long)(_random.NextDouble() * total);
+				JsonNode chosen = rewards[rewards.Count - 1];
+				foreach (JsonNode rw in rewards)
+				{
+					pick -= GameState.Long(rw, "ratio");
+					if (pick < 0) { chosen = rw; break; }
+				}
+				drawn.Add(chosen.DeepClone());
+			}
+			return drawn;
+		}
+
+		/// <summary>
+		/// A draw's answer (GachaResultList): its monsters, put in the box when kept (else id 0, still pending), the balance of the
+		/// gacha's cost, and its retries.
+		/// </summary>
+		private JsonObject GachaResult(JsonObject g, JsonArray drawn, bool keep, long retryCount, JsonObject next)
+		{
+			var results = new JsonArray();
+			var rewardIds = new JsonArray();
+			foreach (JsonNode rw in drawn)
+			{
+				rewardIds.Add(GameState.Long(rw, "rewardId"));
+				JsonNode info = rw["monsterInfo"];
+				JsonObject m = keep ? _state.AddMonster(GameState.Long(info, "monsterId"), (int)GameState.Long(info, "level", 1), (int)GameState.Long(info, "skillIdUse", -1), (int)GameState.Long(info, "skillLvUse", 1)) : null;
+				results.Add(new JsonObject
+				{
+					["id"] = m == null ? 0 : GameState.Long(m, "id"),
+					["monsterId"] = GameState.Long(info, "monsterId"),
+					["skillIdLeader"] = GameState.Long(_state.MasterMonster(GameState.Long(info, "monsterId")), "skillIdLeader"),
+					["skillIdUse"] = GameState.Long(info, "skillIdUse", -1),
+					["skillLvUse"] = GameState.Long(info, "skillLvUse", 1),
+					["level"] = GameState.Long(info, "level", 1),
+					["exp"] = 0,
+					["favorite"] = false,
+					["createDate"] = GameState.Now(),
+					["uid"] = GameState.Str(_state.User, "gameuserId"),
+				});
+			}
+			return new JsonObject
+			{
+				["point"] = GachaBalance(g),
+				["gachaNum"] = results.Count,
+				["gachaList"] = results,
+				["gachaId"] = GameState.Long(g, "gachaId"),
+				["rewardTableId"] = GameState.Str(g, "rewardTableId"),
+				["rewardIds"] = rewardIds,
+				["discountUserCount"] = 0,
+				["maxRetryCount"] = GameState.Long(g, "maxRetryCount"),
+				["retryCount"] = retryCount,
+				["costType"] = GameState.Long(g, "costType"),
+				["nextGachaInfo"] = next,
+				["userStockCount"] = GameState.Long(g, "userStockCount", -1),
+			};
+		}
+
 		private void RegisterGacha()
 		{
 			On("GetGachaDrawList", r =>
@@ -634,7 +737,8 @@ namespace GameServer
 				}
 				return Reply.Ok(new JsonObject { ["isViewDrawRate"] = 1, ["drawList"] = list, ["drawNum"] = list.Count });
 			});
-			// A draw: the cost by costType (0 friend points, 1 paid points, 2 tickets, which the stand-in holds none of), then monsters by ratio.
+			// A draw: the cost by costType (0 friend points, 1 paid points, 2 the gacha's ticket), then monsters by ratio. A gacha with
+			// retries (maxRetryCount) keeps its draw pending (the user's retryGacha): its monsters join the box when it is kept.
 			On("AlphaGacha", r =>
 			{
 				JsonObject g = MasterGacha(r.Long("gacha_id"));
@@ -642,11 +746,9 @@ namespace GameServer
 				{
 					return Reply.Fail("gacha_data_not_found");
 				}
-				long costType = GameState.Long(g, "costType");
 				long cost = GameState.Long(g, "cost");
-				string field = costType == 0 ? "freePoint" : costType == 1 ? "paidPoint" : null;
-				long have = field == null ? 0 : GameState.Long(_state.User, field);
-				if (field == null || have < cost)
+				long have = GachaBalance(g);
+				if (have < 0 || have < cost)
 				{
 					return Reply.Fail("cost_short");
 				}
@@ -655,63 +757,70 @@ namespace GameServer
 				{
 					return Reply.Fail("space_short");
 				}
-				JsonArray rewards = _state.Arr(g, "gachaRewardList");
-				long total = 0;
-				foreach (JsonNode rw in rewards) total += GameState.Long(rw, "ratio");
-				if (total <= 0)
+				JsonArray drawn = DrawRewards(g, count);
+				if (drawn == null)
 				{
 					return Reply.Fail("rarity_data_not_found");
 				}
-				_state.User[field] = have - cost;
-				var results = new JsonArray();
-				var rewardIds = new JsonArray();
-				for (int i = 0; i < count; i++)
+				PayGacha(g, have - cost);
+				bool retries = GameState.Long(g, "maxRetryCount") > 0;
+				if (retries)
 				{
-					long pick = (long)(_random.NextDouble() * total);
-					JsonNode chosen = rewards[rewards.Count - 1];
-					foreach (JsonNode rw in rewards)
-					{
-						pick -= GameState.Long(rw, "ratio");
-						if (pick < 0) { chosen = rw; break; }
-					}
-					rewardIds.Add(GameState.Long(chosen, "rewardId"));
-					JsonNode info = chosen["monsterInfo"];
-					JsonObject m = _state.AddMonster(GameState.Long(info, "monsterId"), (int)GameState.Long(info, "level", 1), (int)GameState.Long(info, "skillIdUse", -1), (int)GameState.Long(info, "skillLvUse", 1));
-					results.Add(new JsonObject
-					{
-						["id"] = GameState.Long(m, "id"),
-						["monsterId"] = GameState.Long(m, "monsterId"),
-						["skillIdLeader"] = GameState.Long(m, "skillIdLeader"),
-						["skillIdUse"] = GameState.Long(m, "skillIdUse", -1),
-						["skillLvUse"] = GameState.Long(m, "skillLvUse", 1),
-						["level"] = GameState.Long(m, "level", 1),
-						["exp"] = GameState.Long(m, "exp"),
-						["favorite"] = false,
-						["createDate"] = GameState.Now(),
-						["uid"] = GameState.Str(_state.User, "gameuserId"),
-					});
+					_state.Root["retryGacha"] = new JsonObject { ["gachaId"] = GameState.Long(g, "gachaId"), ["retryCount"] = 0, ["drawn"] = drawn };
 				}
-				return Reply.Ok(new JsonObject
-				{
-					["point"] = have - cost,
-					["gachaNum"] = results.Count,
-					["gachaList"] = results,
-					["gachaId"] = GameState.Long(g, "gachaId"),
-					["rewardTableId"] = GameState.Str(g, "rewardTableId"),
-					["rewardIds"] = rewardIds,
-					["discountUserCount"] = 0,
-					["maxRetryCount"] = 0,
-					["retryCount"] = 0,
-					["costType"] = costType,
-					["nextGachaInfo"] = NextGachaInfo(g),
-					["userStockCount"] = GameState.Long(g, "userStockCount", -1),
-				});
+				return Reply.Ok(GachaResult(g, drawn, !retries, 0, NextGachaInfo(g)));
 			});
-			// No retry draws in the stand-in.
-			foreach (string api in new string[] { "GetRetryGacha", "GetNextRetryGacha", "SelectRetryGacha" })
+			// The pending draw of a gacha with retries, as its last answer held it; no_retry when none is pending. The retry answers
+			// hold no nextGachaInfo: SummonTop takes the next gacha from AlphaGacha's answer and the kept one's, and resumes a retry
+			// with no gacha selected, where initDispResult would read the step of the selected one.
+			On("GetRetryGacha", r =>
 			{
-				On(api, r => Reply.Fail("no_retry"));
-			}
+				JsonObject pending = _state.Root["retryGacha"] as JsonObject;
+				JsonObject g = pending == null ? null : MasterGacha(GameState.Long(pending, "gachaId"));
+				if (g == null)
+				{
+					return Reply.Fail("no_retry");
+				}
+				return Reply.Ok(GachaResult(g, pending["drawn"].AsArray(), false, GameState.Long(pending, "retryCount"), null));
+			});
+			// A retry: the pending draw drawn again, while retry_count matches the count so far and retries are left.
+			On("GetNextRetryGacha", r =>
+			{
+				JsonObject pending = _state.Root["retryGacha"] as JsonObject;
+				JsonObject g = pending == null ? null : MasterGacha(GameState.Long(pending, "gachaId"));
+				if (g == null)
+				{
+					return Reply.Fail("no_retry");
+				}
+				long retries = GameState.Long(pending, "retryCount");
+				if (r.Long("retry_count", -1) != retries)
+				{
+					return Reply.Fail("mismatch_count");
+				}
+				if (retries >= GameState.Long(g, "maxRetryCount"))
+				{
+					return Reply.Fail("no_retry");
+				}
+				pending["drawn"] = DrawRewards(g, pending["drawn"].AsArray().Count);
+				pending["retryCount"] = retries + 1;
+				return Reply.Ok(GachaResult(g, pending["drawn"].AsArray(), false, retries + 1, null));
+			});
+			// The pending draw kept: its monsters join the box, answered with their ids (the client adds them as answered).
+			On("SelectRetryGacha", r =>
+			{
+				JsonObject pending = _state.Root["retryGacha"] as JsonObject;
+				JsonObject g = pending == null ? null : MasterGacha(GameState.Long(pending, "gachaId"));
+				if (g == null)
+				{
+					return Reply.Fail("no_retry");
+				}
+				if (r.Long("retry_count", -1) != GameState.Long(pending, "retryCount"))
+				{
+					return Reply.Fail("mismatch_count");
+				}
+				_state.Root.Remove("retryGacha");
+				return Reply.Ok(GachaResult(g, pending["drawn"].AsArray(), true, GameState.Long(pending, "retryCount"), NextGachaInfo(g)));
+			});
 			On("GetGachaNews", r => NewsReply(r, "gachaNews", n => true));
 		}
 

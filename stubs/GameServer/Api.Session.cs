@@ -354,13 +354,24 @@ namespace GameServer
 				copy["updateDate"] = GameState.Date(DateTime.UtcNow.AddDays(-1));
 				list.Add(copy);
 			}
+			// The gacha tickets, each with the count the user holds.
+			var tickets = new JsonArray();
+			foreach (JsonNode t in _state.Arr(_state.Master, "gachaTickets"))
+			{
+				JsonObject ticket = t.DeepClone().AsObject();
+				foreach (JsonNode held in _state.Arr(_state.Root, "gachaTickets"))
+				{
+					if (GameState.Long(held, "ticketId") == GameState.Long(t, "ticketId")) ticket["stockCount"] = GameState.Long(held, "stockCount");
+				}
+				tickets.Add(ticket);
+			}
 			return new JsonObject
 			{
 				["version"] = string.Empty,
 				["gachaNum"] = list.Count,
 				["gachaList"] = list,
-				["gachaTicketNum"] = 0,
-				["gachaTicketInfoList"] = new JsonArray(),
+				["gachaTicketNum"] = tickets.Count,
+				["gachaTicketInfoList"] = tickets,
 			};
 		}
 
