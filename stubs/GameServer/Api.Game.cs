@@ -368,6 +368,66 @@ namespace GameServer
 			return 0;
 		}
 
+		/// <summary>A monster's skill entry of the master (its own skillIdUse, or its master's where -1); null for none.</summary>
+		private JsonObject UseSkill(JsonObject m, JsonObject mst)
+		{
+			long skillId = GameState.Long(m, "skillIdUse", -1);
+			if (skillId == -1)
+			{
+				skillId = mst == null ? 0 : GameState.Long(mst, "skillIdUse");
+			}
+			foreach (JsonNode s in _state.Arr(_state.Master, "skills"))
+			{
+				if (GameState.Long(s, "skillId") == skillId)
+				{
+					return s.AsObject();
+				}
+			}
+			return null;
+		}
+
+		/// <summary>A key of a master monster's exParam ("KEY=value|..."); null when it has none.</summary>
+		private static string ExParam(JsonObject mst, string key)
+		{
+			foreach (string item in GameState.Str(mst, "exParam").Split('|'))
+			{
+				int index = item.IndexOf('=');
+				if (index >= 0 && item.Substring(0, index) == key)
+				{
+					return item.Substring(index + 1);
+				}
+			}
+			return null;
+		}
+
+		/// <summary>Whether a material raises the base's arousal, as UserMonsterData.checkCanArousal decides.</summary>
+		private static bool CanArousal(JsonObject b, JsonObject bMst, JsonObject m, JsonObject mMst)
+		{
+			if (GameState.Long(b, "id") == GameState.Long(m, "id") || GameState.Long(m, "favorite") != 0 || bMst == null || mMst == null)
+			{
+				return false;
+			}
+			if (GameState.Long(bMst, "arousalMax") == 0 || GameState.Long(b, "arousal") >= GameState.Long(bMst, "arousalMax"))
+			{
+				return false;
+			}
+			if ((GameState.Long(mMst, "specialParam") & 0x200) != 0)
+			{
+				return true;
+			}
+			long rare;
+			if (long.TryParse(ExParam(mMst, "CONBINE_AROUSAL_RARE"), out rare) && rare != 0 && GameState.Long(bMst, "rare") == rare)
+			{
+				return true;
+			}
+			string group = ExParam(bMst, "COMBINE_AROUSAL_GROUP_ID");
+			if (!string.IsNullOrEmpty(group) && group == ExParam(mMst, "COMBINE_AROUSAL_GROUP_ID"))
+			{
+				return true;
+			}
+			return GameState.Long(bMst, "monsterId") == GameState.Long(mMst, "monsterId") && GameState.Long(bMst, "rare") == GameState.Long(mMst, "rare");
+		}
+
 		private void RegisterMonster()
 		{
 			On("SellMonster", r =>
@@ -395,6 +455,9 @@ namespace GameServer
 			// Power-up: the materials' combine exp goes to the base, as MonsterCombine reckons it (× 1.5 for a
 			// material of the base's attribute; a negative combineExp from rarity, level and cost); it costs
 			// 100 × base level per material plus 1% of the materials' accumulated exp (level "total" + exp).
+			// Each material whose skill has the base skill's combineType, or that always raises skills, raises
+			// the skill a level up to its limitLv; each material that can arouse the base adds its arousal + 1,
+			// up to the base's arousalMax.
 			On("CombineMonster", r =>
 			{
 				JsonObject baseMon = _state.UserMonster(r.Long("base_id"));
@@ -405,6 +468,11 @@ namespace GameServer
 					return Reply.Fail(baseMon == null ? "need_monster" : error);
 				}
 				JsonObject baseMst = _state.MasterMonster(GameState.Long(baseMon, "monsterId"));
+				JsonObject baseSkill = UseSkill(baseMon, baseMst);
+				int oldSkillLv = (int)GameState.Long(baseMon, "skillLvUse", 1);
+				int skillLv = oldSkillLv;
+				int oldArousal = (int)GameState.Long(baseMon, "arousal");
+				int arousal = 0;
 				long materialExp = 0;
 				long exp = 0;
 				bool sameAttribute = false;
@@ -422,6 +490,16 @@ namespace GameServer
 					exp += combineExp >= 0 ? (long)(combineExp * attributeBonus)
 						: (long)((10.0f * CombineRare[rareIndex] * (GameState.Long(m, "level", 1) * 200f) + GameState.Long(mst, "cost") * 100f) * attributeBonus);
 					materialExp += NextLevelExp(mst == null ? 1 : GameState.Long(mst, "monsterLevelUpInfoId", 1), (int)GameState.Long(m, "level", 1), "total") + GameState.Long(m, "exp");
+					JsonObject skill = UseSkill(m, mst);
+					if (baseSkill != null && skillLv < GameState.Long(baseSkill, "limitLv")
+						&& ((skill != null && GameState.Long(skill, "combineType") == GameState.Long(baseSkill, "combineType")) || (mst != null && (GameState.Long(mst, "specialParam") & 0x10) != 0)))
+					{
+						skillLv++;
+					}
+					if (CanArousal(baseMon, baseMst, m, mst))
+					{
+						arousal += (int)GameState.Long(m, "arousal") + 1;
+					}
 				}
 				long cost = (long)(GameState.Long(baseMon, "level", 1) * 100 * list.Count + materialExp * 0.01f);
 				long money = GameState.Long(_state.User, "money");
@@ -451,19 +529,22 @@ namespace GameServer
 				}
 				baseMon["exp"] = newExp;
 				baseMon["level"] = newLevel;
+				baseMon["skillLvUse"] = skillLv;
+				int newArousal = arousal == 0 ? oldArousal : (int)Math.Min(oldArousal + arousal, GameState.Long(baseMst, "arousalMax"));
+				baseMon["arousal"] = newArousal;
 				RemoveMonsters(list);
 				_state.User["money"] = money - cost;
 				return Reply.Ok(new JsonObject
 				{
 					["monsterDataLevel"] = newLevel,
 					["monsterDataExp"] = newExp,
-					["monsterDataSkillLvUse"] = GameState.Long(baseMon, "skillLvUse", 1),
+					["monsterDataSkillLvUse"] = skillLv,
 					["money"] = money - cost,
 					["exp"] = exp,
 					["cost"] = cost,
 					["diffLevel"] = newLevel - oldLevel,
 					["diffExp"] = newExp - oldExp,
-					["diffSkillLvUse"] = 0,
+					["diffSkillLvUse"] = skillLv - oldSkillLv,
 					["roundDownExp"] = roundDown,
 					["successExpRate"] = 1.0,
 					["successName"] = "succsess",
@@ -474,8 +555,8 @@ namespace GameServer
 					["diffHpPlus"] = 0,
 					["diffAtkPlus"] = 0,
 					["diffDefPlus"] = 0,
-					["arousal"] = GameState.Long(baseMon, "arousal"),
-					["diffArousal"] = 0,
+					["arousal"] = newArousal,
+					["diffArousal"] = newArousal - oldArousal,
 				});
 			});
 			// Evolution by an entry of the evolution master (combine_info_id): base and materials become the evolved monster.

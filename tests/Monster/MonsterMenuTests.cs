@@ -24,9 +24,11 @@ namespace Tests.Monster
 		/// the power-up home. The base has the level and exp the server answered, the fed monster is
 		/// gone and the coins shown are paid: 100 × base level per material plus 1% of the materials'
 		/// exp (the material here: level 2 and 100 more); the exp given is the one the window shows.
+		/// The material's skill is the base's (same combineType, below the skill's limitLv), so the
+		/// skill level rises by one, and GetMonsterData answers the new skill level.
 		/// </summary>
 		[Fact]
-		public void PowerUpFeedsAMonsterToTheBaseAndTheServerRaisesItsLevel()
+		public void PowerUpFeedsAMonsterToTheBaseAndTheServerRaisesItsLevelAndSkill()
 		{
 			JsonNode data = JsonNode.Parse(File.ReadAllText(Path.Combine(Host.StartupScene.FindRepo(), "stubs", "GameServer", "gamedata.json")));
 			data["monsters"][3]["exp"] = 100;
@@ -64,9 +66,20 @@ namespace Tests.Monster
 				UserMonsterData.Info baseMonster = UserMonsterData.GetMonster(3);
 				Assert.Equal(4, baseMonster.level);
 				Assert.Equal(100, baseMonster.exp);
+				Assert.Equal(2u, baseMonster.skillLvUse);
 				Assert.Equal(4, UserMonsterData.NumMonsters);
 				Assert.Equal(money - 302u, UserData.Money);
 				Assert.Equal("ModeQuest", scenes.CurrentScene.GetType().Name);
+
+				// the server's monster 3, as GetMonsterData answers it
+				ServerAccess.Result answer = null;
+				PacketBase packet = new GameObject("Packet").AddComponent<PacketBase>();
+				packet.DelegateResult = (code, result) => answer = result;
+				packet.InitPacket();
+				packet.post(UserMonsterData.apiName);
+				Assert.True(Frames.RunUntil(() => answer != null, 30, Play.FrameMs));
+				JsonElement stored = JsonDocument.Parse(answer.result_data).RootElement.GetProperty("monsterList").EnumerateArray().First(m => m.GetProperty("id").GetInt64() == 3);
+				Assert.Equal(2, stored.GetProperty("skillLvUse").GetInt64());
 			}
 		}
 
