@@ -552,10 +552,10 @@ public class AchievementTop : ModeQuestMenu
 
 	void sortDialogDelegate(AchievementListView.SortType sort)
 	{
-		// Choosing default_e or the current sort changes nothing. The dialog always returns to
+		// A cancel (none_e) or the current sort changes nothing. The dialog always returns to
 		// selection.
 		if(sortType != sort
-			&& AchievementListView.SortType.default_e != sort)
+			&& AchievementListView.SortType.none_e != sort)
 		{
 			sortType = sort;
 
