@@ -81,9 +81,11 @@ namespace Tests.Battle
 		}
 
 		/// <summary>
-		/// A quest battle given up from the pause menu: its retire asks doYouRetire, whose "no"
-		/// lets the battle go on; asked again and confirmed, EndBattle ends the battle at the
-		/// server and the quest screen's missions show again.
+		/// A quest battle given up from the pause menu: first the option window (the battle's
+		/// option button) switches the battle speed, which the options keep, and its return lets
+		/// the battle go on; the pause menu's retire asks doYouRetire, whose "no" lets the battle go
+		/// on; asked again and confirmed, EndBattle ends the battle at the server and the quest
+		/// screen's missions show again.
 		/// </summary>
 		[Fact]
 		public void QuestBattleIsGivenUpFromThePauseMenu()
@@ -98,6 +100,12 @@ namespace Tests.Battle
 				Assert.NotEqual(0, UserData.BattleId);
 
 				string pause = Gui + "ObnerixMainPanel/pauseButton", retire = Gui + "doYouRetire/DialogPanel/";
+				Assert.False(SystemData.Option.battleSpeed);
+				Assert.Null(Play.TapInTurn("ObnerixMainPanel/pauseMenuOptionButton", "ObnerixMainPanel/DialogGameOption/Window/button_BS_fast",
+					"ObnerixMainPanel/DialogGameOption/button_return"));
+				Assert.True(Frames.RunUntil(() => !main.isPause && main.IsDropEnableFalling, 60, Play.FrameMs));
+				Assert.True(SystemData.Option.battleSpeed);
+
 				Assert.True(Play.TapWhenShown(pause));
 				Assert.True(Play.TapWhenShown(Gui + "PauseMenu/DialogPanel/button00"));
 				Assert.True(Play.TapWhenShown(retire + "button00"));
