@@ -384,7 +384,7 @@ namespace GameServer
 				["eventCount"] = bosses.Count,
 				["newEventCount"] = fresh,
 				["scoreRewardInfo"] = NextReward(ev, point),
-				["buttonInfo"] = new JsonArray(),
+				["buttonInfo"] = GameState.Clone(ev["buttons"]) ?? new JsonArray(),
 			};
 		}
 
@@ -983,7 +983,7 @@ namespace GameServer
 				["battleCount"] = GameState.Long(u, "battleCount"),
 				["winCount"] = GameState.Long(u, "winCount"),
 				["loseCount"] = GameState.Long(u, "loseCount"),
-				["buttonInfo"] = new JsonArray(),
+				["buttonInfo"] = GameState.Clone(ev["buttons"]) ?? new JsonArray(),
 			};
 		}
 
