@@ -485,6 +485,8 @@ public class DebugBattle : BattleQuest
 
 		loadEffects.Add(SceneBase._resMng.LoadObject(SHADOW_EFFECT_PATH, SHADOW_NAME));
 
+		MakeEnemyBalloon();
+
 		alertMask.CreateMask(nguiBBase, Color.black);
 		alertMask.setFade(0.0f, 0.0f);
 		
