@@ -147,8 +147,8 @@ public class MonsterObjectBase : MonoBehaviour
 		mmd = model.GetComponent<MonsterModelData>();
 		if (null == mmd)
 		{
-			// 設定のない(代わりの)モデルは既定の設定で扱う
-			mmd = model.AddComponent<MonsterModelData>();
+			// 設定のない(代わりの)モデルは既定の設定で扱う(モンスターのオブジェクト自身に持つ)
+			mmd = gameObject.AddComponent<MonsterModelData>();
 			for (int i = 0; i < mmd.performance.Length; i++)
 			{
 				mmd.performance[i] = new MonsterModelData.PerformanceData();
