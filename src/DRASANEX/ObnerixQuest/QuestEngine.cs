@@ -210,6 +210,8 @@ namespace DRASANEX.ObnerixQuest
 					break;
 				case State.stateReleaseLineStack:
 					next = ReleaseLineStack(totalTimeMs, deltaTimeMs);
+					// CoopEngine's release ends here as well
+					mReleased |= next == State.stateGravitation;
 					break;
 				case State.stateSkillCutIn:
 					next = SkillCutIn(totalTimeMs, deltaTimeMs);
@@ -469,6 +471,14 @@ namespace DRASANEX.ObnerixQuest
 			if (QuestMatrixUtils.ClearLineDetect(mMatrix, ref info) > 0)
 			{
 				return State.stateEliminate;
+			}
+			// In co-op the released stock goes to the attack of the turn, which waits for every player:
+			// the field stays paused (as TimeupProcess pauses it without stock) until the turn's end
+			// gives the piece back (AttackEnd).
+			if (mReleased && this is CoopEngine)
+			{
+				mReleased = false;
+				return State.statePause;
 			}
 			// A release that interrupted a falling piece gives the piece back.
 			if (mReleased && mTetriminoManager.GetCurrentTetrimino(false) != null)
