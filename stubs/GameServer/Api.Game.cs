@@ -852,7 +852,8 @@ namespace GameServer
 					["totalPower"] = GameState.Long(u, "totalPower"),
 				});
 			});
-			// A request to a known user: it waits (status 2) until that user answers, which the stand-in never does.
+			// A request to a known user (or another device's, a co-op partner): it waits (status 2) until that user
+			// answers, which the stand-in never does.
 			On("RequestFriend", r =>
 			{
 				string id = r["gameuser_id"];
@@ -863,6 +864,21 @@ namespace GameServer
 					return Reply.Fail(status == 1 ? "friend_status_friend" : status == 2 ? "friend_status_waiting" : "friend_status_request");
 				}
 				JsonObject u = KnownUser(id, null);
+				foreach (GameState s in Everyone)
+				{
+					if (u == null && s != _state && id == GameState.Str(s.User, "gameuserId"))
+					{
+						u = new JsonObject
+						{
+							["gameuserId"] = id,
+							["viewUserUid"] = GameState.Str(s.User, "viewUserUid"),
+							["avatarId"] = GameState.Long(s.User, "avatarId"),
+							["nickname"] = GameState.Str(s.User, "nickname"),
+							["level"] = GameState.Long(s.User, "level", 1),
+							["totalPower"] = GameState.Long(s.User, "totalPower"),
+						};
+					}
+				}
 				if (u == null)
 				{
 					return Reply.Fail("user_not_found");
