@@ -9,12 +9,14 @@ namespace Tests.Online
 	public class WiFiTests
 	{
 		private const string Entrance = Play.Gui + "uiTop_ModeWiFi/CommonView/uiTop_WiFiEntrance/Entrance/";
+		private const string TimeLimit = Play.Gui + "uiTop_ModeWiFi/CommonView/title/TimeLimitPopup/popup";
 
 		/// <summary>
 		/// Local Wi-Fi play from the title in two running games: this one creates a lobby (its TNet game server
-		/// and lobby on loopback), a second host process lists it, joins and is ready, and this game, the lobby's
-		/// host, starts the battle, which begins in both. The guest's field then tops out: it has lost, and both
-		/// games show their results (this one first, the guest second) and post them to the server.
+		/// and lobby on loopback), a second host process lists it, joins and is ready (its lobby showing the time
+		/// limit this game, the lobby's host, picked), and this game starts the battle, which begins in both and
+		/// runs on that time limit. The guest's field then tops out: it has lost, and both games show their
+		/// results (this one first, the guest second) and post them to the server.
 		/// </summary>
 		[Fact]
 		public void SecondHostJoinsTheLobbyAndTheBattleIsPlayedToItsResult()
@@ -30,13 +32,15 @@ namespace Tests.Online
 					Assert.True(ToEntrance(Play.TapWhenShown) && Play.TapWhenShown(Entrance + "Button_create"));
 					string lobby = Play.Gui + "uiTop_ModeWiFi/CommonView/uiTop_WiFiLobbyHost/";
 					Assert.True(Frames.RunUntil(() => Host.Program.Resolve(lobby + "ButtonUnder") != null, 60, Play.FrameMs));
+					// the lobby's host picks the battle's time limit
+					Assert.True(Play.TapWhenShown(TimeLimit) && Play.TapWhenShown(TimeLimit + "/Drop-down List/60"));
 
 					using (SecondHost second = new SecondHost(server.BaseUrl, new Dictionary<string, string> { { "TNET_LOBBY_PORT", lobbyPort } }))
 					{
 						string guestLobby = Play.Gui + "uiTop_ModeWiFi/CommonView/uiTop_WiFiLobbyClient/";
 						Task<bool> guest = Task.Run(() => ToEntrance(second.TapWhenShown) && second.TapWhenShown(Entrance + "Button_select")
 							&& second.TapWhenShown(Play.Gui + "uiTop_ModeWiFi/CommonView/uiTop_WiFiLobbySelect/ListView/000")
-							&& second.TapWhenShown(guestLobby + "ButtonUnder"));
+							&& second.Shows(TimeLimit + "/Label \"60\"", null) && second.TapWhenShown(guestLobby + "ButtonUnder"));
 						// the guest's row shows in the host's lobby; once it is ready the host's start begins the battle
 						Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(lobby + "ListView/001/Node_player/Label_name \"Player2\""), 240, Play.FrameMs));
 						int frames = 0;
@@ -47,6 +51,10 @@ namespace Tests.Online
 						}, 120, Play.FrameMs));
 						Assert.True(guest.Result);
 						Assert.True(Frames.RunUntil(() => second.Output.Contains("scene load : ModeObnerixQuestWiFi"), 60, Play.FrameMs));
+						// the battle runs on the time limit picked
+						Assert.True(Frames.RunUntil(() => 0f < NetWiFiObjectUtil.GetLimitTime(), 30, Play.FrameMs));
+						Assert.False(NetWiFiObjectUtil.IsLimitInfinity());
+						Assert.True(NetWiFiObjectUtil.GetLimitTime() <= 60f);
 
 						// the guest hard-drops until its field tops out: it loses, and both games show their results and post them
 						for (int i = 0; i < 40; i++) { second.Command("key UpArrow"); second.Command("wait 15"); }
