@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
+using Tests.Battle;
 using Tests.Support;
 using UnityEngine;
 using Xunit;
@@ -14,17 +14,21 @@ namespace Tests.Online
 		/// Online co-op from the start in two running games: this one and a second host process against the
 		/// same game server (each its own account). Both pick the co-op special quest and free matching; this
 		/// game finds no room and opens one (starting the room relay, the Photon stand-in), the second joins
-		/// it and is ready, this game, the room's host, starts, and the co-op battle begins in both. Both then
-		/// play it: each hard-drops its pieces where they fall until its field has topped out its hero's HP
-		/// away, each gives up on its continue dialog, and both show the co-op result.
+		/// it and is ready, this game, the room's host, starts, and the co-op battle begins in both. This game
+		/// sends an emoticon, which shows over its hero in the second game. The second hard-drops its pieces
+		/// until its field has topped out its hero's HP away and gives up on its continue dialog; this game
+		/// plays on with the tests' player, its field still while each turn's attack waits for both players,
+		/// until the boss falls. Both show the co-op result, offer the partner a friend request (this game
+		/// sends it, the second declines) and are back on the quest screen.
 		/// </summary>
 		[Fact]
 		public void TwoHostsMeetInACoopRoomAndPlayTheBattleToBothResults()
 		{
 			using (GameServerProcess server = new GameServerProcess("--event none"))
 			{
-				PhotonNetwork.relayPort = SecondHost.FreePort();
 				SceneController scenes = Play.Start(server);
+				// after the start, which makes every static of the game's code anew
+				PhotonNetwork.relayPort = SecondHost.FreePort();
 				Assert.True(Play.ToHome());
 				Assert.True(ToCoopRoom(Play.TapWhenShown));
 				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Play.Gui + "CoopRoom/host_button") != null, 60, Play.FrameMs));
@@ -46,25 +50,90 @@ namespace Tests.Online
 					Assert.Equal(2, PhotonNetwork.playerList.Length);
 					Assert.True(Frames.RunUntil(() => second.Output.Contains("scene load : ModeObnerixQuestCoop"), 60, Play.FrameMs));
 
-					string giveUp = Play.Gui + "doYouContinueWithRequireCountWithCurrentCountCoop/DialogPanel/button00";
-					Task<bool> guestResult = Task.Run(() => second.Shows(giveUp, "key UpArrow") && second.TapWhenShown(giveUp)
-						&& second.Shows(Play.Gui + "uiTop_ResultCoop", null));
-					int frame = 0;
+					// the emoticon button (top left of the screen), then the first emoticon of its list: it shows over this
+					// game's hero in both games (tried again until the field takes touches, once the battle's start is over)
+					ObnerixMain main = ObnerixMainAccessor.Main;
 					Assert.True(Frames.RunUntil(() =>
 					{
-						if (0 == ++frame % 2) EngineHost.PressKey(KeyCode.UpArrow);
-						else EngineHost.ReleaseKey(KeyCode.UpArrow);
-						return Host.Program.Resolve(giveUp) != null;
-					}, 120, Play.FrameMs));
-					EngineHost.ReleaseKey(KeyCode.UpArrow);
-					Assert.Equal(0u, mode.GetComponentInChildren<BattleQuest>().HeroHP);
-					Assert.True(Play.TapWhenShown(giveUp));
-					Assert.True(Frames.RunUntil(() => guestResult.IsCompleted && scenes.CurrentScene is ModeQuest
-						&& null != scenes.CurrentScene.GetComponentInChildren<ResultCoop>(), 180, Play.FrameMs));
+						Touch(36, 48);
+						Touch(150, 46);
+						return Frames.RunUntil(() => Host.Program.Screen().Contains(Balloon + " \"Hello!\"\n"), 1, Play.FrameMs);
+					}, 60));
+					Assert.True(second.Shows(Balloon + " \"Hello!\"", null));
+
+					// the guest tops out and gives up; meanwhile this game waits, its turns passing at its time limit
+					string giveUp = Play.Gui + "doYouContinueWithRequireCountWithCurrentCountCoop/DialogPanel/button00";
+					Task<bool> guestGiveUp = Task.Run(() => second.Shows(giveUp, "key UpArrow") && second.TapWhenShown(giveUp));
+					Assert.True(Frames.RunUntil(() => guestGiveUp.IsCompleted, 180, Play.FrameMs));
+					Assert.True(guestGiveUp.Result);
+					Task<bool> guestResult = Task.Run(() => second.TapWhenShown(Play.Gui + "Tips/DialogPanel/button00")
+						&& second.Shows(Play.Gui + "uiTop_ResultCoop", null) && LeaveResult(second.Shows, second.TapWhenShown, false)
+						&& second.Shows(QuestScreen, null));
+
+					// this game plays on to the boss's fall, its field still while each turn's attack goes on
+					BattleQuest battle = mode.GetComponentInChildren<BattleQuest>();
+					PuzzlePlayer player = new PuzzlePlayer(main);
+					int waits = 0;
+					bool still = true;
+					Assert.True(Frames.RunUntil(() =>
+					{
+						player.Step();
+						ModeObnerixQuestCoop.PhotonPhase phase = mode.GetPhotonPhaseFromId(mode.PlayerID);
+						if (phase == ModeObnerixQuestCoop.PhotonPhase.WaitAttackMode_e || phase == ModeObnerixQuestCoop.PhotonPhase.WaitSkillCheck_e)
+						{
+							waits++;
+							still &= main.getEngineState() != DRASANEX.ObnerixCore.ObnerixCore.State.stateFalling
+								&& main.getEngineState() != DRASANEX.ObnerixCore.ObnerixCore.State.stateLock;
+						}
+						return mode.MainTurn == ModeObnerixQuest.Turn.Quest_Clear_End_e;
+					}, 240, Play.FrameMs));
+					player.Release();
+					Assert.True(0 < waits && still);
+					Assert.True(0 < battle.HeroHP);
+					Assert.True(Play.TapWhenShown(Play.Gui + "Tips/DialogPanel/button00"));
+					Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeQuest && null != scenes.CurrentScene.GetComponentInChildren<ResultCoop>(), 120, Play.FrameMs));
+					Assert.True(LeaveResult(Shows, Play.TapWhenShown, true));
+					Assert.True(Frames.RunUntil(() => guestResult.IsCompleted && Host.Program.Resolve(QuestScreen) != null, 120, Play.FrameMs));
 					Assert.True(guestResult.Result);
 				}
 				PhotonNetwork.Disconnect();
 			}
+		}
+
+		// the balloon over a player's hero
+		private const string Balloon = Play.Gui + "ModeObnerixQuestBase/emoticon/CommentBalloon/Label";
+		private const string QuestScreen = Play.Gui + "uiTop_QuestTop";
+
+		/// <summary>A touch on the battle screen at a point of the 640x960 layout (from its top left), down one frame and up the next.</summary>
+		private static void Touch(float x, float y)
+		{
+			Transform top = SceneBase._nguiTop.transform;
+			Vector3 world = top.TransformPoint(new Vector3(x - SceneBase._screen.designWidth / 2, SceneBase._screen.designHeight / 2 - y, 0));
+			Vector2 at = Host.Program.Resolve("/UI_Root/Camera").GetComponent<Camera>().WorldToScreenPoint(world);
+			EngineHost.SetTouches(new UnityEngine.Touch(1, at, TouchPhase.Began));
+			Frames.RunUntil(() => true);
+			EngineHost.SetTouches(new UnityEngine.Touch(1, at, TouchPhase.Ended));
+			Frames.RunUntil(() => true);
+		}
+
+		/// <summary>The result's next until it offers the partner a friend request, which is sent (its sent notice closed) or declined.</summary>
+		private static bool LeaveResult(Func<string, string, bool> shows, Func<string, bool> tapWhenShown, bool send)
+		{
+			string request = Play.Gui + "DialogFriendCheckAtBattleResultCoop";
+			return shows(request, "tap " + Play.Gui + "CommonView/title/button_determine")
+				&& tapWhenShown(request + "/DialogPanel/" + (send ? "button01" : "button00"))
+				&& (!send || tapWhenShown(Play.Gui + "FriendSend/DialogPanel/button00"));
+		}
+
+		/// <summary>As SecondHost.Shows, in this game: runs frames until the object at path shows, the command going in once a second meanwhile.</summary>
+		private static bool Shows(string path, string command)
+		{
+			int frames = 0;
+			return Frames.RunUntil(() =>
+			{
+				if (0 == ++frames % 60) Host.Program.Run(command);
+				return Host.Program.Resolve(path) != null;
+			}, 120, Play.FrameMs);
 		}
 
 		/// <summary>Home -> quest -> the special quests -> the co-op quest -> its mission -> free matching -> the deck check's determine.</summary>

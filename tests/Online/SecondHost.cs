@@ -102,7 +102,10 @@ namespace Tests.Online
 			return true;
 		}
 
-		/// <summary>Asks for the screen until the object at path shows; a typed command (a key ...), if any, goes in three times, 6 frames apart, between the looks.</summary>
+		/// <summary>
+		/// Asks for the screen until the object at path shows (or a line as the screen prints it, a path with its label or
+		/// sprite); a typed command (a key ...), if any, goes in three times, 6 frames apart, between the looks.
+		/// </summary>
 		public bool Shows(string path, string command)
 		{
 			DateTime until = DateTime.UtcNow.AddSeconds(120);
@@ -113,7 +116,7 @@ namespace Tests.Online
 					Send(command);
 					Send("wait 6");
 				}
-				if (Screen().Exists(line => line.StartsWith(path + " ") || line.StartsWith(path + "/"))) return true;
+				if (Screen().Exists(line => line == path || line.StartsWith(path + " ") || line.StartsWith(path + "/"))) return true;
 				Thread.Sleep(500);
 			}
 			return false;
