@@ -51,10 +51,9 @@ namespace Tests.Online
 						}, 120, Play.FrameMs));
 						Assert.True(guest.Result);
 						Assert.True(Frames.RunUntil(() => second.Output.Contains("scene load : ModeObnerixQuestWiFi"), 60, Play.FrameMs));
-						// the battle runs on the time limit picked
-						Assert.True(Frames.RunUntil(() => 0f < NetWiFiObjectUtil.GetLimitTime(), 30, Play.FrameMs));
+						// the battle runs on the time limit picked, counting down from its start
+						Assert.True(Frames.RunUntil(() => 0f < NetWiFiObjectUtil.GetLimitTime() && NetWiFiObjectUtil.GetLimitTime() < 58f, 30, Play.FrameMs));
 						Assert.False(NetWiFiObjectUtil.IsLimitInfinity());
-						Assert.True(NetWiFiObjectUtil.GetLimitTime() <= 60f);
 
 						// the guest hard-drops until its field tops out: it loses, and both games show their results and post them
 						for (int i = 0; i < 40; i++) { second.Command("key UpArrow"); second.Command("wait 15"); }

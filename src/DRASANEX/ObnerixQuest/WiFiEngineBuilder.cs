@@ -11,11 +11,14 @@ namespace DRASANEX.ObnerixQuest
 		}
 
 		/// <summary>
-		/// The Wi-Fi scene keeps the engine as a quest engine.
+		/// The Wi-Fi scene keeps the engine as a quest engine, ready (as a reset game is) until the battle starts
+		/// it: the lobby's time limit counts down from that start (NetWiFiObject).
 		/// </summary>
 		public new QuestEngine Build(DRASANEX.ObnerixCore.GameSession gameSession, int columns, int rows, int numberOfCoins, bool arePowerUpFree)
 		{
-			return (QuestEngine)base.Build(gameSession, columns, rows, numberOfCoins, arePowerUpFree);
+			QuestEngine engine = (QuestEngine)base.Build(gameSession, columns, rows, numberOfCoins, arePowerUpFree);
+			engine.SetState(DRASANEX.ObnerixCore.ObnerixCore.State.stateReady);
+			return engine;
 		}
 	}
 }
