@@ -1091,6 +1091,28 @@ namespace GameServer
 			return null;
 		}
 
+		/// <summary>A user of the data file, else a device's player (this one's or another's), by id or uid; null when none.</summary>
+		private JsonObject AnyUser(string gameuserId, string viewUid)
+		{
+			JsonObject u = KnownUser(gameuserId, viewUid);
+			foreach (GameState s in Everyone)
+			{
+				if (u == null && ((gameuserId != null && gameuserId == GameState.Str(s.User, "gameuserId")) || (viewUid != null && viewUid == GameState.Str(s.User, "viewUserUid"))))
+				{
+					u = new JsonObject
+					{
+						["gameuserId"] = GameState.Str(s.User, "gameuserId"),
+						["viewUserUid"] = GameState.Str(s.User, "viewUserUid"),
+						["avatarId"] = GameState.Long(s.User, "avatarId"),
+						["nickname"] = GameState.Str(s.User, "nickname"),
+						["level"] = GameState.Long(s.User, "level", 1),
+						["totalPower"] = GameState.Long(s.User, "totalPower"),
+					};
+				}
+			}
+			return u;
+		}
+
 		private JsonObject MailById(long id)
 		{
 			foreach (JsonNode m in _state.Mails)
@@ -1123,23 +1145,8 @@ namespace GameServer
 			On("SearchUserFromUid", r =>
 			{
 				string uid = r["user_uid"];
-				JsonObject u = KnownUser(null, uid);
 				// A device's own user, or another device's (the takeover's source, found from the title).
-				foreach (GameState s in Everyone)
-				{
-					if (u == null && uid == GameState.Str(s.User, "viewUserUid"))
-					{
-						u = new JsonObject
-						{
-							["gameuserId"] = GameState.Str(s.User, "gameuserId"),
-							["viewUserUid"] = uid,
-							["avatarId"] = GameState.Long(s.User, "avatarId"),
-							["nickname"] = GameState.Str(s.User, "nickname"),
-							["level"] = GameState.Long(s.User, "level", 1),
-							["totalPower"] = GameState.Long(s.User, "totalPower"),
-						};
-					}
-				}
+				JsonObject u = AnyUser(null, uid);
 				if (u == null)
 				{
 					return Reply.Fail("not_found");
@@ -1168,22 +1175,7 @@ namespace GameServer
 					long status = GameState.Long(f, "status", 1);
 					return Reply.Fail(status == 1 ? "friend_status_friend" : status == 2 ? "friend_status_waiting" : "friend_status_request");
 				}
-				JsonObject u = KnownUser(id, null);
-				foreach (GameState s in Everyone)
-				{
-					if (u == null && s != _state && id == GameState.Str(s.User, "gameuserId"))
-					{
-						u = new JsonObject
-						{
-							["gameuserId"] = id,
-							["viewUserUid"] = GameState.Str(s.User, "viewUserUid"),
-							["avatarId"] = GameState.Long(s.User, "avatarId"),
-							["nickname"] = GameState.Str(s.User, "nickname"),
-							["level"] = GameState.Long(s.User, "level", 1),
-							["totalPower"] = GameState.Long(s.User, "totalPower"),
-						};
-					}
-				}
+				JsonObject u = AnyUser(id, null);
 				if (u == null)
 				{
 					return Reply.Fail("user_not_found");

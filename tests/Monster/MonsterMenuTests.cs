@@ -72,13 +72,7 @@ namespace Tests.Monster
 				Assert.Equal("ModeQuest", scenes.CurrentScene.GetType().Name);
 
 				// the server's monster 3, as GetMonsterData answers it
-				ServerAccess.Result answer = null;
-				PacketBase packet = new GameObject("Packet").AddComponent<PacketBase>();
-				packet.DelegateResult = (code, result) => answer = result;
-				packet.InitPacket();
-				packet.post(UserMonsterData.apiName);
-				Assert.True(Frames.RunUntil(() => answer != null, 30, Play.FrameMs));
-				JsonElement stored = JsonDocument.Parse(answer.result_data).RootElement.GetProperty("monsterList").EnumerateArray().First(m => m.GetProperty("id").GetInt64() == 3);
+				JsonElement stored = ServerMonsters().EnumerateArray().First(m => m.GetProperty("id").GetInt64() == 3);
 				Assert.Equal(2, stored.GetProperty("skillLvUse").GetInt64());
 			}
 		}
@@ -167,14 +161,8 @@ namespace Tests.Monster
 				Assert.Equal(money - 500u, UserData.Money);
 
 				// the server's monsters, as GetMonsterData answers them
-				ServerAccess.Result answer = null;
-				PacketBase packet = new GameObject("Packet").AddComponent<PacketBase>();
-				packet.DelegateResult = (code, result) => answer = result;
-				packet.InitPacket();
-				packet.post(UserMonsterData.apiName);
-				Assert.True(Frames.RunUntil(() => answer != null, 30, Play.FrameMs));
 				var monsters = new System.Collections.Generic.Dictionary<long, long>();
-				foreach (JsonElement m in JsonDocument.Parse(answer.result_data).RootElement.GetProperty("monsterList").EnumerateArray())
+				foreach (JsonElement m in ServerMonsters().EnumerateArray())
 				{
 					monsters[m.GetProperty("id").GetInt64()] = m.GetProperty("monsterId").GetInt64();
 				}
@@ -242,6 +230,18 @@ namespace Tests.Monster
 				Assert.Null(Play.TapInTurn("CommonView/title/button_return", "CommonView/title/button_return", "uiTop_MonsterTop/SystemMenuListView/Sell"));
 				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(Sell + "monster_select/button_sort/Label \"sortByLv\""), 60, Play.FrameMs));
 			}
+		}
+
+		/// <summary>The server's monsters, as GetMonsterData answers them (its monsterList).</summary>
+		private static JsonElement ServerMonsters()
+		{
+			ServerAccess.Result answer = null;
+			PacketBase packet = new GameObject("Packet").AddComponent<PacketBase>();
+			packet.DelegateResult = (code, result) => answer = result;
+			packet.InitPacket();
+			packet.post(UserMonsterData.apiName);
+			Assert.True(Frames.RunUntil(() => answer != null, 30, Play.FrameMs));
+			return JsonDocument.Parse(answer.result_data).RootElement.GetProperty("monsterList");
 		}
 	}
 }
