@@ -3,6 +3,8 @@
 //   tap PATH     OnPress/OnClick on the object at PATH, through UICamera (PATH#N: the Nth at PATH)
 //   hold PATH    a long touch on the object at PATH (PATH#N as for tap): pressed, held for 0.5 s of
 //                frames, then released
+//   touch X Y    a touch at the point X,Y of the 640x960 layout from its top left: began one frame,
+//                ended the next (Input.touches, as the device gives them)
 //   key NAME     a key (a KeyCode name) pressed for one frame
 //   wait N       run N frames before the next command
 //   screen       print what the screen shows: each active object's path with its label or sprite
@@ -56,6 +58,8 @@ namespace Host
 
 				EngineHost.RunFrame();
 				if (held != null && (heldFor += Time.deltaTime) >= HoldSeconds) Release();
+				if (touched.HasValue) EngineHost.SetTouches(new UnityEngine.Touch(1, touched.Value, TouchPhase.Ended));
+				touched = null;
 
 				Configure configure = AccessInstance<Configure>.access();
 				int fps = (configure != null && configure.FPS > 0) ? configure.FPS : 30;
@@ -80,6 +84,10 @@ namespace Host
 			case "hold":
 				if (!Hold(arg)) Console.WriteLine("no active object at " + arg);
 				return 0;
+			case "touch":
+				string[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+				Touch(float.Parse(xy[0]), float.Parse(xy[1]));
+				return 2;
 			case "key":
 				KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), arg, true);
 				EngineHost.PressKey(key);
@@ -94,7 +102,7 @@ namespace Host
 				Application.Quit();
 				return 0;
 			default:
-				Console.WriteLine("commands: tap PATH, hold PATH, key NAME, wait N, screen, quit");
+				Console.WriteLine("commands: tap PATH, hold PATH, touch X Y, key NAME, wait N, screen, quit");
 				return 0;
 			}
 		}
@@ -108,6 +116,17 @@ namespace Host
 			UICamera.Notify(target, "OnPress", false);
 			UICamera.Notify(target, "OnClick", null);
 			return true;
+		}
+
+		private static Vector2? touched;
+
+		/// <summary>A touch at x,y of the layout from its top left, began now; the frame after, the loop ends it.</summary>
+		public static void Touch(float x, float y)
+		{
+			Transform top = SceneBase._nguiTop.transform;
+			Vector3 world = top.TransformPoint(new Vector3(x - SceneBase._screen.designWidth / 2, SceneBase._screen.designHeight / 2 - y, 0));
+			touched = Resolve("/UI_Root/Camera").GetComponent<Camera>().WorldToScreenPoint(world);
+			EngineHost.SetTouches(new UnityEngine.Touch(1, touched.Value, TouchPhase.Began));
 		}
 
 		/// <summary>UIMessage counts a press held 0.35 s (the frames' deltaTime) as a long press; a hold lasts a little longer.</summary>
