@@ -232,12 +232,15 @@ namespace UnityEngine
 			return (T)FindObjectOfType(typeof(T));
 		}
 
+		// As Unity: an array of the asked type, so `as GameObject[]` holds
 		public static Object[] FindObjectsOfType(Type type)
 		{
 			List<Object> list = new List<Object>();
 			foreach (Object o in EngineHost.EnumerateSceneObjects(type, false))
 				list.Add(o);
-			return list.ToArray();
+			Object[] found = (Object[])Array.CreateInstance(type, list.Count);
+			list.CopyTo(found);
+			return found;
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object
