@@ -153,6 +153,8 @@ namespace UnityEngine
 			{
 				Material m = new Material(Shader.Find("Diffuse"));
 				m.name = name;
+				// its art, the main texture, a blank one too
+				m.mainTexture = (Texture)Placeholder(name, typeof(Texture2D));
 				return m;
 			}
 			if (!typeof(Object).IsAssignableFrom(type) || type.IsAbstract)
