@@ -1546,11 +1546,13 @@ namespace GameServer
 					d["create_date"] = GameState.Date(DateTime.UtcNow.AddDays(-1));
 					data.Add(new JsonObject { ["detail"] = new JsonArray(d) });
 				}
+				// The products' extras (badge, bonus) are the sale's products of the seed.
+				JsonArray ex = Dated("saleProducts");
 				return Reply.Ok(new JsonObject
 				{
 					["data"] = data,
-					["exDataNum"] = 0,
-					["exDataList"] = new JsonArray(),
+					["exDataNum"] = ex.Count,
+					["exDataList"] = ex,
 					["limitedBonusNum"] = 0,
 					["limitedBonusList"] = new JsonArray(),
 				});
