@@ -338,7 +338,7 @@ public class ListViewBase : PacketBase
 		item.ListView = this;
 		item.CallInitialize();
 		// 項目とその中のボタンのメッセージをリストのまとめ役へ(まとめ役のないメッセージは通知しない)
-		EventRoot.AddMessage(VersionUtility.GetComponentsInChildren<UIMessage>(item));
+		EventRoot.AddMessage(VersionUtility.GetComponentsInChildren<UIMessage>(item, true));
 		listItems.Add(item);
 
 		if (!_eventEnabled)

@@ -62,6 +62,11 @@ namespace Tests.Monster
 				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Play.Gui + "monster_detail/level") != null, 60, Play.FrameMs));
 				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_return"));
 				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Combine + "monster_gousei_main/button_allselect") != null, 60, Play.FrameMs));
+				// the list, rebuilt while the detail showed, answers: the next material is picked from it (100 × level 4)
+				Assert.True(Play.TapWhenShown(Combine + "monster_gousei_main/button_allselect"));
+				Assert.True(Play.TapWhenShown(Combine + "ListView/003"));
+				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_determine"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(Combine + "monster_gousei_main/WindowCoinExp/labelCoin \"400\""), 60, Play.FrameMs));
 
 				UserMonsterData.Info baseMonster = UserMonsterData.GetMonster(3);
 				Assert.Equal(4, baseMonster.level);
