@@ -1397,6 +1397,7 @@ public class QuestTop : ModeQuestMenu
                 
                 easeDir = EaseDirection.backward_e;
                 easeInListView(clView);
+                allUIEnabled(true);
 
             // マッチング画面からの帰還
             } else if (type == typeof(MatchingCoopRoom)) {
@@ -3879,6 +3880,9 @@ public class QuestTop : ModeQuestMenu
         }
         if (null != hlView) {
             hlView.EventEnabled = flg;
+        }
+        if (null != clView) {
+            clView.EventEnabled = flg;
         }
         if (null != ModeQuestMenu.mainMenu) {
             ModeQuestMenu.mainMenu.ButtonEnabled = flg;

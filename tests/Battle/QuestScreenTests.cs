@@ -18,7 +18,7 @@ namespace Tests.Battle
 		/// The players who cleared a mission, from its row in the mission list: the server lists
 		/// the users who cleared it with the time their battle took, and a player's row opens that
 		/// player's deck, whose HP is the player's base HP and the main monsters' HP; Return goes
-		/// back to the list.
+		/// back to the list, whose other row opens the other player's deck.
 		/// </summary>
 		[Fact]
 		public void ClearedPlayersOfAMissionAndTheirDecksAreShown()
@@ -41,6 +41,8 @@ namespace Tests.Battle
 				Assert.True(Play.TapWhenShown(Gui + "CommonView/title/button_return"));
 				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Gui + "uiTop_ClearDeckView") == null, 60, Play.FrameMs));
 				Assert.True(Shown(list + "001/name \"Stranger\""));
+				Assert.True(Play.TapWhenShown(Gui + list + "000"));
+				Assert.True(Shown(deck + "user_data/name \"Friend A\""));
 			}
 		}
 
