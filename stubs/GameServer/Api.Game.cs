@@ -1091,6 +1091,16 @@ namespace GameServer
 			return null;
 		}
 
+		/// <summary>Another device's account by its player's gameuser id; null when none.</summary>
+		private GameState Device(string gameuserId)
+		{
+			foreach (GameState s in Everyone)
+			{
+				if (s != _state && gameuserId == GameState.Str(s.User, "gameuserId")) return s;
+			}
+			return null;
+		}
+
 		/// <summary>A user of the data file, else a device's player (this one's or another's), by id or uid; null when none.</summary>
 		private JsonObject AnyUser(string gameuserId, string viewUid)
 		{
@@ -1165,7 +1175,7 @@ namespace GameServer
 				});
 			});
 			// A request to a known user (or another device's, a co-op partner): it waits (status 2) until that user
-			// answers, which the stand-in never does.
+			// answers; another device's player gets it among its requests (status 3) to answer in its friend menu.
 			On("RequestFriend", r =>
 			{
 				string id = r["gameuser_id"];
@@ -1187,9 +1197,17 @@ namespace GameServer
 				JsonObject n = u.DeepClone().AsObject();
 				n["status"] = 2;
 				_state.Friends.Add(n);
+				GameState to = Device(id);
+				if (to != null && to.Friend(MyId) == null)
+				{
+					JsonObject me = AnyUser(MyId, null);
+					me["status"] = 3;
+					to.Friends.Add(me);
+				}
 				return Reply.Ok(Empty());
 			});
-			// An answer to a request (status 3): consent 1 makes a friend, else the request goes.
+			// An answer to a request (status 3): consent 1 makes a friend, else the request goes; so with the sender's
+			// waiting entry when the sender is another device's player.
 			On("ReplyRequestFriend", r =>
 			{
 				bool consent = r.Long("consent") != 0;
@@ -1206,6 +1224,10 @@ namespace GameServer
 				foreach (JsonNode f in targets)
 				{
 					if (consent) f["status"] = 1; else _state.Friends.Remove(f);
+					GameState from = Device(GameState.Str(f, "gameuserId"));
+					JsonObject mine = from == null ? null : from.Friend(MyId);
+					if (mine == null) continue;
+					if (consent) mine["status"] = 1; else from.Friends.Remove(mine);
 				}
 				return Reply.Ok(Empty());
 			});
