@@ -14,6 +14,8 @@ namespace Tests.Battle
 		private KeyCode held = KeyCode.None;
 		private int flick = -1;
 		private Vector2 flickAt;
+		/// <summary>The stock rows the player flicks to the attack (more keeps the turn going, the lines charging the skills).</summary>
+		public int FlickRows = 2;
 
 		public PuzzlePlayer(ObnerixMain main)
 		{
@@ -39,8 +41,8 @@ namespace Tests.Battle
 				targetRot = -1;
 				return;
 			}
-			// two stock rows or more go to the attack before the next piece moves
-			if (targetRot < 0 && 2 <= main.getLineStockCount())
+			// two stock rows or more (FlickRows) go to the attack before the next piece moves
+			if (targetRot < 0 && FlickRows <= main.getLineStockCount())
 			{
 				Flick();
 				return;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Tests.Battle;
 using Tests.Support;
@@ -15,7 +16,8 @@ namespace Tests.Online
 		/// same game server (each its own account). Both pick the co-op special quest and free matching; this
 		/// game finds no room and opens one (starting the room relay, the Photon stand-in), the second joins
 		/// it and is ready, this game, the room's host, starts, and the co-op battle begins in both. This game
-		/// sends an emoticon, which shows over its hero in the second game. The second hard-drops its pieces
+		/// sends an emoticon, which shows over its hero in the second game, and stocks its leader's skill once charged (a
+		/// touch on its icon), which the second game shows over that hero and the turn's attack uses. The second hard-drops its pieces
 		/// until its field has topped out its hero's HP away and gives up on its continue dialog; this game
 		/// plays on with the tests' player, its field still while each turn's attack waits for both players,
 		/// until the boss falls. Both show the co-op result, offer the partner a friend request (this game
@@ -61,18 +63,36 @@ namespace Tests.Online
 					}, 60));
 					Assert.True(second.Shows(Balloon + " \"Hello!\"", null));
 
+					// this game's player clears lines, keeping them in stock, until its leader's skill is charged; a touch on the
+					// leader's icon (the top of the left column) and the confirm's stock button stock it: the second game shows it
+					// over this game's hero, and the turn's attack uses it (the leader's gauge starts again)
+					PuzzlePlayer player = new PuzzlePlayer(main) { FlickRows = 9 };
+					MonsterFrameBattle leader = UnityEngine.Object.FindObjectsOfType<MonsterFrameBattle>().OrderByDescending(f => f.transform.position.y).First();
+					Assert.True(Frames.RunUntil(() => { player.Step(); return leader.IsMax(); }, 60, Play.FrameMs));
+					player.Release();
+					player.FlickRows = 2;
+					Assert.True(Frames.RunUntil(() =>
+					{
+						Touch(68, 550);
+						return Host.Program.Resolve(Play.Gui + "SkillConfirm2Coop/DialogPanel/button01") != null;
+					}, 60));
+					Assert.True(Play.TapWhenShown(Play.Gui + "SkillConfirm2Coop/DialogPanel/button01"));
+					Assert.True(Frames.RunUntil(() => mode.GetMySkillStock() == 0, 10, Play.FrameMs));
+					Assert.True(second.Shows(SkillBalloon, null));
+
 					// the guest tops out and gives up; meanwhile this game waits, its turns passing at its time limit
 					string giveUp = Play.Gui + "doYouContinueWithRequireCountWithCurrentCountCoop/DialogPanel/button00";
 					Task<bool> guestGiveUp = Task.Run(() => second.Shows(giveUp, "key UpArrow") && second.TapWhenShown(giveUp));
 					Assert.True(Frames.RunUntil(() => guestGiveUp.IsCompleted, 180, Play.FrameMs));
 					Assert.True(guestGiveUp.Result);
+					Assert.True(Frames.RunUntil(() => mode.GetMySkillStock() < 0, 60, Play.FrameMs));
+					Assert.False(leader.IsMax());
 					Task<bool> guestResult = Task.Run(() => second.TapWhenShown(Play.Gui + "Tips/DialogPanel/button00")
 						&& second.Shows(Play.Gui + "uiTop_ResultCoop", null) && LeaveResult(second.Shows, second.TapWhenShown, false)
 						&& second.Shows(QuestScreen, null));
 
 					// this game plays on to the boss's fall, its field still while each turn's attack goes on
 					BattleQuest battle = mode.GetComponentInChildren<BattleQuest>();
-					PuzzlePlayer player = new PuzzlePlayer(main);
 					int waits = 0;
 					bool still = true;
 					Assert.True(Frames.RunUntil(() =>
@@ -102,6 +122,8 @@ namespace Tests.Online
 
 		// the balloon over a player's hero
 		private const string Balloon = Play.Gui + "ModeObnerixQuestBase/emoticon/CommentBalloon/Label";
+		// the stocked skill's mark over this game's hero in the partner's game
+		private const string SkillBalloon = Play.Gui + "BattleBBase/SkillBalloon0/Node_Skill";
 		private const string QuestScreen = Play.Gui + "uiTop_QuestTop";
 
 		/// <summary>A touch on the battle screen at a point of the 640x960 layout (from its top left), down one frame and up the next.</summary>
