@@ -51,9 +51,20 @@ namespace Tests.Battle
 				int stock = 0;
 				bool hurt = false;
 				Assert.True(0 < enemyHp);
+				// the leader's frame: its skill's turns left count down with the turns, its gauge fills, its charged skill's icon shows
+				Transform leader = Host.Program.Resolve(Gui + "BattlePBase/MonsterFrame").transform;
+				UILabel turns = leader.Find("turnLabel").GetComponent<UILabel>();
+				UIFilledSprite gauge = leader.Find("SkillGauge").GetComponent<UIFilledSprite>();
+				int turnsAtStart = int.Parse(turns.text), fewest = turnsAtStart;
+				float filled = gauge.fillAmount;
+				bool charged = false;
+				Assert.True(turns.enabled && 0f == filled);
 				Assert.True(Frames.RunUntil(() =>
 				{
 					player.Step();
+					if (turns.enabled) fewest = Math.Min(fewest, int.Parse(turns.text));
+					filled = Math.Max(filled, gauge.fillAmount);
+					charged |= leader.Find("skill_icon").GetComponent<UISprite>().enabled;
 					stock = Math.Max(stock, main.getLineStockCount());
 					hurt |= 0 == mode.stageCount && battle.EnemyModel.Sum(enemy => (long)enemy.HP) < enemyHp;
 					return mode.MainTurn == ModeObnerixQuest.Turn.Quest_Clear_End_e || main.getEngineState() == ObnerixCore.State.stateTopOut;
@@ -63,6 +74,7 @@ namespace Tests.Battle
 				Assert.True(hurt);
 				Assert.Equal(1, mode.stageCount);
 				Assert.True(0 < battle.HeroHP);
+				Assert.True(fewest < turnsAtStart && 0f < filled && charged);
 
 				// the tips after the clear, then EndBattle and back to the quest screen with the result
 				Assert.True(Frames.RunUntil(() => Host.Program.Tap(Gui + "Tips/DialogPanel/button00"), 60, FrameMs));
