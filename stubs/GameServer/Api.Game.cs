@@ -1210,7 +1210,7 @@ namespace GameServer
 			// waiting entry when the sender is another device's player.
 			On("ReplyRequestFriend", r =>
 			{
-				bool consent = r.Long("consent") != 0;
+				bool consent = r.Long("consent") == 1;
 				string id = r["gameuser_id"];
 				var targets = new List<JsonNode>();
 				foreach (JsonNode f in _state.Friends)

@@ -68,9 +68,9 @@ namespace Tests.Friend
 
 		/// <summary>
 		/// The friend menu's refusals: the request the server holds is opened and denied, which the
-		/// game asks to confirm and then reports, and the server drops it; a search for an id no
-		/// player has is answered not found, and after that dialog the search window is back with
-		/// the id typed.
+		/// game asks to confirm and then reports, and the server drops it: its friend list, fetched
+		/// again, does not hold the sender; a search for an id no player has is answered not found,
+		/// and after that dialog the search window is back with the id typed.
 		/// </summary>
 		[Fact]
 		public void AReceivedRequestIsDeniedAndASearchForAnUnknownIdIsNotFound()
@@ -87,6 +87,14 @@ namespace Tests.Friend
 				Assert.True(Play.TapWhenShown(Play.Gui + "deniedFriendRequest/DialogPanel/button00"));
 				Assert.Equal(0, FriendData.GetReceiveNum());
 				Assert.Null(FriendData.GetFriend("100000000005"));
+
+				ServerAccess.Result answer = null;
+				PacketBase packet = new UnityEngine.GameObject("Packet").AddComponent<PacketBase>();
+				packet.DelegateResult = (code, result) => answer = result;
+				packet.InitPacket();
+				packet.post("GetFriendList");
+				Assert.True(Frames.RunUntil(() => answer != null, 30, Play.FrameMs));
+				Assert.DoesNotContain("100000000005", answer.result_data);
 
 				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_return"));
 				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_FriendTop/SystemMenuListView/friendSearch"));
