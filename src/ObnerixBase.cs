@@ -387,6 +387,8 @@ public class ObnerixBase : SceneBase
 	{
 		mFieldBufWidth = width;
 		mFieldBufHeight = height;
+		mColumns = width;
+		mRows = height;
 		mFieldBuffer = buf;
 	}
 

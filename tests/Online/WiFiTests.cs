@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Tests.Support;
 using Xunit;
@@ -15,8 +17,9 @@ namespace Tests.Online
 		/// Local Wi-Fi play from the title in two running games: this one creates a lobby (its TNet game server
 		/// and lobby on loopback), a second host process lists it, joins and is ready (its lobby showing the time
 		/// limit this game, the lobby's host, picked), and this game starts the battle, which begins in both and
-		/// runs on that time limit. The guest's field then tops out: it has lost, and both games show their
-		/// results (this one first, the guest second) and post them to the server.
+		/// runs on that time limit. The guest's field then tops out: this game's thumbnail of it shows its right columns
+		/// and top rows, it has lost, and both games show their results (this one first, the guest second) and post them
+		/// to the server.
 		/// </summary>
 		[Fact]
 		public void SecondHostJoinsTheLobbyAndTheBattleIsPlayedToItsResult()
@@ -55,8 +58,26 @@ namespace Tests.Online
 						Assert.True(Frames.RunUntil(() => 0f < NetWiFiObjectUtil.GetLimitTime() && NetWiFiObjectUtil.GetLimitTime() < 58f, 30, Play.FrameMs));
 						Assert.False(NetWiFiObjectUtil.IsLimitInfinity());
 
-						// the guest hard-drops until its field tops out: it loses, and both games show their results and post them
-						for (int i = 0; i < 40; i++) { second.Command("key UpArrow"); second.Command("wait 15"); }
+						// the guest hard-drops (its first pieces moved to the right wall) every half second, and every 2.5 s once
+						// this game's thumbnail of its field shows the stack past row 7 (the field goes out every 2 s), until the
+						// thumbnail, 10x18 as the field, shows the right columns and the top rows; it then tops out: it loses, and
+						// both games show their results and post them
+						MatrixThumbnail thumb = UnityEngine.Object.FindObjectsOfType<NetWiFiObject>().First(o => o.isSetMatrixThumb()).GetMatrixThumb();
+						int[,] cells = (int[,])typeof(MatrixThumbnail).GetField("mColBuf", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(thumb);
+						Assert.Equal(new[] { 10, 18 }, new[] { cells.GetLength(0), cells.GetLength(1) });
+						int drops = 0;
+						frames = 0;
+						Assert.True(Frames.RunUntil(() =>
+						{
+							if (++frames % (Enumerable.Range(0, 10).Any(x => cells[x, 7] >= 0) ? 150 : 30) == 0)
+							{
+								for (int r = 0; drops < 3 && r < 5; r++) { second.Command("key RightArrow"); second.Command("wait 2"); }
+								second.Command("key UpArrow");
+								drops++;
+							}
+							return Enumerable.Range(0, 18).Any(y => cells[9, y] >= 0) && Enumerable.Range(0, 10).Any(x => cells[x, 14] >= 0);
+						}, 120, Play.FrameMs));
+						for (int i = 0; i < 20; i++) { second.Command("key UpArrow"); second.Command("wait 15"); }
 						guest = Task.Run(() => second.TapWhenShown(Play.Gui + "Tips/DialogPanel/button00")
 							&& second.TapWhenShown(Play.Gui + "resultWiFiPlay/DialogPanel/button00"));
 						Assert.True(Play.TapWhenShown(Play.Gui + "Tips/DialogPanel/button00"));
