@@ -88,13 +88,7 @@ namespace Tests.Friend
 				Assert.Equal(0, FriendData.GetReceiveNum());
 				Assert.Null(FriendData.GetFriend("100000000005"));
 
-				ServerAccess.Result answer = null;
-				PacketBase packet = new UnityEngine.GameObject("Packet").AddComponent<PacketBase>();
-				packet.DelegateResult = (code, result) => answer = result;
-				packet.InitPacket();
-				packet.post("GetFriendList");
-				Assert.True(Frames.RunUntil(() => answer != null, 30, Play.FrameMs));
-				Assert.DoesNotContain("100000000005", answer.result_data);
+				Assert.DoesNotContain("100000000005", Play.ServerAnswer("GetFriendList").GetRawText());
 
 				Assert.True(Play.TapWhenShown(Play.Gui + "CommonView/title/button_return"));
 				Assert.True(Play.TapWhenShown(Play.Gui + "uiTop_FriendTop/SystemMenuListView/friendSearch"));

@@ -77,7 +77,7 @@ namespace Tests.Monster
 				Assert.Equal("ModeQuest", scenes.CurrentScene.GetType().Name);
 
 				// the server's monster 3, as GetMonsterData answers it
-				JsonElement stored = ServerAnswer(UserMonsterData.apiName).GetProperty("monsterList").EnumerateArray().First(m => m.GetProperty("id").GetInt64() == 3);
+				JsonElement stored = Play.ServerAnswer(UserMonsterData.apiName).GetProperty("monsterList").EnumerateArray().First(m => m.GetProperty("id").GetInt64() == 3);
 				Assert.Equal(2, stored.GetProperty("skillLvUse").GetInt64());
 			}
 		}
@@ -167,7 +167,7 @@ namespace Tests.Monster
 
 				// the server's monsters, as GetMonsterData answers them
 				var monsters = new System.Collections.Generic.Dictionary<long, long>();
-				foreach (JsonElement m in ServerAnswer(UserMonsterData.apiName).GetProperty("monsterList").EnumerateArray())
+				foreach (JsonElement m in Play.ServerAnswer(UserMonsterData.apiName).GetProperty("monsterList").EnumerateArray())
 				{
 					monsters[m.GetProperty("id").GetInt64()] = m.GetProperty("monsterId").GetInt64();
 				}
@@ -203,7 +203,7 @@ namespace Tests.Monster
 				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Play.Gui + "uiTop_MonsterTop/SystemMenuListView/Team") != null, 60, Play.FrameMs));
 
 				// the server's deck, as GetUserData answers it
-				JsonElement deck = ServerAnswer(UserData.apiName).GetProperty("deckList")[0];
+				JsonElement deck = Play.ServerAnswer(UserData.apiName).GetProperty("deckList")[0];
 				Assert.Equal(new long[] { 3, 0, 2, 5, 0, 0, 0, 0 }, Enumerable.Range(1, 8).Select(i => deck.GetProperty("deck" + i).GetInt64()));
 			}
 		}
@@ -229,18 +229,6 @@ namespace Tests.Monster
 				Assert.Null(Play.TapInTurn("CommonView/title/button_return", "CommonView/title/button_return", "uiTop_MonsterTop/SystemMenuListView/Sell"));
 				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(Sell + "monster_select/button_sort/Label \"sortByLv\""), 60, Play.FrameMs));
 			}
-		}
-
-		/// <summary>The server's answer to the API posted (e.g. GetMonsterData's monsterList).</summary>
-		private static JsonElement ServerAnswer(string api)
-		{
-			ServerAccess.Result answer = null;
-			PacketBase packet = new GameObject("Packet").AddComponent<PacketBase>();
-			packet.DelegateResult = (code, result) => answer = result;
-			packet.InitPacket();
-			packet.post(api);
-			Assert.True(Frames.RunUntil(() => answer != null, 30, Play.FrameMs));
-			return JsonDocument.Parse(answer.result_data).RootElement;
 		}
 	}
 }

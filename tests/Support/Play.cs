@@ -1,6 +1,8 @@
 // Plays the game as a player would, from the start-up scene the host builds.
 using System.Collections.Generic;
+using System.Text.Json;
 using UnityEngine;
+using Xunit;
 
 namespace Tests.Support
 {
@@ -80,6 +82,18 @@ namespace Tests.Support
 				}
 				return Host.Program.Resolve(Gui + "uiTop_HomeTop/HomeWidget_Quest") != null;
 			}, 120, FrameMs);
+		}
+
+		/// <summary>The server's answer to the API posted (e.g. GetMonsterData's monsterList).</summary>
+		public static JsonElement ServerAnswer(string api)
+		{
+			ServerAccess.Result answer = null;
+			PacketBase packet = new GameObject("Packet").AddComponent<PacketBase>();
+			packet.DelegateResult = (code, result) => answer = result;
+			packet.InitPacket();
+			packet.post(api);
+			Assert.True(Frames.RunUntil(() => answer != null, 30, Play.FrameMs));
+			return JsonDocument.Parse(answer.result_data).RootElement;
 		}
 	}
 }
