@@ -247,7 +247,7 @@ public class AchievementListItem : ListViewItem
 	{
 		// attachData holds '*'-separated prize ids. Only the first REWARD_ITEM_MAX valid ones are
 		// shown.
-		string[] sprites = (!string.IsNullOrEmpty(attachData)) ? attachData.Split('*') : null;
+		string[] sprites = (!string.IsNullOrEmpty(attachData)) ? attachData.Split('*') : new string[0];
 		if(null == sprites)
 		{
 			return;
