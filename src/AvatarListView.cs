@@ -142,11 +142,21 @@ public class AvatarListView : ListViewBase
 	}
 	
 	/// <summary>
-	/// Assumes list order equals avatar ID order starting at 1.
+	/// Counts the IDs listed up to the given one using the same filter as UpdateList; -1 when not listed.
 	/// </summary>
 	private int getListItemIndexFromAvatarID(uint uAvatarID)
 	{
-		return (int)uAvatarID - 1;
+		int index = -1;
+		for (uint i = 1; i <= uAvatarID; i++) {
+			AvatarData.Info info = AvatarData.GetAvatar((int)i);
+			if (info == null || info.genderType == 0 || info.genderType == 1) {
+				index++;
+				if (i == uAvatarID) {
+					return index;
+				}
+			}
+		}
+		return -1;
 	}
 	private AvatarListItem createItem(uint uIndex, uint iconIndex)
 	{
