@@ -894,9 +894,9 @@ public partial class BattleQuest : SceneBase
             }
         }
 
-        // The loop only returns -1 when a second set flag is found; any other case falls through
-        // to -2, so a single set flag at index res is never returned.
-        return -2;
+        // The loop only returns -1 when a second set flag is found; a single set flag returns its
+        // index res, and no set flag falls through to -2.
+        return res != -1 ? res : -2;
     }
 
 
