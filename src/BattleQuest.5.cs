@@ -814,17 +814,18 @@ public partial class BattleQuest : SceneBase
     protected void ScenarioEnd()
     {
         // The manager is released before the callback runs, so the callback can start a new
-        // scenario. The delegate is cleared afterwards, which means a callback that sets a new end
-        // delegate has it wiped.
+        // scenario. The delegate is cleared before it runs, so a callback that sets a new end
+        // delegate keeps it.
         scenarioTextManager.End();
         removeSubScene(scenarioTextManager);
         scenarioTextManager = null;
         
-        if (scenarioEndDelegate != null)
-        {
-            scenarioEndDelegate();
-        }
+        BattleQuest.ScenarioEndDelegate endDelegate = scenarioEndDelegate;
         scenarioEndDelegate = null;
+        if (endDelegate != null)
+        {
+            endDelegate();
+        }
     }
     
     public bool IsScenario()
