@@ -1015,8 +1015,8 @@ public partial class BattleQuest : SceneBase
 		}
 		enemy.DoDamageMotion();
 		Debug.Log("=================================>>>>>>>>>>>> damage:" + damage);
-		// Blood Dinner heals from the dealt stack damage on both sides.
-		if (result > 0)
+		// Blood Dinner heals from the stack damage dealt by the hero side.
+		if (result > 0 && attacker.Group == MonsterModelData.PartyGroup.Hero_e)
 		{
 			CheckBloodDinner(result);
 		}
