@@ -483,12 +483,12 @@ public partial class BattleQuest : SceneBase
 		{
 			hp += model.OriginalHP;
 		}
-		// If the current total HP is above the starting raid HP, the whole current HP is reported
-		// as damage. Otherwise the damage is the difference, for example a start of 1000 and 700
+		// If the current total HP is above the starting raid HP, zero is reported as damage.
+		// Otherwise the damage is the difference, for example a start of 1000 and 700
 		// left gives 300. Enemy models are assumed non-null here.
 		if(startRaidBossHp < hp)
 		{
-			damage = hp;
+			damage = 0;
 		}
 		else
 		{
