@@ -1098,6 +1098,10 @@ Debug.Log("=================================>>>>>>>>>>>> danage: " + dame + "/gu
 	{
 		for (int i = 0; i < skillTarget.Length; i++)
 		{
+			if (null == skillTarget[i])
+			{
+				continue;
+			}
 			float randNum = RandomGenerator.Range(1, 100);
 			// RandomGenerator.Range(1, 100) returns a roll that is compared with effectRandom1, so
 			// a larger effectRandom1 gives a larger chance to delay. Either way, a clock effect is
