@@ -878,7 +878,7 @@ public class BattleQuestCoop : BattleQuest
 				// Slot and ModelIndex are the owning player's index, not the skill position.
 				model.Slot = i;
 				model.ModelIndex = i;
-				SetSkillDelayLeader(GetHeroLeader(j), model);
+				SetSkillDelayLeader(GetHeroLeader(i), model);
 				model.SetActiveObject(false);
 			}
 			i++;
@@ -3172,9 +3172,9 @@ public class BattleQuestCoop : BattleQuest
 			int target = LotteryHero((MonsterModel)attack.MySelf, true);
 			int index = ((MonsterModel)attack.MySelf == null ? 0 : ((MonsterModel)attack.MySelf).ModelIndex);
             currentDefenseIndex = target;
-            ulong damage = GetCalcAttackDamageToHero(GetEnemyAttackerAttack(attack.Attack), heroModel[target].Defense, attack.Magni, 0, 0, enemyCondition, enemyLeader, heroCondition, GetHeroLeader(index), false, 0.6f, 0.6f);
+            ulong damage = GetCalcAttackDamageToHero(GetEnemyAttackerAttack(attack.Attack), heroModel[target].Defense, attack.Magni, 0, 0, enemyCondition, enemyLeader, heroCondition, GetHeroLeader(target), false, 0.6f, 0.6f);
             damage = (ulong)Mathf.Ceil((float)damage * 1);
-            damage = CheckDefenseDamageSkill( damage, index );
+            damage = CheckDefenseDamageSkill( damage, target );
 			if( Debug.isDebugBuild && SceneBase._config.isShowConsole )
 			{
 				Debug.Log( "調整倍率:" + 1.0f + " その他補正後のダメージ:" + damage );
@@ -4290,7 +4290,7 @@ public class BattleQuestCoop : BattleQuest
 			heroDame.damageType = 2;
 			heroDame = GetCalcSkillAttack(
                 GetEnemyAttackerAttack(model.Attack),	heroModel[target].Defense, heroModel[target].Defense
-                , rand1 / 100.0f, ObneRixAttr.ConvertAttrToOld((uint)info.effectParam1_4), 0, enemyCondition, enemyLeader, heroCondition, heroLeader, heroDame, false);
+                , rand1 / 100.0f, ObneRixAttr.ConvertAttrToOld((uint)info.effectParam1_4), 0, enemyCondition, enemyLeader, heroCondition, GetHeroLeader(target), heroDame, false);
 			if ( tankPlayerIndex < 0 )
 			{
 				ulong dmg = CheckDefenseDamageSkill(heroDame.damage, target, true);
