@@ -254,12 +254,12 @@ public class BattleQuestPvP : BattleQuest
 			heroDame = GetHeroDefence(heroDame);
 			heroDame = GetCalcSkillAttack( (uint)GetSkillAdjustAllAttack( GetEnemyAttackerAttack(model.Attack) ), skillTarget[i].Defense, skillTarget[i].Defense, info.effectRandom1 / 100f, ObneRixAttr.ConvertAttrToOld((uint)info.effectParam1_4), skillTarget[i].Attr, enemyCondition, enemyLeader, heroCondition, heroLeader, heroDame);
             heroDame = AdjustHeroDamageRate(heroDame);	// ダメージ調整
-            // The adjust factor is forced to 1, so the two Ceil lines below leave the values
-            // unchanged.
+            // The adjust factor is forced to 1, so the two Ceil lines below only apply
+            // GutsMagni.
             heroDame.adjust = 1f;
 			ulong preDamage = heroDame.preDamage;
-			preDamage = (ulong)Mathf.Ceil( preDamage * heroDame.adjust );
-			heroDame.damage = (ulong)Mathf.Ceil( heroDame.damage * heroDame.adjust );
+			preDamage = (ulong)Mathf.Ceil( preDamage * heroDame.adjust * (float)GutsMagni );
+			heroDame.damage = (ulong)Mathf.Ceil( heroDame.damage * heroDame.adjust * (float)GutsMagni );
 			if( isDebug && SceneBase._config.isShowConsole )
 			{
 	           heroDame.notLDamage = (ulong)Mathf.Ceil( (float)(heroDame.notLPreDamage * GutsMagni) * heroDame.adjust );
