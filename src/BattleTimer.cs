@@ -145,9 +145,8 @@ public class BattleTimer {
 
 	public void ResetEscapeTimer()
 	{
-		// Uses maxEscTimerCount, which nothing shown here sets; SetMaxEscapeTimer writes
-		// escMaxTimerCount.
-		this.escTimerCount = this.maxEscTimerCount;
+		// Uses escMaxTimerCount, which SetMaxEscapeTimer writes.
+		this.escTimerCount = this.escMaxTimerCount;
 		isPause = false;
 		SetEscapeTimerCount();
 	}//public void ResetEscapeTimer()
@@ -239,7 +238,7 @@ public class BattleTimer {
 	 * @return 最大時間
 	 */
 	public float GetMaxEscapeTime() {
-		return maxEscTimerCount;
+		return escMaxTimerCount;
 	}//
 	
 	/**
