@@ -47,9 +47,9 @@ public class BossAlertMask
 			fader.progress = Mathf.Min( fader.procTime / fader.fadeTime, 1f );
 			fader.color.a = Mathf.Lerp( fader.srcAlpha, fader.dstAlpha, fader.progress );
 			fader.render.material.color = fader.color;
-			// The plane is hidden as soon as the fade finishes, even when the target alpha is
+			// The plane is hidden once the fade finishes, unless the target alpha is
 			// non-zero.
-			VersionUtility.SetActive( fader.plane, !isFadeEnd() );
+			VersionUtility.SetActive( fader.plane, !isFadeEnd() || 0f < fader.dstAlpha );
 		}
 	}
 	
