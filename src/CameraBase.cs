@@ -80,9 +80,9 @@ public abstract class CameraBase : MonoBehaviour
 
 	public void MoveCamera(float t)
 	{
-		// Lerp clamps t to 0..1 and runs from _toPos at t=0 to _fromPos at t=1; from (0,0,0) to
-		// (10,0,0), t=0.25 gives (7.5,0,0).
-		Vector3 c=Vector3.Lerp(_toPos,_fromPos,t);
+		// Lerp clamps t to 0..1 and runs from _fromPos at t=0 to _toPos at t=1; from (0,0,0) to
+		// (10,0,0), t=0.25 gives (2.5,0,0).
+		Vector3 c=Vector3.Lerp(_fromPos,_toPos,t);
 		_transform.position = c;
     }
     public void SetPosition(Vector3 vec3)
