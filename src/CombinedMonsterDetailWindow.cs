@@ -155,9 +155,9 @@ public class CombinedMonsterDetailWindow : MonsterDetailWindow
 			_time = time;
 		}
 
-		// The state machine is held only while mPreInfo is missing after CountUpStart has been
-		// called; a null mInfo always stops it.
-		if ( ( mInfo == null ) || (( mPreInfo == null ) && (isCountUp == true) ) )
+		// The state machine is held until CountUpStart has been called and while mPreInfo is
+		// missing; a null mInfo always stops it.
+		if ( ( mInfo == null ) || ( mPreInfo == null ) || (isCountUp == false) )
 		{
 			return;
 		}
