@@ -113,10 +113,14 @@ namespace DRASANEX.ObnerixAI
 
 		/// <summary>
 		/// Sorting orders by more selections first, then by lower value, then by lower initial
-		/// index. It never returns 0, even when an item is compared with itself.
+		/// index. It returns 0 only when all three keys are equal.
 		/// </summary>
 		public int CompareTo(AIMovePath other)
 		{
+			if (mSelectedCount == other.mSelectedCount && mValue == other.mValue && mInitialOrderIndex == other.mInitialOrderIndex)
+			{
+				return 0;
+			}
 			return ((mSelectedCount > other.mSelectedCount) || (mSelectedCount == other.mSelectedCount && mValue < other.mValue) || (mSelectedCount == other.mSelectedCount && mValue == other.mValue && mInitialOrderIndex < other.mInitialOrderIndex)) ? -1 : 1;
 		}
 
