@@ -120,9 +120,15 @@ namespace DRASANEX.ObnerixAI
 			}
 			if (mIsHoldAvailable)
 			{
-				// This indexes one element past the entries added in the loop.
-				node[count].mIsHolding = true;
-				mMoves[count++].mIsHolding = true;
+				// One more entry is added that marks the move as a hold.
+				AISearchNode holdNode = new AISearchNode();
+				holdNode.mPositionColumn = mMoves[0].mPositionColumn;
+				holdNode.mPositionRow = mMoves[0].mPositionRow;
+				holdNode.mOrientation = mMoves[0].mOrientation;
+				holdNode.mIsHolding = true;
+				node.Add(holdNode);
+				if (count < mMoves.Count) mMoves[count].mIsHolding = true;
+				count++;
 			}
 			return count;
 		}
@@ -260,7 +266,7 @@ namespace DRASANEX.ObnerixAI
 						if (j > colHeight[i])
 						{
 							colHeight[i] = j;
-							if (j > top) 
+							if (j >= top) 
 							{
 								top = j + 1;
 							}
