@@ -177,6 +177,7 @@ namespace DRASANEX.ObnerixAI
 					mFirstEmptyNode += (uint)mChildCount; // increase firstEmptyNode index... 
 					for (short i = 0; i < mChildCount; ++i)
 					{
+						node[(int)node[(int)currentNode].mNextIndex + i] = nodeList[i];
 						nodeList[i].mNextIndex = 0;
 						nodeList[i].mExploredNodes = 1;
 						
@@ -207,6 +208,7 @@ namespace DRASANEX.ObnerixAI
 						break;
 					}
 					
+					nodeList = node.GetRange((int)node[(int)currentNode].mNextIndex, childCount);
 					short max = 0;
 					int bestValue = nodeList[0].mValue;
 					const int noValue = -2147483391; // initValue + 256
