@@ -166,11 +166,11 @@ namespace DRASANEX.ObnerixCore {
 
             ResetSelectedMovePath();
 
-            // An index of zero or less would run no pass at all, so it is forced to zero and the
+            // An index of zero or less would run no pass at all, so it is forced to one and the
             // log records the bad call.
             if (0 >= mCurrentRecycleIndex) {
                 Debug.LogError("Invalid CurrentRecycleIndex");
-                mCurrentRecycleIndex = 0;
+                mCurrentRecycleIndex = 1;
             }
             int byDisplayedMoves = 0;
             int selectedCountMax = 0;
