@@ -34,7 +34,7 @@ namespace DRASANEX.ObnerixCore {
         public AINode GetChild(List<AINode> nodes, int[] data) {
             // Data values are 1-based, so value v selects child slot v-1; 0 or a value above 10
             // ends the walk here.
-            int v = data[mDataIndexToEvaluate] - 1;
+            int v = (mDataIndexToEvaluate < 0) ? -1 : data[mDataIndexToEvaluate] - 1;
             AINode child = null;
 
             // An offset of zero means no child, which also keeps a node from pointing to itself.
