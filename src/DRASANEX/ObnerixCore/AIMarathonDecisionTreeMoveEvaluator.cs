@@ -173,28 +173,28 @@ namespace DRASANEX.ObnerixCore
                     // so we assume the worst, if it happens to be true nothing is lost
                     float th_value = aNormalizedProbability[(int)ePlayerTypes.kPlayerZTstack] / th_sum;
                     if (th_value < kPlayerPriorityThreshold) {
-                        float inc = (kPlayerPriorityThreshold * th_sum + th_value) /
+                        float inc = (kPlayerPriorityThreshold * th_sum - aNormalizedProbability[(int)ePlayerTypes.kPlayerZTstack]) /
                                     (1.0f - kPlayerPriorityThreshold);
                         aNormalizedProbability[(int)ePlayerTypes.kPlayerZTstack] += inc;
                         th_sum += inc;
                     }
                     th_value = aNormalizedProbability[(int)ePlayerTypes.kPlayerTspin] / th_sum;
                     if (th_value < kPlayerPriorityThreshold) {
-                        float inc = (kPlayerPriorityThreshold * th_sum + th_value) /
+                        float inc = (kPlayerPriorityThreshold * th_sum - aNormalizedProbability[(int)ePlayerTypes.kPlayerTspin]) /
                                     (1.0f - kPlayerPriorityThreshold);
                         aNormalizedProbability[(int)ePlayerTypes.kPlayerTspin] += inc;
                         th_sum += inc;
                     }
                     th_value = aNormalizedProbability[(int)ePlayerTypes.kPlayerObnerix] / th_sum;
                     if (th_value < kPlayerPriorityThreshold) {
-                        float inc = (kPlayerPriorityThreshold * th_sum + th_value) /
+                        float inc = (kPlayerPriorityThreshold * th_sum - aNormalizedProbability[(int)ePlayerTypes.kPlayerObnerix]) /
                                     (1.0f - kPlayerPriorityThreshold);
                         aNormalizedProbability[(int)ePlayerTypes.kPlayerObnerix] += inc;
                         th_sum += inc;
                     }
                     th_value = aNormalizedProbability[(int)ePlayerTypes.kPlayerLowStack] / th_sum;
                     if (th_value < kPlayerLowStackMinimum) {
-                        float inc = (kPlayerLowStackMinimum * th_sum + th_value) /
+                        float inc = (kPlayerLowStackMinimum * th_sum - aNormalizedProbability[(int)ePlayerTypes.kPlayerLowStack]) /
                                     (1.0f - kPlayerLowStackMinimum);
                         aNormalizedProbability[(int)ePlayerTypes.kPlayerLowStack] += inc;
                         th_sum += inc;
