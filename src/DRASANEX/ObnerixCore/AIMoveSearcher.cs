@@ -16,6 +16,7 @@ namespace DRASANEX.ObnerixCore
 			mPlayerEvaluator= new AIPlayerEvaluator(currentState);
 
 			mMovePathList	= new List <AIMovePath>();
+			mBackupQueue	= new Queue<sTetriminoInfo>();
 		}
 		
 		virtual public void Destruct()
@@ -211,8 +212,7 @@ namespace DRASANEX.ObnerixCore
 			
 			bool isHoldEmpty	= false;
 
-			// The backup queue is not created in the constructor, so it must be assigned before
-			// this runs.
+			// The backup queue is created in the constructor.
 			QueueIterator<sTetriminoInfo> itr = TetriminoQueue.NewIterator(mCurrentState.GetQueue());
 			if (newTetriminoInfo.tetriminoType == TetriminoId.Type.typeInvalid)
 			{
@@ -244,6 +244,11 @@ namespace DRASANEX.ObnerixCore
 			}
 			else
 			{
+				while (!mBackupQueue.IsEmpty())
+				{
+					mBackupQueue.Dequeue();
+				}
+
 				mCurrentState.GetTetriminoManager().GetCurrentTetrimino(false).Reset();
 				mCurrentState.GetTetriminoManager().SetTetriminoInfo(mBackupTetriminoInfo);
 
