@@ -233,7 +233,7 @@ namespace DRASANEX.ObnerixCore
                     {
                         //--- iterate in each direction (from the location of the removed mino)
                         //    and maximum 4 times 
-                        for (int or = 0; or < (int)Orientation.Type.orientationCount; or++)
+                        for (int or = 0; (or < (int)Orientation.Type.orientationCount && group.GetMinoCount() > 1); or++)
                         {
                             int orientedCol = MatrixUtils.GetRelativeCol(col, (Orientation.Type)or);
                             int orientedRow = MatrixUtils.GetRelativeRow(row, (Orientation.Type)or);
@@ -265,11 +265,10 @@ namespace DRASANEX.ObnerixCore
                                     mGroups[groupId].Add(oriented_mino);
                                     oriented_mino.SetGroupID(groupId);
 
-                                    // At most one isolated mino is split off per clear. For
-                                    // example, clearing the middle of a three-mino line moves one
-                                    // end into a new group and leaves the other end alone in the
-                                    // old one.
-                                    break;
+                                    // Each isolated mino is split off while the old group still
+                                    // holds more than one. For example, clearing the middle of a
+                                    // three-mino line moves one end into a new group and leaves
+                                    // the other end alone in the old one.
                                 }
                             }
                         }
