@@ -156,11 +156,11 @@ namespace DRASANEX.ObnerixCore
 
 		/// <summary>
 		/// The index is a raw array slot, not a position from the front. The bound is checked
-		/// against the size, not the capacity.
+		/// against the capacity, not the size.
 		/// </summary>
 		public int GetElement(int index)
 		{
-			if (this.mSize < index)
+			if (this.mCapacity <= index)
 			{
 				return IntQueue.kInvalidValue;
 			}
@@ -182,16 +182,16 @@ namespace DRASANEX.ObnerixCore
 
 			// Copy elements over  
 			int index = 0;
-			// Draining with Dequeue empties the old array. Copied elements land from slot 1
-			// upward, and slot 0 stays invalid.
+			// Draining with Dequeue empties the old array. Copied elements land from slot 0
+			// upward.
 			while (!this.IsEmpty())
 			{
-				temp[++index] = this.Dequeue();
+				temp[index++] = this.Dequeue();
 			}
 
 			// Update indicies  
-			this.mFrontIndex = 1;
-			this.mRearIndex  = index;
+			this.mFrontIndex = 0;
+			this.mRearIndex  = index - 1;
 			this.mSize       = index;
 			this.mCapacity   = newCapacity;
 			this.mElements   = null;
