@@ -314,6 +314,7 @@ namespace DRASANEX.ObnerixCore
             // This adds to a running total, so each call's points value is summed into it. Two
             // calls with 100 and 40 leave 140.
             this.mMarathonStats[(int)MarathonStatsEnum.Id.endlessPoints] += points;
+            this.mMarathonStats[(int)MarathonStatsEnum.Id.points] = points;
             // Level is overwritten on every move, so it holds the latest level passed in rather
             // than the highest.
             this.mMarathonStats[(int)MarathonStatsEnum.Id.level] = currentLevel;
