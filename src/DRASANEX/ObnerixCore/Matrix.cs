@@ -217,6 +217,8 @@ namespace DRASANEX.ObnerixCore
 
 		public void OffsetMatrixContent(int lineCount)
 		{
+			if (lineCount == 0)
+				return;
 
 			if (lineCount >= 0)
 			{
