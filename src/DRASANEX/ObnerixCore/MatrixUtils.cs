@@ -193,7 +193,7 @@ public class MatrixUtils
 						bool bGroupNeighbourNotEmpty = false;
 						for(GroupNeighbours.Type neighbourDirection = GroupNeighbours.Type.first; (int)neighbourDirection < 4; ++neighbourDirection)
 						{
-							bGroupNeighbourNotEmpty = bIsAttached || minoTarget.IsAttached(neighbourDirection);
+							bGroupNeighbourNotEmpty = minoTarget.IsAttached(neighbourDirection);
 							if(bGroupNeighbourNotEmpty)
 							{
 								break;
@@ -201,7 +201,7 @@ public class MatrixUtils
 						}
 						
 						// break
-						if(!bIsAttached)
+						if(!bGroupNeighbourNotEmpty)
 						{
 							matrix.BreakRegularMinoFromGroup(minoTarget, colTarget, rowTarget);
 						}
