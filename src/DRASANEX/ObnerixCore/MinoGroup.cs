@@ -100,12 +100,13 @@ namespace DRASANEX.ObnerixCore
 		// Reset the group
 		public void Reset()
 		{
-			// Only the slots are cleared. The count is not reset, so a later Add writes after the
-			// old count.
+			// The slots are cleared and the count is reset, so a later Add writes from
+			// index 0.
 			for (int i = 0; i < this.mCapacity; i++)
 			{
 				this.mMinos[i] = null;
 			}
+			this.mMinoCount = 0;
 		}
 	
 		// Members
