@@ -93,6 +93,7 @@ namespace DRASANEX.ObnerixCore
             mTimeLeftForPositionSelection = GetOneInputTimeToSelectPositionMs();
             mTetriminoPositionTimer = TETRIMINO_MOVE_TIME_MS_NOT_SET;
             mCurrentPathStep = 0;
+            mIsTimeStopped = false;
 
             // A cycle override above zero picks the starting choice index; zero or below keeps
             // index 1.
