@@ -116,15 +116,15 @@ namespace DRASANEX.ObnerixCore
 			
 			// Copy elements over  
 			int index = 0;
-			// Elements are copied in order starting at slot 1, and front is set to 1 to match.
+			// Elements are copied in order starting at slot 0, and front is set to 0 to match.
 			while (!this.IsEmpty())
 			{
-				temp[++index] = this.Dequeue();
+				temp[index++] = this.Dequeue();
 			}
 			
 			// Update indicies  
-			this.mFrontIndex = 1;
-			this.mRearIndex  = index;
+			this.mFrontIndex = 0;
+			this.mRearIndex  = index - 1;
 			this.mSize       = index;
 			this.mCapacity   = newCapacity;
 			this.mElements   = null;
