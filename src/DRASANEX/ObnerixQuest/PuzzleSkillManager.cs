@@ -341,7 +341,6 @@ namespace DRASANEX.ObnerixQuest
                     int id = (mEngine.TouchMode != SystemMenuOptionSetting.TouchMode.None) ? (int)QuestMatrix.MessageID.CMD_MATRIX_FIELD_SKILL : (int)ObnerixMatrix.MessageID.CMD_MATRIX_FIELD_SKILL;
                     ObnerixCoreMessaging.GetServer().MessageSend(id, null);
 
-                    mFieldSkill.Destruct();
                     mFieldSkill = null;
                 }
             }
