@@ -131,6 +131,7 @@ public abstract class DataCache
 			catch (Exception e)
 			{
 				UnityEngine.Debug.LogWarning("DataCache: " + e.ToString());
+				return null;
 			}
 			bin = ms.ToArray();
 		}
@@ -374,6 +375,14 @@ public abstract class DataCache
 		
 		if (stateObject.memoryStream != null)
 		{
+			// ファイルヘッダとMD5を除いた本体部分のみを残す
+			byte[] all = stateObject.memoryStream.ToArray();
+			MemoryStream body = new MemoryStream();
+			if (all.Length > HEADER_SIZE)
+			{
+				body.Write(all, HEADER_SIZE, all.Length - HEADER_SIZE);
+			}
+			stateObject.memoryStream = body;
 			PackUtility.cryptXOR(stateObject.memoryStream, 0, (int)stateObject.memoryStream.Length, cryptBaseValue);
 		}
 
