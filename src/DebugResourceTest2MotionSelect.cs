@@ -250,8 +250,8 @@ public class DebugResourceTest2MotionSelect : DebugTestSelectBase
 	}
 
 	/// <summary>
-	/// Slots 0 to 3 hold heroes and 4 to 8 hold enemies 0 to 4, giving 9 in total; this loop does
-	/// no null check, unlike the per-side handlers.
+	/// Slots 0 to 3 hold heroes and 4 to 8 hold enemies 0 to 4, giving 9 in total; empty slots
+	/// are skipped, as in the per-side handlers.
 	/// </summary>
 	void OnClickCharAll( GameObject obj ) {
 		MonsterModel[] models = new MonsterModel[9];
@@ -260,13 +260,17 @@ public class DebugResourceTest2MotionSelect : DebugTestSelectBase
 
 		for (int i = 0; i < 4; i++) {
         	models[i] = battle.GetHeroMonsterModel( i );
-			models[i].StopAnimation();
-			models[i].PlayAnimation( ((int)eMotionBattleID) - 1);
+			if (models[i] != null) {
+				models[i].StopAnimation();
+				models[i].PlayAnimation( ((int)eMotionBattleID) - 1);
+			}
 		}
 		for (int i = 4; i < 9; i++) {
 			models[i] = battle.GetEnemyMonsterModel( i-4 );
-			models[i].StopAnimation();
-			models[i].PlayAnimation( ((int)eMotionBattleID) - 1);
+			if (models[i] != null) {
+				models[i].StopAnimation();
+				models[i].PlayAnimation( ((int)eMotionBattleID) - 1);
+			}
 		}
 	}
 
