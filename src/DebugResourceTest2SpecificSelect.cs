@@ -162,7 +162,7 @@ public class DebugResourceTest2SpecificSelect : DebugTestSelectBase
                 {
                     for (int i = 0; i < m_nHeroMembers; i++)
                     {
-                        if (effectPlayerHero[i] == null && m_modelHero[i] != null)
+                        if (effectPlayerHero[i] == null && m_modelHero[i] != null && effectPrefabHeroID[i] > 0)
                         {
                             // The effect is created only once per slot after the delay, because
                             // the slot stays non-null until the next click clears it. The prefab
@@ -175,7 +175,7 @@ public class DebugResourceTest2SpecificSelect : DebugTestSelectBase
                 {
                     for (int i = 0; i < m_nEnemyMembers; i++)
                     {
-                        if (effectPlayerEnemy[i] == null && m_modelEnemy[i] != null)
+                        if (effectPlayerEnemy[i] == null && m_modelEnemy[i] != null && effectPrefabEnemyID[i] > 0)
                         {
                             effectPlayerEnemy[i] = createEffect(EFFECT_PATH, EffectPlayer.pfbInfoTable[effectPrefabEnemyID[i]].filename, m_modelEnemy[i]);
                         }
@@ -669,7 +669,7 @@ public class DebugResourceTest2SpecificSelect : DebugTestSelectBase
 
                 // The flags are ORed across the loop, so one fighter with a valid effect is enough
                 // for Update to spawn effects. Slots whose ID is -1 still hold a model. Update
-                // only checks the model, so those slots need a valid ID.
+                // also checks the ID, so those slots are skipped.
                 m_bEffectPlayerHero |= (effectPrefabHeroID[index] > 0) ? true : false;
 
                 // SE
