@@ -208,6 +208,7 @@ public class DialogBase : DialogBoxBase
 
 		// Tween index 0 is the open tween; when it cannot start, the finish handler runs at once
 		// so text and buttons are still re-enabled and the phase reaches Display_e.
+		isOpenFinished = false;
 		if( !_tweenController.StartTween( 0, new UITweener.OnFinished(openFinishDelegate), false ) ) {
 			openFinishDelegate(null);
 		}
