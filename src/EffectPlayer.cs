@@ -519,14 +519,20 @@ public class EffectPlayer : MonoBehaviour
 		if ( anims != null ) {
 			for ( int i = 0 ; i < anims.Length ; ++i ) {
 				anims[i].Stop();
+				if ( isPause ) {
+					anims[i][anims[i].clip.name].speed = 1.0f;
+				}
 			}
 		}
 
 		if ( myAnim != null ) {
 			myAnim.Stop();
+			if ( isPause ) {
+				myAnim[myAnim.clip.name].speed = 1.0f;
+			}
 		}
 
-		// This only clears the flag. Animation speeds that Pause set to 0 are left as they are,
+		// This clears the flag. Animation speeds that Pause set to 0 are restored to 1.0,
 		// and the object stays enabled and active.
 		isPause = false;
 	}
@@ -581,6 +587,7 @@ public class EffectPlayer : MonoBehaviour
 				ps.time = pParentTime;
 			}
 			parent.playbackSpeed = 1.0f;
+			parent.Play(true);
 		}
 		if ( anims != null ) {
 			for ( int i = 0 ; i < anims.Length ; ++i ) {
