@@ -194,7 +194,7 @@ public class EventInformationView : InitializedObjectBase
 		this.transform.localPosition = newRot;
 
 		this.mImageInfo.position.x = 0f;
-		this.mImageInfo.position.y = newRot.y;
+		this.mImageInfo.position.y = -newRot.y;
 	}
 
 	/// <summary>INからビューが表示されます</summary>
