@@ -313,9 +313,11 @@ public class EvolutionCombineData : DataCache
 				listDict = new Dictionary<uint, Info>();
 				_listWithType.Add(type, listDict);
 			}
-			// Dictionary.Add throws on a duplicate key. A repeated id within the same type,
-			// already logged above, raises an exception here and stops the rest of the loading.
-			listDict.Add(info.evolutionCombineInfoId, info);
+			// A repeated id within the same type, already logged above, keeps the first entry
+			// here as well, and loading continues.
+			if (! listDict.ContainsKey(info.evolutionCombineInfoId)) {
+				listDict.Add(info.evolutionCombineInfoId, info);
+			}
 
 			// 親ダイクショナリへの登録
 			AddDictionary(_dict, info, info.monsterId);
