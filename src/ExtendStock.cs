@@ -339,7 +339,7 @@ public class ExtendStock : SceneBase
 			monsterLimit = costResult.limitMaxMonster;
 			uint __currentMax = UserData.MaxMonster;
 			// 拡張後の値が制限値以上の場合はダイアログ再表示
-			if (__currentMax >= monsterLimit)
+			if (__currentMax >= monsterLimit || __currentMax + 5 <= monsterLimit)
 			{
 				sceneDialogBox(
 					"RoomExpandMax",
