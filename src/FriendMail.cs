@@ -355,12 +355,14 @@ public class FriendMail : ModeQuestMenu
 		if (phase != Phase.selectMail_e)
 			return false;
 
-		VersionUtility.SetActiveSelf(tabBtnGo, false);
-
 		MailListItem itemMail = item as MailListItem;
 		FriendData.MailInfo info = itemMail.MailInfo;
 
 		friendDetailReq(info);
+		if (phase != Phase.viewfriendDetail_e)
+			return false;
+
+		VersionUtility.SetActiveSelf(tabBtnGo, false);
 		SoundManager.PlaySE(SoundManager.SEID.ok_e ,1.0f ,1.0f ,0.0f);
 
 		return true;
@@ -371,8 +373,6 @@ public class FriendMail : ModeQuestMenu
 		if (phase != Phase.selectMail_e)
 			return false;
 
-		VersionUtility.SetActiveSelf(tabBtnGo, false);
-
 		MailListItem itemMail = item as MailListItem;
 		FriendData.MailInfo info = itemMail.MailInfo;
 		FriendData.Info friend;
@@ -381,6 +381,7 @@ public class FriendMail : ModeQuestMenu
 		// sound plays and the phase does not change.
 		if ((friend = monsterDetailReq(info)) != null)
 		{
+			VersionUtility.SetActiveSelf(tabBtnGo, false);
 			SoundManager.PlaySE(SoundManager.SEID.ok_e ,1.0f ,1.0f ,0.0f);
 			return true;
 		}
