@@ -304,6 +304,7 @@ public class FriendRequest : SceneBase {
 		}
 		switch (phase) {
 		case Phase.Display_e:
+			result = Result.CancelRequest_e;
 			phase = Phase.Exit_e;
 			isFlow = true;
 			break;
