@@ -149,6 +149,11 @@ public class FriendRequestList : ModeQuestMenu
 			makeFriendRequestList(FriendData.GetReceives());
 			phase = Phase.selectFriend_e;
 			break;
+		case PacketBase.Result.same_version_e:
+			allUIEnabled(true);
+			makeFriendRequestList(FriendData.GetReceives());
+			phase = Phase.selectFriend_e;
+			break;
 		// On failure the phase stays waitMailListReceive_e and input stays locked; the error
 		// handler's end notice decides what happens next.
 		default:
