@@ -1277,7 +1277,7 @@ public partial class GUIManager : Singleton<GUIManager>, SingletonInterface
 		else
 		{
 			// モーダルレスダイヤログを除き一番手前のDialogに対してキャンセルを通知する
-			DialogBoxBase topDialog = this.uiDlgList[this.uiDlgList.Count-1];
+			DialogBoxBase topDialog = this.uiDlgList[0];
 			topDialog.CallCancel();
 			result = true;
 		}
