@@ -321,12 +321,12 @@ public sealed class GachaList : DataCache {
 				stringBuilder.Append("\"gachaRewardNum\":" + gachaRewardNum + ",");
 				stringBuilder.Append("\"gachaRewardList\":" + RewardListToJson());
 			}
-			// The topicGroup field is added after the reward fields without a separating comma.
-			stringBuilder.AppendFormat("\"topicGroup\":{0}", topicGroup);
-			stringBuilder.Append("\"stepGroup\":" + stepGroup + ",");
-			stringBuilder.Append("\"stepNumber\":" + stepNumber + ",");
+			// The topicGroup field is added after the reward fields, separated by commas.
+			stringBuilder.AppendFormat(",\"topicGroup\":{0},", topicGroup);
+			stringBuilder.Append("\"stepGroup\":" + ((stepGroup == null) ? "null" : ("\"" + stepGroup + "\"")) + ",");
+			stringBuilder.Append("\"stepNumber\":" + stepNumber);
 			if(limitDate != null) {
-				stringBuilder.Append("\"limitDate\":" + limitDate.ToJson() + ",");
+				stringBuilder.Append(",\"limitDate\":" + limitDate.ToJson());
 			}
 			stringBuilder.Append("}");
 			return stringBuilder.ToString();
@@ -480,13 +480,13 @@ public sealed class GachaList : DataCache {
 		Gacha.Series[] seriesArray = new Gacha.Series[_seriesDic.Count];
 		_seriesDic.Values.CopyTo(seriesArray, 0);
 
-		// This comparer never returns 1, so Array.Sort may give an inconsistent order or throw.
+		// Higher order values come first and null entries sort last.
 		// Keep the null handling in line with the other two series sorts.
 		Array.Sort(seriesArray, (a, b) => {
 			if(a == null && b == null) return (0);
 			if(b == null) return (-1);
 			if(a == null) return (1);
-			return (a.order <= b.order) ? 0 : -1;
+			return (a.order > b.order) ? -1 : ((a.order < b.order) ? 1 : 0);
 		} );
 
 		return seriesArray;
@@ -502,7 +502,7 @@ public sealed class GachaList : DataCache {
 			if(a == null && b == null) return (0);
 			if(b == null) return (-1);
 			if(a == null) return (1);
-			return (a.order <= b.order) ? 0 : -1;
+			return (a.order > b.order) ? -1 : ((a.order < b.order) ? 1 : 0);
 		} );
 		return seriesArray;
 	}
