@@ -37,6 +37,7 @@ public class GachaTopicMonsterData : DataCache
 		{
 			StringBuilder builder = new StringBuilder();
 			builder.Append("{");
+			builder.Append("\"gachaId\":" + gachaId + ",");
 			builder.Append("\"topicGroup\":" + topicGroup + ",");
 			builder.Append("\"monsterId\":" + monsterId + ",");
 			builder.Append("\"displaySec\":" + displaySec + ",");
