@@ -191,7 +191,7 @@ public class GameFirstModeObnerixQuest : ModeObnerixQuest
 				battle.CountUpStep();
 				battle.ChangeModelsIdle();
 				
-				gameFirstBattle.SetVisibleHeroModel(true);
+				gameFirstBattle.SetVisibleHeroModel(false);
 				
 				battle.HideEnemyBalloon();
 				
