@@ -67,6 +67,10 @@ public class HelpWindowData
 
 		//読み込んだデータを格納。
 		XmlElement fRoot = fXmlDocument.DocumentElement;
+		if (fRoot == null)
+		{
+			return;
+		}
 		XmlNodeList fDicts = ((XmlNode)fRoot).ChildNodes;
 		XmlNodeList fHelpInfoNodeList = fDicts [0].ChildNodes;
 		ElementProcessing(fHelpInfoNodeList);
