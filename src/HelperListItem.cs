@@ -120,7 +120,7 @@ public class HelperListItem : ListViewItem {
 
             monsterFrame.Info = hInfo.leader;
             // A leader that cannot sit in the main slot gets a red glowing frame.
-            if (!hInfo.leader.mstData.SpecialParam_IsAvailableMainSlot()) {
+            if (hInfo.leader != null && !hInfo.leader.mstData.SpecialParam_IsAvailableMainSlot()) {
                 monsterFrame.SetFrameEffect(true, Color.red);
                 setTweenEnabled(monsterFrame.FrameEffect, true);
             }
