@@ -33,6 +33,7 @@ public class HelperListView : ListViewBase
     public void loadHelperListReq()
     {
         InitPacket();
+        isLoading = true;
         post("GetHelperList", false, false, null, false);
         // Status is set to waiting after post. responcePacket moves it to complete or error.
         status = PacketBase.Status.waiting_e;
