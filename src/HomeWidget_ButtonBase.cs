@@ -208,10 +208,9 @@ public abstract class HomeWidget_ButtonBase : HomeWidget
 			break;
 		}
 
-		// If every entry is out of its period the loop ends with startIdx one past the last
-		// checked, which can still be a valid index; -1 is returned only when it lands at or past
-		// Count.
-		return (biList.Count <= startIdx) ? -1 : startIdx;
+		// If every entry is out of its period the loop runs to completion and loop ends past
+		// Count, so -1 is returned.
+		return (biList.Count < loop || biList.Count <= startIdx) ? -1 : startIdx;
 	}
 
 	private bool buttonClickHandler(UIMessage instance, object param)
