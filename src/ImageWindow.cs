@@ -225,6 +225,10 @@ public class ImageWindow : PrefabWindowBase
 	private void SetElement(string textData, string resorceId)
 	{
 		GameObject element = null;
+		if(!CheckLoadImageComplete(resorceId))
+		{
+			return;
+		}
 		if(CheckLoadImageComplete(resorceId))
 		{
 			element = UnityEngine.Object.Instantiate(_prefabImage) as GameObject;
