@@ -427,10 +427,10 @@ public class KPIManager : AnalyticsManager<KPIManager>
 		SetValue(SKILL_3			                                , _battleEndInfo.skill3);                                       
 		SetValue(SKILL_4			                                , _battleEndInfo.skill4);                                       
 		SetValue(SKILL_HELPER                                       , _battleEndInfo.skillHelper);                                       
-		// The int damage keys are filled from the ulong fields, so after a restore the store holds
-		// ulong values under these keys.
-		SetValue(TOTAL_STACK_DAMAGE		   		, _battleEndInfo.totalStackDamageULong);		   		
-		SetValue(TOTAL_DAMAGE_FROM_ENEMY   		, _battleEndInfo.totalDamageFromEnemyULong);   		
+		// The damage totals are restored from the ulong fields under the ulong keys, which are the
+		// keys SetBattleEndInfo reads.
+		SetValue(TOTAL_STACK_DAMAGE_ULONG		, _battleEndInfo.totalStackDamageULong);		   		
+		SetValue(TOTAL_DAMAGE_FROM_ENEMY_ULONG	, _battleEndInfo.totalDamageFromEnemyULong);   		
 		SetValue(TOTAL_HP				   		, _battleEndInfo.totalHp);					   		
 		SetValue(NOW_HP							, _battleEndInfo.nowHp);								
 		SetValue(STAGE_ID				   		, _battleEndInfo.stageId);					   		
