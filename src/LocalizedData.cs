@@ -287,8 +287,8 @@ public class LocalizedData : DataCache
         }
 
         float retNum;
-        // float.TryParse uses the current culture, so decimal separators follow the device locale.
-        if (!float.TryParse(text, out retNum))
+        // Parsed with the invariant culture, so a point is the decimal separator on every device.
+        if (!float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out retNum))
         {
             retNum = defValue;
         }
@@ -911,7 +911,7 @@ public class LocalizedData : DataCache
 			return string.Empty;
 		}
 
-		int length=Category.NumberTable.Length;
+		int length=_dataArray.Count;
 
         var dataList = new LocalizedData.Category.DataList();
 
@@ -919,8 +919,8 @@ public class LocalizedData : DataCache
         dataList.dataList = new LocalizedData.Category.Data[length];
 
 		var values = _dataArray.Values;
-		// Categories are copied in dictionary order, not NumberTable order; an array sized to
-		// NumberTable must hold them all.
+		// Categories are copied in dictionary order, not NumberTable order; the array is sized
+		// to hold them all.
 		values.CopyTo(dataList.dataList,0);
 
         return LitJson.JsonMapper.ToJson(dataList);
