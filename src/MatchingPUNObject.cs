@@ -734,7 +734,7 @@ public class MatchingPUNObject :
 
 		// 作成
 		//--------------------------------------------------
-		playerName = playerName.TrimStart( GAME_ID.ToCharArray() );
+		playerName = playerName.StartsWith( GAME_ID, StringComparison.Ordinal ) ? playerName.Substring( GAME_ID.Length ) : playerName;
 		List<string> dataList = new List<string>( new string[]{ playerName, questId, missionId } );
 		// A positive retryCount is added as a fourth part so a retry gets a name different from
 		// the first try, e.g. "name-q-m-1".
