@@ -166,6 +166,7 @@ public class MatrixThumbnail
 	{
 		if (mBackMesh != null)
 		{
+			DestroyMeshOf(mBackMesh);
 			UnityEngine.Object.Destroy(mBackMesh);
 			mBackMesh = null;
 		}
@@ -177,6 +178,7 @@ public class MatrixThumbnail
 				{
 					for (int k = 0; k < mColumns; k++)
 					{
+						DestroyMeshOf(mBlockMesh[k + j * mColumns + i * mColumns * mRows]);
 						UnityEngine.Object.Destroy(mBlockMesh[k + j * mColumns + i * mColumns * mRows]);
 						mBlockMesh[k + j * mColumns + i * mColumns * mRows] = null;
 					}
@@ -437,6 +439,18 @@ public class MatrixThumbnail
 		// Thumbnail rows count upward while the matrix view's rows are flipped, e.g. with 20 rows
 		// y=0 maps to 19.
 		matrixView.changeField(x, mRows - 1 - y, color);
+	}
+
+	private void DestroyMeshOf(GameObject obj)
+	{
+		if (obj != null)
+		{
+			MeshFilter meshFilter = obj.GetComponent<MeshFilter>();
+			if (meshFilter != null && meshFilter.sharedMesh != null)
+			{
+				UnityEngine.Object.Destroy(meshFilter.sharedMesh);
+			}
+		}
 	}
 
 	private GameObject CreateSimpleMesh(Material mat, float u0, float v0, float u1, float v1)
