@@ -258,8 +258,9 @@ public class MayaCamera : MonoBehaviour
 		this.num = 1;
 		animName = CreateSkillMotionName(justice, _type, _skl, 1);
 		maxNum = (int)table[CreateSkillMotionName(justice, _type, _skl)];
-		SetTime( frame );
 		SampleStart();
+		countTime = frame / 30f;
+		SetTime( frame );
 	}
 
 	/// <summary>
