@@ -303,7 +303,7 @@ public class MenuInput : MonoBehaviour {
 	{	
 		var camera = UICamera.currentCamera;
 	    var mousePos = camera.ScreenToWorldPoint((Vector3)spos) ;
-		var localPos = (Vector3)((transform.worldToLocalMatrix) * (Vector4)mousePos);
+		var localPos = transform.worldToLocalMatrix.MultiplyPoint3x4(mousePos);
 		
 		// Positions are shifted by the area's x and y, so the area's centre becomes the origin
 		// that checkInputArea tests around.
