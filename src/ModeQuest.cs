@@ -258,7 +258,7 @@ public class ModeQuest : SceneBase
 	{
 		get
 		{
-			return	null != status && VersionUtility.IsActive(status.gameObject);
+			return	null != status && !VersionUtility.IsActive(status.gameObject);
 		}
 		set
 		{
