@@ -142,7 +142,8 @@ public class ModelsParent : MonoBehaviour {
 
 	public void SetTime(int frame) {
 		// The frame is read at 30 fps, so frame 45 becomes 1.5 s.
-		this.anim[this.animName].time = frame / 30.0f;
+		this.countTime = frame / 30.0f;
+		this.anim[this.animName].time = this.countTime;
 	}
 
 	// sample
