@@ -146,7 +146,7 @@ public class Monster2D : InitializedObjectBase
 		
 		loadPreProc();
 			
-		mob = gameObject.AddComponent<MonsterObjectBase>();
+		mob = new GameObject().AddComponent<MonsterObjectBase>();
 		StartCoroutine( mob.Load( monsterInfo.modelId ) );
 		// Waits every frame until the model reports loaded, whether or not it failed.
 		while ( mob.IsLoaded == false ) {
