@@ -845,6 +845,8 @@ public class MonsterDisplay : SceneBase{
 
         _monsterScript.PlayIdle();
 
+        initAddEffect();
+
         if (_addEffectPlayer != null)
         {
             Vector3 effectPos;
@@ -856,11 +858,10 @@ public class MonsterDisplay : SceneBase{
                 // model.
                 effectPos.z = _camera.transform.position.z + 10;
                 _addEffectPlayer[i].transform.localPosition = effectPos;
+                VersionUtility.SetActive(_addEffectPlayer[i].gameObject, true);
                 _addEffectPlayer[i].Play();
             }
         }
-
-        initAddEffect();
 
         // 初期化処理完了
         onInitScene();
