@@ -1260,7 +1260,7 @@ public class MonsterEvolution : ModeQuestMenu
 					//! 大成功
 					effectFlag = 2;
 				}
-				else if (serverResult.evo_monster_data_level > 7)
+				else if (serverResult.evo_monster_data_level >= 7)
 				{
 					//! 超大成功
 					effectFlag = 4;
