@@ -149,9 +149,9 @@ public class MonsterIcon : MonoBehaviour
 	
 	void postProcess(List<UIAtlas.Sprite> sprlist)
 	{
-		// The second argument makes the texture non-readable after upload, so later GetPixels or
-		// SetPixels on it will fail.
-		_texture.Apply(false, true);	//テクスチャ設定を確定させる
+		// The second argument keeps the texture readable after upload, so later GetPixels or
+		// SetPixels on it still work.
+		_texture.Apply(false, false);	//テクスチャ設定を確定させる
 		_material = new Material(Shader.Find("Unlit/Transparent Colored"));		//テクスチャを設定する
 		_material.SetTexture("_MainTex", _texture);
 		
