@@ -225,9 +225,9 @@ public class MonsterListView : ListViewBase
 		_dispMainStatus = flg;
 		foreach (MonsterListItemInfo item in listItemInfos)
 		{
-			// Every item's DispStatus is set to false whatever flg is. flg only changes the value
-			// applied later, when rows are recycled.
-			item.DispStatus = false;
+			// Every item's DispStatus is set to flg, which is also the value applied later, when
+			// rows are recycled.
+			item.DispStatus = flg;
 		}
 	}
 
@@ -411,8 +411,11 @@ public class MonsterListView : ListViewBase
 				break;
 		}
 
-		// This also clears the items that were just filtered in Checked_e mode.
-		this.removeItemInfoAll();
+		// Checked_e keeps the items that were just filtered.
+		if (mode != ListMode.Checked_e)
+		{
+			this.removeItemInfoAll();
+		}
 		for (int i = 0; i < num; i++)
 		{
 			UserMonsterData.Info info = uminfos[i];
