@@ -1816,7 +1816,7 @@ public partial class MonsterModel : MonsterObjectBase
         {
             // Without limitOver, healing is capped so that virtual HP reaches MaxHP exactly. For
             // example, MaxHP 1000, original 900 and 300 recovery heal 100.
-            real = (OriginalHP + recovery >= MaxHP) ? (MaxHP - OriginalHP) : recovery;
+            real = (OriginalHP + recovery >= MaxHP) ? ((OriginalHP >= MaxHP) ? 0 : (MaxHP - OriginalHP)) : recovery;
         }
         else
         {
@@ -1836,7 +1836,7 @@ public partial class MonsterModel : MonsterObjectBase
         //通常処理
         if (limitOver == false)
         {
-            real = (OriginalHP + recovery >= MaxHP) ? (MaxHP - OriginalHP) : recovery;
+            real = (OriginalHP + recovery >= MaxHP) ? ((OriginalHP >= MaxHP) ? 0 : (MaxHP - OriginalHP)) : recovery;
         }
         else
         {
@@ -2918,8 +2918,8 @@ public partial class MonsterModel : MonsterObjectBase
         {
             int sub = (int)(maxHp - _max);
             maxHp -= (uint)sub;
-            hp -= (uint)sub;
-            original -= (uint)sub;
+            hp = (sub > 0 && hp < (uint)sub) ? 0 : hp - (uint)sub;
+            original = (sub > 0 && original < (uint)sub) ? 0 : original - (uint)sub;
         }
 
         public void addSkillTimeMax( float val, bool resetTime, int firstTurn = -1 )
