@@ -496,18 +496,25 @@ public class MultiPlayLobby : MonoBehaviour
         //set data
         string option = lobby.name;
         string[] data  = option.Split(new char[]{'/'});
+        int avatarId, monsterId, limitTime, state;
+        if ( data.Length < 7 || !int.TryParse(data[3], out avatarId) || !int.TryParse(data[4], out monsterId) ||
+             !int.TryParse(data[6], out limitTime) || !int.TryParse(data[5], out state) )
+        {
+            Debug.Log("|||||||||||||||||||| GetLobbyData : unexpected name format");
+            return null;
+        }
         // Each call overwrites one shared instance, so a caller must copy the fields before
         // calling again.
         m_lobbydata.lobbyId          = data[0];
         m_lobbydata.lobbyName        = lobby.name;
         m_lobbydata.hostGamePlayerId = data[1];
         m_lobbydata.hostNickname     = data[2];
-        m_lobbydata.hostAvatarId     = int.Parse(data[3]);
-        m_lobbydata.hostMonsterId    = int.Parse(data[4]);
+        m_lobbydata.hostAvatarId     = avatarId;
+        m_lobbydata.hostMonsterId    = monsterId;
         m_lobbydata.maxPlayer        = LobbyPlayerMax;
         m_lobbydata.numPlayer        = lobby.playerCount;
-        m_lobbydata.limitTime        = int.Parse(data[6]);
-        m_lobbydata.state            = int.Parse(data[5]);
+        m_lobbydata.limitTime        = limitTime;
+        m_lobbydata.state            = state;
         m_lobbydata.internalAddress  = lobby.internalAddress;
         m_lobbydata.externalAddress  = lobby.externalAddress;
         return m_lobbydata;
@@ -757,9 +764,9 @@ public class MultiPlayLobby : MonoBehaviour
 
                     // On a client our own Player object is inserted at our slot, because
                     // TNManager.players leaves us out.
-                    if(index == GetMyPlayerID()) { players.Add(TNManager.player); }
-
-                    players.Add(TNManager.players[index]);
+                    int myIndex = GetMyPlayerID();
+                    if(index == myIndex) { players.Add(TNManager.player); }
+                    else { players.Add(TNManager.players[index < myIndex ? index : index - 1]); }
                 }
             }
 
@@ -948,6 +955,11 @@ public class MultiPlayLobby : MonoBehaviour
     //入室を試みた
     void OnNetworkJoinChannel(bool success, string message)
     {
+        if(!success)
+        {
+            SetError(message, "|||||||||||||||||||| OnNetworkJoinChannel : !success");
+            return;
+        }
         // A newcomer who arrives after the host has left Idle is rejected, because the game has
         // already started.
         if(!m_joined_channel)
