@@ -96,7 +96,9 @@ namespace ObneRix.Event
 				// Exiting always slides the list out backward, whatever direction the last ease
 				// used.
 				easeDir = EaseDirection.backward_e;
-				easeOutListView(activeLV);
+				var exitingLV = activeLV;
+				easeOutListView(exitingLV);
+				activeLV = exitingLV;
 			}
 
 			showBanner(false);
@@ -911,8 +913,7 @@ namespace ObneRix.Event
 			mainMenu.ButtonEnabled = false;
 			userStatus.AvatarEnabled = false;
 			listView.easeOut(goal, _easeTime * (_config.FPS / 60.0f));
-			// activeLV is cleared right away, so Bye can no longer see this list's tween and will
-			// not wait for it.
+			// activeLV is cleared right away; Exit sets it back, so Bye waits for the slide-out.
 			activeLV = null;
 		}
 
