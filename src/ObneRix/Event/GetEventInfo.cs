@@ -197,7 +197,9 @@ namespace ObneRix.Event
                     }
                     ClearEventInfo();
 
-                    endGetProc(END_CODE_NET_ERROR);
+                    sceneExitServerAccess();
+                    this.endCode = END_CODE_NET_ERROR;
+                    phase = Phase.idle_e;
                 }
             }
             else if (endScene is RaidbossEncounter)
@@ -250,8 +252,9 @@ namespace ObneRix.Event
             packet.InitPacket();
             packet.post("GetEventInfo", false, false, null, false);
             phase = Phase.waitGetEventInfo_e;
-            // Resets the raid check retry count so each fetch gets its own retry.
+            // Resets the raid check retry count and check result so each fetch gets its own.
             checkRaidEventCount = 0;
+            checkRaidEventInfo = null;
         }
 
         void getEventInfoDelegate(PacketBase.Result resultCode, string result_data)
@@ -411,8 +414,8 @@ namespace ObneRix.Event
             case AppearancePhase.afterAnimation_e:
                 if (sceneIsBlackFadeEnd())
                 {
-                    // Without a boss event type or boss list, no dialog opens and endGetProc is
-                    // never called here, so the phase stays at boss appearance.
+                    // Without a boss event type or boss list, no dialog opens and the fetch ends
+                    // as a current raid.
                     if ((EventCommon.isEventType_Boss(checkRaidEventInfo.eventType))
                      && (null != checkRaidEventInfo.raidBossList)
                     )
@@ -429,6 +432,10 @@ namespace ObneRix.Event
                             null, 
                             checkRaidEventInfo.raidBossList[0].BossName
                         );
+                    }
+                    else
+                    {
+                        endGetProc(END_CODE_NOW_RAID);
                     }
 
                     appearPhase = AppearancePhase.animationEnd_e;
@@ -511,8 +518,8 @@ namespace ObneRix.Event
         {
             sceneExitServerAccess();
 
-            // A checkRaidEventInfo from an earlier fetch is never cleared here, so it can still
-            // trigger the boss appearance.
+            // checkRaidEventInfo is cleared when each request starts, so only this fetch's check
+            // can trigger the boss appearance.
             if ((null != checkRaidEventInfo) && (0 != checkRaidEventInfo.encount))
             {
                 phase = Phase.bossAppearance_e;
