@@ -429,7 +429,7 @@ namespace ObneRix.Event
 			// 詳細表示が中断された時にイベントトップを開く可能性がある。
 			// このままでは、ListとDetailが重なるので
 			// 待機中のイベントを直接終了するようにする。
-			if(!raidEventList.IsInSession)
+			if(!IsInSession)
 			{
 				transitionEventInformation(false);
 				return;	// 本来transitionSelectEvent(false)が起こるのでreturn
