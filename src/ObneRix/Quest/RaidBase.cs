@@ -99,7 +99,9 @@ namespace ObneRix.Quest
 				// Backward makes easeOutListView slide the list to +x, the opposite side from a
 				// forward transition.
 				easeDir = EaseDirection.backward_e;
-				easeOutListView( activeLV );
+				ListViewBase leavingLV = activeLV;
+				easeOutListView( leavingLV );
+				activeLV = leavingLV;
 			}
 			showBanner( false );
 			// Input stays off while leaving; Bye then holds the scene until the list tween has
@@ -122,6 +124,7 @@ namespace ObneRix.Quest
 			if( activeLV != null && activeLV.IsTweening ) {
 				return false;
 			}
+			activeLV = null;
 			return true;
 		}
 
