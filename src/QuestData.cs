@@ -116,7 +116,11 @@ public sealed class QuestData : DataCache
         {
             return null;
         }
-        // Returns the quest with the highest questOrder, and an empty list throws here as well.
+        // Returns the quest with the highest questOrder; an empty list returns null.
+        if (list.Count == 0)
+        {
+            return null;
+        }
         return list[list.Count - 1];
     }
 
