@@ -710,7 +710,7 @@ public class QuestDeckCheckView : ModeQuestMenu
         setConditionTxt();
         if (mLeaderSkillInfo != null)
         {
-            mLeaderSkillInfo.Info = SkillData.GetSkill(mDeckMonsters[0].Info.SkillIdLeader);
+            mLeaderSkillInfo.Info = (mDeckMonsters[0].Info != null && mDeckMonsters[0].Info.mstData.SpecialParam_IsAvailableMainSlot()) ? SkillData.GetSkill(mDeckMonsters[0].Info.SkillIdLeader) : null;
         }
     }
 
@@ -1135,8 +1135,9 @@ public class QuestDeckCheckView : ModeQuestMenu
             sceneDialogBox("errConsistencyFailure",
                 delegate(DialogBoxBase dlg, string key, int buttonIdx)
                 {
-                    // After a consistency error the phase returns to input, but the UI enabling is
-                    // not touched.
+                    // After a consistency error the phase returns to input and the UI is enabled
+                    // again.
+                    AllUIEnabled(true);
                     mPhase = Phase.WaitInput_e;
                 }, string.Empty, new string[] { string.Empty });
             break;
