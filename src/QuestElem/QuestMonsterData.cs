@@ -480,7 +480,7 @@ public class QuestMonsterData : Lib.SerializationBase {
 							monsterInfo.defense = uint.Parse (p.Value);
 							break;
 						case "SCALE":
-							monsterInfo.scale = float.Parse (p.Value);
+							monsterInfo.scale = float.Parse (p.Value, System.Globalization.CultureInfo.InvariantCulture);
 							break;
 						case "AURA":
 							monsterInfo.aura = uint.Parse (p.Value);
