@@ -259,7 +259,7 @@ public class QuestMapInput : InitializedObjectBase {
     }
 
     // Result is relative to the input area's centre, which checkInputArea assumes.
-    lpos = this.transform.worldToLocalMatrix * camera.ScreenToWorldPoint(spos);
+    lpos = this.transform.worldToLocalMatrix.MultiplyPoint3x4(camera.ScreenToWorldPoint(spos));
 
     lpos.x -= this.inputArea.x;
     lpos.y -= this.inputArea.y;
