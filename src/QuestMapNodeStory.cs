@@ -270,11 +270,12 @@ public class QuestMapNodeStory : QuestMapNode
 			value /= 100f;
 			//端数があれば小数第一位までの表記、なければ整数表記
 			iconLabel.text = ((0<(value%1)) ? value.ToString("#0.#") : value.ToString("##"));
-			// Slots in icons stay null when a pair is skipped or fails to parse, so icons can hold
-			// null entries after the filled ones; index only advances for badges that were kept.
+			// Slots in icons stay null when a pair is skipped or fails to parse; index only advances
+			// for badges that were kept, and icons is trimmed to index after the loop.
 			this.badge.icons[index++] = badgeIcon;
 			VersionUtility.SetActiveSelf(badgeIcon, false);
 		}
+		Array.Resize(ref this.badge.icons, index);
 	}
 
 	// Badge
