@@ -84,11 +84,14 @@ public class RaidBossListItem : EventListItemBase {
 			string	timeoverString	= TxtLib.getStringWithEnumWithKey( TxtLib.Lib.EventLib, "raidBossInfoWithLimitTimeOver" );
 			// Only the discoverer gets reward information in the countdown.
 			RewardInfo	rewardInfo	= (false == bossInfo.IsDiscoverer) ? null : bossInfo.rewardInfo;
+			if( null != countDownTime ) {
+				Destroy( countDownTime );
+				countDownTime	= null;
+			}
 			if( 0 < bossInfo.restHp ) {
 				string	timeLeftString	= TxtLib.getStringWithEnumWithKey( TxtLib.Lib.EventLib, "raidBossInfoWithLimitTime" );
 
-				// Adds a new component on every refresh of a live boss; nothing shown here removes
-				// an earlier one.
+				// Adds a new component on every refresh of a live boss; the earlier one is removed above.
 				countDownTime	= timeLabel.gameObject.AddComponent<CountDownRaidTimeWithReward>();
 				countDownTime.Init( timeLeftString, timeoverString, bossInfo.limitDate, rewardInfo, textLabel );
 			} else {
