@@ -199,7 +199,7 @@ public class RaidInfomationView : InitializedObjectBase
 		pos.y = -texH;
 		this.transform.localPosition = pos;
 		mImageInfo.position.x = 0f;
-		mImageInfo.position.y = pos.y;
+		mImageInfo.position.y = -pos.y;
 	}
 
 	// View中に入ってくるイージング
