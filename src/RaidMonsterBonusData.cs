@@ -285,9 +285,9 @@ public class RaidMonsterBonusData : DataCache {
 
 		foreach (KeyValuePair<uint, Info> pair in d)
 		{
-			// Add throws if a monsterId is already selected, so calling this twice for the same or
-			// an overlapping raid without clearRaidId first raises an exception.
-			_currentInfoList.Add(pair.Key, pair.Value);
+			// An already selected monsterId is replaced by this raid's entry, so calling this twice
+			// for the same or an overlapping raid without clearRaidId first keeps the latest entry.
+			_currentInfoList[pair.Key] = pair.Value;
 		}
 	}
 
