@@ -465,7 +465,7 @@ public class ResourceManager : Singleton<ResourceManager>, SingletonInterface
 		using( var om = new ObjectMemoryRegister( _objectCacheInfo, "atlas:" + resId ) )
 		{
 			GameObject obj =  LoadObject("Prefabs/Atlas/", resId) as GameObject;
-			UIAtlas    result = obj.GetComponent<UIAtlas>();
+			UIAtlas    result = (null != obj) ? obj.GetComponent<UIAtlas>() : null;
 
 			om.setRefObject( new System.WeakReference( result ) );
 			return result;
