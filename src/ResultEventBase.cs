@@ -692,7 +692,7 @@ public class ResultEventBase : Result
 			bonusPhase = BonusCountPhase.Count_e;
 
 			//ここでnextのスコアを表示する
-			if(scoreRewardInfoList != null || getScore <= 0)
+			if(scoreRewardInfoList != null)
 			{
 				// Shows the score still needed for the first reward before counting. For example,
 				// needPoint 1000 and prevTotalScore 400 give 600; a negative result is clamped to
@@ -761,7 +761,7 @@ public class ResultEventBase : Result
 			return;
 		}
 
-		if(scoreRewardInfoList != null || getScore <= 0)
+		if(scoreRewardInfoList != null)
 		{
 			if(scoreRewardInfoList.Length >= 1)
 			{
@@ -822,9 +822,11 @@ public class ResultEventBase : Result
 
 				if(currentScoreIdx >= rewardMax)
 				{
-					// Stops as soon as the last reward is reached, even if countValue has not
-					// finished counting.
-					return true;//その後の報酬がなければカウントダウンを終了する
+					// Once the last reward is reached, only the total keeps counting until
+					// countValue finishes.
+					isCountNextScore = false;
+					scoreLabelNextScore.text = "0";
+					return countValue.isEnd();//その後の報酬がなければカウントダウンを終了する
 				}
 
 				//スコア増加分を計算
