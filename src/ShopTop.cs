@@ -308,6 +308,10 @@ public class ShopTop : ModeQuestMenu
 	private bool createSubScene()
 	{
 		bool success = false;
+		if (this.menu == Menu.None_e)
+		{
+			return success;
+		}
 		VersionUtility.SetActive(this.topMenu, false);
 
 		// タイトルバーにボタンが複数つく時があるのでいったん切る
