@@ -227,9 +227,10 @@ public class SummonScrollView : ComponentBase, ISummonScrollView
 			item.transform.parent = null;
 			Destroy(item.gameObject);
 		}
+		itemList.Clear();
 		
-		// Only listBase is reset here. scrollInfo.position is kept and applied again by the next
-		// Move.
+		// Of the scroll state, only listBase is reset here. scrollInfo.position is kept and applied
+		// again by the next Move.
 		listBase.localPosition = Vector3.zero;
 		listBase.localScale = Vector3.one;
 	}
