@@ -1882,16 +1882,17 @@ public class SummonTop : ModeQuestMenu
 			else {
 				// コストタイプ別
 				string word = string.Empty;
-				switch ( selGachaInfo.costType ) {
+				uint costType = ( selGachaInfo != null ) ? selGachaInfo.costType : (uint)_result.costType;
+				switch ( costType ) {
 				case 0: word = TxtLib.getStringWithEnumWithKey( TxtLib.Lib.GachaMenuLib, "freePointName" ); break;	// フレンドポイント
 				case 1: word = TxtLib.getStringWithEnumWithKey( TxtLib.Lib.GachaMenuLib, "paidPointName" ); break;		// クリスタミノ
-				case 2: word = GachaList.GetGachaTicketName( selGachaInfo.ticketId );							// お年季
+				case 2: word = ( selGachaInfo != null ) ? GachaList.GetGachaTicketName( selGachaInfo.ticketId ) : null;	// お年季
 					if ( string.IsNullOrEmpty( word ) ) {
 						word = TxtLib.getStringWithEnumWithKey( TxtLib.Lib.GachaMenuLib, "gachaTicketName" );	// （取得できない時）お年季
 					}
 					break;
 				default:
-					Debug.LogError( "unknown cost type [ gachaId:{0}, costType:{1} ]", selGachaInfo.gachaId, selGachaInfo.costType );
+					Debug.LogError( "unknown cost type [ costType:{0} ]", costType );
 					break;
 				}
 				// The cost word for the dialog comes from the selected draw. For a ticket whose
