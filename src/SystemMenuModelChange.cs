@@ -152,11 +152,11 @@ public class SystemMenuModelChange : ModeQuestMenu
 		body = string.Format(body, modelChangeMessage);
 		System.Text.StringBuilder sb = new System.Text.StringBuilder(body);
 		// Literal backslash-n sequences in the text become encoded CRLF in the mailto body.
-		sb.Replace("\\n", "%0D%0A");
-		body = sb.ToString();
+		sb.Replace("\\n", "\r\n");
+		body = Uri.EscapeDataString(sb.ToString());
 		 
 		// The recipient is left blank for the user to fill in.
-		Application.OpenURL("mailto:" + to + "?subject=" + subject + "&body=" + body);
+		Application.OpenURL("mailto:" + to + "?subject=" + Uri.EscapeDataString(subject) + "&body=" + body);
 		
 		// Input stays off until the app resumes, and then OnPauseHandler turns it back on.
 		allUIEnabled(false);
