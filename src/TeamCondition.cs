@@ -685,6 +685,8 @@ public class TeamCondition
 					condition[j-1].advantage = condition[j].advantage;
 					condition[j-1].turnType = condition[j].turnType;
 					condition[j-1].skipUpdate = condition[j].skipUpdate;
+					condition[j-1].exParam1 = condition[j].exParam1;
+					condition[j-1].useSkillSlot = condition[j].useSkillSlot;
 					
 					condition[j].skillId = 0;
 					condition[j].condition = 0;
@@ -955,7 +957,7 @@ public class TeamCondition
 		{
 			if(0 < condition[i].pazzleCondi
 			   && effectOwType != null
-			   && condition[i].effectOwType.Equals( effectOwType )
+			   && effectOwType.Equals( condition[i].effectOwType )
 			   && condition[i].checkRankOverwrite( effectOwRank )
 			   && !isEffectOl( skillId, effectOl )
 			   )
@@ -1287,8 +1289,8 @@ public class TeamCondition
 			if (condition[CounterB].condition == condition[CounterA].condition) {
 				CounterB++;
 			} else {
-				// exParam1 and useSkillSlot are not moved here, so after packing those two fields
-				// stay at the old index rather than following the entry.
+				// exParam1 and useSkillSlot are moved as well, so after packing those two fields
+				// follow the entry.
 				condition[CounterB].skillId         = condition[CounterA].skillId;
 				condition[CounterB].condition       = condition[CounterA].condition;
 				condition[CounterB].attr            = condition[CounterA].attr;
@@ -1304,6 +1306,8 @@ public class TeamCondition
 				condition[CounterB].advantage       = condition[CounterA].advantage;
 				condition[CounterB].turnType        = condition[CounterA].turnType;
 				condition[CounterB].skipUpdate      = condition[CounterA].skipUpdate;
+				condition[CounterB].exParam1        = condition[CounterA].exParam1;
+				condition[CounterB].useSkillSlot    = condition[CounterA].useSkillSlot;
 
 				condition[CounterA].skillId         = 0;
 				condition[CounterA].condition       = 0;
