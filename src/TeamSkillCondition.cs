@@ -353,7 +353,7 @@ public override bool DeleteConditionWithNum(int conditionNo)
         // is returned. An equal or lower rank is appended as a new entry and 0 is returned.
         for (var i = 0; i < conditionList.Count; i++) {
             if (0 < conditionList[i].pazzleCondi) {
-                if (conditionList[i].effectOwType.Equals(effectOwType)) {
+                if (conditionList[i].effectOwType != null && conditionList[i].effectOwType.Equals(effectOwType)) {
                     if (conditionList[i].effectOwRank < effectOwRank) {
                         Condition newCondition = conditionList[i];
                         newCondition.skillId = skillId;
