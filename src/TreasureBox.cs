@@ -131,7 +131,7 @@ public class TreasureBox : MonoBehaviour {
 		switch(state){
 		// 出現
 		case State.Appear1_e:
-			if(countTime < (animTime[0])){
+			if(countTime >= (animTime[0])){
 				CrossFade(2);
 				countTime = 0;
 				state = State.Appear2_e;
@@ -151,7 +151,7 @@ public class TreasureBox : MonoBehaviour {
 
 		// 待機から待機へ(ループ)
 		case State.Loop_e:
-			if(countTime < (animTime[1])){
+			if(countTime >= (animTime[1])){
 				CrossFadeQueued(2);
 				countTime = 0;
 			}
