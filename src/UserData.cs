@@ -122,10 +122,9 @@ public static class UserData
                 return true;
             }
 
-            // Unsigned subtraction: if nowStamina is above maxStamina this wraps to a huge value
-            // instead of going negative, so the Min below no longer caps recovery at the missing
-            // amount.
-            uint CalcOfNeccessaryStamina = this.maxStamina - this.nowStamina;
+            // If nowStamina is at or above maxStamina nothing is missing, so the Min below caps
+            // recovery at zero.
+            uint CalcOfNeccessaryStamina = (this.nowStamina < this.maxStamina) ? this.maxStamina - this.nowStamina : 0;
             var lastUpdatedDate = lastUpdateStaminaDate.Parse ();
 
             //max時間を算出.
