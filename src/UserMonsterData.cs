@@ -808,6 +808,10 @@ public static class UserMonsterData
 		//モンスターの持ち数が変わる可能性があるので、キーは再計算などが必要
 		resetMonsterIdCounterDict();
 
+		if(monsList.monsterList == null) {
+			return;
+		}
+
 		// モンスター情報
 		foreach(Info info in monsList.monsterList) {
 
