@@ -24,7 +24,7 @@ public class UserStatus : PrefabWindowBase
 
 	public override bool Hide{
 		get{
-			return VersionUtility.IsActiveSelf(gameObject);
+			return !VersionUtility.IsActiveSelf(gameObject);
 		}
 		set{ 
 			VersionUtility.SetActiveSelf(gameObject, !value);
