@@ -41,6 +41,11 @@ namespace Tests.Data
 				Assert.True(MissionUserConditionData.load());
 				Assert.True(EmoticonData.load());
 				Assert.True(MonsterData.ContainsMonster(6));
+				// GetMasterData reads the caches back asynchronously.
+				int loaded = 0;
+				Assert.True(MonsterData.loadAsync());
+				Assert.True(Frames.RunUntil(() => 0 != (loaded = MonsterData.waitload()), 10));
+				Assert.Equal(1, loaded);
 
 				scene.Post("GetMonsterList", "version", MonsterData.Version);
 				Assert.Equal(PacketBase.Result.same_version_e, scene.Code);
