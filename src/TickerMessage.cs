@@ -7,15 +7,11 @@ using UnityEngine;
 /// </summary>
 public class TickerMessage : PrefabWindowBase
 {
-	/// <summary>
-	/// The getter reports the active state while the setter takes the opposite, so reading Hide
-	/// right after setting it returns the inverse of the value set.
-	/// </summary>
 	public override bool Hide
 	{
 		get
 		{
-			return VersionUtility.IsActiveSelf(base.gameObject);
+			return !VersionUtility.IsActiveSelf(base.gameObject);
 		}
 		set
 		{
