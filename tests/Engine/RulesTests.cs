@@ -164,5 +164,24 @@ namespace Tests.Engine
 				Assert.False(screen.Engine.IsGameOver());
 			}
 		}
+
+		/// <summary>
+		/// A hero healed over its max HP (co-op heals up to twice the max) gains nothing from a heal
+		/// capped at the max, its own or the one that follows the host's HP: 1500 of 1000 stays 1500.
+		/// </summary>
+		[Fact]
+		public void CappedHealAboveMaxHpLeavesTheHp()
+		{
+			MonsterModel hero = new GameObject("Hero").AddComponent<MonsterModel>();
+			hero.MaxHP = 1000u;
+			hero.HP = 1500u;
+			hero.OriginalHP = 1500u;
+			Assert.Equal(0ul, hero.DoRecovery(100ul));
+			Assert.Equal(1500u, hero.HP);
+			Assert.Equal(0ul, hero.ForceRecovery(300ul));
+			Assert.Equal(1500u, hero.OriginalHP);
+			Assert.Equal(1500u, hero.HP);
+			Object.Destroy(hero.gameObject);
+		}
 	}
 }
