@@ -157,7 +157,7 @@ public class AdditionalSender : PrefabWindowBase
 			{
 				avatarFrame.AvatarId = hInfo.avatarId;
 			}
-			if (monsterFrame)
+			if (monsterFrame && hInfo.leader != null)
 			{
 				MonsterData.Info monster = hInfo.leader.mstData;
 				if( monster != null)
