@@ -43,5 +43,19 @@ namespace Tests.Start
 				Assert.Equal(6300u, UserData.info.money);
 			}
 		}
+
+		/// <summary>
+		/// The home buttons' messages: when every message is out of its period, none is picked to show.
+		/// </summary>
+		[Fact]
+		public void NoHomeButtonMessageIsPickedWhenAllAreOutOfTheirPeriod()
+		{
+			ObneRix.DateTime past = new ObneRix.DateTime { date = "2000-01-01 00:00:00" };
+			var list = new System.Collections.Generic.List<ObneRix.DataStream.ServerData.Home.ButtonInfo>();
+			for (int i = 0; i < 3; i++) list.Add(new ObneRix.DataStream.ServerData.Home.ButtonInfo { message = "m" + i, endDate = past });
+			object widget = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(HomeWidget_Quest));
+			System.Reflection.MethodInfo find = typeof(HomeWidget_ButtonBase).GetMethod("findButtonInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			Assert.Equal(-1, (int)find.Invoke(widget, new object[] { list, 0 }));
+		}
 	}
 }
