@@ -158,6 +158,18 @@ namespace Tests.Online
 			}, 120, Play.FrameMs);
 		}
 
+		/// <summary>
+		/// A friend-only room's name keeps the whole game user id, so two players whose ids differ only in
+		/// their leading digits do not get the same room.
+		/// </summary>
+		[Fact]
+		public void FriendOnlyRoomNamesOfDifferentPlayersDiffer()
+		{
+			Assert.Equal("201234567890-q1-m1", MatchingPUNObject.createFriendOnlyRoomName("q1", "m1", "201234567890"));
+			Assert.NotEqual(MatchingPUNObject.createFriendOnlyRoomName("q1", "m1", "201234567890"),
+				MatchingPUNObject.createFriendOnlyRoomName("q1", "m1", "221234567890"));
+		}
+
 		/// <summary>Home -> quest -> the special quests -> the co-op quest -> its mission -> free matching -> the deck check's determine.</summary>
 		private static bool ToCoopRoom(Func<string, bool> tapWhenShown)
 		{
