@@ -712,7 +712,9 @@ public class ListViewBase : PacketBase
 
 	private void beginTween(Vector3 pos, float time, UITweener.Method method, TweenFinished finishDelegate)
 	{
-		++_tweenCount;
+		// Begin reuses the list's one TweenPosition, so a running tween is replaced and its finish
+		// never comes: one tween is left to wait for.
+		_tweenCount = 1;
 		TweenPosition tween = TweenPosition.Begin(listView, time, pos);
 		tween.method = method;
 		tween.onFinished = delegate(UITweener tweener)
