@@ -832,7 +832,9 @@ public class QuestTop : ModeQuestMenu
         // map, the list tween and the event sub-scene have finished.
         if (null != activeLV) {
             easeDir = EaseDirection.backward_e;
-            easeOutListView(activeLV);
+            ListViewBase exitingLV = activeLV;
+            easeOutListView(exitingLV);
+            activeLV = exitingLV;
         }
 
         EventTopBase eventScene = getSubScene<EventTopBase>();
@@ -3765,8 +3767,8 @@ public class QuestTop : ModeQuestMenu
         ModeQuestMenu.mainMenu.ButtonEnabled = false;
         ModeQuestMenu.userStatus.AvatarEnabled = false;
 
-        // activeLV is cleared at the start of the ease-out. Bye therefore does not wait on a list
-        // that is only sliding out.
+        // activeLV is cleared at the start of the ease-out; Exit sets it back, so Bye waits for the
+        // slide-out.
         listView.easeOut(endPos, _easeTime * ( SceneBase._config.FPS / 60f ) );
         activeLV = null;
     }
