@@ -105,5 +105,21 @@ namespace Tests.Battle
 				Assert.True(Shown("CommonView/ticker/message \"Early clear bonus! The next 2 to clear Into the forest get 5 crystals\""));
 			}
 		}
+
+		/// <summary>
+		/// A list slid out while it still slides in (the screen left at once, as the main menu allows
+		/// during the slide-in): its tweening ends with the slide-out, so the screen's Bye, which
+		/// waits for it, lets the screen go.
+		/// </summary>
+		[Fact]
+		public void ListSlidOutWhileSlidingInEndsItsTweening()
+		{
+			Frames.Fresh();
+			ListViewBase list = new GameObject("List").AddComponent<ListViewBase>();
+			list.easeIn(new Vector3(640f, 0f, 0f), Vector3.zero, 0.2f);
+			EngineHost.RunFrame();
+			list.easeOut(new Vector3(640f, 0f, 0f), 0.2f);
+			Assert.True(Frames.RunUntil(() => !list.IsTweening, 2));
+		}
 	}
 }
