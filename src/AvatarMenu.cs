@@ -175,9 +175,6 @@ public class AvatarMenu : ModeQuestMenu
 		AvatarListItem aitem = item as AvatarListItem;
 		uint nAvatarID = aitem.AvatarIconIndex;
 		SoundManager.PlaySE(SoundManager.SEID.ok_e);
-		// The list position is kept apart from the icon ID because the list is later re-marked by
-		// this index once the server accepts the choice.
-		this.nNewAvatarIndex = aitem.AvatarIndex;
 		doSelectAvatar(nAvatarID);
 		return true;
 	}
@@ -270,9 +267,7 @@ public class AvatarMenu : ModeQuestMenu
 	{
 		if (bResult)
 		{
-			// This passes the list position rather than the icon ID that doSelectAvatar passes to
-			// the same method.
-			this.mlView.SetSelectedAvatarId( nNewAvatarIndex );
+			this.mlView.SetSelectedAvatarId( uNewAvatarID );
 			userStatus.AvatarId = uNewAvatarID;
 			UserData.info.avatarId = uNewAvatarID;
 		}
