@@ -52,6 +52,11 @@ namespace Tests.Data
 				Assert.NotEqual(key, ServerAccess.SessionKey);
 				scene.Post(UserData.apiName);
 				Assert.Equal(PacketBase.Result.success_e, scene.Code);
+
+				// Stamina above its maximum (as a refund leaves it) reads as it is: nothing to recover.
+				uint max = UserData.MaxStamina;
+				UserData.NowStamina = max + 5;
+				Assert.Equal(max + 5, UserData.NowStamina);
 			}
 		}
 
