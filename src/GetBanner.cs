@@ -62,7 +62,7 @@ public class GetBanner : SceneBase
         }
         public void ResetEndCode()
         {
-            EndCode = (int)0;
+            EndCode = (int)Error.none_e;
         }
         /// <summary>
         /// Only the first error is kept. Later errors never overwrite an earlier one.
