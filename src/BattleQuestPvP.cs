@@ -1378,7 +1378,7 @@ public class BattleQuestPvP : BattleQuest
                                     ((int)heroModel[skillUseSlot].CalcSkillTimeMax(0)).ToString());
             }
         }
-        dialog.AddOptionTextToTitle(new string[1] { LocalizedData.GetText((int)(LocalizedData.Category.SkillName), skillInfo.skillId.ToString(), false) });
+        dialog.AddOptionTextToTitle(new string[1] { LocalizedData.GetText(LocalizedData.Category.SkillName, skillInfo.skillId.ToString(), false) });
     }
 
 	/// <summary>敵のスキルに駆動時間を考慮させるかどうか（使用モンスタータイプで違う）</summary>

@@ -196,7 +196,7 @@ public class BuyMinoFromContinue : BuyMino, IPaymentNotification
 			 || __code == (int)NetworkErrorHandler.EndCode.Refreshed_e)
 			{
 				this.allUIEnabled(true);
-				this.menuExit(new SceneBase.EndResult((int)END_CODE_NORMAL));
+				this.menuExit(new SceneBase.EndResult(END_CODE_NORMAL));
 			}
 		}
 	}

@@ -206,7 +206,7 @@ public class FriendRegist : SceneBase
 			break;
 				
 		case Phase.Exit_e:
-			sceneExit(new EndResult((int)END_CODE_NORMAL));
+			sceneExit(new EndResult(END_CODE_NORMAL));
 			break;
 		case Phase.Abort_e:
 			// Waits for the fade to finish before returning to Boot.

@@ -366,7 +366,7 @@ public class GameFirstSummonTop : SummonTop
 	protected override void processingAfterFading()
 	{
 		
-		sceneExit( new SceneBase.EndResult( (int)ModeQuestMenu.EndResult.Next ) );
+		sceneExit( new SceneBase.EndResult( ModeQuestMenu.EndResult.Next ) );
 	}
 	#endregion
 
@@ -379,7 +379,7 @@ public class GameFirstSummonTop : SummonTop
 	/// <param name="buttonIdx">Button index.</param>
 	private void	summonDelegate		( DialogBoxBase instance, string key, int buttonIdx )
 	{
-		sceneExit( new SceneBase.EndResult((int)ModeQuestMenu.EndResult.Next) );
+		sceneExit( new SceneBase.EndResult(ModeQuestMenu.EndResult.Next) );
 	}
 	#endregion
 

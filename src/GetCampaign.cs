@@ -101,7 +101,7 @@ public class GetCampaign : SceneBase
 		case Phase.wait_e:	// 通信待ち
 			break;
 		case Phase.exit_e:    //成功
-			sceneExit(new EndResult((int)0));
+			sceneExit(new EndResult(0));
 			break;
 		}
 	}

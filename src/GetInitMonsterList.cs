@@ -46,7 +46,7 @@ public class GetInitMonsterList : SceneBase
         public GetInitMonsterList.DataList initMonsterList;
 
         public Result(GetInitMonsterList.DataList mList)
-            : base((int)ModeQuestMenu.EndResult.Next)
+            : base(ModeQuestMenu.EndResult.Next)
         {
             this.initMonsterList = mList;
         }
@@ -150,7 +150,7 @@ public class GetInitMonsterList : SceneBase
         int ret = result.EndCode;
         // A cancelled network error goes back to the Boot scene; other end codes leave this scene
         // waiting.
-        if (sceneType == typeof(NetworkErrorHandler) && ret == (int)ModeQuestMenu.EndResult.Cancel)
+        if (sceneType == typeof(NetworkErrorHandler) && ret == ModeQuestMenu.EndResult.Cancel)
         {
             // タイトルへ
             this.sceneChange("Boot", true, null);

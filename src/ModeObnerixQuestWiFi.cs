@@ -682,7 +682,7 @@ public class ModeObnerixQuestWiFi : ModeObnerixQuest
 
 		// 実績条件IDがnullだった場合は、実績IDで代替する
 		string uiTextId	= info.conditionId ?? info.achievementId.ToString();
-		string uiText	= LocalizedData.GetText((int)LocalizedData.Category.AchievementDesc, uiTextId);
+		string uiText	= LocalizedData.GetText(LocalizedData.Category.AchievementDesc, uiTextId);
 		string text		= TextConvert.Convert(uiText, replaceDict);
 
 		//終了ダイアログを表示
@@ -695,7 +695,7 @@ public class ModeObnerixQuestWiFi : ModeObnerixQuest
 	private bool createInductionDialog()
 	{
 		//文字列取得
-		string message = LocalizedData.GetText((int)LocalizedData.Category.Common, "wifi_induction_to_main");
+		string message = LocalizedData.GetText(LocalizedData.Category.Common, "wifi_induction_to_main");
 		
 		//誘導しない場合は終了
 		if(!doPublicity)

@@ -554,7 +554,7 @@ public class MonsterData : DataCache
         /// </summary>
         public string Name
         {
-            get { return LocalizedData.GetText((int)LocalizedData.Category.MonsterName, monsterId.ToString()); }
+            get { return LocalizedData.GetText(LocalizedData.Category.MonsterName, monsterId.ToString()); }
         }
         /***********************************************************/
 

@@ -65,7 +65,7 @@ public class Prologue : ModeQuestMenu
 				// フェードアウト中は何もしない
 				if( sceneIsFadeEnd() == true ){
 					// フェード終了で終了
-					this.menuExit( new SceneBase.EndResult((int)ModeQuestMenu.EndResult.Next) );
+					this.menuExit( new SceneBase.EndResult(ModeQuestMenu.EndResult.Next) );
 				}
 				break;
 		}

@@ -524,7 +524,7 @@ public static class UserData
         // instead of failing.
         deckNo = (uint)Mathf.Clamp ((int)deckNo, 1, DeckMaxNum);
         DeckInfo info = DeckList [deckNo - 1];
-        ulong[] deck = new ulong[(int)UserData.MAX_DECK_MONSTER];
+        ulong[] deck = new ulong[UserData.MAX_DECK_MONSTER];
         deck [0] = info.deck1;
         deck [1] = info.deck2;
         deck [2] = info.deck3;
