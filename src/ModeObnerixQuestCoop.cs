@@ -1046,7 +1046,7 @@ public class ModeObnerixQuestCoop : ModeObnerixQuest
 				// as waiting.
 				SendPlayerModeChange(PlayerID, CoopPartyInfo.PlayerStatus.WaitContinue_e);
 				dialogContinue = sceneDialogBox("doYouContinueWithRequireCountWithCurrentCountCoop", ContinueOnClick, null, requireCrystalCountForContinue.ToString(), (continueLimitNum - continueCount).ToString(), clippedPaidPoint.ToString());
-				((UISprite)((Component)((Component)dialogContinue).transform.Find("background")).GetComponent<UISprite>()).enabled = false;
+				dialogContinue.transform.Find("background").GetComponent<UISprite>().enabled = false;
 				sceneObjObnerixMain.SetBlackScreen(flag: true);
 				(sceneObjObnerixMain as ObnerixMainCoop).StartContinueTimer(reset);
 			}
@@ -1058,7 +1058,7 @@ public class ModeObnerixQuestCoop : ModeObnerixQuest
 					return;
 				}
 				dialogContinue = sceneDialogBox("continueCostShortCoop", ContinueCostShortCoopDelegate, null, clippedPaidPoint.ToString(), requireCrystalCountForContinue.ToString());
-				((UISprite)((Component)((Component)dialogContinue).transform.Find("background")).GetComponent<UISprite>()).enabled = false;
+				dialogContinue.transform.Find("background").GetComponent<UISprite>().enabled = false;
 				sceneObjObnerixMain.SetBlackScreen(flag: true);
 			}
 			isContinueDialogOpen = true;
@@ -1075,7 +1075,7 @@ public class ModeObnerixQuestCoop : ModeObnerixQuest
 		if (!IsWatchModeAllPlayer)
 		{
 			dialogContinue = sceneDialogBox("continueImpossibleCoop", ContinueImpossibleCoopDelegate);
-			((UISprite)((Component)((Component)dialogContinue).transform.Find("background")).GetComponent<UISprite>()).enabled = false;
+			dialogContinue.transform.Find("background").GetComponent<UISprite>().enabled = false;
 			sceneObjObnerixMain.SetBlackScreen(flag: true);
 			isContinueDialogOpen = true;
 		}

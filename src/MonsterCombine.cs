@@ -954,12 +954,12 @@ public class MonsterCombine : MonsterSubMenu
 		);
 		
 		// 各UIの処理
-		windowBefore  = ((Transform)home.Find("WindowBefore")).gameObject.AddComponent<CombineInfo>();
-		windowAfter   = ((Transform)home.Find("WindowAfter")).gameObject.AddComponent<CombineInfo>();
-		windowCoinExp = ((Transform)home.Find("WindowCoinExp")).gameObject.AddComponent<CombineCoinExp>();
+		windowBefore  = home.Find("WindowBefore").gameObject.AddComponent<CombineInfo>();
+		windowAfter   = home.Find("WindowAfter").gameObject.AddComponent<CombineInfo>();
+		windowCoinExp = home.Find("WindowCoinExp").gameObject.AddComponent<CombineCoinExp>();
 		
-		mask1Object   = ((Transform)home.Find("Mask1")).gameObject;
-		mask2Object   = ((Transform)home.Find("Mask2")).gameObject;
+		mask1Object   = home.Find("Mask1").gameObject;
+		mask2Object   = home.Find("Mask2").gameObject;
 		
 		// コンポーネント取得
 		messRoot = gameObject.AddComponent<UIMessageRoot>();
@@ -967,14 +967,14 @@ public class MonsterCombine : MonsterSubMenu
 		messRoot.CallInitialize();
 		
 		// 全選択ボタン
-		obj = ((Transform)home.Find("button_allselect")).gameObject;
+		obj = home.Find("button_allselect").gameObject;
 		UIMessageManager.BindButtonMessage<ImageButton>(messRoot, obj, selectBatchButtonDelegateClick);
 		
 		// ベースモンスター表示
 		windowBefore.ActiveButton = true;
 		windowAfter.ActiveButton  = false;
-		GUIManager.SetWidgetEnabled<UIWidget>(((Transform)home.Find("ErrorLevel")).gameObject, false);
-		GUIManager.SetWidgetEnabled<UIWidget>(((Transform)home.Find("ErrorMaterial")).gameObject, false);
+		GUIManager.SetWidgetEnabled<UIWidget>(home.Find("ErrorLevel").gameObject, false);
+		GUIManager.SetWidgetEnabled<UIWidget>(home.Find("ErrorMaterial").gameObject, false);
 		
 		Mask1 = true;
 		Mask2 = false;
@@ -988,7 +988,7 @@ public class MonsterCombine : MonsterSubMenu
 		UIMessageManager.BindButtonMessage<ImageButton>(messRoot, windowBefore.GetChangeButtonGO(), selectBaseSlotDelegateClick);
 		
 		// 素材モンスター表示
-		obj = ((Transform)home.Find("WindowMaterial")).gameObject;
+		obj = home.Find("WindowMaterial").gameObject;
 		home = obj.transform;
 		wk = null;
 		for (int i = 0; i < maxSelectItem; i++) {
