@@ -1103,8 +1103,8 @@ public partial class BattleQuest : SceneBase
         ulong res = GetIncomingDamage(sum,def);
 
         res = AdjustEnemyDamageRate(res);
-        // Anything above MAX_DAMAGE is replaced by a fixed cap value.
-        res = res <= MAX_DAMAGE ? res : 999999999999;
+        // Anything above MAX_DAMAGE is capped to MAX_DAMAGE.
+        res = res <= MAX_DAMAGE ? res : MAX_DAMAGE;
 
         if (_config.isShowConsole)
         {
@@ -1130,7 +1130,7 @@ public partial class BattleQuest : SceneBase
         ulong res = (ulong)(raw < 1 ? 1 : raw);
         res = AdjustHeroDamageRate(res);
 
-        res = res <= MAX_DAMAGE ? res : 999999999999;
+        res = res <= MAX_DAMAGE ? res : MAX_DAMAGE;
 
         if (_config.isShowConsole)
         {

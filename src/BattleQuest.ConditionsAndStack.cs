@@ -384,7 +384,7 @@ public partial class BattleQuest : SceneBase
 						rateReflect = 1;
 					
 					// Anything above MAX_DAMAGE is replaced with the fixed cap value.
-					rateReflect = (ulong)((MAX_DAMAGE >= rateReflect) ? rateReflect : 999999999999);
+					rateReflect = (MAX_DAMAGE >= rateReflect) ? rateReflect : MAX_DAMAGE;
 					var result = DoDamageEnemyOriginal ((MonsterModel)attackData.MySelf, rateReflect);
 					if (result > 0) {
 						Debug.Log ("リフレクト発動 元ダメージ(" + attackData.Damage + ")の" + (uint)info.power + "％を反射：" + result + "ダメージ 計算値:" + rateReflect);
@@ -416,7 +416,7 @@ public partial class BattleQuest : SceneBase
 					if (rateReflect < 1)
 						rateReflect = 1;
 					
-					rateReflect = (ulong)((MAX_DAMAGE >= rateReflect) ? rateReflect : 999999999999);
+					rateReflect = (MAX_DAMAGE >= rateReflect) ? rateReflect : MAX_DAMAGE;
 					var result = DoDamageEnemyBoth (skillModel, rateReflect, rateReflect, true , 0, -1, -1);
 					if (result > 0) {
 						Debug.Log ("リフレクト発動 元ダメージ(" + skillDamage + ")の" + (uint)info.power + "％を反射：" + result + "ダメージ 計算値:" + rateReflect);
@@ -965,7 +965,7 @@ public partial class BattleQuest : SceneBase
 			damage = (ulong)dispPowerDetail;
 		}
 
-		damage = (ulong)((MAX_DAMAGE >= damage) ? damage : 999999999999);
+		damage = (MAX_DAMAGE >= damage) ? damage : MAX_DAMAGE;
 
         // The second call (flag true) produces the damage that is actually applied.
         result = GetCalcStackDamage(index, line, attackerAttack, enemy.Defense, totalMagni, magniAOE, attackerAttr, enemy.Attr, 
@@ -977,7 +977,7 @@ public partial class BattleQuest : SceneBase
 		if (result < (ulong)dispPowerDetail) {
 			result = (ulong)dispPowerDetail;
 		}
-		result = (ulong)((MAX_DAMAGE >= result) ? result : 999999999999);
+		result = (MAX_DAMAGE >= result) ? result : MAX_DAMAGE;
 
 		ExecStackDamage (attacker, enemy, result, damage, retAddDmg);
 	}

@@ -2730,7 +2730,7 @@ public class BattleQuestCoop : BattleQuest
             damage = (ulong)line2;
         }
         // Capped to MAX_DAMAGE.
-        damage = MAX_DAMAGE >= damage ? damage : 999999999999UL;
+        damage = MAX_DAMAGE >= damage ? damage : MAX_DAMAGE;
 
         // Second pass with the adjust flag set. It is sent as the applied damage, while the first
         // pass travels as the shown value.
@@ -2741,7 +2741,7 @@ public class BattleQuestCoop : BattleQuest
         {
             adjustDamage = (ulong)line2;
         }
-        adjustDamage = MAX_DAMAGE >= adjustDamage ? adjustDamage : 999999999999UL;
+        adjustDamage = MAX_DAMAGE >= adjustDamage ? adjustDamage : MAX_DAMAGE;
         ExecStackDamage(attacker, enemy, adjustDamage, damage, preDamage);
     }
 
