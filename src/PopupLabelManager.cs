@@ -162,7 +162,7 @@ public class PopupLabelManager : MonoBehaviour
 		PopupLabelManager.Buffer buffer = new PopupLabelManager.Buffer(PopupLabelManager.Mode.relative_e, PopupLabelManager.Type.dNormal_e, damage, preDamage, model, addMsg);
 		if (waitFlag)
 		{
-			buffer.waitTime = this.GetCalcWaitTimeByModel(model, 0.2f, 0.6f, 0.6f);
+			buffer.waitTime = this.GetCalcWaitTimeByModel(model, WAIT_TIME, WAIT_TIME_LABEL, WAIT_TIME_BUFFER);
 		}
 		this.buffer.Add(buffer);
 	}
@@ -172,7 +172,7 @@ public class PopupLabelManager : MonoBehaviour
 		PopupLabelManager.Buffer buffer = new PopupLabelManager.Buffer(PopupLabelManager.Mode.relative_e, PopupLabelManager.Type.recovery_e, recovery, recovery, model, addmsg);
 		if (waitFlag)
 		{
-			buffer.waitTime = this.GetCalcWaitTimeByModel(model, 0.2f, 0.6f, 0.6f);
+			buffer.waitTime = this.GetCalcWaitTimeByModel(model, WAIT_TIME, WAIT_TIME_LABEL, WAIT_TIME_BUFFER);
 		}
 		this.buffer.Add(buffer);
 	}
@@ -180,14 +180,14 @@ public class PopupLabelManager : MonoBehaviour
 	public void PopupDamageAbsolute(ulong damage, Vector3 from, Vector3 to, string msg)
 	{
 		PopupLabelManager.Buffer buffer = new PopupLabelManager.Buffer(PopupLabelManager.Mode.absolute_e, PopupLabelManager.Type.dNormal_e, damage, damage, from, to, msg, 1f);
-		buffer.waitTime = this.GetCalcWaitTimeByAbsolute(to, 0f, 0.1f, 0.4f, 0);
+		buffer.waitTime = this.GetCalcWaitTimeByAbsolute(to, WAIT_TIME_ABS, WAIT_TIME_LABEL_ABS, WAIT_TIME_BUFFER_ABS, 0);
 		this.buffer.Add(buffer);
 	}
 
 	public void PopupRecoveryAbsolute(ulong recovery, Vector3 from, Vector3 to, string msg)
 	{
 		PopupLabelManager.Buffer buffer = new PopupLabelManager.Buffer(PopupLabelManager.Mode.absolute_e, PopupLabelManager.Type.recovery_e, recovery, recovery, from, to, msg, 1f);
-		buffer.waitTime = this.GetCalcWaitTimeByAbsolute(to, 0f, 0.1f, 0.4f, 0);
+		buffer.waitTime = this.GetCalcWaitTimeByAbsolute(to, WAIT_TIME_ABS, WAIT_TIME_LABEL_ABS, WAIT_TIME_BUFFER_ABS, 0);
 		this.buffer.Add(buffer);
 	}
 
@@ -202,7 +202,7 @@ public class PopupLabelManager : MonoBehaviour
 		PopupLabelManager.Buffer buffer = new PopupLabelManager.Buffer(PopupLabelManager.Mode.relative_e, PopupLabelManager.Type.text_e, 0uL, 0uL, model, text);
 		if (waitFlag)
 		{
-			buffer.waitTime = this.GetCalcWaitTimeByModel(model, 0.2f, 0.6f, 0.6f);
+			buffer.waitTime = this.GetCalcWaitTimeByModel(model, WAIT_TIME, WAIT_TIME_LABEL, WAIT_TIME_BUFFER);
 		}
 		this.buffer.Add(buffer);
 	}
@@ -214,11 +214,11 @@ public class PopupLabelManager : MonoBehaviour
 		{
 			if (waitABSMode)
 			{
-				buffer.waitTime = this.GetCalcWaitTimeByAbsolute(to, 0f, 0.1f, 0.4f, addWaitBufferCount);
+				buffer.waitTime = this.GetCalcWaitTimeByAbsolute(to, WAIT_TIME_ABS, WAIT_TIME_LABEL_ABS, WAIT_TIME_BUFFER_ABS, addWaitBufferCount);
 			}
 			else
 			{
-				buffer.waitTime = this.GetCalcWaitTimeByAbsolute(to, 0.2f, 0.6f, 0.6f, addWaitBufferCount);
+				buffer.waitTime = this.GetCalcWaitTimeByAbsolute(to, WAIT_TIME, WAIT_TIME_LABEL, WAIT_TIME_BUFFER, addWaitBufferCount);
 			}
 		}
 		this.buffer.Add(buffer);
@@ -351,7 +351,7 @@ public class PopupLabelManager : MonoBehaviour
 		return false;
 	}
 
-	private float GetCalcWaitTimeByModel(MonsterModel mm, float wait = 0.2f, float waitLabel = 0.6f, float waitBuffer = 0.6f)
+	private float GetCalcWaitTimeByModel(MonsterModel mm, float wait = WAIT_TIME, float waitLabel = WAIT_TIME_LABEL, float waitBuffer = WAIT_TIME_BUFFER)
 	{
 		if (mm == null)
 		{
@@ -386,7 +386,7 @@ public class PopupLabelManager : MonoBehaviour
 		return wait;
 	}
 
-	private float GetCalcWaitTimeByAbsolute(Vector3 to, float wait = 0f, float waitLabel = 0.1f, float waitBuffer = 0.4f, int addWaitBufferCount = 0)
+	private float GetCalcWaitTimeByAbsolute(Vector3 to, float wait = WAIT_TIME_ABS, float waitLabel = WAIT_TIME_LABEL_ABS, float waitBuffer = WAIT_TIME_BUFFER_ABS, int addWaitBufferCount = 0)
 	{
 		foreach (PopupLabel2 current in this.labels)
 		{
