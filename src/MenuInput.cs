@@ -151,13 +151,13 @@ public class MenuInput : MonoBehaviour {
 				if( (degree >= (360 - BorderDegree) && degree < 360) || ( degree >= 0 && degree <= BorderDegree ) ) {
 					dir = Direction.Right_e;
 				}
-				else if( degree >= (90 - BorderDegree) && degree <= 90 + BorderDegree ) {
+				else if( degree >= (UpBaseDegree - BorderDegree) && degree <= UpBaseDegree + BorderDegree ) {
 					dir = Direction.Up_e;
 				}
-				else if( degree >= (180 - BorderDegree) && degree <= 180 + BorderDegree ) {
+				else if( degree >= (LeftBaseDegree - BorderDegree) && degree <= LeftBaseDegree + BorderDegree ) {
 					dir = Direction.Left_e;
 				}
-				else if( degree >= (270 - BorderDegree) && degree <= 270 + BorderDegree ) {
+				else if( degree >= (DownBaseDegree - BorderDegree) && degree <= DownBaseDegree + BorderDegree ) {
 					dir = Direction.Down_e;
 				}
 				
@@ -275,13 +275,13 @@ public class MenuInput : MonoBehaviour {
 					if( (degree >= (360 - BorderDegree) && degree < 360) || ( degree >= 0 && degree <= BorderDegree ) ) {
 						dir = Direction.Right_e;
 					}
-					else if( degree >= (90 - BorderDegree) && degree <= 90 + BorderDegree ) {
+					else if( degree >= (UpBaseDegree - BorderDegree) && degree <= UpBaseDegree + BorderDegree ) {
 						dir = Direction.Up_e;
 					}
-					else if( degree >= (180 - BorderDegree) && degree <= 180 + BorderDegree ) {
+					else if( degree >= (LeftBaseDegree - BorderDegree) && degree <= LeftBaseDegree + BorderDegree ) {
 						dir = Direction.Left_e;
 					}
-					else if( degree >= (270 - BorderDegree) && degree <= 270 + BorderDegree ) {
+					else if( degree >= (DownBaseDegree - BorderDegree) && degree <= DownBaseDegree + BorderDegree ) {
 						dir = Direction.Down_e;
 					}
 					
