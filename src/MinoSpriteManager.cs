@@ -163,7 +163,7 @@ public class MinoSpriteManager : Singleton<MinoSpriteManager> , SingletonInterfa
 		this._refreshTimer += Time.deltaTime;
 		// Every 180 seconds, if more than 20 sprites are pooled, the pool is trimmed to its first
 		// 20.
-		if (180f <= this._refreshTimer)
+		if (REFRESH_DELETE_CACHE_TIME <= this._refreshTimer)
 		{
 			// The timer is not reset here, so once 180 seconds pass the trim check runs every
 			// frame until the pool exceeds 20.
