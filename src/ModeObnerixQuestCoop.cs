@@ -849,9 +849,9 @@ public class ModeObnerixQuestCoop : ModeObnerixQuest
 				break;
 			}
 			// SafeFloatToInt converts the half value, which is then cast to uint.
-			mainHero[num].attack += (uint)CommonUtility.SafeFloatToInt((float)mainHero[i].attack * 0.5f);
-			mainHero[num].defense += (uint)CommonUtility.SafeFloatToInt((float)mainHero[i].defense * 0.5f);
-			uint num2 = (uint)CommonUtility.SafeFloatToInt((float)mainHero[i].maxHp * 0.5f);
+			mainHero[num].attack += (uint)CommonUtility.SafeFloatToInt((float)mainHero[i].attack * ADD_SUB_STATUS_RATE);
+			mainHero[num].defense += (uint)CommonUtility.SafeFloatToInt((float)mainHero[i].defense * ADD_SUB_STATUS_RATE);
+			uint num2 = (uint)CommonUtility.SafeFloatToInt((float)mainHero[i].maxHp * ADD_SUB_STATUS_RATE);
 			mainHero[num].maxHp += num2;
 			mainHero[num].mstMaxHp += num2;
 			mainHero[num].hp += num2;
