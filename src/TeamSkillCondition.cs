@@ -246,8 +246,7 @@ public override bool DeleteConditionWithNum(int conditionNo)
         var filteredList = conditionList.FindAll(c => {
             return c.condition == con;
         });
-        var cond = filteredList == null ? new Condition[0] : filteredList.ToArray();
-        return cond;
+        return filteredList == null ? new Condition[0] : filteredList.ToArray();
     }
 
     public override int GetIcon(int num) {
@@ -282,8 +281,7 @@ public override bool DeleteConditionWithNum(int conditionNo)
         var filteredList = conditionList.FindAll(c => {
             return c.condition == con;
         });
-        var tmp = (uint)(filteredList == null ? 0 : filteredList.Count);
-        return tmp;
+        return (uint)(filteredList == null ? 0 : filteredList.Count);
     }
 
     public override float GetTotalPower(int con, uint attr) {

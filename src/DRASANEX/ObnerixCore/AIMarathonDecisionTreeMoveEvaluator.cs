@@ -218,13 +218,11 @@ namespace DRASANEX.ObnerixCore
         }
 
         public override string GetAIMessage() {
-            string msg = string.Empty;
-            return msg;
+            return string.Empty;
         }
 
         protected override string GetFileDirectory() {
-            string dir = "EngineData/AI/";
-            return dir;
+            return "EngineData/AI/";
         }
 
         // This function gets the data required to make decision

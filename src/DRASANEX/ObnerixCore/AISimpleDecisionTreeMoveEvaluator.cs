@@ -92,8 +92,7 @@ namespace DRASANEX.ObnerixCore
 		#region Data access methods
 		public string GetAIMessage()
 		{
-			string msg = string.Empty;
-			return msg;
+			return string.Empty;
 		}
 
         public void Calibrate(List<AIMovePath> movePathList, int recycleCount, int moveId, AIMovePath move)

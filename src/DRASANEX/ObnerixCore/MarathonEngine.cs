@@ -28,22 +28,19 @@ namespace DRASANEX.ObnerixCore
 		// Given the state, execute proper function.
 		protected override State Iterate(int totalTimeMs, int deltaTimeMs)
 		{
-			State ret = base.Iterate(totalTimeMs, deltaTimeMs);
-			return ret;
+			return base.Iterate(totalTimeMs, deltaTimeMs);
 		}
 		
 		// Given the state, completion.
 		protected override State Completion(int totalTimeMs, int deltaTimeMs)
 		{
-			State ret = base.Completion(totalTimeMs, deltaTimeMs);
-			return ret;
+			return base.Completion(totalTimeMs, deltaTimeMs);
 		}
 		
 		// Given the state, gravity.
 		protected override State Gravitation(int totalTimeMs, int deltaTimeMs)
 		{
-			State ret = base.Gravitation(totalTimeMs, deltaTimeMs);
-			return ret;
+			return base.Gravitation(totalTimeMs, deltaTimeMs);
 		}
 		
 		// Reset to initial state.
