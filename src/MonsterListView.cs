@@ -1752,12 +1752,12 @@ public class MonsterListView : ListViewBase
 				sb.Append(c);
 			}
 		}
-		string hoge = sb.ToString();
+		string sortName = sb.ToString();
 
 		// テーブル情報に格納
-		dicSkillNameForSort.Add(id, hoge);
+		dicSkillNameForSort.Add(id, sortName);
 
-		return hoge;
+		return sortName;
 	}
 
 	public bool CheckListItemNum()
