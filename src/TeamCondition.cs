@@ -400,27 +400,27 @@ public class TeamCondition
 	public static string DebugGetTargetText(int num)
 	{
 		string tmpret = string.Empty;
-		string tmpuca = " 割合";
-		string tmpkot = " 固定";
+		string rateSuffix = " 割合";
+		string fixedSuffix = " 固定";
 
 		switch( num )
 		{
-		case 1	:	tmpret +=	"攻撃力" + tmpkot;		break;
-		case 10	:	tmpret +=	"攻撃力" + tmpuca;		break;
-		case 2	:	tmpret +=	"防御" + tmpkot;	break;
-		case 11	:	tmpret +=	"防御" + tmpuca;	break;
-		case 3	:	tmpret +=	"最大HP" + tmpkot;		break;
-		case 12	:	tmpret +=	"最大HP" + tmpuca;		break;
-		case 4	:	tmpret +=	"回避" + tmpkot;		break;
-		case 13	:	tmpret +=	"回避" + tmpuca;		break;
-		case 5	:	tmpret +=	"回復力" + tmpkot;		break;
-		case 14	:	tmpret +=	"回復力" + tmpuca;		break;
-		case 6	:	tmpret +=	"HP" + tmpkot;			break;
-		case 15	:	tmpret +=	"HP" + tmpuca;			break;
-		case 7	:	tmpret +=	"経験値" + tmpkot;		break;
-		case 8	:	tmpret +=	"お金" + tmpkot;		break;
-		case 9	:	tmpret +=	"アイテムドロップ" + tmpkot;	break;
-		case 16	:	tmpret +=	"ミノ落下補正" + tmpkot;	break;
+		case 1	:	tmpret +=	"攻撃力" + fixedSuffix;		break;
+		case 10	:	tmpret +=	"攻撃力" + rateSuffix;		break;
+		case 2	:	tmpret +=	"防御" + fixedSuffix;	break;
+		case 11	:	tmpret +=	"防御" + rateSuffix;	break;
+		case 3	:	tmpret +=	"最大HP" + fixedSuffix;		break;
+		case 12	:	tmpret +=	"最大HP" + rateSuffix;		break;
+		case 4	:	tmpret +=	"回避" + fixedSuffix;		break;
+		case 13	:	tmpret +=	"回避" + rateSuffix;		break;
+		case 5	:	tmpret +=	"回復力" + fixedSuffix;		break;
+		case 14	:	tmpret +=	"回復力" + rateSuffix;		break;
+		case 6	:	tmpret +=	"HP" + fixedSuffix;			break;
+		case 15	:	tmpret +=	"HP" + rateSuffix;			break;
+		case 7	:	tmpret +=	"経験値" + fixedSuffix;		break;
+		case 8	:	tmpret +=	"お金" + fixedSuffix;		break;
+		case 9	:	tmpret +=	"アイテムドロップ" + fixedSuffix;	break;
+		case 16	:	tmpret +=	"ミノ落下補正" + fixedSuffix;	break;
 
 		default	:
 			return string.Empty;
