@@ -206,7 +206,7 @@ public class FriendSearch : ModeQuestMenu
 		return ret;
 	}
 
-	private static Dictionary<string, int> rs;
+	private static Dictionary<string, int> buttonNameIndex;
 	/*!
 		@brief	イメージボタンイベント
 		@param	instance ボタンイベント指定
@@ -236,15 +236,15 @@ public class FriendSearch : ModeQuestMenu
 		if (key2 != null) {
 			// The name-to-index table is built on first use and shared by every instance, because
 			// it is static.
-			if(rs == null) {
+			if(buttonNameIndex == null) {
 				Dictionary<string, int> mapping = new Dictionary<string, int>(3);
 				mapping.Add("search", 0);
 				mapping.Add("copy", 1);
 				mapping.Add("website", 2);
-				rs = mapping;
+				buttonNameIndex = mapping;
 			}
 
-			if(rs.TryGetValue(key2, out wkValue))
+			if(buttonNameIndex.TryGetValue(key2, out wkValue))
 			{
 				switch(wkValue)
 				{

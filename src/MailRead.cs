@@ -97,7 +97,7 @@ public class MailRead : SceneBase
 	/// Maps error-dialog keys to a handling group: 0 allows a retry, 1 aborts to Boot. It is built
 	/// once on first use and shared by all instances.
 	/// </summary>
-	private static Dictionary<string,int> su;
+	private static Dictionary<string,int> errorKeyIndex;
 
 	public	void Exit()
 	{
@@ -504,13 +504,13 @@ public class MailRead : SceneBase
 	 */
 	private void errorDialogDelegate( DialogBoxBase dlg, string key, int buttonIdx )
 	{
-		if( su == null)
+		if( errorKeyIndex == null)
 		{
-			su = new Dictionary<string, int>(4)
+			errorKeyIndex = new Dictionary<string, int>(4)
 			{ {"timeOut", 0}, {"networkError", 0}, {"invalidVersion", 1}, {"unknownError", 1} };
 		}
 		int value;
-		if( key != null && su.TryGetValue(key, out value) )
+		if( key != null && errorKeyIndex.TryGetValue(key, out value) )
 		{
 			switch( value )
 			{
