@@ -15,7 +15,7 @@ public class ShowLoginBonusInfo : LoginBonusBase
     /// <summary>
     /// Static button-name to dialog-kind map, built on first click and shared by all instances.
     /// </summary>
-    private static Dictionary<string, int> ud;
+    private static Dictionary<string, int> buttonBonusType;
 
     private enum BonusType
     {
@@ -268,13 +268,13 @@ public class ShowLoginBonusInfo : LoginBonusBase
     {
         string sender = instance.name;
         if (null != sender) {
-            if (null == ud) {
-                ud = new Dictionary<string, int>(2);
-                ud.Add(BUTTON_NAME_LEFT, (int)BonusType.Total_e);
-                ud.Add(BUTTON_NAME_RIGHT, (int)BonusType.Continuity_e);
+            if (null == buttonBonusType) {
+                buttonBonusType = new Dictionary<string, int>(2);
+                buttonBonusType.Add(BUTTON_NAME_LEFT, (int)BonusType.Total_e);
+                buttonBonusType.Add(BUTTON_NAME_RIGHT, (int)BonusType.Continuity_e);
             }
             int idx;
-            if (ud.TryGetValue(sender, out idx)) {
+            if (buttonBonusType.TryGetValue(sender, out idx)) {
                 switch (idx) {
                     case (int)BonusType.Total_e:
                         createDialog(BonusType.Total_e);
