@@ -978,7 +978,7 @@ public class AchievementTop : ModeQuestMenu
 		packet.Delegate = acceptAchievementMissionDelegate;
 		packet.InitPacket();
 		packet.SetParam("achievement_id", achievementId);
-		packet.SetParam("reward_mode", (int)mode);
+		packet.SetParam("reward_mode", mode);
 		packet.post("AcceptAchievementMission", false);
 
 		// accept_e has no handler in UpdateScene, so the scene idles until the accept callback

@@ -714,7 +714,7 @@ public class BattleQuestPvP : BattleQuest
 		DoRecoveryEnemy(model, recovery);
 
 		// ダメモ生成
-		PopupEnemyRecovery((ulong)recovery);
+		PopupEnemyRecovery(recovery);
 	}
 
 	/// <summary>敵の毒コンディション処理</summary>

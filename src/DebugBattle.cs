@@ -944,7 +944,7 @@ public class DebugBattle : BattleQuest
 	{
         AssetBundleManager abMng = SingletonGO<AssetBundleManager>.GetInstance();
         foreach (UInt32 id in ids) {
-            iconRes.Add( abMng.loadIconResource(Resource.Icon.Group.monster_e, (UInt32)id));
+            iconRes.Add( abMng.loadIconResource(Resource.Icon.Group.monster_e, id));
         }
     }
 	

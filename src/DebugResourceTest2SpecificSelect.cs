@@ -289,7 +289,7 @@ public class DebugResourceTest2SpecificSelect : DebugTestSelectBase
         UILabel              label;
         int                  idx;
 
-        for( int i = 0; i < ( int ) m_nHeroMembers; ++i ) {
+        for( int i = 0; i < m_nHeroMembers; ++i ) {
             isSE  = false;
             model = battle.GetHeroMonsterModel( i );
             if(model != null)
@@ -336,7 +336,7 @@ public class DebugResourceTest2SpecificSelect : DebugTestSelectBase
             }
         }
 
-        for( int i = 0; i < ( int ) m_nEnemyMembers; ++i ) {
+        for( int i = 0; i < m_nEnemyMembers; ++i ) {
             isSE  = false;
             model = battle.GetEnemyMonsterModel( i );
             if(model != null)

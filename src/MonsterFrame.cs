@@ -470,7 +470,7 @@ public class MonsterFrame : PrefabWindowBase
 		{
 			tokkouSprite.enabled = true;
 			tokkouLabel.enabled = true;
-			tokkouSprite.spriteName = TOKKOU_ICON_NAME[(int)kind];
+			tokkouSprite.spriteName = TOKKOU_ICON_NAME[kind];
 			// The rate is printed as a float, so 1.5 shows as "x1.5" and 2 shows as "x2".
 			tokkouLabel.text = "x" + value;
 		}

@@ -85,13 +85,13 @@ public class SummonGachaSelect_ScrollView : SummonGachaSelect
 		
 		uint checkBit = 1;
 		for( int i=0; i<3; ++i ){ checkBit *= 10; }
-		if( (uint)checkBit < 10 ){
+		if( checkBit < 10 ){
 			return false;
 		}
 		
 		// checkBit comes out as 1000, so only the last three digits of the id are kept; for
 		// example, gachaId 12345 gives a detail id of 345.
-		uint tmpId = gachaInfo.gachaId % (uint)checkBit;
+		uint tmpId = gachaInfo.gachaId % checkBit;
 		
 		InitGachaDetailSelect( tmpId );
 		SelectStart();
