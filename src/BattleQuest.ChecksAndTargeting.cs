@@ -689,7 +689,7 @@ public partial class BattleQuest : SceneBase
             check[i] += tmp;
 
             //反撃確率
-            damage = GetCalcAttackDamageToHero(GetEnemyAttackerAttack(enemyModel[i].Attack), ((MonsterModel)attack.MySelf).Defense, (float)1, enemyModel[i].Attr, ((MonsterModel)attack.MySelf).Attr,
+            damage = GetCalcAttackDamageToHero(GetEnemyAttackerAttack(enemyModel[i].Attack), ((MonsterModel)attack.MySelf).Defense, 1f, enemyModel[i].Attr, ((MonsterModel)attack.MySelf).Attr,
                 enemyCondition, enemyLeader, heroCondition, heroLeader, false, 0.6f,0.6f);
 
             damage = damage > HeroHP ? HeroHP : damage;
@@ -793,7 +793,7 @@ public partial class BattleQuest : SceneBase
             check[i] += tmp;
 
             //反撃確率
-            damage = GetCalcAttackDamageToHero(GetEnemyAttackerAttack(enemyModel[i].Attack), model.Defense, (float)1, enemyModel[i].Attr, model.Attr,
+            damage = GetCalcAttackDamageToHero(GetEnemyAttackerAttack(enemyModel[i].Attack), model.Defense, 1f, enemyModel[i].Attr, model.Attr,
                 enemyCondition, enemyLeader, heroCondition, heroLeader, false, 0.6f,0.6f);
 
             damage = damage > HeroHP ? HeroHP : damage;

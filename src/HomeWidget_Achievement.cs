@@ -174,7 +174,7 @@ public class HomeWidget_Achievement : HomeWidget_ButtonWithBannerBase
 			return;
 
 		// Clamped at zero so the alpha below never goes negative.
-		dispBalloonSec = Mathf.Max(dispBalloonSec - Time.deltaTime, (float)0);
+		dispBalloonSec = Mathf.Max(dispBalloonSec - Time.deltaTime, 0f);
 
 		// バルーン表示期間を過ぎたら終了
 		if (dispBalloonSec > BALLOON_FADE_SECONDS)
