@@ -76,5 +76,19 @@ namespace Tests.Engine
 			Assert.Null(screen.Engine.PuzzleSkillManager.CurrentSkill);
 			Assert.Equal(falling, screen.Engine.TetriminoManager.GetTetriminoType());
 		}
+
+		/// <summary>
+		/// The marathon's and co-op's AI move selectors, torn down with the engine, detach their
+		/// evaluators and end without throwing.
+		/// </summary>
+		[Fact]
+		public void AIMoveSelectorsTearDown()
+		{
+			BattleScreen screen = BattleScreen.Open(3u);
+			// their decision trees load through the game's resource manager
+			Host.StartupScene.Build("http://127.0.0.1:1/", EngineHost.PersistentDataPath, string.Empty);
+			new AIMarathonMoveSelector(screen.Engine).Destruct();
+			new AISimpleMoveSelector(screen.Engine).Destruct();
+		}
 	}
 }

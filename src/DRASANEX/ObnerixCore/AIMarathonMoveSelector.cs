@@ -6,13 +6,13 @@ namespace DRASANEX.ObnerixCore {
         }
 
         /// <summary>
-        /// The base call runs first while mMoveSearcher still exists, and that call leaves
+        /// The evaluator is detached while mMoveSearcher still exists; the base call then leaves
         /// mMoveSearcher set to null.
         /// </summary>
         public override void Destruct() {
-            base.Destruct();
             mMoveSearcher.SetMoveEvaluator(null);
             mAIMoveEvaluator = null;
+            base.Destruct();
         }
     }
 }

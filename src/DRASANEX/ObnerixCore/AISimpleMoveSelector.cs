@@ -16,10 +16,10 @@ namespace DRASANEX.ObnerixCore
 		
 		public override void Destruct()
 		{
-			base.Destruct();
 			// Detaches the evaluator from the searcher before the reference is dropped.
 			mMoveSearcher.SetMoveEvaluator(null);
 		    mAIMoveEvaluator = null;
+			base.Destruct();
 		}		
 	
 	}
