@@ -78,6 +78,32 @@ namespace Tests.Engine
 		}
 
 		/// <summary>
+		/// A battle saved while the queue is one short (the AI's hold search takes a piece without
+		/// refilling) saves the pieces held, once each and in order, and leaves the queue as it was.
+		/// </summary>
+		[Fact]
+		public void QueueOneShortIsSavedInOrder()
+		{
+			BattleScreen screen = BattleScreen.Open(5u);
+			screen.Engine.Queue.ForceDequeue();
+			System.Func<List<int>> held = () =>
+			{
+				List<int> types = new List<int>();
+				QueueIterator<sTetriminoInfo> it = TetriminoQueue.NewIterator(screen.Engine.Queue);
+				while (it.HasNext())
+				{
+					types.Add((int)it.GetNext().tetriminoType);
+				}
+				return types;
+			};
+			List<int> before = held();
+			PuzzleData.ObnerixPlayInfo playInfo = new PuzzleData.ObnerixPlayInfo();
+			screen.Engine.Queue.Save(playInfo);
+			Assert.Equal(before, playInfo.queueType.ConvertAll(info => info.type));
+			Assert.Equal(before, held());
+		}
+
+		/// <summary>
 		/// The marathon's and co-op's AI move selectors, torn down with the engine, detach their
 		/// evaluators and end without throwing.
 		/// </summary>

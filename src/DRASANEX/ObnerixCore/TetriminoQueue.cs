@@ -135,10 +135,10 @@ namespace DRASANEX.ObnerixCore
                 return;
             }
 
-            // Each piece is dequeued and enqueued again, so after a full pass the order is
-            // unchanged; this relies on the queue being full, since the loop runs to capacity.
+            // Each piece is dequeued and enqueued again, so after a full pass over the pieces held
+            // the order is unchanged.
             playInfo.queueType = new System.Collections.Generic.List<PuzzleData.QueueInfo>();
-            for ( int i = 0; i < mQueue.GetCapacity(); i++ )
+            for ( int i = 0; i < mQueue.GetSize(); i++ )
             {
                 sTetriminoInfo info = mQueue.Dequeue();
                 PuzzleData.QueueInfo queueInfo = new PuzzleData.QueueInfo();
