@@ -86,12 +86,12 @@ public class MinoSpriteManager : Singleton<MinoSpriteManager> , SingletonInterfa
 			}
 			else
 			{
-				num = 29.26f;
+				num = 35.2f;
 			}
 		}
 		else
 		{
-			num = 35.2f;
+			num = 29.26f;
 		}
 		GameObject gameObject;
 		// Reuse the oldest pooled sprite before instantiating a new one.
