@@ -191,10 +191,10 @@ public class PackFileManager : Singleton<PackFileManager>, SingletonInterface, I
 					return false;
 				}
 				_packLoader.seek(_packDataInfo._pos);
+				_isNext = false;
+				_isFinished = false;
 				if (_packLoader.beginread(_data, 0, size, loadAsyncCallback, this) == true)
 				{
-					_isNext = false;
-					_isFinished = false;
 					return true;
 				}
 			}
