@@ -221,8 +221,8 @@ public class PackFileManager : Singleton<PackFileManager>, SingletonInterface, I
 					_isFinished = true;
 					return false;
 				}
-				_packLoader.updateread(_data, 0, size, loadAsyncCallback, this);
 				_isNext = false;
+				_packLoader.updateread(_data, 0, size, loadAsyncCallback, this);
 				return true;
 			}
 			return false;

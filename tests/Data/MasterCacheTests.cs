@@ -1,3 +1,5 @@
+using System.IO;
+using System.Threading;
 using Tests.Support;
 using Xunit;
 
@@ -54,6 +56,34 @@ namespace Tests.Data
 				Assert.True(SaveFiles.Write("MonsterList.dat", "0.0.1", new MonsterData.List(), false, DataCache.TargetDir.LibraryCaches_e));
 				Assert.False(MonsterData.load());
 			}
+		}
+
+		/// <summary>
+		/// A pack file's entry read in parts: a part the file's buffer already holds is read at
+		/// once, and the loader still asks for the next part until the entry is read.
+		/// </summary>
+		[Fact]
+		public void PackEntryReadInPartsAsksForEachNextPart()
+		{
+			SaveFiles.Fresh();
+			byte[] id = System.Text.Encoding.UTF8.GetBytes("entry");
+			using (BinaryWriter pack = new BinaryWriter(File.Create(Singleton<FileManager>.GetInstance().LibraryPath + "test.pak")))
+			{
+				pack.Write("OPAK".ToCharArray()); pack.Write(1); pack.Write(1); pack.Write(2 + id.Length + 12);
+				pack.Write((ushort)id.Length); pack.Write(id); pack.Write(16 + 2 + id.Length + 12); pack.Write(300); pack.Write(0u);
+				pack.Write(new byte[300]);
+			}
+			PackFileManager.PackFile packFile = new PackFileManager.PackFile();
+			Assert.True(packFile.loadHeaderFromFile("test.pak", false));
+			PackFileManager.PackFileLoader loader = new PackFileManager.PackFileLoader(packFile);
+			Assert.True(loader.beginLoadDataFromFileId("entry", 100));
+			Assert.True(SpinWait.SpinUntil(() => loader.IsNext, 5000));
+			Assert.True(loader.updateLoadDataFromFileId());
+			Assert.True(SpinWait.SpinUntil(() => loader.IsNext, 5000));
+			Assert.True(loader.updateLoadDataFromFileId());
+			Assert.True(SpinWait.SpinUntil(() => loader.IsFinished, 5000));
+			Assert.Equal(300, loader.MemoryStream.Length);
+			loader.cancelLoadDataFromFileId();
 		}
 	}
 }
