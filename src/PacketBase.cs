@@ -426,7 +426,7 @@ public class PacketBase : MonoBehaviour {
     {
         ClearPacket();
         createReloginParam(_param);
-		_lastApi = _loginApi;
+		_lastApi = _reloginApi;
         _lastParam = _param;
         _lastNonSSL = false;
         _isIgnoreTimeout = false;

@@ -132,6 +132,32 @@ namespace Tests.Data
 		}
 
 		/// <summary>
+		/// A relogin cut off by a lost connection is retried as the error handler retries it: the
+		/// retry goes to the relogin API again.
+		/// </summary>
+		[Fact]
+		public void RetriedReloginPostsToTheReloginApi()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				ServerScene scene = new ServerScene(server.BaseUrl);
+				SystemData.setAccountData("1", "100000000001", "standin");
+				scene.Login();
+				server.Dispose();
+				scene.ReLogin();
+				Assert.Equal(PacketBase.Result.network_error_e, scene.Code);
+
+				using (GameServerProcess again = new GameServerProcess(string.Empty, new Uri(server.BaseUrl).Port))
+				{
+					scene.Answer = null;
+					scene.Packet.retry();
+					Assert.True(Frames.RunUntil(() => scene.Answer != null, 30));
+					Assert.True(Frames.RunUntil(() => again.Output.Contains("api Relogin"), 10));
+				}
+			}
+		}
+
+		/// <summary>
 		/// A lost connection: a call from the home screen asks to retry or cancel, retry asks again
 		/// while the server is away, cancel goes back to the title, whose login can only be retried,
 		/// and once the server is back that retry reaches the title and the home screen.
