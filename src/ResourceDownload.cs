@@ -109,12 +109,12 @@ public class ResourceDownload : SceneBase, IPackFileProgress
 	protected void createDownloadDialog()
 	{
 		dialog = sceneDialogBox("CancelableDownload", dialogDownloadDelegate, null);
-		dialogProgress = dialog.gameObject.AddComponent<DialogDownload>();
 		calledUpdate = false;
 		if (null == dialog)
 		{
 			return;
 		}
+		dialogProgress = dialog.gameObject.AddComponent<DialogDownload>();
 		dialog.SetCancelIndex(-1);
 		dialog.setLabelPivot("Title", UIWidget.Pivot.Top);
 		dialog.SetTitle("nowLoadingCheckData");
@@ -313,7 +313,10 @@ public class ResourceDownload : SceneBase, IPackFileProgress
 			phase = Phase.complete_e;
 			break;
 		case DownloadManager.LoadStatusType.LOADING:
-			dialogProgress.progress = downloadRate;
+			if (dialogProgress != null)
+			{
+				dialogProgress.progress = downloadRate;
+			}
 			break;
 		case DownloadManager.LoadStatusType.NONE:
 			break;
