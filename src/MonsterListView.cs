@@ -866,7 +866,8 @@ public class MonsterListView : ListViewBase
 	private void execSortMaterialMonster()
 	{
 		// 表示を7×6に変更
-		if (_maxPerLine != MATERIAL_LINE_MAX && _maxPerLine > 0)
+		bool toMaterialLayout = _maxPerLine != MATERIAL_LINE_MAX && _maxPerLine > 0;
+		if (toMaterialLayout)
 		{
 			this._listStartPos.x = -252.0f;
 			this._listStartPos.y = 8.0f;
@@ -906,14 +907,17 @@ public class MonsterListView : ListViewBase
 			marginBottom.transform.localPosition = p;
 		}
 
-		// Each call resets the list's y position to 20 and applies the clip change below.
+		// Each call resets the list's y position to 20.
 		this.Position = new UnityEngine.Vector3(this.Position.x, 20.0f, this.Position.z);
-		// The clip window is moved down by 150 and made 154 shorter on every call, so repeated
-		// calls keep shrinking it.
-		this.ClipRange = new Vector4(this.Panel.clipRange.x,
-									 this.Panel.clipRange.y + 150.0f,
-									 this.Panel.clipRange.z,
-									 this.Panel.clipRange.w - 154.0f);
+		// The clip window is moved down by 150 and made 154 shorter once, on the call that
+		// switches to the material layout, so later calls keep it.
+		if (toMaterialLayout)
+		{
+			this.ClipRange = new Vector4(this.Panel.clipRange.x,
+										 this.Panel.clipRange.y + 150.0f,
+										 this.Panel.clipRange.z,
+										 this.Panel.clipRange.w - 154.0f);
+		}
 		this.listViewPanel.clipSoftness = new Vector2(1, 16);
 
 		// 表示用リストを作成(表示領域内のアイテム追加)

@@ -142,6 +142,27 @@ namespace Tests.Monster
 		}
 
 		/// <summary>
+		/// The material evolution's list sorted again keeps its clip window: a second sort leaves the
+		/// window where the first one put it.
+		/// </summary>
+		[Fact]
+		public void MaterialListSortedAgainKeepsItsClipWindow()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				Play.Start(server);
+				Assert.True(Play.ToHome());
+
+				Assert.Null(Play.TapInTurn("CommonView/menu/button_monster", "uiTop_MonsterTop/SystemMenuListView/Evolution material"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(Material + "004/"), 60, Play.FrameMs));
+				MonsterListView list = UnityEngine.Object.FindObjectOfType<MaterialEvolutionList>().GetComponent<MonsterListView>();
+				Vector4 clip = list.ClipRange;
+				list.execSort();
+				Assert.Equal(clip, list.ClipRange);
+			}
+		}
+
+		/// <summary>
 		/// The monster menu's evolution, from the home screen: the evolution list's first row (monster 1,
 		/// in the team, whose one material, another monster 1 outside every team, is at hand) is opened,
 		/// the evolution is confirmed, EvolutionCombineMonster answers and the result detail shows the
