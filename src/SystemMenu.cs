@@ -459,7 +459,7 @@ public class SystemMenu : ModeQuestMenu
 			currentMenu = entrySubScene<SystemMenuAchievement>(this.m_oStatusParam);
 			break;
 		case ESystemMenuMode.LeaderBoard_e:
-			currentMenu = entrySubScene<SystemMenuCopyright>(this.m_oStatusParam);
+			currentMenu = entrySubScene<SystemMenuLeaderBoard>(this.m_oStatusParam);
 			break;
 		case ESystemMenuMode.MonsterLibrary_e:
 			currentMenu = entrySubScene<SystemMenuMonsterLibrary>(new SystemMenuMonsterLibrary.InParam( getIO<ModeQuestMenu.Param>(), this.m_oStatusParam, 0 ));
