@@ -277,6 +277,12 @@ public class MatchingCoopRoom : ModeQuestMenu {
 		// draw the player slots.
 		setCoopRoomDelegate();
 
+		if (param.eventInfo != null && param.quest != null) {
+			if (param.eventInfo.isEventType_Valid() == true) {
+				eventEnable = param.eventInfo.checkValidEventInfo(param.quest.questId);
+			}
+		}
+
 		CreateUI();
 
 		// タイトルバー
@@ -293,12 +299,6 @@ public class MatchingCoopRoom : ModeQuestMenu {
 		if (null != easeInOut) {
 			easeInOut.setFinishedDelegate(OnEaseInFinishedDelegate);
 			easeInOut.playEaseIn();
-		}
-
-		if (param.eventInfo != null && param.quest != null) {
-			if (param.eventInfo.isEventType_Valid() == true) {
-				eventEnable = param.eventInfo.checkValidEventInfo(param.quest.questId);
-			}
 		}
 	}
 
