@@ -2044,8 +2044,7 @@ public class QuestTop : ModeQuestMenu
                 }
                 else
                 {
-                    // selEvent may be null here, because the event type is only read to log it.
-                    Debug.LogError("unknown event type:{0}", selEvent.eventType);
+                    Debug.LogError("unknown event type:{0}", eventInfo.eventType);
                     toSelectQuest();
                     break;
                 }
