@@ -566,11 +566,14 @@ public override bool DeleteConditionWithNum(int conditionNo)
     }
 
     public TeamSkillCondition CloneTeamSkill() {
-        // MemberwiseClone copies references, so conditionList is shared with the original. Only
-        // the condition array is given its own copy.
+        // MemberwiseClone copies references, so the condition array and conditionList are given
+        // their own copies.
         var teamSkillCon = (TeamSkillCondition)MemberwiseClone();
         if (condition != null) {
             teamSkillCon.condition = (Condition[]) condition.Clone();
+        }
+        if (conditionList != null) {
+            teamSkillCon.conditionList = new List<Condition>(conditionList);
         }
         return teamSkillCon;
     }

@@ -183,5 +183,20 @@ namespace Tests.Engine
 			Assert.Equal(1500u, hero.HP);
 			Object.Destroy(hero.gameObject);
 		}
+
+		/// <summary>
+		/// A team skill state's clone keeps its own conditions: one cleared from the clone stays in
+		/// the original.
+		/// </summary>
+		[Fact]
+		public void TeamSkillCloneKeepsItsOwnConditions()
+		{
+			TeamSkillCondition team = new TeamSkillCondition(MonsterModelData.PartyGroup.Hero_e);
+			team.conditionList.Add(new TeamCondition.Condition { skillId = 7, condition = 1 });
+			TeamSkillCondition clone = team.CloneTeamSkill();
+			clone.Clear();
+			Assert.Single(team.conditionList);
+			Assert.True(team.CheckCondition(1, false));
+		}
 	}
 }
