@@ -41,8 +41,8 @@ public class DebugResourceTest2SpecificSelect : DebugTestSelectBase
 
     private MonsterModelData.Performance ePerformance = MonsterModelData.Performance.Sub1_e;
 
-    private int[] effectPrefabHeroID = new int[m_nHeroMembers];
-    private EffectPlayer[] effectPlayerHero = new EffectPlayer[m_nHeroMembers];
+    private int[] effectPrefabHeroID = new int[m_nHeroMembers + 1];
+    private EffectPlayer[] effectPlayerHero = new EffectPlayer[m_nHeroMembers + 1];
     private bool m_bEffectPlayerHero = false;
 
     private int[] effectPrefabEnemyID = new int[m_nEnemyMembers];
@@ -56,7 +56,7 @@ public class DebugResourceTest2SpecificSelect : DebugTestSelectBase
     private float m_fFireTime = 0.0f;
     private bool m_bDrawEffect = true;
 
-    private MonsterModel[] m_modelHero = new MonsterModel[m_nHeroMembers];
+    private MonsterModel[] m_modelHero = new MonsterModel[m_nHeroMembers + 1];
     private MonsterModel[] m_modelEnemy = new MonsterModel[m_nEnemyMembers];
 
     private const string EFFECT_PATH = "test_Effects/Battle/Prefabs/Particle/";
@@ -123,7 +123,7 @@ public class DebugResourceTest2SpecificSelect : DebugTestSelectBase
         seManager = gameObject.AddComponent<BattleSeManager>();
         // -1 marks "no effect" and null marks "no model". Update relies on both to skip empty
         // slots.
-        for (int i = 0; i < m_nHeroMembers; i++)
+        for (int i = 0; i < m_nHeroMembers + 1; i++)
         {
             effectPrefabHeroID[i] = -1;
             effectPlayerHero[i] = null;
@@ -160,7 +160,7 @@ public class DebugResourceTest2SpecificSelect : DebugTestSelectBase
             {
                 if (m_bEffectPlayerHero == true)
                 {
-                    for (int i = 0; i < m_nHeroMembers; i++)
+                    for (int i = 0; i < m_nHeroMembers + 1; i++)
                     {
                         if (effectPlayerHero[i] == null && m_modelHero[i] != null && effectPrefabHeroID[i] > 0)
                         {
@@ -185,7 +185,7 @@ public class DebugResourceTest2SpecificSelect : DebugTestSelectBase
             }
             // Every live effect is advanced each frame, including ones left over from earlier
             // clicks that have not been destroyed yet.
-            for (int i = 0; i < m_nHeroMembers; i++)
+            for (int i = 0; i < m_nHeroMembers + 1; i++)
             {
                 if (effectPlayerHero[i] != null)
                 {
@@ -209,7 +209,7 @@ public class DebugResourceTest2SpecificSelect : DebugTestSelectBase
     /// </summary>
     protected override void DestroyScene()
     {
-        for (int i = 0; i < m_nHeroMembers; i++)
+        for (int i = 0; i < m_nHeroMembers + 1; i++)
         {
             if (effectPlayerHero[i] != null)
             {
@@ -472,7 +472,7 @@ public class DebugResourceTest2SpecificSelect : DebugTestSelectBase
         // Renaming the buttons in the layout table breaks this parse.
         index = int.Parse(obj.name.Substring("PlayerBtn".Length));
                 
-        for (int i = 0; i < m_nHeroMembers; i++)
+        for (int i = 0; i < m_nHeroMembers + 1; i++)
         {
             if (effectPlayerHero[i] != null)
             {
@@ -481,7 +481,7 @@ public class DebugResourceTest2SpecificSelect : DebugTestSelectBase
             }
             effectPrefabHeroID[index] = -1;
         }
-        for (int i = 0; i < m_nHeroMembers; i++)
+        for (int i = 0; i < m_nHeroMembers + 1; i++)
         {
             m_modelHero[i] = null;
         }
@@ -631,7 +631,7 @@ public class DebugResourceTest2SpecificSelect : DebugTestSelectBase
 
         // Each slot's old effect is destroyed before the model is re-read, so Update recreates
         // every slot after the delay.
-        for (int index = 0; index < m_nHeroMembers; index++)
+        for (int index = 0; index < m_nHeroMembers + 1; index++)
         {
             if (effectPlayerHero[index] != null)
             {
@@ -782,7 +782,7 @@ public class DebugResourceTest2SpecificSelect : DebugTestSelectBase
         m_bEffectPlayerHero = false;
         m_bEffectPlayerEnemy = false;
 
-        for (int index = 0; index < m_nHeroMembers; index++)
+        for (int index = 0; index < m_nHeroMembers + 1; index++)
         {
             if (effectPlayerHero[index] != null)
             {
