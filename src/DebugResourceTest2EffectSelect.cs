@@ -8,7 +8,7 @@ using System;
 /// </summary>
 public class DebugResourceTest2EffectSelect : DebugTestSelectBase
 {
-    protected const int m_nHeroMembers = 4; // 主人公プレイヤーパーティの最大人数
+    protected const int m_nHeroMembers = 5; // 主人公プレイヤーパーティの最大人数
     protected const int m_nEnemyMembers = 5; // 戦闘中の最大出現数
 	private const string EFFECT_PATH = "test_Effects/Battle/Prefabs/Particle/";
 	/// <summary>
