@@ -752,7 +752,7 @@ public class DebugResourceTest2EffectSelect : DebugTestSelectBase
 			seID2 = EffectPlayer.GetSeID(EffectPlayer.pfbInfoTable [effectPrefabID2].filename);
 		}
 		for (int i = 0; i < m_nHeroMembers; i++) {
-			if (m_modelHero [i] != null) {
+			if (battle.GetHeroMonsterModel (i) != null) {
 				if (seID1 !=  SoundManager.SEID.none_e) {
 					seManager.Regist (seID1, 0.4f + seManager.GetTiming (seID1), 0, i);
 				}
@@ -762,7 +762,7 @@ public class DebugResourceTest2EffectSelect : DebugTestSelectBase
 			}
 		}
 		for (int i = 0; i < m_nEnemyMembers; i++) {
-			if (m_modelEnemy [i] != null) {
+			if (battle.GetEnemyMonsterModel (i) != null) {
 				if (seID1 !=  SoundManager.SEID.none_e) {
 					seManager.Regist (seID1, 0.4f + seManager.GetTiming (seID1), 1, i + 4);
 				}

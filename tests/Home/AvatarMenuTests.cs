@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using Tests.Support;
 using UnityEngine;
@@ -75,6 +77,40 @@ namespace Tests.Home
 				Application.logMessageReceived -= log;
 			}
 			return logged;
+		}
+
+		/// <summary>The characters (hero or enemy category) whose SE the effect page has queued.</summary>
+		private static int QueuedSe(int category)
+		{
+			BattleSeManager se = UnityEngine.Object.FindObjectOfType<DebugResourceTest2EffectSelect>().GetComponent<BattleSeManager>();
+			BattleSeManager.Info[] data = (BattleSeManager.Info[])typeof(BattleSeManager).GetField("data", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(se);
+			return data.Count(i => i.isUse && i.category == category);
+		}
+
+		/// <summary>
+		/// The resource tool's effect page with an effect that has an SE (eff_b11_001_01): Enemy All as
+		/// the first click queues the enemy's SE, Char All the SE of Player1, Friend and Enemy1, and
+		/// Friend plays the effect on the friend.
+		/// </summary>
+		[Fact]
+		public void ResourceToolEffectPagePlaysTheEffectAndSeOnEachCharacter()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				OpenResourceToolPage(server, "EffectBtn#1");
+				Assert.Null(Play.TapInTurn(Tool + "Effect1Btn", "uiTop_DebugResourceTest2EffectSelectDialog/DebugTextListView/8"));
+				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains("\"with SE\""), 30, Play.FrameMs));
+				Assert.True(Host.Program.Tap(Play.Gui + Tool + "FireBtnE#1"));
+				Assert.Equal(1, QueuedSe(BattleSeManager.CATEGORY_ENEMY));
+				Assert.True(Frames.RunUntil(() => QueuedSe(BattleSeManager.CATEGORY_ENEMY) == 0, 10, Play.FrameMs));
+				Assert.True(Host.Program.Tap(Play.Gui + Tool + "FireBtnE#2"));
+				Assert.Equal(2, QueuedSe(BattleSeManager.CATEGORY_HERO));
+				Assert.Equal(1, QueuedSe(BattleSeManager.CATEGORY_ENEMY));
+				Assert.True(Frames.RunUntil(() => QueuedSe(BattleSeManager.CATEGORY_HERO) == 0, 10, Play.FrameMs));
+				List<string> logged = LogOfTap(Tool + "PlayerBtn4");
+				Assert.DoesNotContain(logged, line => line.StartsWith("Exception: "));
+				Assert.Contains("eff_b11_001_01 : False", logged);
+			}
 		}
 
 		/// <summary>The resource tool's specific page: Friend plays the friend's motion like the other heroes' buttons.</summary>
