@@ -290,8 +290,9 @@ public class MayaCamera : MonoBehaviour
 
 	public void PlayMagic( string[] table )
 	{
-		// This passes the current num field as the start index.
-		PlayMagic( table, num );
+		// Starts at index 1, as Play and PlaySkillMotion start at part 1, not at the num another
+		// motion left.
+		PlayMagic( table, 1 );
 	}
 
 	/// <summary>
