@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using DRASANEX.ObnerixCore;
+using DRASANEX.ObnerixQuest;
 using Tests.Support;
 using UnityEngine;
 using Xunit;
@@ -84,6 +85,52 @@ namespace Tests.Battle
 				string reward = Gui + "uiTop_Result/Quest/QuestResult/";
 				Assert.True(Frames.RunUntil(() => Host.Program.Screen().Contains(reward + "GoldV \"" + (after.money - money) + "\"")
 					&& Host.Program.Screen().Contains(reward + "ExpV \"" + (after.exp - exp) + "\""), 60, FrameMs));
+			}
+		}
+
+		/// <summary>
+		/// A puzzle skill in the quest battle that moves a block (ShiftLeft) flies it over the field
+		/// as a mino sprite, which shows, lands the block in the lowest empty cell on the left and
+		/// goes, and the piece falls again.
+		/// </summary>
+		[Fact]
+		public void PuzzleSkillFliesItsBlockAsAMinoSpriteThatLands()
+		{
+			using (GameServerProcess server = new GameServerProcess())
+			{
+				string save = Frames.Fresh();
+				Frames.NewProcess();
+				Host.StartupScene.Build(server.BaseUrl, save);
+				SceneController scenes = AccessInstance<Configure>.accessGO().GetComponent<SceneController>();
+				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Gui + "termsOfService/DialogPanel/Terms/button_agree") != null
+					|| Host.Program.Resolve(Gui + "title/TitleMenu/TapToStart") != null, 60, FrameMs));
+				new GameObject("BattleEntry").AddComponent<BattleEntry>();
+				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeObnerixQuest, 60, FrameMs));
+				ModeObnerixQuest mode = (ModeObnerixQuest)scenes.CurrentScene;
+				Assert.True(Frames.RunUntil(() => mode.MainTurn == ModeObnerixQuest.Turn.Battle_e
+					&& ObnerixMainAccessor.Main.getEngineState() == ObnerixCore.State.stateFalling));
+				SkillData.Info skill = new SkillData.Info();
+				skill.skillId = 9002;
+				skill.effectType1 = (int)SkillData.SkillType.ShiftLeft_e;
+				skill.effectRandom1 = 1;
+				SkillData.Data table = new SkillData.Data();
+				table.skillList = SkillData.GetAllSkill().Append(skill).ToArray();
+				SkillData.InitData(table, false);
+				ObnerixMain main = ObnerixMainAccessor.Main;
+				Matrix matrix = main.Engine.Matrix;
+				for (int col = 2; col < 8; col++) matrix.AddMinoAt((int)MinoType.Type.normal, col, 0);
+				matrix.AddMinoAt((int)MinoType.Type.normal, 7, 1);
+
+				bool shown = false;
+				ObnerixCoreMessaging.GetServer().MessageSend((int)ObnerixMessage.ChangeSkillMode, new PuzzleSkillGenInfo(9002, 0));
+				Assert.True(Frames.RunUntil(() =>
+				{
+					shown |= Host.Program.Screen().Contains("/MinoSprites/MinoSprite [");
+					return shown && main.getEngineState() == ObnerixCore.State.stateFalling;
+				}, 20));
+				Assert.Equal(0, Singleton<MinoSpriteManager>.GetInstance().MinoSprites);
+				Assert.Null(matrix.GetAt(7, 1));
+				Assert.NotNull(matrix.GetAt(0, 0));
 			}
 		}
 	}
