@@ -16,6 +16,23 @@ namespace Tests.Battle
 		private const int FrameMs = 10;
 
 		/// <summary>
+		/// The quest battle started as the quest screen starts it, after Boot has logged the player in.
+		/// </summary>
+		private static ModeObnerixQuest StartQuestBattle(GameServerProcess server)
+		{
+			string save = Frames.Fresh();
+			Frames.NewProcess();
+			Host.StartupScene.Build(server.BaseUrl, save);
+			SceneController scenes = AccessInstance<Configure>.accessGO().GetComponent<SceneController>();
+			// Boot has logged in once it asks for the terms, or shows the title when they were agreed.
+			Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Gui + "termsOfService/DialogPanel/Terms/button_agree") != null
+				|| Host.Program.Resolve(Gui + "title/TitleMenu/TapToStart") != null, 60, FrameMs));
+			new GameObject("BattleEntry").AddComponent<BattleEntry>();
+			Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeObnerixQuest, 60, FrameMs));
+			return (ModeObnerixQuest)scenes.CurrentScene;
+		}
+
+		/// <summary>
 		/// A story quest battle started as the quest screen starts it, after Boot has logged the
 		/// player in: the pieces placed with the engine's keys clear lines into the stock, its
 		/// release hurts the enemies, both stages are won, EndBattle is sent and the quest screen
@@ -26,17 +43,8 @@ namespace Tests.Battle
 		{
 			using (GameServerProcess server = new GameServerProcess())
 			{
-				string save = Frames.Fresh();
-				Frames.NewProcess();
-				Host.StartupScene.Build(server.BaseUrl, save);
+				ModeObnerixQuest mode = StartQuestBattle(server);
 				SceneController scenes = AccessInstance<Configure>.accessGO().GetComponent<SceneController>();
-				// Boot has logged in once it asks for the terms, or shows the title when they were agreed.
-				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Gui + "termsOfService/DialogPanel/Terms/button_agree") != null
-					|| Host.Program.Resolve(Gui + "title/TitleMenu/TapToStart") != null, 60, FrameMs));
-
-				new GameObject("BattleEntry").AddComponent<BattleEntry>();
-				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeObnerixQuest, 60, FrameMs));
-				ModeObnerixQuest mode = (ModeObnerixQuest)scenes.CurrentScene;
 				UserData.Info before = UserData.GetStatus();
 				uint level = before.level, exp = before.exp, money = before.money;
 				// the battle seeds its numbers (and so the pieces) from the clock once loaded: fixed seeds instead
@@ -98,15 +106,7 @@ namespace Tests.Battle
 		{
 			using (GameServerProcess server = new GameServerProcess())
 			{
-				string save = Frames.Fresh();
-				Frames.NewProcess();
-				Host.StartupScene.Build(server.BaseUrl, save);
-				SceneController scenes = AccessInstance<Configure>.accessGO().GetComponent<SceneController>();
-				Assert.True(Frames.RunUntil(() => Host.Program.Resolve(Gui + "termsOfService/DialogPanel/Terms/button_agree") != null
-					|| Host.Program.Resolve(Gui + "title/TitleMenu/TapToStart") != null, 60, FrameMs));
-				new GameObject("BattleEntry").AddComponent<BattleEntry>();
-				Assert.True(Frames.RunUntil(() => scenes.CurrentScene is ModeObnerixQuest, 60, FrameMs));
-				ModeObnerixQuest mode = (ModeObnerixQuest)scenes.CurrentScene;
+				ModeObnerixQuest mode = StartQuestBattle(server);
 				Assert.True(Frames.RunUntil(() => mode.MainTurn == ModeObnerixQuest.Turn.Battle_e
 					&& ObnerixMainAccessor.Main.getEngineState() == ObnerixCore.State.stateFalling));
 				SkillData.Info skill = new SkillData.Info();
