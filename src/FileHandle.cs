@@ -235,7 +235,7 @@ public class FileHandle {
     }
     public object deserialize(){
         if( !file.Exists ){
-            return false;
+            return null;
         }
         byte[] dataBytes = read(0, 0);
         if( null == dataBytes ){
